@@ -1,0 +1,6 @@
+/// <summary>
+/// Declares no fields, properties or methods.
+/// </summary>
+public sealed class FlagStore
+{
+}

@@ -1,0 +1,1227 @@
+using System;
+using System.Reflection;
+
+/// <summary>
+/// Holds the current generation in Individuals and the next in Offspring, both of length
+/// Config.StartIndex. The auxiliary value is what selection, sorting and scaling compare, oriented
+/// so that a larger value means a better objective.
+/// </summary>
+[DefaultMember("Item")]
+public class Population
+{
+    public Individual[] Individuals;
+    public Individual[] Offspring;
+    public int[] Ranks;
+    public Individual Best;
+    public Problem Config;
+    protected int Iteration;
+
+    protected SelectionOperator RankingMethod;
+    protected Crossover Recombination;
+    protected OptimizerBase Repair;
+    /// <summary>
+    /// One flag per variable; 1 marks a variable pinned by ActivateVariable. Created only when
+    /// Feasibility is 0.
+    /// </summary>
+    protected int[] VariableFlags;
+    /// <summary>
+    /// Each statistic lives in a one-element array. These arrays are created only when Feasibility
+    /// is 0, so the Read and Write accessors need that mode.
+    /// </summary>
+    protected double[] MinFitness;
+    protected double[] MaxFitness;
+    protected double[] MeanFitness;
+    protected double[] MinObjective;
+    protected double[] MaxObjective;
+    protected double[] MeanObjective;
+    protected double[] ObjectiveVariance;
+    protected double[] MinObjectiveChange;
+    protected double[] MeanObjectiveChange;
+    protected double[] VarianceChange;
+    protected double[] MinFitnessChange;
+    protected double[] MeanFitnessChange;
+    /// <summary>
+    /// Builds a random population of Config.StartIndex members from a default Problem. Feasibility
+    /// 0 uses Individual. Any other value uses Solution and stops after operator setup, with no
+    /// statistics, flags or first selection.
+    /// </summary>
+    public Population()
+    {
+        this.Config = new Problem();
+        this.Individuals = new Individual[this.Config.StartIndex];
+        this.Offspring = new Individual[this.Config.StartIndex];
+        int index;
+        if (this.Config.Feasibility == 0)
+        {
+            this.Best = new Individual(ref this.Config);
+            this.VariableFlags = new int[this.Config.VariableCount];
+            for (index = 0; index < this.Config.VariableCount; index++)
+            {
+                this.VariableFlags[index] = 0;
+            }
+            for (index = 0; index < this.Config.StartIndex; index++)
+            {
+                this.Individuals[index] = new Individual(ref this.Config);
+                this.Offspring[index] = new Individual(ref this.Config, this.Individuals[index]);
+            }
+        }
+        else
+        {
+            this.Best = new Solution(ref this.Config);
+            for (index = 0; index < this.Config.StartIndex; index++)
+            {
+                this.Individuals[index] = new Solution(ref this.Config);
+                this.Offspring[index] = new Solution(ref this.Config, this.Individuals[index]);
+            }
+        }
+        this.Ranks = new int[this.Config.StartIndex];
+        // Ranks[0] is the size argument for the operators that take one; unsupported values throw.
+        switch (this.Config.Operators)
+        {
+            case OperatorSpec.Tournament:
+                this.RankingMethod = new TournamentSelection(this.Config.Ranks[0], this);
+                break;
+
+            case OperatorSpec.StochasticUniversal:
+                this.RankingMethod = new StochasticUniversalSampling(this);
+                break;
+
+            case OperatorSpec.Truncation:
+                this.RankingMethod = new TruncationSelection(this.Config.Ranks[0], this);
+                break;
+
+            case OperatorSpec.RandomTournament:
+                this.RankingMethod = new RandomTournamentSelection(this.Config.Ranks[0], this);
+                break;
+
+            case OperatorSpec.RouletteWheel:
+                this.RankingMethod = new RouletteWheelSelection(this);
+                break;
+
+            default:
+                throw new Exception(MessageTable.Get(-265470671));
+        }
+        switch (this.Config.Archive)
+        {
+            case ArchiveStore.OnePoint:
+                this.Recombination = new PointCrossover(1);
+                break;
+
+            case ArchiveStore.TwoPoint:
+                this.Recombination = new PointCrossover(2);
+                break;
+
+            case ArchiveStore.Uniform:
+                // DistributionIndices, when present, supplies the crossover parameter; otherwise
+                // each operator's default is used.
+                if (this.Config.DistributionIndices == null)
+                {
+                    this.Recombination = new UniformCrossover();
+                }
+                else
+                {
+                    this.Recombination = new UniformCrossover((double) this.Config.DistributionIndices[0]);
+                }
+                break;
+
+            case ArchiveStore.SimulatedBinary:
+                if (this.Config.DistributionIndices == null)
+                {
+                    this.Recombination = new SimulatedBinaryCrossover();
+                }
+                else
+                {
+                    this.Recombination = new SimulatedBinaryCrossover((double) this.Config.DistributionIndices[0]);
+                }
+                break;
+
+            default:
+                throw new Exception(MessageTable.Get(-265470611));
+        }
+        if (this.Config.Feasibility == 0)
+        {
+            // These must exist before the first ComputeFitnessStatistics, which reads the previous
+            // values to compute the change terms.
+            this.MinFitness = new double[1];
+            this.MinFitness[0] = 0.0;
+            this.MaxFitness = new double[1];
+            this.MaxFitness[0] = 0.0;
+            this.MeanFitness = new double[1];
+            this.MeanFitness[0] = 0.0;
+            this.MinObjective = new double[1];
+            this.MinObjective[0] = 0.0;
+            this.MaxObjective = new double[1];
+            this.MaxObjective[0] = 0.0;
+            this.MeanObjective = new double[1];
+            this.MeanObjective[0] = 0.0;
+            this.ObjectiveVariance = new double[1];
+            this.ObjectiveVariance[0] = 0.0;
+            this.MinObjectiveChange = new double[1];
+            this.MinObjectiveChange[0] = 0.0;
+            this.MeanObjectiveChange = new double[1];
+            this.MeanObjectiveChange[0] = 0.0;
+            this.VarianceChange = new double[1];
+            this.VarianceChange[0] = 0.0;
+            this.MinFitnessChange = new double[1];
+            this.MinFitnessChange[0] = 0.0;
+            this.MeanFitnessChange = new double[1];
+            this.MeanFitnessChange[0] = 0.0;
+            switch (this.Config.Parameters)
+            {
+                case ParameterSpec.None:
+                    break;
+
+                case ParameterSpec.Simplex:
+                    this.Repair = new SimplexOptimizer(ref this.Config);
+                    break;
+
+                default:
+                    throw new Exception(MessageTable.Get(-265470627));
+            }
+            // Order matters: fitness statistics first, then auxiliary values from fitness, then
+            // objective statistics, which need RankingMethod from above.
+            this.ComputeFitnessStatistics();
+            this.MutateOffspring();
+            this.ComputeObjectiveStatistics();
+            // These schemes work on rescaled auxiliary values. Objective statistics are taken
+            // again because scaling rewrote those values.
+            if (((this.Config.Operators == OperatorSpec.StochasticUniversal) || (this.Config.Operators == OperatorSpec.RouletteWheel)) || (this.Config.Layout == LayoutKind.Sharing))
+            {
+                this.ApplyRankScaling();
+                if (this.Config.Layout == LayoutKind.Sharing)
+                {
+                    this.ApplyFitnessSharing();
+                }
+                this.ComputeObjectiveStatistics();
+            }
+            // First replacement, after which the statistics are recomputed on the new Offspring.
+            this.SelectPopulation();
+            this.ComputeFitnessStatistics();
+            this.MutateOffspring();
+            this.ComputeObjectiveStatistics();
+        }
+    }
+
+    /// <summary>
+    /// Seeds the first Config.EndIndex members with the genes in sols and fills the rest randomly,
+    /// so EndIndex must not exceed StartIndex. Config becomes the caller's Problem object itself,
+    /// so changes made through either reference are seen by both.
+    /// </summary>
+    public Population(ref Problem pso, double[] sols)
+    {
+        // Config is always null on entry, so this branch always runs, and the new Problem is
+        // replaced at once by pso.
+        if (this.Config == null)
+        {
+            this.Config = new Problem();
+            this.Config = pso;
+        }
+        this.Individuals = new Individual[this.Config.StartIndex];
+        this.Offspring = new Individual[this.Config.StartIndex];
+        int index;
+        if (this.Config.Feasibility == 0)
+        {
+            this.VariableFlags = new int[this.Config.VariableCount];
+            for (index = 0; index < this.Config.VariableCount; index++)
+            {
+                this.VariableFlags[index] = 0;
+            }
+            for (index = 0; index < this.Config.EndIndex; index++)
+            {
+                this.Individuals[index] = new Individual(ref this.Config, sols);
+                this.Offspring[index] = new Individual(ref this.Config, sols);
+            }
+            for (index = this.Config.EndIndex; index < this.Config.StartIndex; index++)
+            {
+                this.Individuals[index] = new Individual(ref this.Config);
+                this.Offspring[index] = new Individual(ref this.Config, this.Individuals[index]);
+            }
+            this.Best = new Individual(ref this.Config);
+        }
+        else
+        {
+            for (index = 0; index < this.Config.StartIndex; index++)
+            {
+                this.Individuals[index] = new Solution(ref this.Config);
+                this.Offspring[index] = new Solution(ref this.Config, this.Individuals[index]);
+            }
+            // Solution members are created randomly first and then overwritten from sols.
+            for (index = 0; index < this.Config.EndIndex; index++)
+            {
+                this.Individuals[index].SetGenes(ref this.Config, sols);
+                this.Offspring[index].SetGenes(ref this.Config, sols);
+            }
+            this.Best = new Solution(ref this.Config);
+        }
+        this.Ranks = new int[this.Config.StartIndex];
+        switch (this.Config.Operators)
+        {
+            case OperatorSpec.Tournament:
+                this.RankingMethod = new TournamentSelection(this.Config.Ranks[0], this);
+                break;
+
+            case OperatorSpec.StochasticUniversal:
+                this.RankingMethod = new StochasticUniversalSampling(this);
+                break;
+
+            case OperatorSpec.Truncation:
+                this.RankingMethod = new TruncationSelection(this.Config.Ranks[0], this);
+                break;
+
+            case OperatorSpec.RandomTournament:
+                this.RankingMethod = new RandomTournamentSelection(this.Config.Ranks[0], this);
+                break;
+
+            case OperatorSpec.RouletteWheel:
+                this.RankingMethod = new RouletteWheelSelection(this);
+                break;
+
+            default:
+                throw new Exception(MessageTable.Get(-265470671));
+        }
+        switch (this.Config.Archive)
+        {
+            case ArchiveStore.OnePoint:
+                this.Recombination = new PointCrossover(1);
+                break;
+
+            case ArchiveStore.TwoPoint:
+                this.Recombination = new PointCrossover(2);
+                break;
+
+            case ArchiveStore.Uniform:
+                if (this.Config.DistributionIndices == null)
+                {
+                    this.Recombination = new UniformCrossover();
+                }
+                else
+                {
+                    this.Recombination = new UniformCrossover((double) this.Config.DistributionIndices[0]);
+                }
+                break;
+
+            case ArchiveStore.SimulatedBinary:
+                if (this.Config.DistributionIndices == null)
+                {
+                    this.Recombination = new SimulatedBinaryCrossover();
+                }
+                else
+                {
+                    this.Recombination = new SimulatedBinaryCrossover((double) this.Config.DistributionIndices[0]);
+                }
+                break;
+
+            default:
+                throw new Exception(MessageTable.Get(-265470611));
+        }
+        if (this.Config.Feasibility == 0)
+        {
+            this.MinFitness = new double[1];
+            this.MinFitness[0] = 0.0;
+            this.MaxFitness = new double[1];
+            this.MaxFitness[0] = 0.0;
+            this.MeanFitness = new double[1];
+            this.MeanFitness[0] = 0.0;
+            this.MinObjective = new double[1];
+            this.MinObjective[0] = 0.0;
+            this.MaxObjective = new double[1];
+            this.MaxObjective[0] = 0.0;
+            this.MeanObjective = new double[1];
+            this.MeanObjective[0] = 0.0;
+            this.ObjectiveVariance = new double[1];
+            this.ObjectiveVariance[0] = 0.0;
+            this.MinObjectiveChange = new double[1];
+            this.MinObjectiveChange[0] = 0.0;
+            this.MeanObjectiveChange = new double[1];
+            this.MeanObjectiveChange[0] = 0.0;
+            this.VarianceChange = new double[1];
+            this.VarianceChange[0] = 0.0;
+            this.MinFitnessChange = new double[1];
+            this.MinFitnessChange[0] = 0.0;
+            this.MeanFitnessChange = new double[1];
+            this.MeanFitnessChange[0] = 0.0;
+            switch (this.Config.Parameters)
+            {
+                case ParameterSpec.None:
+                    break;
+
+                case ParameterSpec.Simplex:
+                    this.Repair = new SimplexOptimizer(ref this.Config);
+                    break;
+
+                default:
+                    throw new Exception(MessageTable.Get(-265470627));
+            }
+            this.ComputeFitnessStatistics();
+            this.MutateOffspring();
+            this.ComputeObjectiveStatistics();
+            if (((this.Config.Operators == OperatorSpec.StochasticUniversal) || (this.Config.Operators == OperatorSpec.RouletteWheel)) || (this.Config.Layout == LayoutKind.Sharing))
+            {
+                this.ApplyRankScaling();
+                if (this.Config.Layout == LayoutKind.Sharing)
+                {
+                    this.ApplyFitnessSharing();
+                }
+                this.ComputeObjectiveStatistics();
+            }
+            // Unlike the default constructor, this one also scores Individuals and makes Offspring
+            // point at them before the first selection.
+            this.EvaluateIndividuals();
+            this.MutateIndividuals();
+            for (index = 0; index < this.Config.StartIndex; index++)
+            {
+                // After this, each Offspring slot refers to the same object as the matching
+                // Individuals slot, not to a copy.
+                this.Offspring[index] = this.Individuals[index];
+            }
+            this.SelectPopulation();
+            this.ComputeFitnessStatistics();
+            this.MutateOffspring();
+            this.ComputeObjectiveStatistics();
+        }
+    }
+
+    public int ReadIteration()
+    {
+        return this.Iteration;
+    }
+
+    public double ReadMinFitness()
+    {
+        return this.MinFitness[0];
+    }
+
+    public double ReadMaxFitness()
+    {
+        return this.MaxFitness[0];
+    }
+
+    public double ReadMeanFitness()
+    {
+        return this.MeanFitness[0];
+    }
+
+    public double ReadMinObjective()
+    {
+        return this.MinObjective[0];
+    }
+
+    public double ReadMaxObjective()
+    {
+        return this.MaxObjective[0];
+    }
+
+    public double ReadMeanObjective()
+    {
+        return this.MeanObjective[0];
+    }
+
+    public double ReadObjectiveVariance()
+    {
+        return this.ObjectiveVariance[0];
+    }
+
+    public double ReadMeanFitnessChange()
+    {
+        return this.MeanFitnessChange[0];
+    }
+
+    public double ReadMinFitnessChange()
+    {
+        return this.MinFitnessChange[0];
+    }
+
+    public double ReadVarianceChange()
+    {
+        return this.VarianceChange[0];
+    }
+
+    public double ReadMeanObjectiveChange()
+    {
+        return this.MeanObjectiveChange[0];
+    }
+
+    public double ReadMinObjectiveChange()
+    {
+        return this.MinObjectiveChange[0];
+    }
+
+    public void WriteIteration(int tda)
+    {
+        this.Iteration = tda;
+    }
+
+    public void WriteMinFitness(double tda)
+    {
+        this.MinFitness[0] = tda;
+    }
+
+    public void WriteMaxFitness(double tda)
+    {
+        this.MaxFitness[0] = tda;
+    }
+
+    public void WriteMeanFitness(double tda)
+    {
+        this.MeanFitness[0] = tda;
+    }
+
+    public void WriteMinObjective(double tda)
+    {
+        this.MinObjective[0] = tda;
+    }
+
+    public void WriteMaxObjective(double tda)
+    {
+        this.MaxObjective[0] = tda;
+    }
+
+    public void WriteMeanObjective(double tda)
+    {
+        this.MeanObjective[0] = tda;
+    }
+
+    public void WriteObjectiveVariance(double tda)
+    {
+        this.ObjectiveVariance[0] = tda;
+    }
+
+    public void WriteMeanFitnessChange(double tda)
+    {
+        this.MeanFitnessChange[0] = tda;
+    }
+
+    public void WriteMinFitnessChange(double tda)
+    {
+        this.MinFitnessChange[0] = tda;
+    }
+
+    public void WriteVarianceChange(double tda)
+    {
+        this.VarianceChange[0] = tda;
+    }
+
+    public void WriteMeanObjectiveChange(double tda)
+    {
+        this.MeanObjectiveChange[0] = tda;
+    }
+
+    public void WriteMinObjectiveChange(double tda)
+    {
+        this.MinObjectiveChange[0] = tda;
+    }
+
+    public double GetIndividualValue(int rd)
+    {
+        return this.Individuals[rd].GetAuxiliaryValue();
+    }
+
+    public Individual GetBest()
+    {
+        return this.Best;
+    }
+
+    public int ReadRank()
+    {
+        return this.Ranks[0];
+    }
+
+    public int ReadFlag()
+    {
+        return this.VariableFlags[0];
+    }
+
+    /// <summary>
+    /// Scoring is skipped only for tournament layout without stochastic representation, and
+    /// StartIndex is returned either way.
+    /// </summary>
+    public int EvaluateOffspring()
+    {
+        if ((this.Config.Layout != LayoutKind.Tournament) || (this.Config.Representation == MutationKind.Stochastic))
+        {
+            for (int i = 0; i < this.Config.StartIndex; i++)
+            {
+                this.Offspring[i].Evaluate(ref this.Config);
+            }
+        }
+        return this.Config.StartIndex;
+    }
+
+    public int EvaluateIndividuals()
+    {
+        if ((this.Config.Layout != LayoutKind.Tournament) || (this.Config.Representation == MutationKind.Stochastic))
+        {
+            for (int i = 0; i < this.Config.StartIndex; i++)
+            {
+                this.Individuals[i].Evaluate(ref this.Config);
+            }
+        }
+        return this.Config.StartIndex;
+    }
+
+    public void ResetState()
+    {
+    }
+
+    public void RankPopulation()
+    {
+        this.RankingMethod.Select(ref this.Config, this.Ranks);
+    }
+
+    public void RecombinePairs()
+    {
+        // Works on pairs (0,1), (2,3) and so on. StartIndex must be even, otherwise the last i has
+        // no partner at i + 1.
+        for (int i = 0; i < this.Config.StartIndex; i += 2)
+        {
+            // Each pair is recombined in place with probability CrossoverRate.
+            if (this.Config.Random.Flip(this.Config.CrossoverRate))
+            {
+                this.Recombination.Apply(ref this.Config, this.Offspring[i], this.Offspring[i + 1]);
+            }
+        }
+    }
+
+    public void UpdateOffspring()
+    {
+        for (int i = 0; i < this.Config.StartIndex; i++)
+        {
+            this.Offspring[i].Mutate(ref this.Config, this.VariableFlags);
+        }
+    }
+
+    /// <summary>
+    /// Active only when Feasibility is 0 and a repair method is set; Repair is created only for
+    /// Simplex. Each offspring is repaired with probability ScaleFactor, and the method returns the
+    /// sum of the Optimize results.
+    /// </summary>
+    public int RepairPopulation()
+    {
+        int num2 = 0;
+        Individual candidate = new Individual(ref this.Config);
+        if ((this.Config.Feasibility == 0) && (this.Config.Parameters != ParameterSpec.None))
+        {
+            for (int i = 0; i < this.Config.StartIndex; i++)
+            {
+                if (this.Config.Random.Flip(this.Config.ScaleFactor))
+                {
+                    int num3 = this.Repair.Optimize(this.Offspring[i], candidate, this.VariableFlags);
+                    num2 += num3;
+                    // With probability RestartThreshold the repaired genes are kept. Otherwise the
+                    // offspring's own genes are copied into the candidate before it takes the
+                    // slot.
+                    if (this.Config.Random.Flip(this.Config.RestartThreshold))
+                    {
+                        this.Offspring[i] = candidate;
+                    }
+                    else
+                    {
+                        for (int j = 0; j < this.Config.VariableCount; j++)
+                        {
+                            candidate.SetGene(j, this.Offspring[i].ReadGene(j));
+                        }
+                        this.Offspring[i] = candidate;
+                    }
+                }
+            }
+        }
+        return num2;
+    }
+
+    /// <summary>
+    /// Builds the next Individuals from Individuals and Offspring. Afterwards Individuals holds
+    /// fresh copies, except in the Threshold 1 case, where the two arrays are swapped.
+    /// </summary>
+    public void SelectPopulation()
+    {
+        if ((this.Config.Layout == LayoutKind.Tournament) && (this.Config.Representation == MutationKind.Stochastic))
+        {
+            int index2;
+            // numArray counts entries per score, and numArray2 holds the candidate codes for score
+            // s in row s − 1. Each row has room for all 2·StartIndex candidates.
+            int[] numArray = new int[10];
+            int[,] numArray2 = new int[10, 2 * this.Config.StartIndex];
+            for (int i = 0; i < 10; i++)
+            {
+                numArray[i] = 0;
+            }
+            // Each parent and each offspring meets 10 opponents drawn from a joined pool of
+            // 2·StartIndex. A draw k ≥ StartIndex means Offspring[k − StartIndex], and a draw may
+            // hit the candidate itself. The score counts opponents whose auxiliary value is at
+            // least as large as the candidate's own.
+            for (index2 = 0; index2 < this.Config.StartIndex; index2++)
+            {
+                int num4;
+                int index3 = 0;
+                for (int j = 0; j < 10; j++)
+                {
+                    num4 = (int) this.Config.Random.Next(0.0, (double) (2 * this.Config.StartIndex));
+                    if (num4 < this.Config.StartIndex)
+                    {
+                        if (this.Individuals[index2].GetAuxiliaryValue() <= this.Individuals[num4].GetAuxiliaryValue())
+                        {
+                            index3++;
+                        }
+                        continue;
+                    }
+                    num4 -= this.Config.StartIndex;
+                    if (this.Individuals[index2].GetAuxiliaryValue() <= this.Offspring[num4].GetAuxiliaryValue())
+                    {
+                        index3++;
+                    }
+                }
+                // A score of 0 is not recorded, so that candidate can never be picked.
+                if (index3 != 0)
+                {
+                    numArray2[index3 - 1, numArray[index3 - 1]] = index2;
+                    numArray[index3 - 1]++;
+                }
+                index3 = 0;
+                for (int j = 0; j < 10; j++)
+                {
+                    num4 = (int) this.Config.Random.Next(0.0, (double) (2 * this.Config.StartIndex));
+                    if (num4 < this.Config.StartIndex)
+                    {
+                        if (this.Offspring[index2].GetAuxiliaryValue() <= this.Individuals[num4].GetAuxiliaryValue())
+                        {
+                            index3++;
+                        }
+                        continue;
+                    }
+                    num4 -= this.Config.StartIndex;
+                    if (this.Offspring[index2].GetAuxiliaryValue() <= this.Offspring[num4].GetAuxiliaryValue())
+                    {
+                        index3++;
+                    }
+                }
+                if (index3 != 0)
+                {
+                    // Offspring are stored as StartIndex + i to tell them apart from parents.
+                    numArray2[index3 - 1, numArray[index3 - 1]] = this.Config.StartIndex + index2;
+                    numArray[index3 - 1]++;
+                }
+            }
+            Individual[] axArray = new Individual[this.Config.StartIndex];
+            index2 = 0;
+            // Rows are drained from score 10 downward until StartIndex members are taken. Within a
+            // row, candidates come in index order, with each parent ahead of the offspring of the
+            // same index.
+            int index = 9;
+            while (index >= 0)
+            {
+                for (int j = 0; j < numArray[index]; j++)
+                {
+                    if (numArray2[index, j] < this.Config.StartIndex)
+                    {
+                        axArray[index2] = new Individual(ref this.Config, this.Individuals[numArray2[index, j]]);
+                    }
+                    else
+                    {
+                        int[,] numArray3 = numArray2;
+                        // Decodes the offspring index in place; the table is not read again
+                        // afterwards.
+                        numArray3[index, j] -= this.Config.StartIndex;
+                        axArray[index2] = new Individual(ref this.Config, this.Offspring[numArray2[index, j]]);
+                    }
+                    index2++;
+                    if (index2 == this.Config.StartIndex)
+                    {
+                        break;
+                    }
+                }
+                if (index2 == this.Config.StartIndex)
+                {
+                    break;
+                }
+                index--;
+            }
+            this.Individuals = axArray;
+            axArray = null;
+        }
+        else
+        {
+            // Threshold 1 means full generational replacement. The arrays swap, so the old parents
+            // become the buffer for the next offspring.
+            if (Math.Abs((double) (this.Config.Threshold - 1.0)) <= 1E-10)
+            {
+                Individual[] axArray3 = this.Offspring;
+                this.Offspring = this.Individuals;
+                this.Individuals = axArray3;
+            }
+            else
+            {
+                int num6;
+                int[] numArray4 = new int[this.Config.StartIndex];
+                int[] numArray5 = new int[this.Config.StartIndex];
+                for (int i = 0; i < this.Config.StartIndex; i++)
+                {
+                    numArray4[i] = i;
+                    numArray5[i] = i;
+                }
+                // Sorts the index arrays, not the members, ascending by auxiliary value.
+                this.QuickSort(this.Offspring, numArray4, 0, this.Config.StartIndex - 1);
+                this.QuickSort(this.Individuals, numArray5, 0, this.Config.StartIndex - 1);
+                Individual[] axArray = new Individual[this.Config.StartIndex];
+                // Worked example: StartIndex 8 and Threshold 0.75 give (int)(0.25 × 8) = 2. That
+                // takes the 2 parents with the largest auxiliary values, then the 6 offspring with
+                // the largest ones. The cast truncates, so a product just under a whole number
+                // rounds down.
+                int num5 = (int) ((1.0 - this.Config.Threshold) * this.Config.StartIndex);
+                for (num6 = 0; num6 < num5; num6++)
+                {
+                    axArray[num6] = new Individual(ref this.Config, this.Individuals[numArray5[(this.Config.StartIndex - 1) - num6]]);
+                }
+                for (num6 = num5; num6 < this.Config.StartIndex; num6++)
+                {
+                    axArray[num6] = new Individual(ref this.Config, this.Offspring[numArray4[((this.Config.StartIndex - 1) - num6) + num5]]);
+                }
+                this.Individuals = axArray;
+                axArray = null;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Sets each offspring's auxiliary value from its fitness so that larger is better: the fitness
+    /// when maximising, its negation otherwise, and with Penalty the violation is also subtracted.
+    /// Example: fitness 3 and violation 2 give 1 when maximising and −5 when minimising. Only
+    /// Senses[0] is consulted, and any other ConstraintMode throws.
+    /// </summary>
+    public void MutateOffspring()
+    {
+        if (this.Config.Senses[0] == Neighborhood.Maximize)
+        {
+            switch (this.Config.SelectionScheme)
+            {
+                case ConstraintMode.None:
+                case ConstraintMode.Rejection:
+                {
+                    for (int i = 0; i < this.Config.StartIndex; i++)
+                    {
+                        this.Offspring[i].SetAuxiliaryValue(ref this.Config, this.Offspring[i].GetFitness());
+                    }
+                    return;
+                }
+                case ConstraintMode.Penalty:
+                {
+                    for (int i = 0; i < this.Config.StartIndex; i++)
+                    {
+                        this.Offspring[i].SetAuxiliaryValue(ref this.Config, this.Offspring[i].GetFitness() - this.Offspring[i].GetViolation());
+                    }
+                    return;
+                }
+            }
+            throw new Exception(MessageTable.Get(-265470571));
+        }
+        switch (this.Config.SelectionScheme)
+        {
+            case ConstraintMode.None:
+            case ConstraintMode.Rejection:
+            {
+                for (int i = 0; i < this.Config.StartIndex; i++)
+                {
+                    this.Offspring[i].SetAuxiliaryValue(ref this.Config, -this.Offspring[i].GetFitness());
+                }
+                return;
+            }
+            case ConstraintMode.Penalty:
+            {
+                for (int i = 0; i < this.Config.StartIndex; i++)
+                {
+                    this.Offspring[i].SetAuxiliaryValue(ref this.Config, (-this.Offspring[i].GetFitness() - this.Offspring[i].GetViolation()));
+                }
+                return;
+            }
+        }
+        throw new Exception(MessageTable.Get(-265470571));
+    }
+
+    /// <summary>
+    /// Applies the same rule as MutateOffspring to Individuals.
+    /// </summary>
+    public void MutateIndividuals()
+    {
+        if (this.Config.Senses[0] == Neighborhood.Maximize)
+        {
+            switch (this.Config.SelectionScheme)
+            {
+                case ConstraintMode.None:
+                case ConstraintMode.Rejection:
+                {
+                    for (int i = 0; i < this.Config.StartIndex; i++)
+                    {
+                        this.Individuals[i].SetAuxiliaryValue(ref this.Config, this.Individuals[i].GetFitness());
+                    }
+                    return;
+                }
+                case ConstraintMode.Penalty:
+                {
+                    for (int i = 0; i < this.Config.StartIndex; i++)
+                    {
+                        this.Individuals[i].SetAuxiliaryValue(ref this.Config, this.Individuals[i].GetFitness() - this.Individuals[i].GetViolation());
+                    }
+                    return;
+                }
+            }
+            throw new Exception(MessageTable.Get(-265470509));
+        }
+        switch (this.Config.SelectionScheme)
+        {
+            case ConstraintMode.None:
+            case ConstraintMode.Rejection:
+            {
+                for (int i = 0; i < this.Config.StartIndex; i++)
+                {
+                    this.Individuals[i].SetAuxiliaryValue(ref this.Config, -this.Individuals[i].GetFitness());
+                }
+                return;
+            }
+            case ConstraintMode.Penalty:
+            {
+                for (int i = 0; i < this.Config.StartIndex; i++)
+                {
+                    this.Individuals[i].SetAuxiliaryValue(ref this.Config, (-this.Individuals[i].GetFitness() - this.Individuals[i].GetViolation()));
+                }
+                return;
+            }
+        }
+        throw new Exception(MessageTable.Get(-265470509));
+    }
+
+    /// <summary>
+    /// Computes the mean of Offspring fitness and the two extremes chosen by IsPreferred. The
+    /// change fields are absolute differences from the previous call's values, which start at 0.
+    /// Needs StartIndex ≥ 1.
+    /// </summary>
+    public void ComputeFitnessStatistics()
+    {
+        double num3 = this.MeanFitness[0];
+        double num = 1.0 / (1.0 * this.Config.StartIndex);
+        double num2 = this.MinFitness[0];
+        int index = 0;
+        int num5 = 0;
+        this.MeanFitness[0] = num * this.Offspring[0].GetFitness();
+        for (int i = 1; i < this.Config.StartIndex; i++)
+        {
+            this.MeanFitness[0] += num * this.Offspring[i].GetFitness();
+            // The argument order decides which extreme lands in index and which in num5. Swapping
+            // the arguments swaps MinFitness and MaxFitness.
+            if (this.Offspring[0].IsPreferred(ref this.Config, this.Offspring[i], this.Offspring[index]))
+            {
+                index = i;
+            }
+            if (this.Offspring[0].IsPreferred(ref this.Config, this.Offspring[num5], this.Offspring[i]))
+            {
+                num5 = i;
+            }
+        }
+        this.MinFitness[0] = this.Offspring[index].GetFitness();
+        this.MaxFitness[0] = this.Offspring[num5].GetFitness();
+        this.MinFitnessChange[0] = Math.Abs((double) (num2 - this.MinFitness[0]));
+        this.MeanFitnessChange[0] = Math.Abs((double) (num3 - this.MeanFitness[0]));
+    }
+
+    /// <summary>
+    /// Same pattern as ComputeFitnessStatistics, but over auxiliary values and using
+    /// CompareFitness, where any non-zero result means the first argument wins.
+    /// </summary>
+    public void ComputeObjectiveStatistics()
+    {
+        double num3 = this.MeanObjective[0];
+        double num4 = this.ObjectiveVariance[0];
+        double num = 1.0 / (1.0 * this.Config.StartIndex);
+        double num2 = this.MinObjective[0];
+        int index = 0;
+        int num6 = 0;
+        this.ObjectiveVariance[0] = num * this.Offspring[0].GetAuxiliaryValue() * this.Offspring[0].GetAuxiliaryValue();
+        this.MeanObjective[0] = num * this.Offspring[0].GetAuxiliaryValue();
+        for (int i = 1; i < this.Config.StartIndex; i++)
+        {
+            this.MeanObjective[0] += num * this.Offspring[i].GetAuxiliaryValue();
+            this.ObjectiveVariance[0] += num * this.Offspring[i].GetAuxiliaryValue() * this.Offspring[i].GetAuxiliaryValue();
+            if (this.RankingMethod.CompareFitness(ref this.Config, this.Offspring[i], this.Offspring[index]) != 0)
+            {
+                index = i;
+            }
+            if (this.RankingMethod.CompareFitness(ref this.Config, this.Offspring[num6], this.Offspring[i]) != 0)
+            {
+                num6 = i;
+            }
+        }
+        // Population variance, computed as E[x²] − mean². Example: values 1 and 3 give 5 − 4 = 1.
+        this.ObjectiveVariance[0] -= this.MeanObjective[0] * this.MeanObjective[0];
+        this.MinObjective[0] = this.Offspring[index].GetAuxiliaryValue();
+        this.MaxObjective[0] = this.Offspring[num6].GetAuxiliaryValue();
+        // Best refers to the offspring object itself, not a copy, so it changes whenever that
+        // object changes.
+        this.Best = this.Offspring[index];
+        this.MinObjectiveChange[0] = Math.Abs((double) (num2 - this.MinObjective[0]));
+        this.MeanObjectiveChange[0] = Math.Abs((double) (num3 - this.MeanObjective[0]));
+        this.VarianceChange[0] = Math.Abs((double) (num4 - this.ObjectiveVariance[0]));
+    }
+
+    /// <summary>
+    /// Rewrites auxiliary values for selection. It reads MeanObjective, ObjectiveVariance and
+    /// MaxObjective, so ComputeObjectiveStatistics must run first.
+    /// </summary>
+    public void ApplyRankScaling()
+    {
+        double num = 0.0;
+        int[] numArray = new int[this.Config.StartIndex];
+        switch (this.Config.Ranking)
+        {
+            case DistributionKind.Rank:
+            {
+                for (int i = 0; i < this.Config.StartIndex; i++)
+                {
+                    numArray[i] = i;
+                }
+                this.QuickSort(this.Offspring, numArray, 0, this.Config.StartIndex - 1);
+                num = 1.0 * this.Config.StartIndex;
+                // Rank scaling gives the largest value StartIndex and each step down one less.
+                // When CompareFitness returns 0 for neighbours, the lower one gets the same
+                // number. Example with three distinct values: 3, 2, 1.
+                this.Offspring[numArray[this.Config.StartIndex - 1]].SetAuxiliaryValue(ref this.Config, num);
+                for (int i = this.Config.StartIndex - 2; i >= 0; i--)
+                {
+                    if (this.RankingMethod.CompareFitness(ref this.Config, this.Offspring[numArray[i + 1]], this.Offspring[numArray[i]]) != 0)
+                    {
+                        num = this.Offspring[numArray[i + 1]].GetAuxiliaryValue() - 1.0;
+                    }
+                    this.Offspring[numArray[i]].SetAuxiliaryValue(ref this.Config, num);
+                }
+                return;
+            }
+            case DistributionKind.Sigma:
+            {
+                double num2 = this.Config.Weights[0];
+                double d = Math.Sqrt(this.ObjectiveVariance[0]);
+                for (int i = 0; i < this.Config.StartIndex; i++)
+                {
+                    if (d >= 0.0001)
+                    {
+                        double num5 = num2 * d;
+                        // Sigma scaling with c = Weights[0] is (x − mean + cσ)/(cσ). Example: c 2,
+                        // σ 1, mean 10 and x 11 give 3/2 = 1.5. Anything below mean − cσ would go
+                        // negative and is set to 0.1 instead.
+                        num = ((this.Offspring[i].GetAuxiliaryValue() - this.MeanObjective[0]) + num5) / num5;
+                    }
+                    else
+                    {
+                        // With σ under 1e−4, all values are close to the mean, so this gives about
+                        // 1 for each.
+                        num = (this.Offspring[i].GetAuxiliaryValue() + this.MeanObjective[0]) / (2.0 * this.MeanObjective[0]);
+                    }
+                    if (num < 0.0)
+                    {
+                        num = 0.1;
+                    }
+                    this.Offspring[i].SetAuxiliaryValue(ref this.Config, num);
+                }
+                return;
+            }
+        }
+        // For any other method, if even the largest value is negative, everything is shifted so
+        // that it becomes 0. Example: max −2 and x −5 give −3.
+        if (this.MaxObjective[0] < 0.0)
+        {
+            for (int i = 0; i < this.Config.StartIndex; i++)
+            {
+                num = this.Offspring[i].GetAuxiliaryValue() - this.MaxObjective[0];
+                this.Offspring[i].SetAuxiliaryValue(ref this.Config, num);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Sorts rda[tda..ids] ascending by the auxiliary value of dso[rda[k]]; dso itself is left
+    /// untouched.
+    /// </summary>
+    private void QuickSort(Individual[] dso, int[] rda, int tda, int ids)
+    {
+        if (tda < ids)
+        {
+            int num = this.Partition(dso, rda, tda, ids);
+            this.QuickSort(dso, rda, tda, num - 1);
+            this.QuickSort(dso, rda, num + 1, ids);
+        }
+    }
+
+    private int Partition(Individual[] odso, int[] rda, int tda, int ids)
+    {
+        // The pivot is the first element of the range. On exit, every position left of the
+        // returned index holds a value ≤ pivot and every position to the right holds a larger one.
+        int num = tda + 1;
+        double num2 = odso[rda[tda]].GetAuxiliaryValue();
+        int num4 = ids;
+        while (num <= num4)
+        {
+            while ((num <= num4) && (odso[rda[num]].GetAuxiliaryValue() <= num2))
+            {
+                num++;
+            }
+            while ((num <= num4) && (odso[rda[num4]].GetAuxiliaryValue() > num2))
+            {
+                num4--;
+            }
+            if (num < num4)
+            {
+                int num3 = rda[num];
+                rda[num] = rda[num4];
+                rda[num4] = num3;
+                num++;
+                num4--;
+            }
+        }
+        // num4 ends on the last element ≤ pivot, so swapping the pivot there puts it in its final
+        // place.
+        int num5 = rda[tda];
+        rda[tda] = rda[num4];
+        rda[num4] = num5;
+        return num4;
+    }
+
+    /// <summary>
+    /// Pins variable tda to Best's current value in every member, once; repeat calls do nothing
+    /// while the flag is 1. Applies only to Feasibility 0 with Standard layout.
+    /// </summary>
+    public void ActivateVariable(int tda)
+    {
+        if (((this.Config.Feasibility == 0) && (this.Config.Layout == LayoutKind.Standard)) && (this.VariableFlags[tda] == 0))
+        {
+            this.VariableFlags[tda] = 1;
+            for (int i = 0; i < this.Config.StartIndex; i++)
+            {
+                this.Individuals[i].AssignGene(tda, this.Best.ReadGene(tda));
+                this.Offspring[i].AssignGene(tda, this.Best.ReadGene(tda));
+            }
+        }
+    }
+
+    public void DeactivateVariable(int tda)
+    {
+        // The flag is cleared in every mode, but genes are redrawn only in the mode where
+        // ActivateVariable pins them.
+        this.VariableFlags[tda] = 0;
+        if ((this.Config.Feasibility == 0) && (this.Config.Layout == LayoutKind.Standard))
+        {
+            for (int i = 0; i < this.Config.StartIndex; i++)
+            {
+                this.Individuals[i].RandomizeGene(ref this.Config, tda);
+                this.Offspring[i].RandomizeGene(ref this.Config, tda);
+            }
+        }
+    }
+
+    public Individual GetIndividual(int tda)
+    {
+        return this.Individuals[tda];
+    }
+
+    /// <summary>
+    /// Divides each auxiliary value by its niche count. The count is 1 plus sh(d) for every other
+    /// member, where sh(d) = 1 − (d/σ)^α when the Euclidean gene distance d is below σ = Scales[0],
+    /// and 0 otherwise; α = Scales[1]. Example: σ 2, α 1, d 1 gives 0.5.
+    /// </summary>
+    public void ApplyFitnessSharing()
+    {
+        double num = this.Config.Scales[0];
+        double num2 = this.Config.Scales[1];
+        // Each unordered pair is computed once and stored in a packed triangle of N(N − 1)/2
+        // entries, row by row: (0,1), (0,2), (0,3), (1,2), and so on.
+        double[] numArray = new double[(this.Config.StartIndex * (this.Config.StartIndex - 1)) / 2];
+        int num4 = 0;
+        for (int i = 0; i < (this.Config.StartIndex - 1); i++)
+        {
+            int num7;
+            int index = i + 1;
+            double num5 = 0.0;
+            double num6 = 1.0;
+            while (index < this.Config.StartIndex)
+            {
+                num5 = 0.0;
+                for (num7 = 0; num7 < this.Config.VariableCount; num7++)
+                {
+                    double num9 = this.Offspring[i].ReadGene(num7);
+                    double num10 = this.Offspring[index].ReadGene(num7);
+                    num5 += (num9 - num10) * (num9 - num10);
+                }
+                num5 = Math.Sqrt(num5);
+                if (num5 < num)
+                {
+                    numArray[num4] = 1.0 - Math.Pow((double) (num5 / num), num2);
+                }
+                else
+                {
+                    numArray[num4] = 0.0;
+                }
+                num6 += numArray[num4++];
+                index++;
+            }
+            // Pairs (j, i) with j < i were stored while row j was handled, so they can be read
+            // back here. Row j starts at N·j − j(j + 1)/2, which gives the index below. Example
+            // with N 4: pair (1, 3) sits at 4 + 1 − 1 = 4.
+            index = 0;
+            while (index < i)
+            {
+                num7 = (this.Config.StartIndex * index) + ((i - index) - 1) - ((index * (index + 1)) / 2);
+                num6 += numArray[num7];
+                index++;
+            }
+            // The constructors run rank scaling before sharing, so the values divided here are the
+            // scaled ones.
+            double num11 = this.Offspring[i].GetAuxiliaryValue() / num6;
+            this.Offspring[i].SetAuxiliaryValue(ref this.Config, num11);
+        }
+    }
+
+    /// <summary>
+    /// Each offspring replaces the nearest of Scales[0] randomly drawn members of a copy of
+    /// Individuals, if IsPreferred favours the offspring. The result then becomes Offspring. Draws
+    /// may repeat.
+    /// </summary>
+    public void ApplyCrowding()
+    {
+        int num = (int) this.Config.Scales[0];
+        Individual[] axArray = new Individual[this.Config.StartIndex];
+        for (int i = 0; i < this.Config.StartIndex; i++)
+        {
+            axArray[i] = new Individual(ref this.Config, this.Individuals[i]);
+        }
+        // The starting bound is the squared diagonal of the variable box, so any member closer
+        // than that corner-to-corner distance is accepted.
+        double num2 = 0.0;
+        for (int i = 0; i < this.Config.VariableCount; i++)
+        {
+            num2 += (this.Config.Bounds[i, 1] - this.Config.Bounds[i, 0]) * (this.Config.Bounds[i, 1] - this.Config.Bounds[i, 0]);
+        }
+        int num4 = 0;
+        for (int i = 0; i < this.Config.StartIndex; i++)
+        {
+            double num3 = num2;
+            for (int j = 0; j < num; j++)
+            {
+                double num5 = 0.0;
+                int index = this.Config.Random.Next(0, this.Config.StartIndex);
+                for (int k = 0; k < this.Config.VariableCount; k++)
+                {
+                    num5 += (axArray[index].ReadGene(k) - this.Offspring[i].ReadGene(k)) * (axArray[index].ReadGene(k) - this.Offspring[i].ReadGene(k));
+                }
+                if (num5 < num3)
+                {
+                    num4 = index;
+                    num3 = num5;
+                }
+            }
+            // A replaced slot holds the offspring object itself, not a copy.
+            if (this.Offspring[0].IsPreferred(ref this.Config, this.Offspring[i], axArray[num4]))
+            {
+                axArray[num4] = this.Offspring[i];
+            }
+        }
+        for (int i = 0; i < this.Config.StartIndex; i++)
+        {
+            this.Offspring[i] = axArray[i];
+        }
+    }
+}

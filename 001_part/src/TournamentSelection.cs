@@ -1,0 +1,65 @@
+using System;
+public sealed class TournamentSelection : SelectionOperator
+{
+	private int tournamentSize;
+	
+	public TournamentSelection(int p_iofSel, Population p_sol): base(p_sol)
+	{
+		tournamentSize=p_iofSel;
+	}
+
+
+
+	/// <summary>
+	/// Each pass shuffles and splits the candidates into consecutive groups of tournamentSize. Ties
+	/// go to the challenger. StartIndex must be a multiple of tournamentSize, or candidates[j+k]
+	/// runs past the end. Example: 6 and 2 give 3 winners per pass over 2 passes.
+	/// </summary>
+	public override void Select(ref Problem problem, int[] p_x_sort)
+	{
+		int i, j, k;
+		int count=0;
+		int winner, challenger;
+		int[] candidates=new int[SourcePopulation.Config.StartIndex];
+		int[] picks=new int[SourcePopulation.Config.StartIndex];
+
+		for(i=0; i<SourcePopulation.Config.StartIndex; i++)
+		{
+			candidates[i]=i;
+		}
+
+		for(i=0; i< tournamentSize; i++)
+		{
+			SourcePopulation.Config.Random.ShufflePermutation(candidates, SourcePopulation.Config.StartIndex); // shuffling the candidates
+
+			j=0;
+			while(j<SourcePopulation.Config.StartIndex)
+			{
+				winner = candidates[j]; // first of the candidates
+
+				for(k=1; k<tournamentSize; k++)
+				{
+					challenger=candidates[j+k];
+
+					if(CompareFitness(ref problem, SourcePopulation.GetIndividual(winner), SourcePopulation.GetIndividual(challenger))!=0)
+						picks[count]=winner;
+					else
+						picks[count]=challenger;
+
+					winner=picks[count];
+				}
+
+				count++;
+				j+=tournamentSize;
+			}
+		}
+
+
+		for(i=0; i<SourcePopulation.Config.StartIndex; i++)
+		{
+			p_x_sort[i]=picks[i];
+		}
+
+		return;
+	}
+}

@@ -1,0 +1,46 @@
+public sealed class TruncationSelection: SelectionOperator
+{
+	private int copies;
+
+	public TruncationSelection(int p_k, Population p_min): base(p_min)
+	{
+		copies=p_k;
+	}
+
+
+	/// <summary>
+	/// The best StartIndex/copies members are taken, each copies times. StartIndex must be a
+	/// multiple of copies. Example: 6 and 2 give the best three, twice each.
+	/// </summary>
+	public override void Select(ref Problem problem, int[] p_x_sort)
+	{
+		int j;
+		int h;
+		int[] ranked=new int[SourcePopulation.Config.StartIndex];
+		int[] picks=new int[SourcePopulation.Config.StartIndex];
+
+		for(j=0; j<SourcePopulation.Config.StartIndex; j++)
+		{
+			ranked[j]=j;
+		}
+
+		SortIndices(ref problem, SourcePopulation, ranked, 0, SourcePopulation.Config.StartIndex);
+
+		j=0;
+		h=0;
+		while(h< SourcePopulation.Config.StartIndex)
+		{
+			for(int i=0; i<copies; i++)
+			{
+				picks[h++]=ranked[SourcePopulation.Config.StartIndex-1-j];
+			}
+
+			j++;
+		}
+
+		for(j=0; j<SourcePopulation.Config.StartIndex; j++)
+		{
+			p_x_sort[j]=picks[j];
+		}
+	}
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Title and Description pass their values through ValueFormatter.dk.
+/// </summary>
+internal sealed class ValueFormatter
+{
+}

@@ -1,0 +1,20 @@
+namespace DordeNor.GA;
+
+public interface IGeneticAlgorithms : IParameterOptimization
+{
+    /// <summary>
+    /// StartRaw and StartRaw101 have identical signatures. Picking the wrong one changes no
+    /// compile-time check.
+    /// </summary>
+    int StartRaw(ref byte Maximization, ref int Dimension, double[] OptiPara, double[] OptiParaMin, double[] OptiParaMax, double[] OptiParaStep, byte[] OptiParaIsInvolved, byte[] OptiParaMaxIterate, double[] OptiParaOptimum, byte[] RandomizeStartParam, ref byte InfeasibleSolution, ref byte BreakOptimization, ref byte HaltOptimization, TargetFunctionCallRaw TargetFunctionRaw, int PopulationSize, int MaxGenerations, double CrossoverProbability, double MutationProbability, IStoppingCriteria StopCriteria);
+    /// <summary>
+    /// The per-parameter arrays all need the Dimension length. The ref byte flags can be read or
+    /// set while the run is in progress.
+    /// </summary>
+    int StartRaw101(ref byte Maximization, ref int Dimension, double[] OptiPara, double[] OptiParaMin, double[] OptiParaMax, double[] OptiParaStep, byte[] OptiParaIsInvolved, byte[] OptiParaMaxIterate, double[] OptiParaOptimum, byte[] RandomizeStartParam, ref byte InfeasibleSolution, ref byte BreakOptimization, ref byte HaltOptimization, TargetFunctionCallRaw TargetFunctionRaw, int PopulationSize, int MaxGenerations, double CrossoverProbability, double MutationProbability, IStoppingCriteria StopCriteria);
+}
+
+/// <summary>
+/// This delegate takes no arguments, so the function receives no parameter vector through the call.
+/// </summary>
+public delegate double TargetFunctionCallRaw();

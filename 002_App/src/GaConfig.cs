@@ -1,0 +1,106 @@
+using System;
+
+public class GaConfig
+{
+    public int DimensionCount;
+    public int GenomeLength;
+
+    public int ParameterCount;
+
+    public int ConstraintCount;
+    public int ChromosomeBits;
+    public double MutationRate;
+    public int ElitismCount;
+    public double[] CurrentValues;
+    public double[] LowerBounds;
+    public double[] UpperBounds;
+    public double[] Steps;
+    public byte[] ActiveFlags;
+    public DordeNor.GA.TargetFunctionCallRaw target_function_call;
+    public RandomSource Random = new RandomSource();
+    public double ScalingFactor;
+    public ConstraintSpec[] Constraints;
+    public double[,] Matrix;
+    public ChromosomeState[] Variables;
+    public OperatorPhase Encoding2;
+
+    public int PopulationSize;
+
+    public int ElitePoolSize;
+
+    public int TerminationLimit;
+    public double MinFitness;
+    public double MaxFitness;
+    public double StepSize;
+
+    public double Tolerance;
+    public InitKind CrossoverKind;
+    public Category MutationKind;
+    public CrossoverKind SelectionKind;
+    public OperatorKind ReplacementKind;
+    public RepairMode ScalingKind;
+    public ComparisonMode InitKind;
+    public ReplacementKind OutputKind;
+    public double[] Offsets;
+    public int[] Indices;
+    public double[] Deltas;
+
+    public double[] Weights;
+    public double[] Biases;
+    public int SeedOffset;
+
+
+    public int RepeatCount;
+
+    public double[] Results;
+    public OptionKind[] Operators;
+    public double Threshold;
+
+    /// <summary>
+    /// Maps normalised genes onto bounded values in CurrentValues for active dimensions, then calls
+    /// the objective in standard encoding. Inputs are expected in [0, 1]; other values are clamped
+    /// to the bounds.
+    /// </summary>
+    internal void ApplyBounds(double[] normalizedValues, double[] outputs, double[] reservedValues, double reservedScale, int reservedCount)
+	{
+		// The first ConstraintCount outputs are cleared before mapping; outputs needs at least
+		// that many entries, and at least one in standard encoding.
+		for (int i = 0; i < this.ConstraintCount; i++)
+			outputs[i] = 0.0;
+
+		for (int i = 0; i < this.DimensionCount; i++)
+		{
+			if (this.ActiveFlags[i] > 0)
+			{
+				// A whole-number step selects a grid: the range holds (upper-lower)/step+1 points
+				// and the gene picks one by truncation. Example: bounds 0..10, step 2 gives 6
+				// points; gene 0.5 gives (int)3.0 * 2 + 0 = 6.
+				if (this.Steps[i] == (int)this.Steps[i])
+				{
+                    this.CurrentValues[i] = (int)
+                            (((this.UpperBounds[i] - this.LowerBounds[i]) / this.Steps[i]
+                            + 1.0) * normalizedValues[i]) * this.Steps[i]
+                            + this.LowerBounds[i];
+				}
+				else
+				{
+					this.CurrentValues[i] = (this.UpperBounds[i] - this.LowerBounds[i]) * normalizedValues[i] + this.LowerBounds[i];
+				}
+				// A gene of exactly 1 maps one step past the upper bound on the grid, so the clamp
+				// is needed.
+				if (this.CurrentValues[i] > this.UpperBounds[i])
+				{
+					this.CurrentValues[i] = this.UpperBounds[i];
+				}
+				if (this.CurrentValues[i] < this.LowerBounds[i])
+				{
+					this.CurrentValues[i] = this.LowerBounds[i];
+				}
+			}
+		}
+		if (this.Encoding2 == OperatorPhase.Standard)
+		{
+            outputs[0] = this.target_function_call();
+		}
+	}
+}

@@ -1,0 +1,453 @@
+using System;
+using DordeNor;
+
+/// <summary>
+/// Runs one genetic-algorithm search over a population object and tracks generation, evaluation and
+/// stall counts that the configured stop rules read.
+/// </summary>
+public class GeneticAlgorithm {
+	private int generation;
+	private int evaluations;
+	private int extraEvaluations;
+	private PopulationOptimizer population;
+	private GaConfig config;
+	private int stallCounter;
+	private int stallCounterC;
+	private int stallCounterB;
+	private int stallCounterD;
+	private int stallCounterE;
+	private int stallCounterF;
+	/// <summary>
+	/// Checks the global generation limit first, then each of the first RepeatCount stop rules in
+	/// order, returning at the first that fires, so rules after it are not reached that call and
+	/// their stall counters are not updated.
+	/// </summary>
+	private bool IsTerminated() {
+		bool result = false;
+		if (this.generation >= this.config.TerminationLimit) {
+			result = true;
+		} else {
+			// Operators and Results are indexed together, so both must hold at least RepeatCount
+			// entries; an unknown rule kind throws.
+			for (int i = 0; i < this.config.RepeatCount; i++) {
+				switch (this.config.Operators[i]) {
+				default:
+					throw new Exception(Messages.InvalidOption());
+				case OptionKind.Option0: 
+					// Counts extra archive evaluations together with regular ones against the
+					// budget.
+					if (this.evaluations + this.extraEvaluations >= this.config.Results[i]) {
+						result = true;
+					}
+					break;
+				case OptionKind.Option1: 
+					switch (this.config.Encoding2) {
+					case OperatorPhase.Standard: 
+						if (this.population.GetScaleValue() <= this.config.Results[i]) {
+							result = true;
+						}
+						break;
+					case OperatorPhase.Encoded: 
+						for (int j = 0; j < this.config.ConstraintCount; j++) {
+							// Fires as soon as any one of the ConstraintCount scale values reaches
+							// the threshold.
+							if (((EncodedPopulation)this.population).GetScaleValue(j) >= this.config.Results[i]) {
+								result = true;
+								break;
+							}
+						}
+						break;
+					}
+					break;
+				case OptionKind.Option3: 
+					if (this.population.GetRangeValue() >= this.config.Results[i]) {
+						result = true;
+					}
+					break;
+				case OptionKind.Option4: 
+					if (this.population.GetMeanValue() >= this.config.Results[i]) {
+						result = true;
+					}
+					break;
+				case OptionKind.Option2: 
+					// Direction comes from the first entry of Variables only, so it must be set to
+					// minimization or maximization; any other value never fires this rule.
+					switch (this.config.Variables[0]) {
+					case ChromosomeState.Minimization: 
+						if (this.population.GetBestValue() <= this.config.Results[i]) {
+							result = true;
+						}
+						break;
+					case ChromosomeState.Maximization: 
+						if (this.population.GetBestValue() >= this.config.Results[i]) {
+							result = true;
+						}
+						break;
+					}
+					break;
+				case OptionKind.Option5: 
+					// The stop test reads the counter before this generation's update, so it fires
+					// one call after the streak reaches SeedOffset; with SeedOffset 3, three
+					// qualifying generations are followed by a stop on the fourth check. Uses ==
+					// so a counter set past SeedOffset through its setter never stops.
+					if (this.generation > this.config.SeedOffset && this.stallCounter == this.config.SeedOffset) {
+						result = true;
+					}
+					if (this.population.GetSumValue() <= this.config.Results[i]) {
+						this.stallCounter++;
+					} else {
+						this.stallCounter = 0;
+					}
+					break;
+				case OptionKind.Option6: 
+					// Unlike the rule above, the counter is neither tested nor advanced until the
+					// generation exceeds SeedOffset.
+					if (this.generation > this.config.SeedOffset) {
+						if (this.stallCounterE == this.config.SeedOffset) {
+							result = true;
+						}
+						if (this.population.GetVarianceValue() <= this.config.Results[i]) {
+							this.stallCounterE++;
+						} else {
+							this.stallCounterE = 0;
+						}
+					}
+					break;
+				case OptionKind.Option7: 
+					if (this.generation > this.config.SeedOffset) {
+						if (this.stallCounterF == this.config.SeedOffset) {
+							result = true;
+						}
+						if (this.population.GetMedianValue() <= this.config.Results[i]) {
+							this.stallCounterF++;
+						} else {
+							this.stallCounterF = 0;
+						}
+					}
+					break;
+				case OptionKind.Option8: 
+					if (this.generation > this.config.SeedOffset) {
+						if (this.stallCounterC == this.config.SeedOffset) {
+							result = true;
+						}
+						if (this.population.GetCountValue() <= this.config.Results[i]) {
+							this.stallCounterC++;
+						} else {
+							this.stallCounterC = 0;
+						}
+					}
+					break;
+				case OptionKind.Option9: 
+					if (this.generation > this.config.SeedOffset) {
+						if (this.stallCounterD == this.config.SeedOffset) {
+							result = true;
+						}
+						if (this.population.GetDeviationValue() <= this.config.Results[i]) {
+							this.stallCounterD++;
+						} else {
+							this.stallCounterD = 0;
+						}
+					}
+					break;
+				case OptionKind.Option10: 
+					if (((EncodedPopulation)this.population).GetSpreadValue() <= this.config.Results[i]) {
+						result = true;
+					}
+					break;
+				case OptionKind.Option11: 
+					if (((EncodedPopulation)this.population).GetConvergenceValue() <= this.config.Results[i]) {
+						result = true;
+					}
+					break;
+				case OptionKind.Option12: 
+					if (this.generation > this.config.SeedOffset) {
+						if (this.stallCounterB == this.config.SeedOffset) {
+							result = true;
+						}
+						if (((EncodedPopulation)this.population).GetImprovementValue() <= this.config.Results[i]) {
+							this.stallCounterB++;
+						} else {
+							this.stallCounterB = 0;
+						}
+					}
+					break;
+				}
+				if (result) {
+					return result;
+				}
+			}
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// The incoming config object is kept by reference, not copied, so later changes by the caller
+	/// are seen here. evaluations starts at PopulationSize to count the initial population.
+	/// </summary>
+	public GeneticAlgorithm(ref GaConfig config) {
+		if (this.config == null) {
+			this.config = new GaConfig();
+			this.config = config;
+		}
+		this.generation = 0;
+		this.evaluations = this.config.PopulationSize;
+		this.extraEvaluations = 0;
+		if (this.config.Encoding2 == OperatorPhase.Standard) {
+			this.population = new PopulationOptimizer();
+		} else {
+			this.population = new EncodedPopulation();
+			((EncodedPopulation)this.population).SetStage(0);
+			((EncodedPopulation)this.population).SetSubStage(0);
+		}
+	}
+
+	public GeneticAlgorithm(ref GaConfig config, double[] x0) {
+		if (this.config == null) {
+			this.config = new GaConfig();
+			this.config = config;
+		}
+		this.generation = 0;
+		this.evaluations = this.config.PopulationSize;
+		this.extraEvaluations = 0;
+		if (this.config.Encoding2 == OperatorPhase.Standard) {
+			this.population = new PopulationOptimizer(ref config, x0);
+		} else {
+			this.population = new EncodedPopulation();
+			((EncodedPopulation)this.population).SetStage(0);
+			((EncodedPopulation)this.population).SetSubStage(0);
+		}
+	}
+
+	public void Reset(double[] x0) {
+		this.generation = 0;
+		this.evaluations = this.config.PopulationSize;
+		this.extraEvaluations = 0;
+		if (this.config.Encoding2 == OperatorPhase.Standard) {
+			this.population = new PopulationOptimizer(ref this.config, x0);
+		} else {
+			this.population = new EncodedPopulation();
+			((EncodedPopulation)this.population).SetStage(0);
+			((EncodedPopulation)this.population).SetSubStage(0);
+		}
+	}
+
+	public bool Step() {
+		if (this.IsTerminated()) {
+			return false;
+		}
+		// With no selection or mutation-only replacement, offspring are the current population in
+		// order; otherwise they follow the ranking produced by Select.
+		if (this.config.ScalingKind != RepairMode.NoSelection && this.config.ReplacementKind != OperatorKind.MutationOnly) {
+			this.population.Select();
+			for (int i = 0; i < this.config.PopulationSize; i++) {
+				this.population.Offspring[i] = this.population.Population[this.population.Ranks[i]];
+			}
+		} else {
+			for (int i = 0; i < this.config.PopulationSize; i++) {
+				this.population.Offspring[i] = this.population.Population[i];
+			}
+		}
+		if (this.config.ReplacementKind != OperatorKind.MutationOnly) {
+			this.population.Cross();
+		}
+		this.population.Mutate();
+		// Mutation-only replacement mutates twice per generation.
+		if (this.config.ReplacementKind == OperatorKind.MutationOnly) {
+			this.population.Mutate();
+		}
+		// The evaluation count comes from the population, so it may differ from PopulationSize.
+		int Zf_hat = this.population.EvaluateOffspring();
+		this.evaluations += Zf_hat;
+		if (this.config.ScalingKind == RepairMode.Clustering) {
+			this.population.ClusterCentroids();
+		}
+		if (this.config.CrossoverKind != InitKind.None) {
+			Zf_hat = this.population.UpdateArchive();
+			this.extraEvaluations += Zf_hat;
+		}
+		if (this.config.ReplacementKind != OperatorKind.MutationOnly) {
+			this.population.ComputeStatistics();
+		}
+		this.population.ScaleFitness();
+		this.population.ComputeDiversity();
+		// These settings need fitness reassigned after scaling, and diversity is then recomputed
+		// on the new fitness.
+		if (this.config.MutationKind == Category.Best || this.config.MutationKind == Category.Random2 || this.config.ScalingKind == RepairMode.Distance) {
+			this.population.AssignFitness();
+			if (this.config.ScalingKind == RepairMode.Distance) {
+				this.population.ComputeDistances();
+			}
+			this.population.ComputeDiversity();
+		}
+		this.population.SortPopulation();
+		this.generation++;
+		return true;
+	}
+
+	/// <summary>
+	/// Ranked multi-objective step: parents and offspring form a pool of twice PopulationSize,
+	/// whole fronts are copied back while they fit, and the first front that does not fit is cut by
+	/// crowding distance. The population must be an EncodedPopulation.
+	/// </summary>
+	public bool StepEncoded() {
+		int popSize = this.config.PopulationSize;
+		EncodedPopulation localAgent = (EncodedPopulation)this.population;
+		// Progress is written before the stop check, so the final call still prints a line.
+		Console.Write(Messages.GenerationPrefix());
+		Console.Write(this.generation);
+		Console.Write(Messages.Separator());
+		Console.Write(this.population);
+		Console.Write(Messages.Separator());
+		if (this.IsTerminated()) {
+			return false;
+		}
+		localAgent.Select();
+		for (int i = 0; i < popSize; i++) {
+			localAgent.Offspring[i] = (RankedIndividual)localAgent.Population[localAgent.Ranks[i]];
+		}
+		localAgent.Cross();
+		localAgent.Mutate();
+		int Zf_hat = localAgent.EvaluateOffspring();
+		this.evaluations += Zf_hat;
+		localAgent.ComputeStatistics(1);
+		localAgent.ScaleFitness(1);
+		for (int i = 0; i < popSize; i++) {
+			// CombinedPool holds parents at 0..popSize-1 and offspring at popSize..2*popSize-1;
+			// front entries index into this layout.
+			localAgent.CombinedPool[i] = (RankedIndividual)localAgent.Population[i];
+		}
+		for (int i = 0; i < popSize; i++) {
+			localAgent.CombinedPool[i + popSize] = (RankedIndividual)localAgent.Offspring[i];
+		}
+		localAgent.ComputeDiversity(2);
+		localAgent.SetStage(2);
+		localAgent.SetSubStage(2);
+		int front = 0;
+		int filled = 0;
+		// Assumes the fronts together cover the pool, so filling stops before running past the
+		// last front.
+		while (filled + localAgent.FrontSizes[front] <= popSize) {
+			for (int i = 0; i < localAgent.FrontSizes[front]; i++) {
+				int k = localAgent.Fronts[front, i];
+				localAgent.Population[filled + i] = localAgent.CombinedPool[k];
+			}
+			filled += localAgent.FrontSizes[front];
+			front++;
+		}
+		if (filled < popSize) {
+			double[] tmpMapFit = new double[localAgent.FrontSizes[front]];
+			int[] tmpMap = new int[localAgent.FrontSizes[front]];
+			int[] tmpMapFit_index = new int[localAgent.FrontSizes[front]];
+			for (int i = 0; i < localAgent.FrontSizes[front]; i++) {
+				int k = localAgent.Fronts[front, i];
+				tmpMapFit[i] = localAgent.GetCrowdingDistance(k);
+				tmpMap[i] = k;
+				tmpMapFit_index[i] = i;
+			}
+			// The sort is taken as ascending, so reading the index array from its end picks the
+			// largest crowding distances first. Example: front size 5, filled 7, popSize 10 takes
+			// sorted positions 4, 3, 2.
+			localAgent.SortByValue(tmpMapFit, tmpMapFit_index, 0, localAgent.FrontSizes[front]);
+			for (int i = filled; i < popSize; i++) {
+				int k = tmpMap[tmpMapFit_index[localAgent.FrontSizes[front] + filled - i - 1]];
+				localAgent.Population[i] = localAgent.CombinedPool[k];
+			}
+		}
+		this.generation++;
+		return true;
+	}
+
+	public Individual GetBestSolution() {
+		return this.population.BestIndividual;
+	}
+
+	/// <summary>
+	/// Despite the name, this forwards to MarkVisited on the population.
+	/// </summary>
+	public void SetSelectionRate(int value) {
+		this.population.MarkVisited(value);
+	}
+
+	/// <summary>
+	/// Despite the name, this forwards to ResetVisited on the population.
+	/// </summary>
+	public void SetMutationRate(int value) {
+		this.population.ResetVisited(value);
+	}
+
+	public PopulationOptimizer GetPopulation() {
+		return this.population;
+	}
+
+	public int GetGeneration() {
+		return this.generation;
+	}
+
+	public int GetEvaluations() {
+		return this.evaluations;
+	}
+
+	public int GetExtraEvaluations() {
+		return this.extraEvaluations;
+	}
+
+	public int GetStallCounter() {
+		return this.stallCounter;
+	}
+
+	public int GetStallCounterC() {
+		return this.stallCounterC;
+	}
+
+	public int GetStallCounterB() {
+		return this.stallCounterB;
+	}
+
+	public int GetStallCounterD() {
+		return this.stallCounterD;
+	}
+
+	public int GetStallCounterE() {
+		return this.stallCounterE;
+	}
+
+	public int GetStallCounterF() {
+		return this.stallCounterF;
+	}
+
+	public void SetGeneration(int value) {
+		this.generation = value;
+	}
+
+	public void SetEvaluations(int value) {
+		this.evaluations = value;
+	}
+
+	public void SetExtraEvaluations(int value) {
+		this.extraEvaluations = value;
+	}
+
+	public void SetStallCounter(int value) {
+		this.stallCounter = value;
+	}
+
+	public void SetStallCounterC(int value) {
+		this.stallCounterC = value;
+	}
+
+	public void SetStallCounterB(int value) {
+		this.stallCounterB = value;
+	}
+
+	public void SetStallCounterD(int value) {
+		this.stallCounterD = value;
+	}
+
+	public void SetStallCounterE(int value) {
+		this.stallCounterE = value;
+	}
+
+	public void SetStallCounterF(int value) {
+		this.stallCounterF = value;
+	}
+}

@@ -1,0 +1,110 @@
+namespace QuateTra;
+
+/// <summary>
+/// Values are 1 to 27 in odd steps, then 28 and 29. Do not assume every grade is odd.
+/// </summary>
+public enum PolyGrades
+{
+    Poly1 = 1,
+    Poly3 = 3,
+    Poly5 = 5,
+    Poly7 = 7,
+    Poly9 = 9,
+    Poly11 = 11,
+    Poly9a = 13,
+    Poly11a = 15,
+    Linear = 17,
+    ModSin = 19,
+    ModTrapez = 21,
+    a_Optimized = 23,
+    P_Optimized = 25,
+    e_Optimized = 27,
+    S_Curving = 28,
+    Sinus = 29
+}
+
+/// <summary>
+/// The numbering here is consecutive and its order differs from PolyGrades, for example Poly9a
+/// comes before Poly11. Map by name, never by casting between the two enums.
+/// </summary>
+public enum MovementTypes
+{
+    Poly1 = 1,
+    Poly3 = 2,
+    Poly5 = 3,
+    Poly7 = 4,
+    Poly9 = 5,
+    Poly9a = 6,
+    Poly11 = 7,
+    Poly11a = 8,
+    Linear = 9,
+    ModSin = 10,
+    ModTrapez = 11,
+    a_Optimized = 12,
+    P_Optimized = 13,
+    e_Optimized = 14,
+    S_Curving = 15,
+    Sinus = 16
+}
+
+/// <summary>
+/// The value equals the spline degree, which is why 6 is skipped before Septimic = 7.
+/// </summary>
+public enum SplineTypes
+{
+    PTP = 0,
+    Linear = 1,
+    Quadratic = 2,
+    Cubic = 3,
+    Quartic = 4,
+    Quintic = 5,
+    Septimic = 7
+}
+
+public interface IPoly
+{
+    bool DefineWithConstraints();
+    bool DefineWithFactors();
+    bool EvaluateMinMax();
+    bool EvaluateExtrema();
+    bool Integrate();
+}
+
+public interface ISpline
+{
+    int Calculate();
+    bool EvaluateExtrema();
+}
+
+public interface ISpline1D
+{
+    int Calculate();
+    int CalculateLinearRaw(int n, ref double[] x, ref double[] y, ref double[] v);
+    /// <summary>
+    /// The simple cubic variant takes only end velocities. The Raw variant also fixes end
+    /// accelerations.
+    /// </summary>
+    int CalculateCubicSimple(int n, ref double[] x, ref double[] y, ref double[] v, ref double[] a, double vStart, double vEnd);
+    int CalculateCubicRaw(int n, ref double[] x, ref double[] y, ref double[] v, ref double[] a, double vStart, double vEnd, double aStart, double aEnd);
+    int CalculateQuarticRaw(int n, ref double[] x, ref double[] y, ref double[] v, ref double[] a, ref double[] j, double vStart, double vEnd, double aStart, double aEnd);
+    int CalculateQuinticRaw(int n, ref double[] x, ref double[] y, ref double[] v, ref double[] a, ref double[] j, double vStart, double vEnd, double aStart, double aEnd);
+    /// <summary>
+    /// Septimic is the only variant that also takes start and end jerk.
+    /// </summary>
+    int CalculateSeptimicRaw(int n, ref double[] x, ref double[] y, ref double[] v, ref double[] a, ref double[] j, double vStart, double vEnd, double aStart, double aEnd, double jStart, double jEnd);
+    int CalculateSerializedPolys();
+    int CalculateFromSerializedPolys(ref ISpline1D source);
+    bool EvaluateMinMax();
+    bool EvaluateExtrema();
+    bool Integrate();
+
+    int CreateNormPoly(int n);
+    int CalculatePolyRaw(int n, ref double[] x, ref int[] deriveGrade, ref double[] evalValue, ref double[] Factor);
+    int CalculateRegPoly(int n, ref double[] Factor, ref double R_squared);
+    int EvaluatePolyRaw(int n, ref double[] Factor, double x, ref double[] evalValue);
+
+    int CalculateNormFunction();
+    int EvaluateNormFunction(double x, ref double[] evalValue);
+    double CalculateEndEffectorMove();
+    int IterateEndEffectorMove();
+}

@@ -1,0 +1,28 @@
+public class ShuffleGroupSelection : SelectionOperator {
+	private int copies;
+	public ShuffleGroupSelection(int copyCount, PopulationOptimizer pop) : base(pop) {
+		this.copies = copyCount;
+	}
+	public override void Select(ref GaConfig config, int[] selected) {
+		int rank, k, count;
+		int[]order = new int[pop.Problem.PopulationSize];
+		int[]chosen = new int[pop.Problem.PopulationSize];
+		for(rank = 0; rank < pop.Problem.PopulationSize; rank++) {
+			order[rank] = rank;
+		}
+		// Sorted ascending, so the best individuals end up at the back of order.
+		QuickSortIndices(ref config, pop, order, 0, pop.Problem.PopulationSize);
+		rank = 0;
+		// Each rank contributes copies entries; PopulationSize must be a multiple of copies, or
+		// chosen overruns.
+		for(count = 0; count < pop.Problem.PopulationSize; ) {
+			for(k = 0; k < this.copies; k++) {
+				chosen[count++] = order[pop.Problem.PopulationSize - 1 - rank];
+			}
+			rank++;
+		}
+		for(rank = 0; rank < pop.Problem.PopulationSize; rank++) {
+			selected[rank] = chosen[rank];
+		}
+	}
+}
