@@ -3,4 +3,8 @@
 /// </summary>
 internal sealed class ValueFormatter
 {
+    internal static string dk(int productId, string value, ref string state)
+    {
+        return App.Splines.LicenseValidator.DecryptAndValidate(productId, value, ref state);
+    }
 }

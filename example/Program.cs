@@ -1,0 +1,31 @@
+using System;
+
+// Calls each job that is in the build and prints what comes back. No licence exists here, so the
+// licensed jobs print their refusal.
+public static class Program
+{
+    public static void Main()
+    {
+        Console.WriteLine("hardware id: " + Security.HardwareIdentifier.GetIdentifier(1));
+        Console.WriteLine("machine key: " + Security.MachineKeyProvider.GetKey(6));
+        Console.WriteLine("3D viewer licensed: " + new License.License3DViewer().EnsureLicensed());
+        Console.WriteLine("optimize curves licensed: " + new License.LicenseOptimizeCurves().EnsureLicensed());
+
+        var a = new double[,] { { 0, 0, 0 }, { 0, 2, 1 }, { 0, 1, 3 } };
+        var b = new double[,] { { 0, 0 }, { 0, 3 }, { 0, 5 } };
+        Console.WriteLine("LPFactory LinSolveRaw: " + AlroVik.LPFactory.CreateObject().LinSolveRaw(2, ref a, 1, ref b));
+        var t = new double[5, 4];
+        var x = new double[3];
+        Console.WriteLine("LPFactory SimplexRaw: " + AlroVik.LPFactory.Create(1)[0].SimplexRaw(2, ref t, 1, 1, 0, 0, ref x));
+
+        ILinearSolver solver = SolverFactory.CreateSolver();
+        Console.WriteLine("SolverFactory InvertMatrix: " + solver.InvertMatrix(2, ref a, 1, ref b) + ", x = (" + b[1, 1] + ", " + b[2, 1] + ")");
+        // maximise 2x1 - x2 subject to x1 <= 3 and x1 + x2 >= 4
+        t = new double[6, 4];
+        t[1, 2] = 2; t[1, 3] = -1;
+        t[2, 1] = 3; t[2, 2] = -1;
+        t[3, 1] = 4; t[3, 2] = -1; t[3, 3] = -1;
+        int code = SolverFactory.CreateSolvers(1)[0].SolveSimplex(2, ref t, 2, 1, 1, 0, ref x);
+        Console.WriteLine("SolverFactory SolveSimplex: " + code + ", optimum " + t[1, 1] + " at (" + x[1] + ", " + x[2] + ")");
+    }
+}
