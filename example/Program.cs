@@ -27,5 +27,14 @@ public static class Program
         t[3, 1] = 4; t[3, 2] = -1; t[3, 3] = -1;
         int code = SolverFactory.CreateSolvers(1)[0].SolveSimplex(2, ref t, 2, 1, 1, 0, ref x);
         Console.WriteLine("SolverFactory SolveSimplex: " + code + ", optimum " + t[1, 1] + " at (" + x[1] + ", " + x[2] + ")");
+
+        var ga = DordeNor.GA.GeneticAlgorithmsFactory.CreateObject(2);
+        Console.WriteLine("GeneticAlgorithmsFactory Start: " + ga.Start());
+        var gas = DordeNor.GA.GeneticAlgorithmsFactory.Create(2, 2);
+        Console.WriteLine("GeneticAlgorithmsFactory Evaluate: " + DordeNor.GA.GeneticAlgorithmsFactory.Evaluate(gas, null));
+        DordeNor.GA.GeneticAlgorithmsFactory.Dispose(gas);
+        var workers = ParallelRunner.CreateWorkers(2, 2);
+        Console.WriteLine("ParallelRunner RunAll: " + ParallelRunner.RunAll(workers, null) + ", worker Start: " + workers[0].Start());
+        ParallelRunner.DisposeAll(workers);
     }
 }

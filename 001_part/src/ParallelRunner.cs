@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using IWorker = DordeNor.GA.IGeneticAlgorithms;
 
 public sealed class ParallelRunner
 {
@@ -13,7 +14,7 @@ public sealed class ParallelRunner
         // Sizes outside 1..100000 give null instead of a worker.
         if (size > 0 && size <= 100000)
         {
-            return new Worker(size);
+            return new App.Splines.GeneticOptimizer(size);
         }
 
         return null;
@@ -27,8 +28,8 @@ public sealed class ParallelRunner
             IWorker[] workers = new IWorker[count];
             for (int index = 0; index < workers.Length; index++)
             {
-                workers[index] = new Worker(size);
-                ((IIndexedWorker)workers[index]).fn(index);
+                workers[index] = new App.Splines.GeneticOptimizer(size);
+                workers[index].Id = index;
             }
 
             return workers;
@@ -83,13 +84,9 @@ public sealed class ParallelRunner
         return false;
     }
 
-    /// <summary>
-    /// A worker that doesn't implement IIndexedWorker fails this cast on its own thread. An
-    /// unhandled exception there ends the process.
-    /// </summary>
     private static void RunWorker(object state)
     {
-        ((IIndexedWorker)((IWorker)state)).fo();
+        ((IWorker)state).Start();
     }
 
     public static void DisposeAll(IWorker[] workers)

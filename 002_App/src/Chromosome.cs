@@ -40,7 +40,7 @@ public class Chromosome {//begin-class
       {
          // Each gene starts uniformly between its lower bound in column 0 and its upper bound in
          // column 1 of the matrix.
-         this.genes[i] = config.Random.Uniform(config.Matrix[i, 0], config.Matrix[i, 1]);
+         this.genes[i] = config.Random.NextUniform(config.Matrix[i, 0], config.Matrix[i, 1]);
 
          // A constraint of 0 marks a whole-number gene; adding 0.5 and truncating rounds
          // non-negative values, e.g. 3.6 becomes 4.
@@ -114,14 +114,14 @@ public class Chromosome {//begin-class
    {//begin-method
 
       // a random variable is chosen for mutation
-      int i = config.Random.Integer(0, config.DimensionCount);
+      int i = config.Random.NextInt(0, config.DimensionCount);
 
       // A gene may change only when phase 0 and its mask entry is 0, or when the phase is All.
-      if (((int)config.Phase == 0 && mask[i] == 0) || config.Phase == OperatorPhase.All)
+      if (((int)config.Encoding2 == 0 && mask[i] == 0) || config.Encoding2 == OperatorPhase.All)
       {
-         if (config.Random.Flip(config.MaxFitness))
+         if (config.Random.NextChance(config.MaxFitness))
          {
-            this.genes[i] = config.Random.Uniform(config.Matrix[i, 0], config.Matrix[i, 1]);
+            this.genes[i] = config.Random.NextUniform(config.Matrix[i, 0], config.Matrix[i, 1]);
 
             if ((int)config.Constraints[i] == 0) this.genes[i] = (double)(int)(this.genes[i] + 0.5);
 
@@ -137,13 +137,13 @@ public class Chromosome {//begin-class
 
       for (int i = 0; i < config.DimensionCount; i++)
       {
-         if (((int)config.Phase == 0 && mask[i] == 0) || config.Phase == OperatorPhase.All)
+         if (((int)config.Encoding2 == 0 && mask[i] == 0) || config.Encoding2 == OperatorPhase.All)
          {
-            if (config.Random.Flip(config.MaxFitness))
+            if (config.Random.NextChance(config.MaxFitness))
             {
                // Steps by up to the gene's bias in either direction, then rounds and clamps back
                // into bounds.
-               this.genes[i] = this.genes[i] + config.Biases[i] * config.Random.Uniform(-1.0, 1.0);
+               this.genes[i] = this.genes[i] + config.Biases[i] * config.Random.NextUniform(-1.0, 1.0);
 
                if ((int)config.Constraints[i] == 0) this.genes[i] = (int)(this.genes[i] + 0.5);
 
@@ -174,9 +174,9 @@ public class Chromosome {//begin-class
 
       for (int i = 0; i < config.DimensionCount; i++)
       {
-         if (((int)config.Phase == 0 && mask[i] == 0) || config.Phase == OperatorPhase.All)
+         if (((int)config.Encoding2 == 0 && mask[i] == 0) || config.Encoding2 == OperatorPhase.All)
          {
-            if (config.Random.Flip(config.MaxFitness))
+            if (config.Random.NextChance(config.MaxFitness))
             {
                double minx = config.Matrix[i, 0];
                double maxx = config.Matrix[i, 1];
@@ -209,7 +209,7 @@ public class Chromosome {//begin-class
                   this.genes[i] = this.genes[i] + beta * (maxx - minx);
 
                }//end-if
-               else { this.genes[i] = config.Random.Uniform(minx, maxx); }//end-else
+               else { this.genes[i] = config.Random.NextUniform(minx, maxx); }//end-else
 
                // the new feasibility of the solution is verified
                if ((int)config.Constraints[i] == 0) this.genes[i] = (double)(int)(this.genes[i] + 0.5);
@@ -263,13 +263,13 @@ public class Chromosome {//begin-class
          this.genes[index] = this.genes[index] + beta * (maxx - minx);
 
       }//end-if
-      else { this.genes[index] = config.Random.Uniform(minx, maxx); }//end-else
+      else { this.genes[index] = config.Random.NextUniform(minx, maxx); }//end-else
 
       if ((int)config.Constraints[index] == 0) this.genes[index] = (double)(int)(this.genes[index] + 0.5);
 
       // the new feasibility of the solution is verified
       if (this.genes[index] > maxx || this.genes[index] < minx)
-         this.genes[index] = config.Random.Uniform(minx, maxx);
+         this.genes[index] = config.Random.NextUniform(minx, maxx);
 
       return;
 
@@ -287,9 +287,9 @@ public class Chromosome {//begin-class
 
       double sum = 0.0;
       int k = 0;
-      position = (int)config.Random.Uniform(0, config.DimensionCount);
-      pick = config.Random.Uniform(0, 1);
-      temp = config.Random.Uniform(0, 1);
+      position = (int)config.Random.NextUniform(0, config.DimensionCount);
+      pick = config.Random.NextUniform(0, 1);
+      temp = config.Random.NextUniform(0, 1);
       // binCount serves as the not-yet-chosen marker for both u and v.
       u = this.binCount;
       v = this.binCount;
@@ -321,11 +321,11 @@ public class Chromosome {//begin-class
          if (u != 0)
          {
             // Picks a gene inside the chosen bin, which starts one past the previous bin's end.
-            k = (int)config.Random.Uniform(binEnds[u - 1] + 1, binEnds[u] + 1);
+            k = (int)config.Random.NextUniform(binEnds[u - 1] + 1, binEnds[u] + 1);
          }
          else
          {
-            k = (int)config.Random.Uniform(0, binEnds[0] + 1);
+            k = (int)config.Random.NextUniform(0, binEnds[0] + 1);
          }
 
          pick = this.genes[position];
@@ -337,11 +337,11 @@ public class Chromosome {//begin-class
       {
          if (v != 0)
          {
-            k = (int)config.Random.Uniform(binEnds[v - 1] + 1, binEnds[v] + 1);
+            k = (int)config.Random.NextUniform(binEnds[v - 1] + 1, binEnds[v] + 1);
          }
          else
          {
-            k = (int)config.Random.Uniform(0, binEnds[0] + 1);
+            k = (int)config.Random.NextUniform(0, binEnds[0] + 1);
          }
 
          pick = this.genes[position];

@@ -33,7 +33,7 @@ public class CutPointCrossover : Crossover
          case 1:
             // The cut point is passed DimensionCount - 1 as upper bound, and genes 0 through the
             // cut point are exchanged.
-            cutPoint = (int)config.Random.Integer(
+            cutPoint = (int)config.Random.NextInt(
                                       0, config.DimensionCount-1);
 
             for (q = 0; q <= cutPoint; q++)
@@ -45,12 +45,12 @@ public class CutPointCrossover : Crossover
             break;
 
          case 2:
-            cutPoint = (int)config.Random.Integer(
+            cutPoint = (int)config.Random.NextInt(
                                       0, config.DimensionCount - 1);
             // Redrawn until the points differ, so with two points at least one gene is exchanged;
             // this loops forever when the range holds a single value.
             do
-               secondPoint = (int)config.Random.Integer(
+               secondPoint = (int)config.Random.NextInt(
                                       0, config.DimensionCount - 1);
             while (cutPoint == secondPoint);
 
@@ -81,9 +81,9 @@ public class CutPointCrossover : Crossover
       // parents unconditionally.
       if (config.ScalingKind == RepairMode.Packing)
       {
-         child1.ComputeBins(ref config);
+         child1.Evaluate(ref config);
 
-         child2.ComputeBins(ref config);
+         child2.Evaluate(ref config);
 
          ChooseChildren(ref config,
             parent1, parent2, child1, child2);

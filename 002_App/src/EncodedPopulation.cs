@@ -73,7 +73,7 @@ public class EncodedPopulation : PopulationOptimizer
     {
       for (j = i + 1; j < count; j++)
       {
-        comparison = individuals[0].CheckDominance(ref Problem, individuals[i], individuals[j]);
+        comparison = individuals[0].Dominates(ref Problem, individuals[i], individuals[j]);
         if (comparison == 1)
         {
           dominatedSet[i, dominatedSize[i]++] = j; dominationCount[j]++;
@@ -278,7 +278,7 @@ public class EncodedPopulation : PopulationOptimizer
       for (i = 1; i < count; i++)
       {
         MeanValue[objective] = MeanValue[objective] + (weight * individuals[i].GetObjective(objective));
-        if (Problem.ObjectiveSenses[objective] == ChromosomeState.Maximization)
+        if (Problem.Variables[objective] == ChromosomeState.Maximization)
         {
           if (individuals[i].GetObjective(objective) > BestValue[objective])
           {
@@ -290,7 +290,7 @@ public class EncodedPopulation : PopulationOptimizer
           }
         }
         // Sense value 0 is handled as minimization: lower values are best.
-        if ((int)Problem.ObjectiveSenses[objective] == 0)
+        if ((int)Problem.Variables[objective] == 0)
         {
           if (individuals[i].GetObjective(objective) < BestValue[objective])
           {
@@ -381,7 +381,7 @@ public class EncodedPopulation : PopulationOptimizer
     }
     for (objective = 0; objective < Problem.ConstraintCount; objective++)
     {
-      if (Problem.ObjectiveSenses[objective] == ChromosomeState.Maximization)
+      if (Problem.Variables[objective] == ChromosomeState.Maximization)
       {
         for (i = 0; i < count; i++)
         {

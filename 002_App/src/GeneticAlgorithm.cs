@@ -155,7 +155,7 @@ public class GeneticAlgorithm {
 					}
 					break;
 				case OptionKind.Option11: 
-					if (((EncodedPopulation)this.population).GetConvergenceValue() <= this.config.Results[i]) {
+					if (((EncodedPopulation)this.population).GetFrontCount() <= this.config.Results[i]) {
 						result = true;
 					}
 					break;
@@ -164,7 +164,7 @@ public class GeneticAlgorithm {
 						if (this.stallCounterB == this.config.SeedOffset) {
 							result = true;
 						}
-						if (((EncodedPopulation)this.population).GetImprovementValue() <= this.config.Results[i]) {
+						if (((EncodedPopulation)this.population).GetFrontCountChange() <= this.config.Results[i]) {
 							this.stallCounterB++;
 						} else {
 							this.stallCounterB = 0;
@@ -196,8 +196,8 @@ public class GeneticAlgorithm {
 			this.population = new PopulationOptimizer();
 		} else {
 			this.population = new EncodedPopulation();
-			((EncodedPopulation)this.population).SetStage(0);
-			((EncodedPopulation)this.population).SetSubStage(0);
+			((EncodedPopulation)this.population).SortNonDominated(0);
+			((EncodedPopulation)this.population).ComputeCrowdingDistance(0);
 		}
 	}
 
@@ -213,8 +213,8 @@ public class GeneticAlgorithm {
 			this.population = new PopulationOptimizer(ref config, x0);
 		} else {
 			this.population = new EncodedPopulation();
-			((EncodedPopulation)this.population).SetStage(0);
-			((EncodedPopulation)this.population).SetSubStage(0);
+			((EncodedPopulation)this.population).SortNonDominated(0);
+			((EncodedPopulation)this.population).ComputeCrowdingDistance(0);
 		}
 	}
 
@@ -226,8 +226,8 @@ public class GeneticAlgorithm {
 			this.population = new PopulationOptimizer(ref this.config, x0);
 		} else {
 			this.population = new EncodedPopulation();
-			((EncodedPopulation)this.population).SetStage(0);
-			((EncodedPopulation)this.population).SetSubStage(0);
+			((EncodedPopulation)this.population).SortNonDominated(0);
+			((EncodedPopulation)this.population).ComputeCrowdingDistance(0);
 		}
 	}
 
@@ -240,11 +240,11 @@ public class GeneticAlgorithm {
 		if (this.config.ScalingKind != RepairMode.NoSelection && this.config.ReplacementKind != OperatorKind.MutationOnly) {
 			this.population.Select();
 			for (int i = 0; i < this.config.PopulationSize; i++) {
-				this.population.Offspring[i] = this.population.Population[this.population.Ranks[i]];
+				this.population.Offspring[i] = new Individual(ref this.config, this.population.Population[this.population.Ranks[i]]);
 			}
 		} else {
 			for (int i = 0; i < this.config.PopulationSize; i++) {
-				this.population.Offspring[i] = this.population.Population[i];
+				this.population.Offspring[i] = new Individual(ref this.config, this.population.Population[i]);
 			}
 		}
 		if (this.config.ReplacementKind != OperatorKind.MutationOnly) {
@@ -314,14 +314,14 @@ public class GeneticAlgorithm {
 		for (int i = 0; i < popSize; i++) {
 			// CombinedPool holds parents at 0..popSize-1 and offspring at popSize..2*popSize-1;
 			// front entries index into this layout.
-			localAgent.CombinedPool[i] = (RankedIndividual)localAgent.Population[i];
+			localAgent.CombinedPopulation[i] = (RankedIndividual)localAgent.Population[i];
 		}
 		for (int i = 0; i < popSize; i++) {
-			localAgent.CombinedPool[i + popSize] = (RankedIndividual)localAgent.Offspring[i];
+			localAgent.CombinedPopulation[i + popSize] = (RankedIndividual)localAgent.Offspring[i];
 		}
 		localAgent.ComputeDiversity(2);
-		localAgent.SetStage(2);
-		localAgent.SetSubStage(2);
+		localAgent.SortNonDominated(2);
+		localAgent.ComputeCrowdingDistance(2);
 		int front = 0;
 		int filled = 0;
 		// Assumes the fronts together cover the pool, so filling stops before running past the
@@ -329,7 +329,7 @@ public class GeneticAlgorithm {
 		while (filled + localAgent.FrontSizes[front] <= popSize) {
 			for (int i = 0; i < localAgent.FrontSizes[front]; i++) {
 				int k = localAgent.Fronts[front, i];
-				localAgent.Population[filled + i] = localAgent.CombinedPool[k];
+				localAgent.Population[filled + i] = localAgent.CombinedPopulation[k];
 			}
 			filled += localAgent.FrontSizes[front];
 			front++;
@@ -350,7 +350,7 @@ public class GeneticAlgorithm {
 			localAgent.SortByValue(tmpMapFit, tmpMapFit_index, 0, localAgent.FrontSizes[front]);
 			for (int i = filled; i < popSize; i++) {
 				int k = tmpMap[tmpMapFit_index[localAgent.FrontSizes[front] + filled - i - 1]];
-				localAgent.Population[i] = localAgent.CombinedPool[k];
+				localAgent.Population[i] = localAgent.CombinedPopulation[k];
 			}
 		}
 		this.generation++;

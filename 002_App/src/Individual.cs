@@ -28,7 +28,7 @@ public class Individual
         Crowding = 0;
         // Only the single-objective case evaluates here; for other kinds fitness and Genes are
         // still null, and Evaluate would fail on them.
-        if (config.ObjectiveKind == 0)
+        if (config.Encoding2 == 0)
         {
             fitness = new double[1];
             fitness[0] = 0;
@@ -53,7 +53,7 @@ public class Individual
         }
         Rank = 0;
         Crowding = 0;
-        if (config.ObjectiveKind == 0)
+        if (config.Encoding2 == 0)
         {
             fitness = new double[1];
             fitness[0] = 0;
@@ -71,7 +71,7 @@ public class Individual
     {
         Genome = new Chromosome(ref config);
         Genome.CopyFrom(ref config, other.Genome);
-        if (config.ObjectiveKind == 0)
+        if (config.Encoding2 == 0)
         {
             fitness = new double[1];
             fitness[0] = other.fitness[0];
@@ -100,18 +100,18 @@ public class Individual
     {
         switch (config.ReplacementKind)
         {
-            case OperatorKind.Binary: Genome.MutateBinary(ref config, indices);
+            case OperatorKind.Binary: Genome.RandomMutation(ref config, indices);
                 break;
-            case OperatorKind.Integer: Genome.MutateInteger(ref config, indices);
+            case OperatorKind.Integer: Genome.RandomStepMutation(ref config, indices);
                 break;
-            case OperatorKind.Polynomial: Genome.MutatePolynomial(ref config, indices);
+            case OperatorKind.Polynomial: Genome.PolynomialMutation(ref config, indices);
                 break;
-            case OperatorKind.Encoded: Genome.MutateEncoded(ref config);
+            case OperatorKind.Encoded: Genome.SwapMutation(ref config);
                 break;
             default: throw new System.Exception(Messages.UnknownReplacementKind());
         }
     }
-    public void Mutate(ref GaConfig config, int index) => Genome.MutatePolynomial(ref config, index);
+    public void Mutate(ref GaConfig config, int index) => Genome.PolynomialMutation(ref config, index);
     public double GetGene(int ii) => Genome[ii];
     public double[] GetViolations() => Violations;
 
@@ -131,31 +131,31 @@ public class Individual
 
     public void SetObjective(ref GaConfig config, double objective)
     {
-        if (config.ObjectiveKind == 0) { Genes[0] = objective; }
+        if (config.Encoding2 == 0) { Genes[0] = objective; }
         else
         { throw new System.Exception(Messages.ObjectiveNotSingle()); }
     }
     public void SetFitness(ref GaConfig config, double value)
     {
-        if (config.ObjectiveKind == 0) { fitness[0] = value; }
+        if (config.Encoding2 == 0) { fitness[0] = value; }
         else { throw new System.Exception(Messages.FitnessNotSingle()); }
     }
     public void SetGene(int index, double value) => Genome.SetGene(index, value);
     public void SetGeneValue(int index, double value) => Genome.SetGene(index, value);
     public void RandomizeGene(ref GaConfig config, int index)
     {
-        double x = config.Random.Uniform(config.Matrix[index, 0], config.Matrix[index, 1]);
+        double x = config.Random.NextUniform(config.Matrix[index, 0], config.Matrix[index, 1]);
         // A Constraints entry of 0 marks an integer gene. The (int) cast truncates toward zero, so
         // 2.6 becomes 3, but -2.6 becomes -2.
         if (config.Constraints[index] == 0) { x = (int)(x + 0.5); }
         Genome.SetGene(index, x);
     }
 
-    public int GetLength() => Genome.GetLength();
+    public int GetLength() => Genome.GetBinCount();
 
-    public double GetGeneValue(int index) => Genome.GetGeneValue(index);
+    public double GetGeneValue(int index) => Genome.GetFreeSpace(index);
 
-    public int GetGeneBit(int index) => Genome.GetGeneBit(index);
+    public int GetGeneBit(int index) => Genome.GetBinEnd(index);
 
     /// <summary>
     /// Fills Genes, Violations and the rest from the current genome, then derives fitness for a
@@ -165,7 +165,7 @@ public class Individual
     {
         if (config.ReplacementKind == OperatorKind.Encoded)
         {
-            Genes[0] = Genome.Evaluate(ref config);
+            Genes[0] = Genome.ComputeBins(ref config);
         }
         else
         {
@@ -179,9 +179,9 @@ public class Individual
         }
         // Fitness is the objective for maximization and its negation for minimization, so larger
         // fitness is always better. For example, a minimized objective of 4 gives fitness -4.
-        if (config.ObjectiveKind == 0)
+        if (config.Encoding2 == 0)
         {
-            if (config.Directions[0] == ChromosomeState.Maximization)
+            if (config.Variables[0] == ChromosomeState.Maximization)
             {
                 SetFitness(ref config, Genes[0]);
             }
@@ -238,7 +238,7 @@ public class Individual
         switch (mode)
         {
             case 0:
-                if (config.Directions[0] == ChromosomeState.Maximization)
+                if (config.Variables[0] == ChromosomeState.Maximization)
                 {
                     ai = left.Genes[0];
                     bi = right.Genes[0];
@@ -283,7 +283,7 @@ public class Individual
     /// </summary>
     public bool IsBetterPenalized(ref GaConfig config, Individual left, Individual right)
     {
-        if (config.Directions[0] == ChromosomeState.Maximization)
+        if (config.Variables[0] == ChromosomeState.Maximization)
         {
             if (left.Genes[0] - left.Crowding > right.Genes[0] - right.Crowding)
             {
@@ -301,7 +301,7 @@ public class Individual
     }
     public bool IsBetterUnconstrained(ref GaConfig config, Individual left, Individual right)
     {//--没有考虑约束--//
-        if (config.Directions[0] == ChromosomeState.Maximization)
+        if (config.Variables[0] == ChromosomeState.Maximization)
         {
             if (left.Genes[0] > right.Genes[0])
             {
@@ -348,7 +348,7 @@ public class Individual
     public Individual CopyFrom(ref GaConfig config, Individual other)
     {
         Genome.CopyFrom(ref config, other.Genome);
-        if (config.ObjectiveKind == 0)
+        if (config.Encoding2 == 0)
         {
             fitness[0] = other.fitness[0];
             Genes[0] = other.Genes[0];

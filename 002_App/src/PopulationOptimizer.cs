@@ -41,7 +41,7 @@ public class PopulationOptimizer
 		Problem = new GaConfig();
 		this.Population = new Individual[Problem.PopulationSize];
 		this.Offspring = new Individual[Problem.PopulationSize];
-		if (Problem.Objective == ObjectiveKind.Single)
+		if (Problem.Encoding2 == OperatorPhase.Standard)
 		{
 			this.BestIndividual = new Individual(ref Problem);
 			this.Visited = new int[Problem.DimensionCount];
@@ -119,7 +119,7 @@ public class PopulationOptimizer
                 throw new Exception("I don't know this repair before evaluation");
         }
 
-        if (Problem.Objective == ObjectiveKind.Single)
+        if (Problem.Encoding2 == OperatorPhase.Standard)
         {
             this.BestValue = new double[1];
             this.BestValue[0] = 0.0;
@@ -189,7 +189,7 @@ public class PopulationOptimizer
         this.Offspring = new Individual[Problem.PopulationSize];
 
         //Algorithm option: Objective function
-        if (Problem.Objective == ObjectiveKind.Single)
+        if (Problem.Encoding2 == OperatorPhase.Standard)
         {
             this.Visited = new int[Problem.DimensionCount];
 			for (int i = 0; i < Problem.DimensionCount; i++)
@@ -219,8 +219,8 @@ public class PopulationOptimizer
 			}
 			for (int i = 0; i < Problem.ElitePoolSize; i++)
 			{
-				this.Population[i].Initialize(ref Problem, pNewLowerBnds);
-				this.Offspring[i].Initialize(ref Problem, pNewLowerBnds);
+				this.Population[i].SetGenes(ref Problem, pNewLowerBnds);
+				this.Offspring[i].SetGenes(ref Problem, pNewLowerBnds);
 			}
             this.BestIndividual = new RankedIndividual(ref Problem);
         }
@@ -280,7 +280,7 @@ public class PopulationOptimizer
                 throw new Exception("I don't know this repair before evaluation");
         }
 
-        if (Problem.Objective == ObjectiveKind.Single)
+        if (Problem.Encoding2 == OperatorPhase.Standard)
         {
             this.BestValue = new double[1];
             this.BestValue[0] = 0.0;
@@ -550,7 +550,7 @@ public class PopulationOptimizer
 		for (int i = 0; i < Problem.PopulationSize; i+=2)
 		{
 			// Each pair is crossed with a probability taken from Problem.MinFitness.
-			if (Problem.Random.Chance(Problem.MinFitness))
+			if (Problem.Random.NextChance(Problem.MinFitness))
 			{
 				this.Crossover.Cross(ref Problem, Offspring[i], Offspring[i + 1]);
 			}
@@ -571,7 +571,7 @@ public class PopulationOptimizer
         Individual pTemp = new Individual(ref Problem);
 
         //Algorithm option: Objective function
-        if (Problem.Objective == ObjectiveKind.Single)
+        if (Problem.Encoding2 == OperatorPhase.Standard)
         {
             if (Problem.CrossoverKind != InitKind.None)
             {
@@ -580,13 +580,13 @@ public class PopulationOptimizer
                     // Local refinement runs on each offspring with a probability of
                     // Problem.Tolerance. The return value adds up the iterations the sampler
                     // reports.
-                    if (Problem.Random.Chance(Problem.Tolerance))
+                    if (Problem.Random.NextChance(Problem.Tolerance))
                     {
                         noIterations += this.Sampler.Optimize(Offspring[i], pTemp, Visited);
                         // With a probability of StepSize the refined result replaces the
                         // offspring. Otherwise the offspring's genes are copied into a fresh
                         // individual that takes its place.
-                        if (Problem.Random.Chance(Problem.StepSize))
+                        if (Problem.Random.NextChance(Problem.StepSize))
                         {
                             this.Offspring[i] = pTemp;
                         }
@@ -633,7 +633,7 @@ public class PopulationOptimizer
 				{
 					// Draws an opponent from the pooled 2N candidates. Indices below N are
 					// parents, and the rest, minus N, are offspring.
-					test = (int)Problem.Random.NextDouble(0.0, 2 * Problem.PopulationSize);
+					test = (int)Problem.Random.NextUniform(0.0, 2 * Problem.PopulationSize);
 					if (test < Problem.PopulationSize)
 					{
 						if (this.Population[i].GetFitness() <= this.Population[test].GetFitness())
@@ -662,7 +662,7 @@ public class PopulationOptimizer
 				count = 0;
 				for (j = 0; j < 10; j++)
 				{
-					test = (int)Problem.Random.NextDouble(0.0, 2 * Problem.PopulationSize);
+					test = (int)Problem.Random.NextUniform(0.0, 2 * Problem.PopulationSize);
 					if (test < Problem.PopulationSize)
 					{
 						if (this.Offspring[i].GetFitness() <= this.Population[test].GetFitness())
@@ -773,7 +773,7 @@ public class PopulationOptimizer
         // Fitness is turned so that larger is always better. Under minimisation the objective is
         // negated, so an objective of 5 with a penalty of 2 gives a fitness of -7 in the
         // Polynomial case.
-        if (Problem.Directions[0] == ChromosomeState.Maximization)
+        if (Problem.Variables[0] == ChromosomeState.Maximization)
         {
             switch (Problem.InitKind)
             {
@@ -787,7 +787,7 @@ public class PopulationOptimizer
                 case ComparisonMode.Polynomial:
                     for (j = 0; j < Problem.PopulationSize; j++)
                     {
-                        this.Offspring[j].SetFitness(ref Problem, this.Offspring[j].GetObjective() - this.Offspring[j].GetPenalty());
+                        this.Offspring[j].SetFitness(ref Problem, this.Offspring[j].GetObjective() - this.Offspring[j].GetCrowding());
                     }
                     break;
                 default:
@@ -808,7 +808,7 @@ public class PopulationOptimizer
                 case ComparisonMode.Polynomial:
                     for (j = 0; j < Problem.PopulationSize; j++)
                     {
-                        this.Offspring[j].SetFitness(ref Problem, -this.Offspring[j].GetObjective() - this.Offspring[j].GetPenalty());
+                        this.Offspring[j].SetFitness(ref Problem, -this.Offspring[j].GetObjective() - this.Offspring[j].GetCrowding());
                     }
                     break;
                 default:
@@ -825,7 +825,7 @@ public class PopulationOptimizer
         int j;
 
         //Algorithm option: Objective function
-        if (Problem.Directions[0] == ChromosomeState.Maximization)
+        if (Problem.Variables[0] == ChromosomeState.Maximization)
         {
             switch (Problem.InitKind)
             {
@@ -839,7 +839,7 @@ public class PopulationOptimizer
                 case ComparisonMode.Polynomial:
                     for (j = 0; j < Problem.PopulationSize; j++)
                     {
-                        this.Population[j].SetFitness(ref Problem, this.Population[j].GetObjective() - this.Population[j].GetPenalty());
+                        this.Population[j].SetFitness(ref Problem, this.Population[j].GetObjective() - this.Population[j].GetCrowding());
                     }
                     break;
                 default:
@@ -860,7 +860,7 @@ public class PopulationOptimizer
                 case ComparisonMode.Polynomial:
                     for (j = 0; j < Problem.PopulationSize; j++)
                     {
-                        this.Population[j].SetFitness(ref Problem, -this.Population[j].GetObjective() - this.Population[j].GetPenalty());
+                        this.Population[j].SetFitness(ref Problem, -this.Population[j].GetObjective() - this.Population[j].GetCrowding());
                     }
                     break;
                 default:
@@ -1068,13 +1068,13 @@ public class PopulationOptimizer
 	{
 		// Only a gene not yet marked is fixed to the best individual's value across both arrays.
 		// Marking it again has no effect.
-		if (Problem.Objective == ObjectiveKind.Single && Problem.ScalingKind == RepairMode.Standard && this.Visited[p_var] == 0)
+		if (Problem.Encoding2 == OperatorPhase.Standard && Problem.ScalingKind == RepairMode.Standard && this.Visited[p_var] == 0)
 		{
 			this.Visited[p_var] = 1;
 			for (int index1 = 0; index1 < Problem.PopulationSize; ++index1)
 			{
-				this.Population[index1].FixGene(p_var, this.BestIndividual[p_var]);
-				this.Offspring[index1].FixGene(p_var, this.BestIndividual[p_var]);
+				this.Population[index1].SetGeneValue(p_var, this.BestIndividual[p_var]);
+				this.Offspring[index1].SetGeneValue(p_var, this.BestIndividual[p_var]);
 			}
 		}
 	}
@@ -1082,12 +1082,12 @@ public class PopulationOptimizer
 	public void ResetVisited(int p_var)
 	{
 		this.Visited[p_var] = 0;
-		if (Problem.Objective == ObjectiveKind.Single && Problem.ScalingKind == RepairMode.Standard)
+		if (Problem.Encoding2 == OperatorPhase.Standard && Problem.ScalingKind == RepairMode.Standard)
 		{
 			for (int index1 = 0; index1 < Problem.PopulationSize; ++index1)
 			{
-				this.Population[index1].ReleaseGene(ref Problem, p_var);
-				this.Offspring[index1].ReleaseGene(ref Problem, p_var);
+				this.Population[index1].RandomizeGene(ref Problem, p_var);
+				this.Offspring[index1].RandomizeGene(ref Problem, p_var);
 			}
 		}		
 	}

@@ -43,17 +43,17 @@ public abstract class SelectionOperator {
 	/// Returns 1 only when first is strictly better than second; ties give 0.
 	/// </summary>
 	public int CompareIndividuals(ref GaConfig config, Individual first, Individual second) {
-		if(pop.Problem.Phase == OperatorPhase.Standard) {
+		if(pop.Problem.Encoding2 == OperatorPhase.Standard) {
 			ComparisonMode mode = pop.Problem.InitKind;
 			// Fitness and ScaledFitness both compare raw Fitness values, higher winning.
 			if(mode == ComparisonMode.Fitness || mode == ComparisonMode.ScaledFitness) {
-				if(first.Fitness() > second.Fitness()) {
+				if(first.GetFitness() > second.GetFitness()) {
 					return 1;
 				} else {
 					return 0;
 				}
 			} else if(mode == ComparisonMode.Gaussian) {
-				if(first.Dominates(ref config, first, second, 1)) {
+				if(first.IsBetterConstrained(ref config, first, second, 1)) {
 					return 1;
 				} else {
 					return 0;
@@ -62,9 +62,9 @@ public abstract class SelectionOperator {
 				throw new System.Exception(Messages.InvalidMode());
 			}
 		} else {
-			switch(pop.Problem.Phase) {
+			switch(pop.Problem.Encoding2) {
 				case OperatorPhase.Ranking:
-					if(((RankedIndividual) (object) first).IsBetter((RankedIndividual) (object) first, (RankedIndividual) (object) second)) {
+					if(((RankedIndividual) (object) first).CrowdedCompare((RankedIndividual) (object) first, (RankedIndividual) (object) second)) {
 						return 1;
 					} else {
 						return 0;

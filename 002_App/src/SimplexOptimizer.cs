@@ -97,12 +97,12 @@ public class SimplexOptimizer : VariationOperator
         {
           value = Definition.Matrix[i, 0];
         }
-        trial.SetVariable(i, value);
+        trial.SetGene(i, value);
       }
       else
       {
         value = simplex[worstIndex][i];
-        trial.SetVariable(i, value);
+        trial.SetGene(i, value);
       }
     }
     // Returns 2 when the trial beats the best point (expand next), 0.5 when it is worse than the
@@ -168,7 +168,7 @@ public class SimplexOptimizer : VariationOperator
       simplex[j] = start;
       if (SelectedIndices[i] == 0)
       {
-        simplex[j].Perturb(ref Definition, i);
+        simplex[j].Mutate(ref Definition, i);
         simplex[j].Evaluate(ref Definition);
         j++;
       }
@@ -219,7 +219,7 @@ public class SimplexOptimizer : VariationOperator
                 {
                   midpoint = Definition.Matrix[j, 0];
                 }
-                simplex[i].SetVariable(j, midpoint);
+                simplex[i].SetGene(j, midpoint);
               }
               simplex[i].Evaluate(ref Definition);
             }

@@ -38,11 +38,11 @@ public class SimulatedBinaryCrossover : Crossover
       if (config.Deltas == null) temp = 10.0;
       else temp = config.Deltas[1];
 
-      if (config.Random.Flip(config.MinFitness))
+      // The pair was already chosen for crossover at the rate MinFitness by the caller.
       {
          for (q = 0; q < config.DimensionCount; q++)
          {
-            if (config.Random.Flip(this.A))
+            if (config.Random.NextChance(this.A))
             {
                // Genes that are nearly equal are left alone, which avoids a zero spread in beta.
                if (Math.Abs(child1[q] - child2[q]) >= 1E-10)
@@ -92,9 +92,9 @@ public class SimulatedBinaryCrossover : Crossover
 
          if (config.ScalingKind == RepairMode.Packing)
          {
-            child1.ComputeBins(ref config);
+            child1.Evaluate(ref config);
 
-            child2.ComputeBins(ref config);
+            child2.Evaluate(ref config);
 
             ChooseChildren(ref config,
                parent1, parent2, child1, child2);

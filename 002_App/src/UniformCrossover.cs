@@ -38,12 +38,12 @@ public class UniformCrossover : Crossover
       // for each gene a probability of exchange is generated
       // if it falls below the gene probability,
       // the gene is exchanged between the children
-      if (config.Random.Flip(config.MinFitness))
+      // The pair was already chosen for crossover at the rate MinFitness by the caller.
       {
          for (q = 0; q < config.DimensionCount; q++)
          {
             // A is the chance each gene is exchanged, 0.5 by default.
-            if (config.Random.Flip(this.A))
+            if (config.Random.NextChance(this.A))
             {
                temp = child1.GetGene(q);
 
@@ -57,9 +57,9 @@ public class UniformCrossover : Crossover
 
          if (config.ScalingKind == RepairMode.Packing)
          {
-            child1.ComputeBins(ref config);
+            child1.Evaluate(ref config);
 
-            child2.ComputeBins(ref config);
+            child2.Evaluate(ref config);
 
             ChooseChildren(ref config,
                parent1, parent2, child1, child2);

@@ -8,6 +8,7 @@ namespace DordeNor;
 public interface IParameterOptimization: IDisposable
 {
     int Start();
+    int Id { get; set; }
 }
 
 /// <summary>

@@ -101,7 +101,7 @@ namespace App.Splines
 		{
 			config = new GaConfig();
 			config.target_function_call = targetFunction;
-			config.Phase = OperatorPhase.RealValued;
+			config.Encoding2 = OperatorPhase.RealValued;
 			config.DimensionCount = dimension;
 			config.Constraints = new ConstraintSpec[config.DimensionCount];
 			config.Matrix = new double[config.DimensionCount, 2];
@@ -167,16 +167,16 @@ namespace App.Splines
 			}
 			config.ParameterCount = 1;
 			config.ConstraintCount = config.ParameterCount;
-			config.Objectives = new ChromosomeState[config.ConstraintCount];
+			config.Variables = new ChromosomeState[config.ConstraintCount];
 			for (int i = 0; i < config.ConstraintCount; i++)
 			{
 				if (maximize > 0)
 				{
-					config.Objectives[i] = ChromosomeState.Maximization;
+					config.Variables[i] = ChromosomeState.Maximization;
 				}
 				else
 				{
-					config.Objectives[i] = ChromosomeState.Minimization;
+					config.Variables[i] = ChromosomeState.Minimization;
 				}
 			}
 			config.GenomeLength = 0;
@@ -252,7 +252,7 @@ namespace App.Splines
 				}
 			}
 			GeneticAlgorithm geneticAlgorithm = new GeneticAlgorithm(ref config, working);
-			if (config.Phase == 0)
+			if (config.Encoding2 == 0)
 			{
 				Individual individual = new Individual(ref config);
 				individual = geneticAlgorithm.GetBestSolution();
@@ -424,7 +424,7 @@ namespace App.Splines
 			}
 		}
 
-		public int Offset
+		public int Id
 		{
 			get
 			{
@@ -908,7 +908,7 @@ namespace App.Splines
 			{
 				config = new GaConfig();
 				config.target_function_call = targetFunction;
-				config.Phase = OperatorPhase.RealValued;
+				config.Encoding2 = OperatorPhase.RealValued;
 				config.DimensionCount = dimension;
 				config.Constraints = new ConstraintSpec[config.DimensionCount];
 				config.Matrix = new double[config.DimensionCount, 2];
@@ -934,16 +934,16 @@ namespace App.Splines
 				}
 				config.ParameterCount = 1;
 				config.ConstraintCount = config.ParameterCount;
-				config.Objectives = new ChromosomeState[config.ConstraintCount];
+				config.Variables = new ChromosomeState[config.ConstraintCount];
 				for (int i = 0; i < config.ConstraintCount; i++)
 				{
 					if (maximize > 0)
 					{
-						config.Objectives[i] = ChromosomeState.Maximization;
+						config.Variables[i] = ChromosomeState.Maximization;
 					}
 					else
 					{
-						config.Objectives[i] = ChromosomeState.Minimization;
+						config.Variables[i] = ChromosomeState.Minimization;
 					}
 				}
 				config.GenomeLength = 0;
@@ -1019,7 +1019,7 @@ namespace App.Splines
 				// Here the whole population is elite, and no bound snapping takes place.
 				config.ElitePoolSize = config.PopulationSize;
 				GeneticAlgorithm geneticAlgorithm = new GeneticAlgorithm(ref config, working);
-				if (config.Phase == 0)
+				if (config.Encoding2 == 0)
 				{
 					Individual individual = new Individual(ref config);
 					bool flag = false;
@@ -1068,14 +1068,14 @@ namespace App.Splines
 							if (flag)
 							{
 								int generation = geneticAlgorithm.GetGeneration();
-								geneticAlgorithm.Reseed(working);
+								geneticAlgorithm.Reset(working);
 								geneticAlgorithm.SetGeneration(generation);
 							}
 						}
-						// A round counts as stagnant when the relative change is below 0.25 %. If
+						// A round counts as stagnant when the relative gain is below 0.25 %. If
 						// previousBest is 0, the ratio is NaN or infinite and this branch is not
 						// taken.
-						if ((previousBest - best) / previousBest < 0.0025)
+						if ((best - previousBest) / Math.Abs(previousBest) < 0.0025)
 						{
 							// The first stagnation turns on reseeding. The next raises the
 							// mutation rate to 0.2. One more with both active ends the run. Small
@@ -1099,7 +1099,7 @@ namespace App.Splines
 							}
 						}
 						previousBest = best;
-						geneticAlgorithm.Reseed(working);
+						geneticAlgorithm.Reset(working);
 					}
 				}
 				for (int i = 0; i < config.DimensionCount; i++)

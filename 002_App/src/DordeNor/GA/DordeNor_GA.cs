@@ -18,3 +18,15 @@ public interface IGeneticAlgorithms : IParameterOptimization
 /// This delegate takes no arguments, so the function receives no parameter vector through the call.
 /// </summary>
 public delegate double TargetFunctionCallRaw();
+
+/// <summary>
+/// Stop rules of a GA run: the stall generations, and the best- and mean-fitness change tests.
+/// </summary>
+public interface IStoppingCriteria
+{
+    int Generations { get; set; }
+    byte CheckBestFitnessChange { get; set; }
+    double MinBestFitnessChange { get; set; }
+    byte CheckAvgFitnessChange { get; set; }
+    double MinAvgFitnessChange { get; set; }
+}
