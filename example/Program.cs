@@ -36,5 +36,19 @@ public static class Program
         var workers = ParallelRunner.CreateWorkers(2, 2);
         Console.WriteLine("ParallelRunner RunAll: " + ParallelRunner.RunAll(workers, null) + ", worker Start: " + workers[0].Start());
         ParallelRunner.DisposeAll(workers);
+
+        var hc = DordeNor.HC.HillClimbingAlgorithmsFactory.Create(2, 2);
+        Console.WriteLine("HillClimbingAlgorithmsFactory Start: " + hc[0].Start() + ", Evaluate: " + DordeNor.HC.HillClimbingAlgorithmsFactory.Evaluate(hc, null));
+        DordeNor.HC.HillClimbingAlgorithmsFactory.Dispose(hc);
+        // minimise (x-2)^2 + (y+3)^2 on [-10,10]^2 with 001's pattern search
+        IBatchItem item = BatchRunner.CreateItem(2);
+        byte minimise = 0, restart = 0, stop = 0, pause = 0;
+        int n = 2;
+        var point = new double[2];
+        var best = new double[2];
+        code = item.Optimize(ref minimise, ref n, point, new double[] { -10, -10 }, new double[] { 10, 10 }, new double[] { 1, 1 }, new byte[] { 1, 1 },
+            new byte[2], best, new byte[2], ref restart, ref stop, ref pause, () => Math.Pow(point[0] - 2, 2) + Math.Pow(point[1] + 3, 2), SearchMode.Standard, 0);
+        Console.WriteLine("BatchRunner item Optimize: " + code + ", minimum at (" + best[0] + ", " + best[1] + ")");
+        Console.WriteLine("BatchRunner RunAll: " + BatchRunner.RunAll(BatchRunner.CreateItems(2, 2), null) + ", item Run with no objective: " + item.Run());
     }
 }

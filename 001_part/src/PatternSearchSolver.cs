@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 /// <summary>
 /// Pattern search solver that keeps one slot per parameter in parallel arrays, all of length
-/// capacity. PerformOptimisation runs the search on these arrays. Optimize runs it on arrays and a
+/// capacity. Run runs the search on these arrays. Optimize runs it on arrays and a
 /// callback that the caller supplies.
 /// </summary>
 internal sealed class PatternSearchSolver : IIndexedWorker, IDisposable, IBatchItem
@@ -857,7 +857,7 @@ internal sealed class PatternSearchSolver : IIndexedWorker, IDisposable, IBatchI
 
         /// <summary>
         /// Only the first call has an effect. cancelled is the Stop flag passed in by
-        /// PerformOptimisation, so disposing during a run ends it at the next Stop check.
+        /// Run, so disposing during a run ends it at the next Stop check.
         /// </summary>
         protected void Dispose2(bool disposing)
         {
@@ -1218,7 +1218,7 @@ internal sealed class PatternSearchSolver : IIndexedWorker, IDisposable, IBatchI
         //             BestCost is updated with the best cost achieved
         //             Values and BestValues are updated with the best values for each of the
         //                    control variables
-        public Int32 PerformOptimisation()
+        public Int32 Run()
         {
                 // Return codes: -2 no objective, -3 too many active parameters, -4 a run is
                 // already in progress, -5 stopped while drawing random starts, -100 and -101
@@ -1301,7 +1301,7 @@ internal sealed class PatternSearchSolver : IIndexedWorker, IDisposable, IBatchI
 
         /// <summary>
         /// Same search run on caller-supplied arrays and callback. It shares the running flag with
-        /// PerformOptimisation, so each instance allows only one run at a time.
+        /// Run, so each instance allows only one run at a time.
         /// </summary>
         public Int32 Optimize(ref Byte Maximise, ref Int32 NumberOfParameters, double[] CostIn, double[] MinValue, double[] MaxValue, double[] Increment, Byte[] Active, Byte[] Discrete, double[] BestCost, Byte[] RandomStart, ref Byte Restart, ref Byte Stop, ref Byte Pause, EvaluationCallback Delegate, SearchMode option, int RestoreFactor)
         {

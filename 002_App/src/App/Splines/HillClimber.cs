@@ -769,7 +769,7 @@ namespace App.Splines
         // --------------------- 
         // Номер объекта
         // ---------------------
-        public int RandomRestarts
+        public int Id
         {
             get { return randomRestarts; }
             // Negative values are stored as 0, meaning no extra starts.

@@ -1,0 +1,74 @@
+using System;
+using DordeNor.HC;
+using Xunit;
+
+public class HillClimbingTests
+{
+    [Fact]
+    public void FactoryRunsRefuseWithoutLicence()
+    {
+        Assert.Null(HillClimbingAlgorithmsFactory.CreateObject(0));
+        var one = HillClimbingAlgorithmsFactory.CreateObject(2);
+        Assert.Equal(-1, one.Start());
+        byte max = 0, infeasible = 0, stop = 0, halt = 0;
+        int n = 2;
+        var x = new double[] { 1, 1 };
+        Assert.Equal(-1, one.StartRaw(ref max, ref n, x, new double[2], new double[] { 5, 5 }, new double[] { 0.5, 0.5 }, new byte[] { 1, 1 }, new byte[2], new double[2], new byte[2], ref infeasible, ref stop, ref halt, () => 0, SearchTypes.SimpleCoordinateSearch, 0));
+        Assert.Equal(new double[] { 1, 1 }, x);
+        var many = HillClimbingAlgorithmsFactory.Create(2, 2);
+        Assert.Equal(0, HillClimbingAlgorithmsFactory.Evaluate(many, null));
+        HillClimbingAlgorithmsFactory.Dispose(many);
+    }
+
+    static double[] Optimize(IBatchItem item, byte maximise, SearchMode mode, Func<double[], double> f)
+    {
+        int n = 2;
+        byte restart = 0, stop = 0, pause = 0;
+        var point = new double[] { 0, 0 };
+        var best = new double[2];
+        Assert.Equal(0, item.Optimize(ref maximise, ref n, point, new double[] { -10, -10 }, new double[] { 10, 10 }, new double[] { 1, 1 },
+            new byte[] { 1, 1 }, new byte[2], best, new byte[2], ref restart, ref stop, ref pause, () => f(point), mode, 0));
+        return best;
+    }
+
+    [Fact]
+    public void PatternSearchFindsMinimumAndMaximumInEachMode()
+    {
+        foreach (SearchMode mode in Enum.GetValues(typeof(SearchMode)))
+        {
+            var item = BatchRunner.CreateItem(2);
+            var min = Optimize(item, 0, mode, p => Math.Pow(p[0] - 2, 2) + Math.Pow(p[1] + 3, 2));
+            Assert.Equal(2, min[0], 3);
+            Assert.Equal(-3, min[1], 3);
+            var max = Optimize(item, 1, mode, p => -Math.Pow(p[0] + 4, 2) - Math.Pow(p[1] - 2, 2));
+            Assert.Equal(-4, max[0], 3);
+            Assert.Equal(2, max[1], 3);
+        }
+    }
+
+    [Fact]
+    public void RunnerRunsEachItemOnItsOwnProblem()
+    {
+        var items = BatchRunner.CreateItems(3, 2);
+        Assert.Equal(-2, items[0].Run());
+        foreach (var item in items)
+        {
+            var solver = (PatternSearchSolver)item;
+            int target = item.Offset;
+            solver.LowerBounds[0] = solver.LowerBounds[1] = -10;
+            solver.UpperBounds[0] = solver.UpperBounds[1] = 10;
+            solver.Increments[0] = solver.Increments[1] = 1;
+            solver.Phase = 0;
+            solver.Objective = o => Math.Pow(((PatternSearchSolver)o).Values[0] - target, 2) + Math.Pow(((PatternSearchSolver)o).Values[1] + target, 2);
+        }
+        Assert.Equal(0, BatchRunner.RunAll(items, null));
+        for (int i = 0; i < items.Length; i++)
+        {
+            var solver = (PatternSearchSolver)items[i];
+            Assert.Equal(i, solver.BestValues[0], 3);
+            Assert.Equal(-i, solver.BestValues[1], 3);
+            Assert.Equal(0, solver.BestCost, 6);
+        }
+        BatchRunner.DisposeAll(items);
+    }
+}
