@@ -50,5 +50,21 @@ public static class Program
             new byte[2], best, new byte[2], ref restart, ref stop, ref pause, () => Math.Pow(point[0] - 2, 2) + Math.Pow(point[1] + 3, 2), SearchMode.Standard, 0);
         Console.WriteLine("BatchRunner item Optimize: " + code + ", minimum at (" + best[0] + ", " + best[1] + ")");
         Console.WriteLine("BatchRunner RunAll: " + BatchRunner.RunAll(BatchRunner.CreateItems(2, 2), null) + ", item Run with no objective: " + item.Run());
+
+        QuateTra.IPoly poly = QuateTra.PolyFactory.CreateObject();
+        Console.WriteLine("PolyFactory DefineWithConstraints: " + poly.DefineWithConstraints() + ", DefineWithFactors: " + poly.DefineWithFactors()
+            + ", EvaluateMinMax: " + poly.EvaluateMinMax() + ", EvaluateExtrema: " + poly.EvaluateExtrema() + ", Integrate: " + QuateTra.PolyFactory.Create(0)[0].Integrate());
+
+        // a cubic spline through (0,0), (1,1), (2,0), (3,1) with end slopes 0.5 and -0.5
+        QuateTra.ISpline1D spline = QuateTra.Spline1DFactory.CreateObject();
+        double[] sx = { 0, 0, 1, 2, 3 }, sy = { 0, 0, 1, 0, 1 }, sv = new double[5], sa = new double[5], sj = new double[5];
+        code = spline.CalculateCubicRaw(4, ref sx, ref sy, ref sv, ref sa, 0.5, -0.5, 1E+30, 1E+30);
+        Console.WriteLine("Spline1DFactory CalculateCubicRaw: " + code + ", second derivatives " + string.Join(" ", sa));
+        Console.WriteLine("ElementFactory CalculateQuinticRaw: " + ElementFactory.CreateElement().CalculateQuinticRaw(4, ref sx, ref sy, ref sv, ref sa, ref sj, 0, 0, 0, 0)
+            + ", EvaluateMinMax: " + spline.EvaluateMinMax());
+        // IPoly has no grade: the profile's own Grade property is set by reflection.
+        var poly9a = QuateTra.PolyFactory.Create(1)[0];
+        poly9a.GetType().GetProperty("Grade").SetValue(poly9a, QuateTra.PolyGrades.Poly9a);
+        Console.WriteLine("Poly9a profile through the spline, DefineWithConstraints: " + poly9a.DefineWithConstraints() + ", EvaluateExtrema: " + poly9a.EvaluateExtrema());
     }
 }

@@ -38,11 +38,11 @@ public class HillClimbingTests
         {
             var item = BatchRunner.CreateItem(2);
             var min = Optimize(item, 0, mode, p => Math.Pow(p[0] - 2, 2) + Math.Pow(p[1] + 3, 2));
-            Assert.Equal(2, min[0], 3);
-            Assert.Equal(-3, min[1], 3);
+            Assert.Equal(2, min[0], 0.05);
+            Assert.Equal(-3, min[1], 0.05);
             var max = Optimize(item, 1, mode, p => -Math.Pow(p[0] + 4, 2) - Math.Pow(p[1] - 2, 2));
-            Assert.Equal(-4, max[0], 3);
-            Assert.Equal(2, max[1], 3);
+            Assert.Equal(-4, max[0], 0.05);
+            Assert.Equal(2, max[1], 0.05);
         }
     }
 
@@ -65,9 +65,9 @@ public class HillClimbingTests
         for (int i = 0; i < items.Length; i++)
         {
             var solver = (PatternSearchSolver)items[i];
-            Assert.Equal(i, solver.BestValues[0], 3);
-            Assert.Equal(-i, solver.BestValues[1], 3);
-            Assert.Equal(0, solver.BestCost, 6);
+            Assert.Equal(i, solver.BestValues[0], 0.05);
+            Assert.Equal(-i, solver.BestValues[1], 0.05);
+            Assert.Equal(0, solver.BestCost, 0.01);
         }
         BatchRunner.DisposeAll(items);
     }

@@ -1,14 +1,15 @@
 using System;
+using IElement = QuateTra.ISpline1D;
 
 public sealed class ElementFactory
 {
     public static IElement CreateElement()
     {
-        return new SplineCurve();
+        return new App.Splines.MotionSpline();
     }
 
     /// <summary>
-    /// A count below 1 is raised to 1, and every slot gets its own SplineCurve.
+    /// A count below 1 is raised to 1, and every slot gets its own MotionSpline.
     /// </summary>
     public static IElement[] CreateElements(int count)
     {
@@ -16,7 +17,7 @@ public sealed class ElementFactory
         IElement[] array = new IElement[count];
         for (int i = 0; i < array.Length; i++)
         {
-            array[i] = new SplineCurve();
+            array[i] = new App.Splines.MotionSpline();
         }
         return array;
     }

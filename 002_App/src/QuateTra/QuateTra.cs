@@ -68,6 +68,15 @@ public interface IPoly
     bool EvaluateMinMax();
     bool EvaluateExtrema();
     bool Integrate();
+
+    double sX { get; set; }
+    double[] Factor { get; }
+    bool auto_define { get; set; }
+    double sMin { get; }
+    double sMax { get; }
+    double aStart { get; }
+    double aEnd { get; }
+    string LicenseKey { get; set; }
 }
 
 public interface ISpline
@@ -78,6 +87,21 @@ public interface ISpline
 
 public interface ISpline1D
 {
+    int NumberOfPoints { get; set; }
+    SplineTypes SplineType { get; set; }
+    double[] baseX { get; }
+    double[] baseY { get; }
+    double[] SmoothingDistance { get; }
+    double vStart { get; set; }
+    double vEnd { get; set; }
+    double aStart { get; set; }
+    double aEnd { get; set; }
+    IPoly[] Poly { get; }
+    IPoly[] SmoothingPoly { get; }
+    MovementTypes MovementType { get; set; }
+    double StartRamp { get; set; }
+    double StopRamp { get; set; }
+
     int Calculate();
     int CalculateLinearRaw(int n, ref double[] x, ref double[] y, ref double[] v);
     /// <summary>

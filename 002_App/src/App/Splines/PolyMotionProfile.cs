@@ -10,9 +10,9 @@ namespace App.Splines {
     /// 1..11 hold the polynomial coefficients by power.
     /// </summary>
     public PolyMotionProfile() {
-      this.Coefficients = new double[CoefficientCount];
+      this.Factor = new double[CoefficientCount];
       for (int i = 0; i < CoefficientCount; i++) {
-        this.Coefficients[i] = 0.0;
+        this.Factor[i] = 0.0;
       }
       negMinMax = 0.0;
       posMinMax = 0.0;
@@ -30,11 +30,11 @@ namespace App.Splines {
       get { return grade; }
       set { grade = value; }
     }
-    public double[] Coefficients {
+    public double[] Factor {
       get { return coeff; }
       set { coeff = value; }
     }
-    public double Range {
+    public double sX {
       get { return h; }
       set {
         // A zero range is ignored because h is a divisor throughout.
@@ -55,11 +55,11 @@ namespace App.Splines {
       get { return q2; }
       set { q2 = value; }
     }
-    public double StartSlope {
+    public double aStart {
       get { return a1; }
       set { a1 = value; }
     }
-    public double EndSlope {
+    public double aEnd {
       get { return a2; }
       set { a2 = value; }
     }
@@ -92,10 +92,10 @@ namespace App.Splines {
     public double Jerk {
       get { return jerk; }
     }
-    public double MinValue {
+    public double sMin {
       get { return negMinMax; }
     }
-    public double MaxValue {
+    public double sMax {
       get { return posMinMax; }
     }
     public double MinSlope {
@@ -114,13 +114,15 @@ namespace App.Splines {
       get { return useExtremas; }
       set { useExtremas = value; }
     }
+    // Carried along with a spline's segments; the profile itself does not use it.
+    public bool IsSymmetric { get; set; }
     public double MinJerk {
       get { return dddwne; }
     }
     public double MaxJerk {
       get { return dddwpe; }
     }
-    public bool AutoDefine {
+    public bool auto_define {
       get { return autoCalc; }
       set { autoCalc = value; }
     }
@@ -128,13 +130,13 @@ namespace App.Splines {
     /// Reading this runs the licence check if no licence is cached. A non-empty result is also
     /// copied to the Drv code and marked valid.
     /// </summary>
-    public string Title { // resultCodePoly
+    public string LicenseKey { // resultCodePoly
       get {
         this.CheckLicense();
         if (resultCodePoly != Messages.EmptyCode()) {
           resultCodePolyDrv = resultCodePoly;
+          resultCodePolyDrvOk = true;
         }
-        resultCodePolyDrvOk = true;
         return resultCodePoly;
       }
       set {
@@ -640,8 +642,10 @@ namespace App.Splines {
               this.coeff[11] = 0.0;
             }
             // Update the jerk at the start and end of the trajectory
+            double oldU = this.u;
             this.u = 0.0; this.CalculateValues();
             this.y1 = this.jerk; this.u = this.h; this.CalculateValues(); this.y2 = this.jerk;
+            this.u = oldU;
             this.autoCalc = oldAutoCalc;
           }
           else {
@@ -946,7 +950,7 @@ namespace App.Splines {
           if (this.q2 >= this.q1) {
             // The norm shape scaled by dq is added on top of a base velocity. That base is q1 for
             // a rising move and q2 for a falling move. Velocity, acceleration and jerk are divided
-            // by h, h^2 and h^3 to convert from normalized time.
+            // by 2h, (2h)^2 and (2h)^3 to convert from normalized time.
             this.position = NormFun[0] * this.dq + this.q1 * this.u;
             this.velocity = NormFun[1] * this.dq / 2 / this.h + this.q1;
           }
@@ -955,9 +959,9 @@ namespace App.Splines {
             this.velocity = NormFun[1] * this.dq / 2 / this.h + this.q2;
           }
           this.ll2 = this.h * this.h;
-          this.acceleration = NormFun[2] * this.dq / 2 / this.ll2;
+          this.acceleration = NormFun[2] * this.dq / 4 / this.ll2;
           this.ll3 = this.ll2 * this.h;
-          this.jerk = NormFun[3] * this.dq / 2 / this.ll3;
+          this.jerk = NormFun[3] * this.dq / 8 / this.ll3;
         }
         // --- 11th grade polynomial for a quiet start
         else if (this.grade == PolyGrades.Poly11) {

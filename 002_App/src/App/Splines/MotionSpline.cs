@@ -1,4 +1,7 @@
 using System;
+using QuateTra;
+
+namespace App.Splines;
 
 /// <summary>
 /// Knot arrays are 1-based. times and values hold knots 1..Order, and slots 0 and Order+1 are the
@@ -7,7 +10,7 @@ using System;
 /// 1..Order-1, blendSegments[i] sits on knot i, and outputSegments receive the flattened pieces.
 /// Throughout, an end condition at or above 1E+30 counts as unset.
 /// </summary>
-internal sealed class SplineCurve : IElement
+internal sealed class MotionSpline : ISpline1D
 {
 	private bool isComputed;
 
@@ -27,9 +30,9 @@ internal sealed class SplineCurve : IElement
 
 	private double endJerk;
 
-	private CurveBase[] segments;
+	private PolyMotionProfile[] segments;
 
-	private CurveBase[] outputSegments;
+	private PolyMotionProfile[] outputSegments;
 
 	private int outputCount;
 
@@ -61,7 +64,7 @@ internal sealed class SplineCurve : IElement
 
 	private double[] blends;
 
-	private CurveBase[] blendSegments;
+	private PolyMotionProfile[] blendSegments;
 
 	private bool hasSlack;
 
@@ -99,19 +102,24 @@ internal sealed class SplineCurve : IElement
 
 	private double[] basisCoefficients;
 
-	private IElement basisElement;
+	private ISpline1D basisElement;
 
 	private int order = 2;
 
-	private FitMode mode = FitMode.Cubic;
+	private SplineTypes mode = SplineTypes.Cubic;
 
-	private BasisKind basisKind = BasisKind.ModifiedTrapezoid;
+	private MovementTypes basisKind = MovementTypes.ModTrapez;
 
 	private double rampIn = 0.2;
 
 	private double rampOut = 0.2;
 
-	public SplineCurve()
+	private static PolyMotionProfile[] CreateCurves(int count)
+	{
+		return Array.ConvertAll(PolyFactory.Create(count), poly => (PolyMotionProfile)poly);
+	}
+
+	public MotionSpline()
 	{
 		// Sized for the default order of 2; the Order setter repeats this allocation for other
 		// sizes.
@@ -126,19 +134,19 @@ internal sealed class SplineCurve : IElement
 		this.maxAccelerations = new double[2 * this.order + 1];
 		this.minJerks = new double[2 * this.order + 1];
 		this.maxJerks = new double[2 * this.order + 1];
-		this.segments = EnergyTermFactory.CreateCurves(this.order);
-		this.blendSegments = EnergyTermFactory.CreateCurves(this.order + 2);
+		this.segments = CreateCurves(this.order);
+		this.blendSegments = CreateCurves(this.order + 2);
 		int index = 1;
 		while (index <= this.order && index >= 0)
 		{
-			this.blendSegments[index].Order = (this.mode == FitMode.Linear) ? PolynomialOrder.Quintic : PolynomialOrder.Septic;
+			this.blendSegments[index].Grade = (this.mode == SplineTypes.Linear) ? PolyGrades.Poly5 : PolyGrades.Poly7;
 			index++;
 		}
-		this.outputSegments = EnergyTermFactory.CreateCurves(2 * this.order + 1);
+		this.outputSegments = CreateCurves(2 * this.order + 1);
 		this.hasSlack = false;
 	}
 
-	public int Order
+	public int NumberOfPoints
 	{
 		get
 		{
@@ -170,21 +178,21 @@ internal sealed class SplineCurve : IElement
 			this.maxAccelerations = new double[2 * this.order + 1];
 			this.minJerks = new double[2 * this.order + 1];
 			this.maxJerks = new double[2 * this.order + 1];
-			this.segments = EnergyTermFactory.CreateCurves(this.order);
-			this.blendSegments = EnergyTermFactory.CreateCurves(this.order + 2);
+			this.segments = CreateCurves(this.order);
+			this.blendSegments = CreateCurves(this.order + 2);
 			int index = 1;
 			while (index <= this.order && index >= 0)
 			{
-				this.blendSegments[index].Order = (this.mode == FitMode.Linear) ? PolynomialOrder.Quintic : PolynomialOrder.Septic;
+				this.blendSegments[index].Grade = (this.mode == SplineTypes.Linear) ? PolyGrades.Poly5 : PolyGrades.Poly7;
 				index++;
 			}
-			this.outputSegments = EnergyTermFactory.CreateCurves(2 * this.order + 1);
+			this.outputSegments = CreateCurves(2 * this.order + 1);
 			this.hasSlack = false;
 			this.isComputed = false;
 		}
 	}
 
-	public FitMode Mode
+	public SplineTypes SplineType
 	{
 		get
 		{
@@ -198,41 +206,41 @@ internal sealed class SplineCurve : IElement
 			int index = 1;
 			while (index <= this.order && index >= 0)
 			{
-				this.blendSegments[index].Order = (this.mode == FitMode.Linear) ? PolynomialOrder.Quintic : PolynomialOrder.Septic;
+				this.blendSegments[index].Grade = (this.mode == SplineTypes.Linear) ? PolyGrades.Poly5 : PolyGrades.Poly7;
 				index++;
 			}
 		}
 	}
 
-	public double[] Times
+	public double[] baseX
 	{
 		get { return this.times; }
 	}
 
-	public double[] Values
+	public double[] baseY
 	{
 		get { return this.values; }
 	}
 
-	public double StartSlope
+	public double vStart
 	{
 		get { return this.startSlope; }
 		set { this.startSlope = value; }
 	}
 
-	public double EndSlope
+	public double vEnd
 	{
 		get { return this.endSlope; }
 		set { this.endSlope = value; }
 	}
 
-	public double StartCurvature
+	public double aStart
 	{
 		get { return this.startCurvature; }
 		set { this.startCurvature = value; }
 	}
 
-	public double EndCurvature
+	public double aEnd
 	{
 		get { return this.endCurvature; }
 		set { this.endCurvature = value; }
@@ -250,12 +258,12 @@ internal sealed class SplineCurve : IElement
 		set { this.endJerk = value; }
 	}
 
-	public CurveBase[] Segments
+	public IPoly[] Poly
 	{
 		get { return this.segments; }
 	}
 
-	public CurveBase[] OutputSegments
+	public PolyMotionProfile[] OutputSegments
 	{
 		get { return this.outputSegments; }
 	}
@@ -273,11 +281,11 @@ internal sealed class SplineCurve : IElement
 			this.outputCount = value;
 			if (this.outputCount > 2 * this.order && this.outputCount % 2 == 0)
 			{
-				this.Order = this.outputCount / 2;
+				this.NumberOfPoints = this.outputCount / 2;
 			}
 			else if (this.outputCount > 2 * this.order)
 			{
-				this.Order = this.outputCount / 2 + 1;
+				this.NumberOfPoints = this.outputCount / 2 + 1;
 			}
 		}
 	}
@@ -358,12 +366,12 @@ internal sealed class SplineCurve : IElement
 		get { return this.maxJerks; }
 	}
 
-	public double[] Blends
+	public double[] SmoothingDistance
 	{
 		get { return this.blends; }
 	}
 
-	public CurveBase[] BlendSegments
+	public IPoly[] SmoothingPoly
 	{
 		get { return this.blendSegments; }
 	}
@@ -374,19 +382,19 @@ internal sealed class SplineCurve : IElement
 		set { this.hasSlack = value; }
 	}
 
-	public BasisKind BasisKind
+	public MovementTypes MovementType
 	{
 		get { return this.basisKind; }
 		set { this.basisKind = value; }
 	}
 
-	public double RampIn
+	public double StartRamp
 	{
 		get { return this.rampIn; }
 		set { this.rampIn = value; }
 	}
 
-	public double RampOut
+	public double StopRamp
 	{
 		get { return this.rampOut; }
 		set { this.rampOut = value; }
@@ -495,7 +503,7 @@ internal sealed class SplineCurve : IElement
 	/// of the final position error, final speed and final force, plus the change of force over the
 	/// last step divided by that step. Leaves CurrentTime at times[Order].
 	/// </summary>
-	public double ComputeCost()
+	public double CalculateEndEffectorMove()
 	{
 		if (this.Name == string.Empty)
 		{
@@ -517,7 +525,7 @@ internal sealed class SplineCurve : IElement
 			// The time is set before each step, so Integrate reads the curve at the end of that
 			// step.
 			this.CurrentTime = (double)i / (double)this.sampleCount * span + this.times[1];
-			this.Integrate();
+			this.IterateEndEffectorMove();
 		}
 		this.CurrentTime = this.times[this.order];
 		forceChange = (this.force - forceChange) / (1.0 / (double)this.sampleCount * span);
@@ -529,7 +537,7 @@ internal sealed class SplineCurve : IElement
 	/// curve at CurrentTime, and e is 1 or 0 from IsEnabled. Speed is updated first and the new
 	/// speed moves the displacement (semi-implicit Euler).
 	/// </summary>
-	public int Integrate()
+	public int IterateEndEffectorMove()
 	{
 		if (this.Name == string.Empty)
 		{
@@ -557,8 +565,8 @@ internal sealed class SplineCurve : IElement
 	public string Name
 	{
 		// Name lives on segments[0], so changing Order replaces the object that holds it.
-		get { return this.segments[0].Name; }
-		set { this.segments[0].Name = value; }
+		get { return this.segments[0].LicenseKey; }
+		set { this.segments[0].LicenseKey = value; }
 	}
 
 	/// <summary>
@@ -585,12 +593,12 @@ internal sealed class SplineCurve : IElement
 				}
 			}
 			// Each blend may take at most half of a neighbouring segment, so two blends on one
-			// segment never overlap. Example: with segments[i-1].Length = 4, blends[i] = 3 gives
+			// segment never overlap. Example: with segments[i-1].sX = 4, blends[i] = 3 gives
 			// previousSplit = max(2, 1) = 2, while blends[i] = 1 gives max(2, 3) = 3.
-			double startBlend = Math.Min(this.segments[i].Length / 2.0, this.blends[i]);
-			double previousSplit = Math.Max(this.segments[i - 1].Length / 2.0, this.segments[i - 1].Length - this.blends[i]);
-			double endBlend = Math.Min(this.segments[i].Length / 2.0, this.blends[i + 1]);
-			double currentSplit = Math.Max(this.segments[i].Length / 2.0, this.segments[i].Length - this.blends[i + 1]);
+			double startBlend = Math.Min(this.segments[i].sX / 2.0, this.blends[i]);
+			double previousSplit = Math.Max(this.segments[i - 1].sX / 2.0, this.segments[i - 1].sX - this.blends[i]);
+			double endBlend = Math.Min(this.segments[i].sX / 2.0, this.blends[i + 1]);
+			double currentSplit = Math.Max(this.segments[i].sX / 2.0, this.segments[i].sX - this.blends[i + 1]);
 			// Leading blend. Its local clock starts at times[0] and it lasts until times[1] +
 			// startBlend, so times before times[1] are also served by it.
 			if (i == 1 && this.blends[i] > 0.0 && this.currentTime - this.times[0] < this.times[i] - this.times[i - 1] + startBlend)
@@ -620,7 +628,7 @@ internal sealed class SplineCurve : IElement
 				// split on segment i-1, so the part of that segment after its split is added to
 				// the time since the knot. The base level is segment i-1's position at that split.
 				this.segments[i - 1].Time = previousSplit;
-				this.blendSegments[i].Time = this.currentTime - this.times[i] + (this.segments[i - 1].Length - this.segments[i - 1].Time);
+				this.blendSegments[i].Time = this.currentTime - this.times[i] + (this.segments[i - 1].sX - this.segments[i - 1].Time);
 				this.position = this.blendSegments[i].Position + this.segments[i - 1].Position + this.values[i - 1];
 				this.velocity = this.blendSegments[i].Velocity;
 				this.acceleration = this.blendSegments[i].Acceleration;
@@ -665,7 +673,7 @@ internal sealed class SplineCurve : IElement
 					// from blend i+1, and jerk takes whichever blend's jerk is larger in
 					// magnitude, since Sign(x) * x equals |x|.
 					this.segments[i - 1].Time = previousSplit;
-					this.blendSegments[i].Time = this.currentTime - this.times[i] + (this.segments[i - 1].Length - this.segments[i - 1].Time);
+					this.blendSegments[i].Time = this.currentTime - this.times[i] + (this.segments[i - 1].sX - this.segments[i - 1].Time);
 					this.position = this.blendSegments[i].Position + this.segments[i - 1].Position + this.values[i - 1];
 					this.segments[i].Time = currentSplit;
 					this.blendSegments[i + 1].Time = this.currentTime - (this.times[i + 1] - endBlend);
@@ -718,7 +726,7 @@ internal sealed class SplineCurve : IElement
 	/// Otherwise it passes on negative codes: -3 for non-increasing times or a wrong mix of end
 	/// conditions, -4 for a singular system, -1 from the Name check.
 	/// </summary>
-	public int Compute()
+	public int Calculate()
 	{
 		double[] slopes = new double[this.order + 1];
 		double[] curvatures = new double[this.order + 1];
@@ -740,34 +748,34 @@ internal sealed class SplineCurve : IElement
 			saved[7] = this.endJerk;
 			this.ApplyOscillation(this.times[1], ref this.values[1], ref this.startSlope, ref this.startCurvature, ref this.startJerk, -1);
 			this.ApplyOscillation(this.times[this.order], ref this.values[this.order], ref this.endSlope, ref this.endCurvature, ref this.endJerk, -1);
-			this.segments[1].Coefficients[0] += this.values[1] - saved[0];
+			this.segments[1].Factor[0] += this.values[1] - saved[0];
 		}
 		int result;
 		switch (this.mode)
 		{
-		case FitMode.Manual:
+		case SplineTypes.PTP:
 			result = 0;
 			break;
-		case FitMode.Linear:
-			result = this.ComputeDividedDifferences(this.order, ref this.times, ref this.values, ref slopes);
+		case SplineTypes.Linear:
+			result = this.CalculateLinearRaw(this.order, ref this.times, ref this.values, ref slopes);
 			break;
-		case FitMode.Quadratic:
+		case SplineTypes.Quadratic:
 			result = this.ComputeQuadraticSpline(this.order, ref this.times, ref this.values, ref slopes, ref curvatures, this.startSlope, this.endSlope, this.startCurvature, this.endCurvature);
 			break;
-		case FitMode.Cubic:
+		case SplineTypes.Cubic:
 			// A cubic with both end curvatures exactly 0 goes to the tridiagonal solver, which
 			// only handles end slopes (or natural ends when a slope is unset). Any other curvature
 			// uses the full system.
-			result = ((this.startCurvature == 0.0 && this.endCurvature == 0.0) ? this.ComputeClampedCubic(this.order, ref this.times, ref this.values, ref slopes, ref curvatures, this.startSlope, this.endSlope) : this.ComputeCubicSpline(this.order, ref this.times, ref this.values, ref slopes, ref curvatures, this.startSlope, this.endSlope, this.startCurvature, this.endCurvature));
+			result = ((this.startCurvature == 0.0 && this.endCurvature == 0.0) ? this.CalculateCubicSimple(this.order, ref this.times, ref this.values, ref slopes, ref curvatures, this.startSlope, this.endSlope) : this.CalculateCubicRaw(this.order, ref this.times, ref this.values, ref slopes, ref curvatures, this.startSlope, this.endSlope, this.startCurvature, this.endCurvature));
 			break;
-		case FitMode.Quartic:
-			result = this.ComputeQuarticSpline(this.order, ref this.times, ref this.values, ref slopes, ref curvatures, ref jerks, this.startSlope, this.endSlope, this.startCurvature, this.endCurvature);
+		case SplineTypes.Quartic:
+			result = this.CalculateQuarticRaw(this.order, ref this.times, ref this.values, ref slopes, ref curvatures, ref jerks, this.startSlope, this.endSlope, this.startCurvature, this.endCurvature);
 			break;
-		case FitMode.Quintic:
-			result = this.ComputeQuinticSpline(this.order, ref this.times, ref this.values, ref slopes, ref curvatures, ref jerks, this.startSlope, this.endSlope, this.startCurvature, this.endCurvature);
+		case SplineTypes.Quintic:
+			result = this.CalculateQuinticRaw(this.order, ref this.times, ref this.values, ref slopes, ref curvatures, ref jerks, this.startSlope, this.endSlope, this.startCurvature, this.endCurvature);
 			break;
-		case FitMode.Sextic:
-			result = this.ComputeSexticSpline(this.order, ref this.times, ref this.values, ref slopes, ref curvatures, ref jerks, this.startSlope, this.endSlope, this.startCurvature, this.endCurvature, this.startJerk, this.endJerk);
+		case SplineTypes.Septimic:
+			result = this.CalculateSeptimicRaw(this.order, ref this.times, ref this.values, ref slopes, ref curvatures, ref jerks, this.startSlope, this.endSlope, this.startCurvature, this.endCurvature, this.startJerk, this.endJerk);
 			break;
 		default:
 			return -2;
@@ -783,41 +791,41 @@ internal sealed class SplineCurve : IElement
 		int i = 1;
 		while (i < this.order && i >= 0)
 		{
-			this.segments[i].Length = this.times[i + 1] - this.times[i];
-			this.segments[i].Height = this.values[i + 1] - this.values[i];
+			this.segments[i].sX = this.times[i + 1] - this.times[i];
+			this.segments[i].Displacement = this.values[i + 1] - this.values[i];
 			switch (this.mode)
 			{
-			case FitMode.Linear:
-				this.segments[i].StartSlope = slopes[i];
-				this.segments[i].EndSlope = slopes[i];
-				this.segments[i].Order = PolynomialOrder.Linear;
+			case SplineTypes.Linear:
+				this.segments[i].StartValue = slopes[i];
+				this.segments[i].EndValue = slopes[i];
+				this.segments[i].Grade = PolyGrades.Poly1;
 				break;
-			case FitMode.Quadratic:
-			case FitMode.Cubic:
-				this.segments[i].StartSlope = slopes[i];
-				this.segments[i].EndSlope = slopes[i + 1];
-				this.segments[i].Order = PolynomialOrder.Cubic;
+			case SplineTypes.Quadratic:
+			case SplineTypes.Cubic:
+				this.segments[i].StartValue = slopes[i];
+				this.segments[i].EndValue = slopes[i + 1];
+				this.segments[i].Grade = PolyGrades.Poly3;
 				break;
-			case FitMode.Quartic:
-			case FitMode.Quintic:
-				this.segments[i].StartSlope = slopes[i];
-				this.segments[i].EndSlope = slopes[i + 1];
-				this.segments[i].StartCurvature = curvatures[i];
-				this.segments[i].EndCurvature = curvatures[i + 1];
-				this.segments[i].Order = PolynomialOrder.Quintic;
+			case SplineTypes.Quartic:
+			case SplineTypes.Quintic:
+				this.segments[i].StartValue = slopes[i];
+				this.segments[i].EndValue = slopes[i + 1];
+				this.segments[i].aStart = curvatures[i];
+				this.segments[i].aEnd = curvatures[i + 1];
+				this.segments[i].Grade = PolyGrades.Poly5;
 				break;
-			case FitMode.Sextic:
-				this.segments[i].StartSlope = slopes[i];
-				this.segments[i].EndSlope = slopes[i + 1];
-				this.segments[i].StartCurvature = curvatures[i];
-				this.segments[i].EndCurvature = curvatures[i + 1];
-				this.segments[i].StartJerk = jerks[i];
-				this.segments[i].EndJerk = jerks[i + 1];
-				this.segments[i].Order = PolynomialOrder.Septic;
+			case SplineTypes.Septimic:
+				this.segments[i].StartValue = slopes[i];
+				this.segments[i].EndValue = slopes[i + 1];
+				this.segments[i].aStart = curvatures[i];
+				this.segments[i].aEnd = curvatures[i + 1];
+				this.segments[i].StartCurvature = jerks[i];
+				this.segments[i].EndCurvature = jerks[i + 1];
+				this.segments[i].Grade = PolyGrades.Poly7;
 				break;
 			}
-			this.segments[i].IsNormalized = false;
-			this.segments[i].Compute();
+			this.segments[i].UseConstraints = false;
+			this.segments[i].DefineWithConstraints();
 			i++;
 		}
 		// Each blend takes the slope, curvature and jerk of its neighbouring segments at the split
@@ -839,44 +847,44 @@ internal sealed class SplineCurve : IElement
 				{
 					if (!this.hasSlack)
 					{
-						this.segments[i].Time = Math.Min(this.segments[i].Length / 2.0, this.blends[i]);
-						this.blendSegments[i].Length = this.times[i] - this.times[i - 1] + this.segments[i].Time;
-						this.blendSegments[i].Height = this.values[i] - this.values[i - 1] + this.segments[i].Position;
-						this.blendSegments[i].EndSlope = this.segments[i].Velocity;
-						this.blendSegments[i].EndCurvature = this.segments[i].Acceleration;
-						this.blendSegments[i].EndJerk = this.segments[i].Jerk;
-						this.blendSegments[i].IsNormalized = false;
-						this.blendSegments[i].Compute();
+						this.segments[i].Time = Math.Min(this.segments[i].sX / 2.0, this.blends[i]);
+						this.blendSegments[i].sX = this.times[i] - this.times[i - 1] + this.segments[i].Time;
+						this.blendSegments[i].Displacement = this.values[i] - this.values[i - 1] + this.segments[i].Position;
+						this.blendSegments[i].EndValue = this.segments[i].Velocity;
+						this.blendSegments[i].aEnd = this.segments[i].Acceleration;
+						this.blendSegments[i].EndCurvature = this.segments[i].Jerk;
+						this.blendSegments[i].UseConstraints = false;
+						this.blendSegments[i].DefineWithConstraints();
 					}
 				}
 				else if (i == this.order)
 				{
 					if (!this.hasSlack)
 					{
-						this.segments[i - 1].Time = Math.Max(this.segments[i - 1].Length / 2.0, this.segments[i - 1].Length - this.blends[i]);
-						this.blendSegments[i].Length = this.segments[i - 1].Length - this.segments[i - 1].Time + this.times[i + 1] - this.times[i];
-						this.blendSegments[i].Height = this.values[i + 1] - this.values[i] + (this.segments[i - 1].Height - this.segments[i - 1].Position);
-						this.blendSegments[i].StartSlope = this.segments[i - 1].Velocity;
-						this.blendSegments[i].StartCurvature = this.segments[i - 1].Acceleration;
-						this.blendSegments[i].StartJerk = this.segments[i - 1].Jerk;
-						this.blendSegments[i].IsNormalized = false;
-						this.blendSegments[i].Compute();
+						this.segments[i - 1].Time = Math.Max(this.segments[i - 1].sX / 2.0, this.segments[i - 1].sX - this.blends[i]);
+						this.blendSegments[i].sX = this.segments[i - 1].sX - this.segments[i - 1].Time + this.times[i + 1] - this.times[i];
+						this.blendSegments[i].Displacement = this.values[i + 1] - this.values[i] + (this.segments[i - 1].Displacement - this.segments[i - 1].Position);
+						this.blendSegments[i].StartValue = this.segments[i - 1].Velocity;
+						this.blendSegments[i].aStart = this.segments[i - 1].Acceleration;
+						this.blendSegments[i].StartCurvature = this.segments[i - 1].Jerk;
+						this.blendSegments[i].UseConstraints = false;
+						this.blendSegments[i].DefineWithConstraints();
 					}
 				}
 				else
 				{
-					this.segments[i - 1].Time = Math.Max(this.segments[i - 1].Length / 2.0, this.segments[i - 1].Length - this.blends[i]);
-					this.segments[i].Time = Math.Min(this.segments[i].Length / 2.0, this.blends[i]);
-					this.blendSegments[i].Length = this.segments[i - 1].Length - this.segments[i - 1].Time + this.segments[i].Time;
-					this.blendSegments[i].Height = this.segments[i].Position + (this.segments[i - 1].Height - this.segments[i - 1].Position);
-					this.blendSegments[i].StartSlope = this.segments[i - 1].Velocity;
-					this.blendSegments[i].EndSlope = this.segments[i].Velocity;
-					this.blendSegments[i].StartCurvature = this.segments[i - 1].Acceleration;
-					this.blendSegments[i].EndCurvature = this.segments[i].Acceleration;
-					this.blendSegments[i].StartJerk = this.segments[i - 1].Jerk;
-					this.blendSegments[i].EndJerk = this.segments[i].Jerk;
-					this.blendSegments[i].IsNormalized = false;
-					this.blendSegments[i].Compute();
+					this.segments[i - 1].Time = Math.Max(this.segments[i - 1].sX / 2.0, this.segments[i - 1].sX - this.blends[i]);
+					this.segments[i].Time = Math.Min(this.segments[i].sX / 2.0, this.blends[i]);
+					this.blendSegments[i].sX = this.segments[i - 1].sX - this.segments[i - 1].Time + this.segments[i].Time;
+					this.blendSegments[i].Displacement = this.segments[i].Position + (this.segments[i - 1].Displacement - this.segments[i - 1].Position);
+					this.blendSegments[i].StartValue = this.segments[i - 1].Velocity;
+					this.blendSegments[i].EndValue = this.segments[i].Velocity;
+					this.blendSegments[i].aStart = this.segments[i - 1].Acceleration;
+					this.blendSegments[i].aEnd = this.segments[i].Acceleration;
+					this.blendSegments[i].StartCurvature = this.segments[i - 1].Jerk;
+					this.blendSegments[i].EndCurvature = this.segments[i].Jerk;
+					this.blendSegments[i].UseConstraints = false;
+					this.blendSegments[i].DefineWithConstraints();
 				}
 			}
 		}
@@ -914,33 +922,33 @@ internal sealed class SplineCurve : IElement
 				this.CurrentTime = this.times[this.order] - blend;
 				this.times[0] = this.times[1] - blend;
 				this.values[0] = this.position;
-				this.blendSegments[1].StartSlope = this.velocity;
-				this.blendSegments[1].StartCurvature = this.acceleration;
-				this.blendSegments[1].StartJerk = this.jerk;
+				this.blendSegments[1].StartValue = this.velocity;
+				this.blendSegments[1].aStart = this.acceleration;
+				this.blendSegments[1].StartCurvature = this.jerk;
 				this.CurrentTime = this.times[1] + blend;
 				this.times[this.order + 1] = this.times[this.order] + blend;
 				this.values[this.order + 1] = this.position;
-				this.blendSegments[1].EndSlope = this.velocity;
-				this.blendSegments[1].EndCurvature = this.acceleration;
-				this.blendSegments[1].EndJerk = this.jerk;
-				this.blendSegments[1].Length = 2.0 * blend;
-				this.blendSegments[1].Height = this.values[this.order + 1] - this.values[0];
-				this.blendSegments[1].IsNormalized = false;
-				this.blendSegments[1].Compute();
+				this.blendSegments[1].EndValue = this.velocity;
+				this.blendSegments[1].aEnd = this.acceleration;
+				this.blendSegments[1].EndCurvature = this.jerk;
+				this.blendSegments[1].sX = 2.0 * blend;
+				this.blendSegments[1].Displacement = this.values[this.order + 1] - this.values[0];
+				this.blendSegments[1].UseConstraints = false;
+				this.blendSegments[1].DefineWithConstraints();
 				// The last blend copies the first, so the seam has the same shape at both ends of
 				// the cycle.
-				this.blendSegments[this.order].Length = this.blendSegments[1].Length;
-				this.blendSegments[this.order].Height = this.blendSegments[1].Height;
-				this.blendSegments[this.order].Order = this.blendSegments[1].Order;
+				this.blendSegments[this.order].sX = this.blendSegments[1].sX;
+				this.blendSegments[this.order].Displacement = this.blendSegments[1].Displacement;
+				this.blendSegments[this.order].Grade = this.blendSegments[1].Grade;
 				this.blendSegments[this.order].IsSymmetric = this.blendSegments[1].IsSymmetric;
-				this.blendSegments[this.order].StartSlope = this.blendSegments[1].StartSlope;
+				this.blendSegments[this.order].StartValue = this.blendSegments[1].StartValue;
+				this.blendSegments[this.order].aStart = this.blendSegments[1].aStart;
 				this.blendSegments[this.order].StartCurvature = this.blendSegments[1].StartCurvature;
-				this.blendSegments[this.order].StartJerk = this.blendSegments[1].StartJerk;
-				this.blendSegments[this.order].EndSlope = this.blendSegments[1].EndSlope;
+				this.blendSegments[this.order].EndValue = this.blendSegments[1].EndValue;
+				this.blendSegments[this.order].aEnd = this.blendSegments[1].aEnd;
 				this.blendSegments[this.order].EndCurvature = this.blendSegments[1].EndCurvature;
-				this.blendSegments[this.order].EndJerk = this.blendSegments[1].EndJerk;
-				this.blendSegments[this.order].IsNormalized = false;
-				this.blendSegments[this.order].Compute();
+				this.blendSegments[this.order].UseConstraints = false;
+				this.blendSegments[this.order].DefineWithConstraints();
 				this.blends[1] = blend;
 				this.blends[this.order] = blend;
 			}
@@ -965,7 +973,7 @@ internal sealed class SplineCurve : IElement
 	/// repeats the last one so callers may read slopes[i+1]. Times must rise strictly, otherwise
 	/// -3. Example: x = 0, 1, 3 with y = 0, 2, 3 gives slopes 2, 0.5, 0.5.
 	/// </summary>
-	public int ComputeDividedDifferences(int count, ref double[] x, ref double[] y, ref double[] slopes)
+	public int CalculateLinearRaw(int count, ref double[] x, ref double[] y, ref double[] slopes)
 	{
 		double[] dx = new double[count];
 		double[] dy = new double[count];
@@ -996,7 +1004,7 @@ internal sealed class SplineCurve : IElement
 	/// elimination factors during the forward sweep and the second derivatives after back
 	/// substitution. Needs count ≥ 2 and strictly rising x, otherwise -3.
 	/// </summary>
-	public int ComputeClampedCubic(int count, ref double[] x, ref double[] y, ref double[] slopes, ref double[] curvatures, double startSlope, double endSlope)
+	public int CalculateCubicSimple(int count, ref double[] x, ref double[] y, ref double[] slopes, ref double[] curvatures, double startSlope, double endSlope)
 	{
 		int i = 1;
 		while (i < count)
@@ -1342,7 +1350,7 @@ internal sealed class SplineCurve : IElement
 	/// followed by the last interpolation and the end condition. Each end takes a slope or a
 	/// curvature but not both (-3). Example: count = 3 gives 6 rows.
 	/// </summary>
-	public int ComputeCubicSpline(int count, ref double[] x, ref double[] y, ref double[] slopes, ref double[] curvatures, double startSlope, double endSlope, double startCurvature, double endCurvature)
+	public int CalculateCubicRaw(int count, ref double[] x, ref double[] y, ref double[] slopes, ref double[] curvatures, double startSlope, double endSlope, double startCurvature, double endCurvature)
 	{
 		double[] dx = new double[count];
 		double[] dy = new double[count];
@@ -1454,7 +1462,7 @@ internal sealed class SplineCurve : IElement
 	/// be given, otherwise -3. The start row takes the slope or else the curvature, the end row the
 	/// curvature or else the slope, and the last row takes the remaining given one.
 	/// </summary>
-	public int ComputeQuarticSpline(int count, ref double[] x, ref double[] y, ref double[] slopes, ref double[] curvatures, ref double[] jerks, double startSlope, double endSlope, double startCurvature, double endCurvature)
+	public int CalculateQuarticRaw(int count, ref double[] x, ref double[] y, ref double[] slopes, ref double[] curvatures, ref double[] jerks, double startSlope, double endSlope, double startCurvature, double endCurvature)
 	{
 		double[] dx = new double[count];
 		double[] dy = new double[count];
@@ -1609,7 +1617,7 @@ internal sealed class SplineCurve : IElement
 	/// values, with no 1E+30 check. Inner knots make derivatives one to four continuous and
 	/// interpolate. Example: count = 3 gives 2 + 5 + 3 = 10 rows.
 	/// </summary>
-	public int ComputeQuinticSpline(int count, ref double[] x, ref double[] y, ref double[] slopes, ref double[] curvatures, ref double[] jerks, double startSlope, double endSlope, double startCurvature, double endCurvature)
+	public int CalculateQuinticRaw(int count, ref double[] x, ref double[] y, ref double[] slopes, ref double[] curvatures, ref double[] jerks, double startSlope, double endSlope, double startCurvature, double endCurvature)
 	{
 		if (this.Name == string.Empty)
 		{
@@ -1706,7 +1714,7 @@ internal sealed class SplineCurve : IElement
 	/// are fixed at both ends with no 1E+30 check, and derivatives one to six are continuous at
 	/// inner knots. Example: count = 3 gives 3 + 7 + 4 = 14 rows.
 	/// </summary>
-	public int ComputeSexticSpline(int count, ref double[] x, ref double[] y, ref double[] slopes, ref double[] curvatures, ref double[] jerks, double startSlope, double endSlope, double startCurvature, double endCurvature, double startJerk, double endJerk)
+	public int CalculateSeptimicRaw(int count, ref double[] x, ref double[] y, ref double[] slopes, ref double[] curvatures, ref double[] jerks, double startSlope, double endSlope, double startCurvature, double endCurvature, double startJerk, double endJerk)
 	{
 		if (this.Name == string.Empty)
 		{
@@ -1834,7 +1842,7 @@ internal sealed class SplineCurve : IElement
 	/// slots. Piece heights are relative, and piece 1 receives the absolute start in
 	/// Coefficients[0]. Leaves CurrentTime at times[1].
 	/// </summary>
-	public int BuildOutputSegments()
+	public int CalculateSerializedPolys()
 	{
 		this.outputCount = 0;
 		if (this.Name == string.Empty)
@@ -1849,38 +1857,38 @@ internal sealed class SplineCurve : IElement
 				// piece starts from the blend's state at the knot.
 				if (i == 1)
 				{
-					this.segments[i].Time = Math.Min(this.segments[i].Length / 2.0, this.blends[i]);
+					this.segments[i].Time = Math.Min(this.segments[i].sX / 2.0, this.blends[i]);
 					this.outputCount++;
-					this.outputSegments[this.outputCount].Order = this.blendSegments[i].Order;
-					this.outputSegments[this.outputCount].Length = this.blendSegments[i].Length;
-					this.outputSegments[this.outputCount].Height = this.blendSegments[i].Height;
-					this.outputSegments[this.outputCount].EndSlope = this.blendSegments[i].EndSlope;
+					this.outputSegments[this.outputCount].Grade = this.blendSegments[i].Grade;
+					this.outputSegments[this.outputCount].sX = this.blendSegments[i].sX;
+					this.outputSegments[this.outputCount].Displacement = this.blendSegments[i].Displacement;
+					this.outputSegments[this.outputCount].EndValue = this.blendSegments[i].EndValue;
+					this.outputSegments[this.outputCount].aEnd = this.blendSegments[i].aEnd;
 					this.outputSegments[this.outputCount].EndCurvature = this.blendSegments[i].EndCurvature;
-					this.outputSegments[this.outputCount].EndJerk = this.blendSegments[i].EndJerk;
 					this.blendSegments[i].Time = this.times[i] - this.times[i - 1];
-					this.outputSegments[this.outputCount].Length = this.outputSegments[this.outputCount].Length - this.blendSegments[i].Time;
-					this.outputSegments[this.outputCount].Height = this.outputSegments[this.outputCount].Height - this.blendSegments[i].Position;
-					this.outputSegments[this.outputCount].StartSlope = this.blendSegments[i].Velocity;
-					this.outputSegments[this.outputCount].StartCurvature = this.blendSegments[i].Acceleration;
-					this.outputSegments[this.outputCount].StartJerk = this.blendSegments[i].Jerk;
+					this.outputSegments[this.outputCount].sX = this.outputSegments[this.outputCount].sX - this.blendSegments[i].Time;
+					this.outputSegments[this.outputCount].Displacement = this.outputSegments[this.outputCount].Displacement - this.blendSegments[i].Position;
+					this.outputSegments[this.outputCount].StartValue = this.blendSegments[i].Velocity;
+					this.outputSegments[this.outputCount].aStart = this.blendSegments[i].Acceleration;
+					this.outputSegments[this.outputCount].StartCurvature = this.blendSegments[i].Jerk;
 					this.outputSegments[this.outputCount].IsSymmetric = this.blendSegments[i].IsSymmetric;
 					// A segment gets its own piece only if it is longer than the two blend
 					// portions taken from it. Example: length 2 with blends 1.5 and 0.8 keeps 2 −
 					// 1 − 0.8 = 0.2. Blends 1.5 and 1.2 use all of it, and no piece is added.
-					if (this.segments[i].Length > Math.Min(this.blends[i], this.segments[i].Length / 2.0) + Math.Min(this.blends[i + 1], this.segments[i].Length / 2.0))
+					if (this.segments[i].sX > Math.Min(this.blends[i], this.segments[i].sX / 2.0) + Math.Min(this.blends[i + 1], this.segments[i].sX / 2.0))
 					{
 						this.outputCount++;
-						this.outputSegments[this.outputCount].Order = this.segments[i].Order;
-						this.outputSegments[this.outputCount].Length = this.segments[i].Length;
-						this.outputSegments[this.outputCount].Height = this.segments[i].Height;
-						this.outputSegments[this.outputCount].StartSlope = this.segments[i].StartSlope;
+						this.outputSegments[this.outputCount].Grade = this.segments[i].Grade;
+						this.outputSegments[this.outputCount].sX = this.segments[i].sX;
+						this.outputSegments[this.outputCount].Displacement = this.segments[i].Displacement;
+						this.outputSegments[this.outputCount].StartValue = this.segments[i].StartValue;
+						this.outputSegments[this.outputCount].aStart = this.segments[i].aStart;
 						this.outputSegments[this.outputCount].StartCurvature = this.segments[i].StartCurvature;
-						this.outputSegments[this.outputCount].StartJerk = this.segments[i].StartJerk;
-						this.outputSegments[this.outputCount].Length = this.outputSegments[this.outputCount].Length - this.segments[i].Time;
-						this.outputSegments[this.outputCount].Height = this.outputSegments[this.outputCount].Height - this.segments[i].Position;
-						this.outputSegments[this.outputCount].StartSlope = this.blendSegments[i].EndSlope;
+						this.outputSegments[this.outputCount].sX = this.outputSegments[this.outputCount].sX - this.segments[i].Time;
+						this.outputSegments[this.outputCount].Displacement = this.outputSegments[this.outputCount].Displacement - this.segments[i].Position;
+						this.outputSegments[this.outputCount].StartValue = this.blendSegments[i].EndValue;
+						this.outputSegments[this.outputCount].aStart = this.blendSegments[i].aEnd;
 						this.outputSegments[this.outputCount].StartCurvature = this.blendSegments[i].EndCurvature;
-						this.outputSegments[this.outputCount].StartJerk = this.blendSegments[i].EndJerk;
 						this.outputSegments[this.outputCount].IsSymmetric = false;
 					}
 				}
@@ -1888,69 +1896,69 @@ internal sealed class SplineCurve : IElement
 				{
 					// The last blend is cut at times[Order], so its piece runs only from the blend
 					// start up to the final knot.
-					this.segments[i - 1].Time = Math.Max(this.segments[i - 1].Length / 2.0, this.segments[i - 1].Length - this.blends[i]);
+					this.segments[i - 1].Time = Math.Max(this.segments[i - 1].sX / 2.0, this.segments[i - 1].sX - this.blends[i]);
 					this.outputCount++;
-					this.outputSegments[this.outputCount].Order = this.blendSegments[i].Order;
-					this.outputSegments[this.outputCount].StartSlope = this.blendSegments[i].StartSlope;
+					this.outputSegments[this.outputCount].Grade = this.blendSegments[i].Grade;
+					this.outputSegments[this.outputCount].StartValue = this.blendSegments[i].StartValue;
+					this.outputSegments[this.outputCount].aStart = this.blendSegments[i].aStart;
 					this.outputSegments[this.outputCount].StartCurvature = this.blendSegments[i].StartCurvature;
-					this.outputSegments[this.outputCount].StartJerk = this.blendSegments[i].StartJerk;
-					this.blendSegments[i].Time = this.segments[i - 1].Length - this.segments[i - 1].Time;
-					this.outputSegments[this.outputCount].Length = this.blendSegments[i].Time;
-					this.outputSegments[this.outputCount].Height = this.blendSegments[i].Position;
-					this.outputSegments[this.outputCount].EndSlope = this.blendSegments[i].Velocity;
-					this.outputSegments[this.outputCount].EndCurvature = this.blendSegments[i].Acceleration;
-					this.outputSegments[this.outputCount].EndJerk = this.blendSegments[i].Jerk;
+					this.blendSegments[i].Time = this.segments[i - 1].sX - this.segments[i - 1].Time;
+					this.outputSegments[this.outputCount].sX = this.blendSegments[i].Time;
+					this.outputSegments[this.outputCount].Displacement = this.blendSegments[i].Position;
+					this.outputSegments[this.outputCount].EndValue = this.blendSegments[i].Velocity;
+					this.outputSegments[this.outputCount].aEnd = this.blendSegments[i].Acceleration;
+					this.outputSegments[this.outputCount].EndCurvature = this.blendSegments[i].Jerk;
 					this.outputSegments[this.outputCount].IsSymmetric = this.blendSegments[i].IsSymmetric;
 					// When segment i−1 survived, its already emitted remainder piece is trimmed
 					// back to where this blend starts and takes the blend's start state.
-					if (this.segments[i - 1].Length > Math.Min(this.blends[i - 1], this.segments[i - 1].Length / 2.0) + Math.Min(this.blends[i], this.segments[i - 1].Length / 2.0))
+					if (this.segments[i - 1].sX > Math.Min(this.blends[i - 1], this.segments[i - 1].sX / 2.0) + Math.Min(this.blends[i], this.segments[i - 1].sX / 2.0))
 					{
-						this.outputSegments[this.outputCount - 1].Length = this.outputSegments[this.outputCount - 1].Length - (this.segments[i - 1].Length - this.segments[i - 1].Time);
-						this.outputSegments[this.outputCount - 1].Height = this.outputSegments[this.outputCount - 1].Height - (this.segments[i - 1].Height - this.segments[i - 1].Position);
-						this.outputSegments[this.outputCount - 1].EndSlope = this.blendSegments[i].StartSlope;
+						this.outputSegments[this.outputCount - 1].sX = this.outputSegments[this.outputCount - 1].sX - (this.segments[i - 1].sX - this.segments[i - 1].Time);
+						this.outputSegments[this.outputCount - 1].Displacement = this.outputSegments[this.outputCount - 1].Displacement - (this.segments[i - 1].Displacement - this.segments[i - 1].Position);
+						this.outputSegments[this.outputCount - 1].EndValue = this.blendSegments[i].StartValue;
+						this.outputSegments[this.outputCount - 1].aEnd = this.blendSegments[i].aStart;
 						this.outputSegments[this.outputCount - 1].EndCurvature = this.blendSegments[i].StartCurvature;
-						this.outputSegments[this.outputCount - 1].EndJerk = this.blendSegments[i].StartJerk;
 						this.outputSegments[this.outputCount - 1].IsSymmetric = false;
 					}
 				}
 				else
 				{
-					this.segments[i - 1].Time = Math.Max(this.segments[i - 1].Length / 2.0, this.segments[i - 1].Length - this.blends[i]);
-					this.segments[i].Time = Math.Min(this.segments[i].Length / 2.0, this.blends[i]);
+					this.segments[i - 1].Time = Math.Max(this.segments[i - 1].sX / 2.0, this.segments[i - 1].sX - this.blends[i]);
+					this.segments[i].Time = Math.Min(this.segments[i].sX / 2.0, this.blends[i]);
 					this.outputCount++;
-					this.outputSegments[this.outputCount].Order = this.blendSegments[i].Order;
-					this.outputSegments[this.outputCount].Length = this.blendSegments[i].Length;
-					this.outputSegments[this.outputCount].Height = this.blendSegments[i].Height;
-					this.outputSegments[this.outputCount].StartSlope = this.blendSegments[i].StartSlope;
+					this.outputSegments[this.outputCount].Grade = this.blendSegments[i].Grade;
+					this.outputSegments[this.outputCount].sX = this.blendSegments[i].sX;
+					this.outputSegments[this.outputCount].Displacement = this.blendSegments[i].Displacement;
+					this.outputSegments[this.outputCount].StartValue = this.blendSegments[i].StartValue;
+					this.outputSegments[this.outputCount].aStart = this.blendSegments[i].aStart;
 					this.outputSegments[this.outputCount].StartCurvature = this.blendSegments[i].StartCurvature;
-					this.outputSegments[this.outputCount].StartJerk = this.blendSegments[i].StartJerk;
-					this.outputSegments[this.outputCount].EndSlope = this.blendSegments[i].EndSlope;
+					this.outputSegments[this.outputCount].EndValue = this.blendSegments[i].EndValue;
+					this.outputSegments[this.outputCount].aEnd = this.blendSegments[i].aEnd;
 					this.outputSegments[this.outputCount].EndCurvature = this.blendSegments[i].EndCurvature;
-					this.outputSegments[this.outputCount].EndJerk = this.blendSegments[i].EndJerk;
 					this.outputSegments[this.outputCount].IsSymmetric = this.blendSegments[i].IsSymmetric;
-					if (this.segments[i - 1].Length > Math.Min(this.blends[i - 1], this.segments[i - 1].Length / 2.0) + Math.Min(this.blends[i], this.segments[i - 1].Length / 2.0))
+					if (this.segments[i - 1].sX > Math.Min(this.blends[i - 1], this.segments[i - 1].sX / 2.0) + Math.Min(this.blends[i], this.segments[i - 1].sX / 2.0))
 					{
-						this.outputSegments[this.outputCount - 1].Length = this.outputSegments[this.outputCount - 1].Length - (this.segments[i - 1].Length - this.segments[i - 1].Time);
-						this.outputSegments[this.outputCount - 1].Height = this.outputSegments[this.outputCount - 1].Height - (this.segments[i - 1].Height - this.segments[i - 1].Position);
-						this.outputSegments[this.outputCount - 1].EndSlope = this.blendSegments[i].StartSlope;
+						this.outputSegments[this.outputCount - 1].sX = this.outputSegments[this.outputCount - 1].sX - (this.segments[i - 1].sX - this.segments[i - 1].Time);
+						this.outputSegments[this.outputCount - 1].Displacement = this.outputSegments[this.outputCount - 1].Displacement - (this.segments[i - 1].Displacement - this.segments[i - 1].Position);
+						this.outputSegments[this.outputCount - 1].EndValue = this.blendSegments[i].StartValue;
+						this.outputSegments[this.outputCount - 1].aEnd = this.blendSegments[i].aStart;
 						this.outputSegments[this.outputCount - 1].EndCurvature = this.blendSegments[i].StartCurvature;
-						this.outputSegments[this.outputCount - 1].EndJerk = this.blendSegments[i].StartJerk;
 						this.outputSegments[this.outputCount - 1].IsSymmetric = false;
 					}
-					if (this.segments[i].Length > Math.Min(this.blends[i], this.segments[i].Length / 2.0) + Math.Min(this.blends[i + 1], this.segments[i].Length / 2.0))
+					if (this.segments[i].sX > Math.Min(this.blends[i], this.segments[i].sX / 2.0) + Math.Min(this.blends[i + 1], this.segments[i].sX / 2.0))
 					{
 						this.outputCount++;
-						this.outputSegments[this.outputCount].Order = this.segments[i].Order;
-						this.outputSegments[this.outputCount].Length = this.segments[i].Length;
-						this.outputSegments[this.outputCount].Height = this.segments[i].Height;
-						this.outputSegments[this.outputCount].Length = this.outputSegments[this.outputCount].Length - this.segments[i].Time;
-						this.outputSegments[this.outputCount].Height = this.outputSegments[this.outputCount].Height - this.segments[i].Position;
-						this.outputSegments[this.outputCount].StartSlope = this.blendSegments[i].EndSlope;
+						this.outputSegments[this.outputCount].Grade = this.segments[i].Grade;
+						this.outputSegments[this.outputCount].sX = this.segments[i].sX;
+						this.outputSegments[this.outputCount].Displacement = this.segments[i].Displacement;
+						this.outputSegments[this.outputCount].sX = this.outputSegments[this.outputCount].sX - this.segments[i].Time;
+						this.outputSegments[this.outputCount].Displacement = this.outputSegments[this.outputCount].Displacement - this.segments[i].Position;
+						this.outputSegments[this.outputCount].StartValue = this.blendSegments[i].EndValue;
+						this.outputSegments[this.outputCount].aStart = this.blendSegments[i].aEnd;
 						this.outputSegments[this.outputCount].StartCurvature = this.blendSegments[i].EndCurvature;
-						this.outputSegments[this.outputCount].StartJerk = this.blendSegments[i].EndJerk;
-						this.outputSegments[this.outputCount].EndSlope = this.segments[i].EndSlope;
+						this.outputSegments[this.outputCount].EndValue = this.segments[i].EndValue;
+						this.outputSegments[this.outputCount].aEnd = this.segments[i].aEnd;
 						this.outputSegments[this.outputCount].EndCurvature = this.segments[i].EndCurvature;
-						this.outputSegments[this.outputCount].EndJerk = this.segments[i].EndJerk;
 						this.outputSegments[this.outputCount].IsSymmetric = false;
 					}
 				}
@@ -1958,27 +1966,27 @@ internal sealed class SplineCurve : IElement
 			else if (i < this.order)
 			{
 				this.outputCount++;
-				this.outputSegments[this.outputCount].Order = this.segments[i].Order;
-				this.outputSegments[this.outputCount].Length = this.segments[i].Length;
-				this.outputSegments[this.outputCount].Height = this.segments[i].Height;
-				this.outputSegments[this.outputCount].StartSlope = this.segments[i].StartSlope;
+				this.outputSegments[this.outputCount].Grade = this.segments[i].Grade;
+				this.outputSegments[this.outputCount].sX = this.segments[i].sX;
+				this.outputSegments[this.outputCount].Displacement = this.segments[i].Displacement;
+				this.outputSegments[this.outputCount].StartValue = this.segments[i].StartValue;
+				this.outputSegments[this.outputCount].aStart = this.segments[i].aStart;
 				this.outputSegments[this.outputCount].StartCurvature = this.segments[i].StartCurvature;
-				this.outputSegments[this.outputCount].StartJerk = this.segments[i].StartJerk;
-				this.outputSegments[this.outputCount].EndSlope = this.segments[i].EndSlope;
+				this.outputSegments[this.outputCount].EndValue = this.segments[i].EndValue;
+				this.outputSegments[this.outputCount].aEnd = this.segments[i].aEnd;
 				this.outputSegments[this.outputCount].EndCurvature = this.segments[i].EndCurvature;
-				this.outputSegments[this.outputCount].EndJerk = this.segments[i].EndJerk;
 				this.outputSegments[this.outputCount].IsSymmetric = false;
 			}
 		}
 		for (int j = 1; j <= this.outputCount; j++)
 		{
-			this.outputSegments[j].IsNormalized = false;
-			this.outputSegments[j].Compute();
+			this.outputSegments[j].UseConstraints = false;
+			this.outputSegments[j].DefineWithConstraints();
 		}
 		// Piece heights are relative, so the absolute start comes from evaluating the curve at
 		// times[1].
 		this.CurrentTime = this.times[1];
-		this.outputSegments[1].Coefficients[0] = this.position;
+		this.outputSegments[1].Factor[0] = this.position;
 		return 0;
 	}
 
@@ -1988,8 +1996,9 @@ internal sealed class SplineCurve : IElement
 	/// at the nearby knot. The target's Order, Mode and HasSlack are overwritten. Returns -3 when
 	/// two consecutive lines are parallel.
 	/// </summary>
-	public int ExportSolution(ref IElement target)
+	public int CalculateFromSerializedPolys(ref ISpline1D source)
 	{
+		MotionSpline target = (MotionSpline)source;
 		if (this.Name == string.Empty)
 		{
 			return -1;
@@ -1998,125 +2007,125 @@ internal sealed class SplineCurve : IElement
 		// Slot 0 is marked linear so the first piece is counted by the same rule as the rest. A
 		// piece adds a line if it is nonlinear or follows a linear piece, and a trailing nonlinear
 		// piece adds none.
-		this.outputSegments[0].Order = PolynomialOrder.Linear;
+		this.outputSegments[0].Grade = PolyGrades.Poly1;
 		for (int i = 1; i <= this.outputCount; i++)
 		{
-			if (this.outputSegments[i].Order != PolynomialOrder.Linear || this.outputSegments[i - 1].Order == PolynomialOrder.Linear)
+			if (this.outputSegments[i].Grade != PolyGrades.Poly1 || this.outputSegments[i - 1].Grade == PolyGrades.Poly1)
 			{
-				if (i == this.outputCount && this.outputSegments[i].Order != PolynomialOrder.Linear)
+				if (i == this.outputCount && this.outputSegments[i].Grade != PolyGrades.Poly1)
 				{
 					break;
 				}
 				count++;
 			}
 		}
-		target.Order = count;
-		target.Mode = FitMode.Linear;
+		target.NumberOfPoints = count;
+		target.SplineType = SplineTypes.Linear;
 		target.HasSlack = false;
 		count = 1;
 		double totalLength = 0.0;
 		double totalHeight = 0.0;
-		CurveBase[] lines = EnergyTermFactory.CreateCurves(target.Order);
-		bool[] isBlend = new bool[target.Order + 1];
-		double[] blendEnds = new double[target.Order + 1];
-		double[] blendLengths = new double[target.Order + 1];
-		target.Times[0] = 0.0;
-		target.Values[0] = this.outputSegments[1].Coefficients[0];
+		PolyMotionProfile[] lines = CreateCurves(target.NumberOfPoints);
+		bool[] isBlend = new bool[target.NumberOfPoints + 1];
+		double[] blendEnds = new double[target.NumberOfPoints + 1];
+		double[] blendLengths = new double[target.NumberOfPoints + 1];
+		target.baseX[0] = 0.0;
+		target.baseY[0] = this.outputSegments[1].Factor[0];
 		for (int j = 1; j <= this.outputCount; j++)
 		{
-			totalLength += this.outputSegments[j].Length;
-			totalHeight += this.outputSegments[j].Height + this.outputSegments[j].Coefficients[0];
-			if (this.outputSegments[j].Order != PolynomialOrder.Linear || this.outputSegments[j - 1].Order == PolynomialOrder.Linear)
+			totalLength += this.outputSegments[j].sX;
+			totalHeight += this.outputSegments[j].Displacement + this.outputSegments[j].Factor[0];
+			if (this.outputSegments[j].Grade != PolyGrades.Poly1 || this.outputSegments[j - 1].Grade == PolyGrades.Poly1)
 			{
-				if (this.outputSegments[j].Order == PolynomialOrder.Linear)
+				if (this.outputSegments[j].Grade == PolyGrades.Poly1)
 				{
-					target.Blends[count] = 0.0;
+					target.SmoothingDistance[count] = 0.0;
 					isBlend[count] = false;
 				}
 				else
 				{
 					isBlend[count] = true;
 					blendEnds[count] = totalLength;
-					blendLengths[count] = this.outputSegments[j].Length;
-					target.BlendSegments[count].Order = this.outputSegments[j].Order;
-					target.BlendSegments[count].IsSymmetric = this.outputSegments[j].IsSymmetric;
+					blendLengths[count] = this.outputSegments[j].sX;
+					target.blendSegments[count].Grade = this.outputSegments[j].Grade;
+					target.blendSegments[count].IsSymmetric = this.outputSegments[j].IsSymmetric;
 				}
-				if (j == this.outputCount && this.outputSegments[j].Order != PolynomialOrder.Linear)
+				if (j == this.outputCount && this.outputSegments[j].Grade != PolyGrades.Poly1)
 				{
 					break;
 				}
 				// Each line passes through the cumulative end point (L, H) of its piece with the
 				// piece's end slope m, so y = m·t + (H − m·L).
-				lines[count].Coefficients[1] = this.outputSegments[j].EndSlope;
-				lines[count].Coefficients[0] = (0.0 - this.outputSegments[j].EndSlope) * totalLength + totalHeight;
-				lines[count].IsNormalized = false;
-				lines[count].ComputeFromCoefficients();
+				lines[count].Factor[1] = this.outputSegments[j].EndValue;
+				lines[count].Factor[0] = (0.0 - this.outputSegments[j].EndValue) * totalLength + totalHeight;
+				lines[count].UseConstraints = false;
+				lines[count].DefineWithFactors();
 				count++;
 			}
 		}
-		target.Times[1] = 0.0;
-		lines[1].Time = target.Times[1];
-		target.Values[1] = lines[1].Position;
-		for (int j = 1; j < target.Order - 1; j++)
+		target.baseX[1] = 0.0;
+		lines[1].Time = target.baseX[1];
+		target.baseY[1] = lines[1].Position;
+		for (int j = 1; j < target.NumberOfPoints - 1; j++)
 		{
-			if (lines[j].Coefficients[1] - lines[j + 1].Coefficients[1] == 0.0)
+			if (lines[j].Factor[1] - lines[j + 1].Factor[1] == 0.0)
 			{
 				return -3;
 			}
 			// Knot j+1 is where lines j and j+1 cross. Example: y = 2t and y = 0.5t + 3 meet at t
 			// = 3 / 1.5 = 2, y = 4.
-			target.Times[j + 1] = (lines[j + 1].Coefficients[0] - lines[j].Coefficients[0]) / (lines[j].Coefficients[1] - lines[j + 1].Coefficients[1]);
-			lines[j].Time = target.Times[j + 1];
-			target.Values[j + 1] = lines[j].Position;
+			target.baseX[j + 1] = (lines[j + 1].Factor[0] - lines[j].Factor[0]) / (lines[j].Factor[1] - lines[j + 1].Factor[1]);
+			lines[j].Time = target.baseX[j + 1];
+			target.baseY[j + 1] = lines[j].Position;
 			if (isBlend[j + 1])
 			{
 				// The blend width is the larger distance from the knot to either end of the
 				// nonlinear piece, so the blend covers that whole piece. Example: a piece on [1.6,
 				// 2.6] around knot 2 gives max(0.6, 0.4) = 0.6.
-				target.Blends[j + 1] = Math.Max(blendEnds[j + 1] - target.Times[j + 1], target.Times[j + 1] - (blendEnds[j + 1] - blendLengths[j + 1]));
+				target.SmoothingDistance[j + 1] = Math.Max(blendEnds[j + 1] - target.baseX[j + 1], target.baseX[j + 1] - (blendEnds[j + 1] - blendLengths[j + 1]));
 			}
 			else
 			{
-				target.Blends[j + 1] = 0.0;
+				target.SmoothingDistance[j + 1] = 0.0;
 			}
 		}
-		target.Times[target.Order] = totalLength;
-		lines[target.Order - 1].Time = target.Times[target.Order];
-		target.Values[target.Order] = lines[target.Order - 1].Position;
+		target.baseX[target.NumberOfPoints] = totalLength;
+		lines[target.NumberOfPoints - 1].Time = target.baseX[target.NumberOfPoints];
+		target.baseY[target.NumberOfPoints] = lines[target.NumberOfPoints - 1].Position;
 		if (isBlend[1])
 		{
-			target.Blends[1] = Math.Min(this.outputSegments[1].Length, target.Times[2] - target.Times[1]);
-			target.BlendSegments[1].Length = this.outputSegments[1].Length;
-			target.BlendSegments[1].Height = this.outputSegments[1].Height;
-			target.BlendSegments[1].StartSlope = this.outputSegments[1].StartSlope;
-			target.BlendSegments[1].StartCurvature = this.outputSegments[1].StartCurvature;
-			target.BlendSegments[1].StartJerk = this.outputSegments[1].StartJerk;
-			target.BlendSegments[1].EndSlope = this.outputSegments[1].EndSlope;
-			target.BlendSegments[1].EndCurvature = this.outputSegments[1].EndCurvature;
-			target.BlendSegments[1].EndJerk = this.outputSegments[1].EndJerk;
+			target.SmoothingDistance[1] = Math.Min(this.outputSegments[1].sX, target.baseX[2] - target.baseX[1]);
+			target.blendSegments[1].sX = this.outputSegments[1].sX;
+			target.blendSegments[1].Displacement = this.outputSegments[1].Displacement;
+			target.blendSegments[1].StartValue = this.outputSegments[1].StartValue;
+			target.blendSegments[1].aStart = this.outputSegments[1].aStart;
+			target.blendSegments[1].StartCurvature = this.outputSegments[1].StartCurvature;
+			target.blendSegments[1].EndValue = this.outputSegments[1].EndValue;
+			target.blendSegments[1].aEnd = this.outputSegments[1].aEnd;
+			target.blendSegments[1].EndCurvature = this.outputSegments[1].EndCurvature;
 		}
-		if (isBlend[target.Order])
+		if (isBlend[target.NumberOfPoints])
 		{
-			target.Blends[target.Order] = Math.Min(this.outputSegments[this.outputCount].Length, target.Times[target.Order] - target.Times[target.Order - 1]);
-			target.BlendSegments[target.Order].Length = this.outputSegments[this.outputCount].Length;
-			target.BlendSegments[target.Order].Height = this.outputSegments[this.outputCount].Height;
-			target.BlendSegments[target.Order].StartSlope = this.outputSegments[this.outputCount].StartSlope;
-			target.BlendSegments[target.Order].StartCurvature = this.outputSegments[this.outputCount].StartCurvature;
-			target.BlendSegments[target.Order].StartJerk = this.outputSegments[this.outputCount].StartJerk;
-			target.BlendSegments[target.Order].EndSlope = this.outputSegments[this.outputCount].EndSlope;
-			target.BlendSegments[target.Order].EndCurvature = this.outputSegments[this.outputCount].EndCurvature;
-			target.BlendSegments[target.Order].EndJerk = this.outputSegments[this.outputCount].EndJerk;
+			target.SmoothingDistance[target.NumberOfPoints] = Math.Min(this.outputSegments[this.outputCount].sX, target.baseX[target.NumberOfPoints] - target.baseX[target.NumberOfPoints - 1]);
+			target.blendSegments[target.NumberOfPoints].sX = this.outputSegments[this.outputCount].sX;
+			target.blendSegments[target.NumberOfPoints].Displacement = this.outputSegments[this.outputCount].Displacement;
+			target.blendSegments[target.NumberOfPoints].StartValue = this.outputSegments[this.outputCount].StartValue;
+			target.blendSegments[target.NumberOfPoints].aStart = this.outputSegments[this.outputCount].aStart;
+			target.blendSegments[target.NumberOfPoints].StartCurvature = this.outputSegments[this.outputCount].StartCurvature;
+			target.blendSegments[target.NumberOfPoints].EndValue = this.outputSegments[this.outputCount].EndValue;
+			target.blendSegments[target.NumberOfPoints].aEnd = this.outputSegments[this.outputCount].aEnd;
+			target.blendSegments[target.NumberOfPoints].EndCurvature = this.outputSegments[this.outputCount].EndCurvature;
 		}
 		// Times[Order+1] equals Times[Order], so the last blend's outer end adds no time past the
 		// final knot.
-		target.Times[target.Order + 1] = target.Times[target.Order];
-		target.Values[target.Order + 1] = totalHeight;
+		target.baseX[target.NumberOfPoints + 1] = target.baseX[target.NumberOfPoints];
+		target.baseY[target.NumberOfPoints + 1] = totalHeight;
 		// The target is first computed open, and the position and derivatives at both ends are
 		// recorded before periodic closure is tried. Closure is kept only if the start and end
 		// positions agree within 1e-4 and the closed curve reproduces both recorded states within
 		// 1e-4. Otherwise HasSlack is cleared, the end blends and symmetry flags are restored, and
 		// the curve is recomputed open.
-		int result = target.Compute();
+		int result = target.Calculate();
 		if (result == 0)
 		{
 			target.CurrentTime = 0.0;
@@ -2129,10 +2138,10 @@ internal sealed class SplineCurve : IElement
 			double endVelocity = target.Velocity;
 			double endAcceleration = target.Acceleration;
 			double endJerkValue = target.Jerk;
-			bool firstSymmetric = target.BlendSegments[1].IsSymmetric;
-			bool lastSymmetric = target.BlendSegments[target.Order].IsSymmetric;
+			bool firstSymmetric = target.blendSegments[1].IsSymmetric;
+			bool lastSymmetric = target.blendSegments[target.NumberOfPoints].IsSymmetric;
 			target.HasSlack = true;
-			result = target.Compute();
+			result = target.Calculate();
 			if (result != 0)
 			{
 				return result;
@@ -2147,62 +2156,62 @@ internal sealed class SplineCurve : IElement
 					return result;
 				}
 				target.HasSlack = false;
-				target.BlendSegments[1].IsSymmetric = firstSymmetric;
-				target.BlendSegments[target.Order].IsSymmetric = lastSymmetric;
-				target.Times[0] = 0.0;
-				target.Values[0] = this.outputSegments[1].Coefficients[0];
+				target.blendSegments[1].IsSymmetric = firstSymmetric;
+				target.blendSegments[target.NumberOfPoints].IsSymmetric = lastSymmetric;
+				target.baseX[0] = 0.0;
+				target.baseY[0] = this.outputSegments[1].Factor[0];
 				if (isBlend[1])
 				{
-					target.Blends[1] = Math.Min(this.outputSegments[1].Length, target.Times[2] - target.Times[1]);
-					target.BlendSegments[1].StartSlope = this.outputSegments[1].StartSlope;
-					target.BlendSegments[1].StartCurvature = this.outputSegments[1].StartCurvature;
-					target.BlendSegments[1].StartJerk = this.outputSegments[1].StartJerk;
+					target.SmoothingDistance[1] = Math.Min(this.outputSegments[1].sX, target.baseX[2] - target.baseX[1]);
+					target.blendSegments[1].StartValue = this.outputSegments[1].StartValue;
+					target.blendSegments[1].aStart = this.outputSegments[1].aStart;
+					target.blendSegments[1].StartCurvature = this.outputSegments[1].StartCurvature;
 				}
-				if (isBlend[target.Order])
+				if (isBlend[target.NumberOfPoints])
 				{
-					target.Blends[target.Order] = Math.Min(this.outputSegments[this.outputCount].Length, target.Times[target.Order] - target.Times[target.Order - 1]);
-					target.BlendSegments[target.Order].EndSlope = this.outputSegments[this.outputCount].EndSlope;
-					target.BlendSegments[target.Order].EndCurvature = this.outputSegments[this.outputCount].EndCurvature;
-					target.BlendSegments[target.Order].EndJerk = this.outputSegments[this.outputCount].EndJerk;
+					target.SmoothingDistance[target.NumberOfPoints] = Math.Min(this.outputSegments[this.outputCount].sX, target.baseX[target.NumberOfPoints] - target.baseX[target.NumberOfPoints - 1]);
+					target.blendSegments[target.NumberOfPoints].EndValue = this.outputSegments[this.outputCount].EndValue;
+					target.blendSegments[target.NumberOfPoints].aEnd = this.outputSegments[this.outputCount].aEnd;
+					target.blendSegments[target.NumberOfPoints].EndCurvature = this.outputSegments[this.outputCount].EndCurvature;
 				}
-				target.Times[target.Order + 1] = target.Times[target.Order];
-				target.Values[target.Order + 1] = totalHeight;
-				result = target.Compute();
+				target.baseX[target.NumberOfPoints + 1] = target.baseX[target.NumberOfPoints];
+				target.baseY[target.NumberOfPoints + 1] = totalHeight;
+				result = target.Calculate();
 				if (result != 0)
 				{
 					return result;
 				}
-				target.BuildOutputSegments();
+				target.CalculateSerializedPolys();
 			}
 			else
 			{
 				target.HasSlack = false;
-				target.BlendSegments[1].IsSymmetric = firstSymmetric;
-				target.BlendSegments[target.Order].IsSymmetric = lastSymmetric;
-				target.Times[0] = 0.0;
-				target.Values[0] = this.outputSegments[1].Coefficients[0];
+				target.blendSegments[1].IsSymmetric = firstSymmetric;
+				target.blendSegments[target.NumberOfPoints].IsSymmetric = lastSymmetric;
+				target.baseX[0] = 0.0;
+				target.baseY[0] = this.outputSegments[1].Factor[0];
 				if (isBlend[1])
 				{
-					target.Blends[1] = Math.Min(this.outputSegments[1].Length, target.Times[2] - target.Times[1]);
-					target.BlendSegments[1].StartSlope = this.outputSegments[1].StartSlope;
-					target.BlendSegments[1].StartCurvature = this.outputSegments[1].StartCurvature;
-					target.BlendSegments[1].StartJerk = this.outputSegments[1].StartJerk;
+					target.SmoothingDistance[1] = Math.Min(this.outputSegments[1].sX, target.baseX[2] - target.baseX[1]);
+					target.blendSegments[1].StartValue = this.outputSegments[1].StartValue;
+					target.blendSegments[1].aStart = this.outputSegments[1].aStart;
+					target.blendSegments[1].StartCurvature = this.outputSegments[1].StartCurvature;
 				}
-				if (isBlend[target.Order])
+				if (isBlend[target.NumberOfPoints])
 				{
-					target.Blends[target.Order] = Math.Min(this.outputSegments[this.outputCount].Length, target.Times[target.Order] - target.Times[target.Order - 1]);
-					target.BlendSegments[target.Order].EndSlope = this.outputSegments[this.outputCount].EndSlope;
-					target.BlendSegments[target.Order].EndCurvature = this.outputSegments[this.outputCount].EndCurvature;
-					target.BlendSegments[target.Order].EndJerk = this.outputSegments[this.outputCount].EndJerk;
+					target.SmoothingDistance[target.NumberOfPoints] = Math.Min(this.outputSegments[this.outputCount].sX, target.baseX[target.NumberOfPoints] - target.baseX[target.NumberOfPoints - 1]);
+					target.blendSegments[target.NumberOfPoints].EndValue = this.outputSegments[this.outputCount].EndValue;
+					target.blendSegments[target.NumberOfPoints].aEnd = this.outputSegments[this.outputCount].aEnd;
+					target.blendSegments[target.NumberOfPoints].EndCurvature = this.outputSegments[this.outputCount].EndCurvature;
 				}
-				target.Times[target.Order + 1] = target.Times[target.Order];
-				target.Values[target.Order + 1] = totalHeight;
-				result = target.Compute();
+				target.baseX[target.NumberOfPoints + 1] = target.baseX[target.NumberOfPoints];
+				target.baseY[target.NumberOfPoints + 1] = totalHeight;
+				result = target.Calculate();
 				if (result != 0)
 				{
 					return result;
 				}
-				target.BuildOutputSegments();
+				target.CalculateSerializedPolys();
 			}
 		}
 		return result;
@@ -2214,39 +2223,39 @@ internal sealed class SplineCurve : IElement
 	/// shifted by the curve position at its start. Moves CurrentTime to the start of the last
 	/// piece.
 	/// </summary>
-	public bool ComputePositionBounds()
+	public bool EvaluateMinMax()
 	{
-		FitMode currentMode = this.mode;
-		if (currentMode == FitMode.Manual || currentMode == FitMode.Linear || currentMode == FitMode.Cubic || currentMode == FitMode.Quartic || currentMode == FitMode.Quintic || currentMode == FitMode.Sextic)
+		SplineTypes currentMode = this.mode;
+		if (currentMode == SplineTypes.PTP || currentMode == SplineTypes.Linear || currentMode == SplineTypes.Cubic || currentMode == SplineTypes.Quartic || currentMode == SplineTypes.Quintic || currentMode == SplineTypes.Septimic)
 		{
 			double time = this.times[1];
-			if (this.BuildOutputSegments() < 0)
+			if (this.CalculateSerializedPolys() < 0)
 			{
 				return false;
 			}
 			for (int i = 1; i <= this.outputCount; i++)
 			{
 				this.CurrentTime = time;
-				this.outputSegments[i].ComputePositionRange();
+				this.outputSegments[i].EvaluateMinMax();
 				if (i == 1)
 				{
 					if (this.blends[0] != 0.0)
 					{
-						this.minPositions[i] = this.outputSegments[i].MinPosition + this.Position;
-						this.maxPositions[i] = this.outputSegments[i].MaxPosition + this.Position;
+						this.minPositions[i] = this.outputSegments[i].sMin + this.Position;
+						this.maxPositions[i] = this.outputSegments[i].sMax + this.Position;
 					}
 					else
 					{
-						this.minPositions[i] = this.outputSegments[i].MinPosition;
-						this.maxPositions[i] = this.outputSegments[i].MaxPosition;
+						this.minPositions[i] = this.outputSegments[i].sMin;
+						this.maxPositions[i] = this.outputSegments[i].sMax;
 					}
 					this.minPositions[0] = this.minPositions[1];
 					this.maxPositions[0] = this.maxPositions[1];
 				}
 				else
 				{
-					this.minPositions[i] = this.outputSegments[i].MinPosition + this.Position;
-					this.maxPositions[i] = this.outputSegments[i].MaxPosition + this.Position;
+					this.minPositions[i] = this.outputSegments[i].sMin + this.Position;
+					this.maxPositions[i] = this.outputSegments[i].sMax + this.Position;
 					if (this.minPositions[i] < this.minPositions[0])
 					{
 						this.minPositions[0] = this.minPositions[i];
@@ -2256,7 +2265,7 @@ internal sealed class SplineCurve : IElement
 						this.maxPositions[0] = this.maxPositions[i];
 					}
 				}
-				time += this.outputSegments[i].Length;
+				time += this.outputSegments[i].sX;
 			}
 			return true;
 		}
@@ -2267,22 +2276,22 @@ internal sealed class SplineCurve : IElement
 	/// Derivative ranges need no offset, since shifting a piece vertically leaves its derivatives
 	/// unchanged. Index 0 collects the extremes over all pieces.
 	/// </summary>
-	public bool ComputeDerivativeBounds()
+	public bool EvaluateExtrema()
 	{
-		FitMode currentMode = this.mode;
-		if (currentMode == FitMode.Manual || currentMode == FitMode.Linear || currentMode == FitMode.Cubic || currentMode == FitMode.Quartic || currentMode == FitMode.Quintic || currentMode == FitMode.Sextic)
+		SplineTypes currentMode = this.mode;
+		if (currentMode == SplineTypes.PTP || currentMode == SplineTypes.Linear || currentMode == SplineTypes.Cubic || currentMode == SplineTypes.Quartic || currentMode == SplineTypes.Quintic || currentMode == SplineTypes.Septimic)
 		{
-			if (this.BuildOutputSegments() < 0)
+			if (this.CalculateSerializedPolys() < 0)
 			{
 				return false;
 			}
 			for (int i = 1; i <= this.outputCount; i++)
 			{
-				this.outputSegments[i].ComputeDerivativeRanges();
-				this.minVelocities[i] = this.outputSegments[i].MinVelocity;
-				this.maxVelocities[i] = this.outputSegments[i].MaxVelocity;
-				this.minAccelerations[i] = this.outputSegments[i].MinAcceleration;
-				this.maxAccelerations[i] = this.outputSegments[i].MaxAcceleration;
+				this.outputSegments[i].EvaluateExtrema();
+				this.minVelocities[i] = this.outputSegments[i].MinSlope;
+				this.maxVelocities[i] = this.outputSegments[i].MaxSlope;
+				this.minAccelerations[i] = this.outputSegments[i].MinCurvature;
+				this.maxAccelerations[i] = this.outputSegments[i].MaxCurvature;
 				this.minJerks[i] = this.outputSegments[i].MinJerk;
 				this.maxJerks[i] = this.outputSegments[i].MaxJerk;
 				if (i == 1)
@@ -2333,19 +2342,19 @@ internal sealed class SplineCurve : IElement
 	/// rises during the scan: a cubic piece gives Cubic, quintic gives Quintic, septic gives
 	/// Sextic. Returns false if a segment's order cannot be identified.
 	/// </summary>
-	public bool RebuildFromSegments()
+	public bool Integrate()
 	{
 		if (this.Name == string.Empty)
 		{
 			return false;
 		}
-		this.mode = FitMode.Linear;
+		this.mode = SplineTypes.Linear;
 		int i = 1;
 		while (i < this.order && i >= 0)
 		{
-			this.segments[i].Coefficients[0] = this.values[i];
-			this.segments[i].Time = this.segments[i].Length;
-			if (!this.segments[i].TryIdentify())
+			this.segments[i].Factor[0] = this.values[i];
+			this.segments[i].Time = this.segments[i].sX;
+			if (!this.segments[i].DefineWithFactors())
 			{
 				return false;
 			}
@@ -2355,24 +2364,46 @@ internal sealed class SplineCurve : IElement
 			}
 			else
 			{
-				this.values[i] = this.values[i - 1] + this.segments[i - 1].Height;
+				this.values[i] = this.values[i - 1] + this.segments[i - 1].Displacement;
 			}
-			if ((this.segments[i].Order == PolynomialOrder.Cubic && this.mode == FitMode.Linear) || this.mode == FitMode.Quadratic)
+			if ((this.segments[i].Grade == PolyGrades.Poly3 && this.mode == SplineTypes.Linear) || this.mode == SplineTypes.Quadratic)
 			{
-				this.mode = FitMode.Cubic;
+				this.mode = SplineTypes.Cubic;
 			}
-			else if (this.segments[i].Order == PolynomialOrder.Quintic && (this.mode == FitMode.Linear || this.mode == FitMode.Quadratic || this.mode == FitMode.Cubic || this.mode == FitMode.Quartic))
+			else if (this.segments[i].Grade == PolyGrades.Poly5 && (this.mode == SplineTypes.Linear || this.mode == SplineTypes.Quadratic || this.mode == SplineTypes.Cubic || this.mode == SplineTypes.Quartic))
 			{
-				this.mode = FitMode.Quintic;
+				this.mode = SplineTypes.Quintic;
 			}
-			else if (this.segments[i].Order == PolynomialOrder.Septic && (this.mode == FitMode.Linear || this.mode == FitMode.Quadratic || this.mode == FitMode.Cubic || this.mode == FitMode.Quartic || this.mode == FitMode.Quintic))
+			else if (this.segments[i].Grade == PolyGrades.Poly7 && (this.mode == SplineTypes.Linear || this.mode == SplineTypes.Quadratic || this.mode == SplineTypes.Cubic || this.mode == SplineTypes.Quartic || this.mode == SplineTypes.Quintic))
 			{
-				this.mode = FitMode.Sextic;
+				this.mode = SplineTypes.Septimic;
 			}
 			i++;
 		}
-		this.values[this.order] = this.values[this.order - 1] + this.segments[this.order - 1].Height;
+		this.values[this.order] = this.values[this.order - 1] + this.segments[this.order - 1].Displacement;
 		return true;
+	}
+
+	/// <summary>
+	/// Makes the normalized basis of odd degree n, as CalculateNormFunction does for the odd
+	/// grades: p(0) = 0 and p(1) = 1 with derivatives 1..(n-1)/2 zero at both ends, fitted on a
+	/// new element. EvaluateNormFunction then uses it. Returns the fit's code.
+	/// </summary>
+	public int CreateNormPoly(int n)
+	{
+		this.basisDegree = n;
+		this.basisPoints = new double[n + 2];
+		this.basisOrders = new int[n + 2];
+		this.basisValues = new double[Math.Max(n + 2, 4)];
+		this.basisCoefficients = new double[n + 2];
+		for (int i = 1; i <= n + 1; i++)
+		{
+			this.basisOrders[i] = (i - 1) / 2;
+			this.basisPoints[i] = (i % 2 == 0) ? 1.0 : 0.0;
+		}
+		this.basisValues[2] = 1.0;
+		this.basisElement = Spline1DFactory.CreateObject();
+		return this.basisElement.CalculatePolyRaw(this.basisDegree, ref this.basisPoints, ref this.basisOrders, ref this.basisValues, ref this.basisCoefficients);
 	}
 
 	/// <summary>
@@ -2381,7 +2412,7 @@ internal sealed class SplineCurve : IElement
 	/// indexed from 1. Degrees −1 and −2 have closed forms in EvaluatePolynomialDerivatives and
 	/// return 0 without fitting.
 	/// </summary>
-	public int FitPolynomialCoefficients(int degree, ref double[] points, ref int[] derivativeOrders, ref double[] targets, ref double[] coefficients)
+	public int CalculatePolyRaw(int degree, ref double[] points, ref int[] derivativeOrders, ref double[] targets, ref double[] coefficients)
 	{
 		if (this.Name == string.Empty && degree != 1)
 		{
@@ -2436,7 +2467,7 @@ internal sealed class SplineCurve : IElement
 	/// -1. With all values equal the denominator is 0, and quality becomes NaN or infinity rather
 	/// than an error.
 	/// </summary>
-	public int ComputeFitQuality(int degree, ref double[] coefficients, ref double quality)
+	public int CalculateRegPoly(int degree, ref double[] coefficients, ref double quality)
 	{
 		if (this.Name == string.Empty && degree != 1)
 		{
@@ -2569,7 +2600,7 @@ internal sealed class SplineCurve : IElement
 	/// needs at least four slots. Positive degrees use Horner's rule on 0-based coefficients, and
 	/// degree 0 writes nothing. Example: 1 + 2t + 3t² at t = 2 gives 17, 14, 6, 0.
 	/// </summary>
-	public int EvaluatePolynomialDerivatives(int degree, ref double[] coefficients, double t, ref double[] derivatives)
+	public int EvaluatePolyRaw(int degree, ref double[] coefficients, double t, ref double[] derivatives)
 	{
 		if (degree > 0)
 		{
@@ -2708,9 +2739,9 @@ internal sealed class SplineCurve : IElement
 	/// zero at both ends; Quintic, for instance, yields 10t³ − 15t⁴ + 6t⁵. Parabolic and
 	/// ModifiedTrapezoid use negative degrees with closed forms, so nothing is fitted for them.
 	/// </summary>
-	public int SelectBasis()
+	public int CalculateNormFunction()
 	{
-		if (this.Name == string.Empty && this.basisKind != BasisKind.Linear)
+		if (this.Name == string.Empty && this.basisKind != MovementTypes.Poly1)
 		{
 			return -1;
 		}
@@ -2723,7 +2754,7 @@ internal sealed class SplineCurve : IElement
 		this.basisCoefficients = new double[this.basisDegree + 2];
 		switch (this.basisKind)
 		{
-		case BasisKind.Linear:
+		case MovementTypes.Poly1:
 			this.basisDegree = 1;
 			this.basisPoints = new double[this.basisDegree + 2];
 			this.basisOrders = new int[this.basisDegree + 2];
@@ -2739,7 +2770,7 @@ internal sealed class SplineCurve : IElement
 			this.basisValues[2] = 1.0;
 			this.basisValues[3] = 1.0;
 			break;
-		case BasisKind.Cubic:
+		case MovementTypes.Poly3:
 			this.basisDegree = 3;
 			this.basisPoints = new double[this.basisDegree + 2];
 			this.basisOrders = new int[this.basisDegree + 2];
@@ -2758,7 +2789,7 @@ internal sealed class SplineCurve : IElement
 			this.basisValues[3] = 0.0;
 			this.basisValues[4] = 0.0;
 			break;
-		case BasisKind.Quintic:
+		case MovementTypes.Poly5:
 			this.basisDegree = 5;
 			this.basisPoints = new double[this.basisDegree + 2];
 			this.basisOrders = new int[this.basisDegree + 2];
@@ -2783,7 +2814,7 @@ internal sealed class SplineCurve : IElement
 			this.basisValues[5] = 0.0;
 			this.basisValues[6] = 0.0;
 			break;
-		case BasisKind.Septic:
+		case MovementTypes.Poly7:
 			this.basisDegree = 7;
 			this.basisPoints = new double[this.basisDegree + 2];
 			this.basisOrders = new int[this.basisDegree + 2];
@@ -2814,7 +2845,7 @@ internal sealed class SplineCurve : IElement
 			this.basisValues[7] = 0.0;
 			this.basisValues[8] = 0.0;
 			break;
-		case BasisKind.Nonic:
+		case MovementTypes.Poly9:
 			this.basisDegree = 9;
 			this.basisPoints = new double[this.basisDegree + 2];
 			this.basisOrders = new int[this.basisDegree + 2];
@@ -2851,7 +2882,7 @@ internal sealed class SplineCurve : IElement
 			this.basisValues[9] = 0.0;
 			this.basisValues[10] = 0.0;
 			break;
-		case BasisKind.NonicAdjusted:
+		case MovementTypes.Poly9a:
 		{
 			// The third- and fourth-derivative zeros sit at an interior pair x and 1 − x instead
 			// of at the ends.
@@ -2894,7 +2925,7 @@ internal sealed class SplineCurve : IElement
 			this.basisValues[10] = 0.0;
 			break;
 		}
-		case BasisKind.Undecic:
+		case MovementTypes.Poly11:
 			this.basisDegree = 11;
 			this.basisPoints = new double[this.basisDegree + 2];
 			this.basisOrders = new int[this.basisDegree + 2];
@@ -2937,7 +2968,7 @@ internal sealed class SplineCurve : IElement
 			this.basisValues[11] = 0.0;
 			this.basisValues[12] = 0.0;
 			break;
-		case BasisKind.UndecicAdjusted:
+		case MovementTypes.Poly11a:
 		{
 			// Third-derivative zeros at both ends and at an interior pair x and 1 − x, plus
 			// fourth-derivative zeros at that pair.
@@ -2986,10 +3017,10 @@ internal sealed class SplineCurve : IElement
 			this.basisValues[12] = 0.0;
 			break;
 		}
-		case BasisKind.Parabolic:
+		case MovementTypes.Linear:
 			this.basisDegree = -2;
 			break;
-		case BasisKind.Tabulated:
+		case MovementTypes.ModSin:
 			// Degree 20 from 21 conditions. There are 13 positions at steps of 1/12, mirrored so
 			// that p(1 − x) = 1 − p(x). The rest are zero first, second, fourth and fifth
 			// derivatives at both ends.
@@ -3062,10 +3093,10 @@ internal sealed class SplineCurve : IElement
 			this.basisValues[20] = 0.0;
 			this.basisValues[21] = 0.0;
 			break;
-		case BasisKind.ModifiedTrapezoid:
+		case MovementTypes.ModTrapez:
 			this.basisDegree = -1;
 			break;
-		case BasisKind.ConstrainedDegree14:
+		case MovementTypes.a_Optimized:
 			// 15 conditions: the usual end value, slope and curvature, and a nonzero
 			// third-derivative target at both ends. Third- and fourth-derivative zeros sit at an
 			// interior pair, and the second, third and fourth derivatives are zero at 0.5.
@@ -3120,7 +3151,7 @@ internal sealed class SplineCurve : IElement
 			this.basisValues[14] = 0.0;
 			this.basisValues[15] = 0.0;
 			break;
-		case BasisKind.ConstrainedDegree11:
+		case MovementTypes.P_Optimized:
 			// 12 conditions: a nonzero third-derivative target at both ends, third-derivative
 			// targets at an interior pair, and fourth-derivative zeros at that pair.
 			this.basisDegree = 11;
@@ -3165,7 +3196,7 @@ internal sealed class SplineCurve : IElement
 			this.basisValues[11] = 0.0;
 			this.basisValues[12] = 0.0;
 			break;
-		case BasisKind.ConstrainedDegree13:
+		case MovementTypes.e_Optimized:
 			// 14 conditions: a nonzero third-derivative target at both ends and third-derivative
 			// zeros at an interior pair. The second and third derivatives are zero at 0.5, and the
 			// fourth derivative is zero at both ends.
@@ -3218,8 +3249,8 @@ internal sealed class SplineCurve : IElement
 			this.basisValues[14] = 0.0;
 			break;
 		}
-		this.basisElement = ElementFactory.CreateElement();
-		this.basisElement.FitPolynomialCoefficients(this.basisDegree, ref this.basisPoints, ref this.basisOrders, ref this.basisValues, ref this.basisCoefficients);
+		this.basisElement = Spline1DFactory.CreateObject();
+		this.basisElement.CalculatePolyRaw(this.basisDegree, ref this.basisPoints, ref this.basisOrders, ref this.basisValues, ref this.basisCoefficients);
 		return 0;
 	}
 
@@ -3229,7 +3260,7 @@ internal sealed class SplineCurve : IElement
 	/// rampOut. The scaling makes the move end at 1 with a continuous slope when the basis has
 	/// p(0.5) = 0.5 and p(1) = 1. Returns -1 before SelectBasis has run.
 	/// </summary>
-	public int EvaluateBlendDerivatives(double t, ref double[] derivatives)
+	public int EvaluateNormFunction(double t, ref double[] derivatives)
 	{
 		if (this.basisElement == null)
 		{
@@ -3239,7 +3270,7 @@ internal sealed class SplineCurve : IElement
 		double rampOutShare = this.rampOut;
 		// basisValues is reused as scratch for value and derivatives. The fit targets it held are
 		// no longer needed once the coefficients exist.
-		this.basisElement.EvaluatePolynomialDerivatives(this.basisDegree, ref this.basisCoefficients, 0.5, ref this.basisValues);
+		this.basisElement.EvaluatePolyRaw(this.basisDegree, ref this.basisCoefficients, 0.5, ref this.basisValues);
 		double midValue = this.basisValues[0];
 		double midSlope = this.basisValues[1];
 		// rampIn is clamped to [0, 1] and rampOut to at most 1 − rampIn. A zero share divides by
@@ -3259,7 +3290,7 @@ internal sealed class SplineCurve : IElement
 			// Ramp-in maps t in [0, rampIn] onto the basis interval [0, 0.5]. By the chain rule
 			// each derivative picks up a factor 1/(2·rampIn), which together with the 2·inScale
 			// position factor gives the divisors below.
-			this.basisElement.EvaluatePolynomialDerivatives(this.basisDegree, ref this.basisCoefficients, t / 2.0 / rampInShare, ref this.basisValues);
+			this.basisElement.EvaluatePolyRaw(this.basisDegree, ref this.basisCoefficients, t / 2.0 / rampInShare, ref this.basisValues);
 			derivatives[0] = 2.0 * inScale * this.basisValues[0];
 			derivatives[1] = inScale / rampInShare * this.basisValues[1];
 			derivatives[2] = inScale / (rampInShare * rampInShare) / 2.0 * this.basisValues[2];
@@ -3277,7 +3308,7 @@ internal sealed class SplineCurve : IElement
 			derivatives[0] = 2.0 * inScale * midValue + cruiseSlope * (1.0 - rampOutShare - rampInShare) - 2.0 * outScale * midValue;
 			// Ramp-out maps t in [1 − rampOut, 1] onto [0.5, 1]. The basis midpoint is subtracted
 			// from the position so the second half starts where the cruise ends.
-			this.basisElement.EvaluatePolynomialDerivatives(this.basisDegree, ref this.basisCoefficients, (t - (1.0 - rampOutShare) + rampOutShare) / 2.0 / rampOutShare, ref this.basisValues);
+			this.basisElement.EvaluatePolyRaw(this.basisDegree, ref this.basisCoefficients, (t - (1.0 - rampOutShare) + rampOutShare) / 2.0 / rampOutShare, ref this.basisValues);
 			derivatives[0] += 2.0 * outScale * this.basisValues[0];
 			derivatives[1] = outScale / rampOutShare * this.basisValues[1];
 			derivatives[2] = outScale / (rampOutShare * rampOutShare) / 2.0 * this.basisValues[2];
