@@ -66,5 +66,9 @@ public static class Program
         var poly9a = QuateTra.PolyFactory.Create(1)[0];
         poly9a.GetType().GetProperty("Grade").SetValue(poly9a, QuateTra.PolyGrades.Poly9a);
         Console.WriteLine("Poly9a profile through the spline, DefineWithConstraints: " + poly9a.DefineWithConstraints() + ", EvaluateExtrema: " + poly9a.EvaluateExtrema());
+
+        QuateTra.ISpline path = QuateTra.SplineFactory.CreateObject();
+        Console.WriteLine("SplineFactory Calculate: " + path.Calculate() + ", EvaluateExtrema: " + path.EvaluateExtrema());
+        Console.WriteLine("ModelFactory Calculate: " + ModelFactory.CreateModels(1)[0].Calculate() + ", EvaluateExtrema: " + ModelFactory.CreateModel().EvaluateExtrema());
     }
 }

@@ -1,14 +1,15 @@
 using System;
+using IModel = QuateTra.ISpline;
 
 public sealed class ModelFactory
 {
     public static IModel CreateModel()
     {
-        return new CurveModel();
+        return new App.Splines.SplineModel();
     }
 
     /// <summary>
-    /// A count below 1 is raised to 1, and every slot holds a separate CurveModel.
+    /// A count below 1 is raised to 1, and every slot holds a separate SplineModel.
     /// </summary>
     public static IModel[] CreateModels(int count)
     {
@@ -16,7 +17,7 @@ public sealed class ModelFactory
         IModel[] array = new IModel[count];
         for (int i = 0; i < array.Length; i++)
         {
-            array[i] = new CurveModel();
+            array[i] = new App.Splines.SplineModel();
         }
         return array;
     }

@@ -424,7 +424,7 @@ namespace App.Splines
                 double polk2 = 24 * coordinate[0].Poly[i].Factor[2] * coordinate[0].Poly[i].Factor[3]+ 24 * coordinate[1].Poly[i].Factor[2] * coordinate[1].Poly[i].Factor[3];
                 double polk3 = 36 * Math.Pow(coordinate[0].Poly[i].Factor[3], 2) + 36 * Math.Pow(coordinate[1].Poly[i].Factor[3], 2);
 
-                if (-0.5 * polk2 / polk3 < coordinate[0].Poly[i].sX)
+                if (-0.5 * polk2 / polk3 > 0 && -0.5 * polk2 / polk3 < coordinate[0].Poly[i].sX)
                 {
                   double valInSqrt = -1 / polk3 * Math.Pow(polk2, 2) / 4 + 4 * Math.Pow(coordinate[0].Poly[i].Factor[2], 2) + 4 * Math.Pow(coordinate[1].Poly[i].Factor[2], 2);
                   // A negative value from roundoff is skipped rather than passed to the square
@@ -471,7 +471,7 @@ namespace App.Splines
                 double polk2 = 24 * coordinate[0].Poly[i].Factor[2] * coordinate[0].Poly[i].Factor[3] + 24 * coordinate[1].Poly[i].Factor[2] * coordinate[1].Poly[i].Factor[3] + 24 * coordinate[2].Poly[i].Factor[2] * coordinate[2].Poly[i].Factor[3];
                 double polk3 = 36 * Math.Pow(coordinate[0].Poly[i].Factor[3], 2) + 36 * Math.Pow(coordinate[1].Poly[i].Factor[3], 2) + 36 * Math.Pow(coordinate[2].Poly[i].Factor[3], 2);
 
-                if (-0.5 * polk2 / polk3 < coordinate[0].Poly[i].sX)
+                if (-0.5 * polk2 / polk3 > 0 && -0.5 * polk2 / polk3 < coordinate[0].Poly[i].sX)
                 {
                   double valInSqrt = -1 / polk3 * Math.Pow(polk2, 2) / 4 + 4 * Math.Pow(coordinate[0].Poly[i].Factor[2], 2) + 4 * Math.Pow(coordinate[1].Poly[i].Factor[2], 2) + 4 * Math.Pow(coordinate[2].Poly[i].Factor[2], 2);
                   if (valInSqrt >= 0)
