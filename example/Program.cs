@@ -70,5 +70,10 @@ public static class Program
         QuateTra.ISpline path = QuateTra.SplineFactory.CreateObject();
         Console.WriteLine("SplineFactory Calculate: " + path.Calculate() + ", EvaluateExtrema: " + path.EvaluateExtrema());
         Console.WriteLine("ModelFactory Calculate: " + ModelFactory.CreateModels(1)[0].Calculate() + ", EvaluateExtrema: " + ModelFactory.CreateModel().EvaluateExtrema());
+
+        // ICuttingStock1D takes no input, so a new object has no stock length.
+        var stock = LannoVex.CuttingStock1DFactory.Create(2, 10);
+        Console.WriteLine("CuttingStock1DFactory Start: " + stock[0].Start() + ", again: " + stock[0].Start()
+            + ", Evaluate best Optimum: " + LannoVex.CuttingStock1DFactory.Evaluate(stock, null).Optimum);
     }
 }

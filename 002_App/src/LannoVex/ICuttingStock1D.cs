@@ -8,4 +8,5 @@ namespace LannoVex;
 public interface ICuttingStock1D : IDisposable
 {
     double Start();
+    double Optimum { get; }
 }

@@ -201,7 +201,7 @@ namespace App.Splines
         /// <summary>
         /// Cost of the last solution.
         /// </summary>
-        public double ObjectiveValue
+        public double Optimum
         {
             get { return objectiveValue; }
             private set { objectiveValue = value; }
@@ -328,7 +328,7 @@ namespace App.Splines
 
             config = new GaConfig();
 
-            config.sXXYYXYXXYXYY = OperatorPhase.sXXYYXYXXYYXY;
+            config.Encoding2 = OperatorPhase.Standard;
             config.DimensionCount = I;
             config.ScalingFactor = L;
             config.Constraints = new ConstraintSpec[config.DimensionCount];
@@ -339,19 +339,19 @@ namespace App.Splines
             config.Matrix = new double[config.DimensionCount, 2];
             for (i = 0; i < config.DimensionCount; i++)
             {
-                config.Constraints[i] = ConstraintSpec.sXXYYYYXYXXYY;
+                config.Constraints[i] = ConstraintSpec.Variable;
                 config.Matrix[i, 0] = 0.0;
                 config.Matrix[i, 1] = 1.0;
             }
             config.ParameterCount = 1;
             config.ConstraintCount = config.ParameterCount;
-            config.sXXYYYYXYXYYX = new ChromosomeState[config.ConstraintCount];
+            config.Variables = new ChromosomeState[config.ConstraintCount];
             config.GenomeLength = 0;
             config.ChromosomeBits = config.GenomeLength;
             config.PopulationSize = 300;
             config.TerminationLimit = 200;
             config.Threshold = 0.90;
-            config.ScalingKind = RepairMode.sXXYYYYXYYYXY;
+            config.ScalingKind = RepairMode.Linear;
             config.MutationKind = Category.Tournament;
             config.Indices = new int[1];
             config.Indices[0] = 2;
@@ -361,10 +361,10 @@ namespace App.Splines
             config.Deltas[0] = 0.5;
             config.Deltas[1] = 10.0;
             config.MaxFitness = 0.1;
-            config.ReplacementKind = OperatorKind.sXXYYXXYYYXXY;
-            config.OutputKind = ReplacementKind.sXXYYYYYXXYYY;
+            config.ReplacementKind = OperatorKind.BinPacking;
+            config.OutputKind = ReplacementKind.Elitist;
             config.InitKind = ComparisonMode.None;
-            config.CrossoverKind = InitKind.sXXYYYYYXYYXY;
+            config.CrossoverKind = InitKind.Random;
             config.RepeatCount = 0;
             config.ElitePoolSize = config.PopulationSize;
 
@@ -374,7 +374,7 @@ namespace App.Splines
             Individual p1 = new Individual(ref config);
 
             // Checks the problem type.
-            if (config.sXXYYXYXXYXYY is OperatorPhase.sXXYYXYXXYYXY)
+            if (config.Encoding2 is OperatorPhase.Standard)
             {
 
                 // One Dimensional Cutting Stock / Bin Packing.
@@ -382,19 +382,19 @@ namespace App.Splines
                 b = g.GetBestSolution();
 
                 // Updates the information of the individual with the best solution.
-                b.sXXYYXYYXXYYY(ref config);
+                b.Evaluate(ref config);
 
                 // Updates the item dimensions.
                 for (i = 0; i < config.DimensionCount; i++)
                 {
                     // l1 holds the item sizes in the best individual's packing order. The bins are
                     // later read back from it.
-                    l1[i] = b.sXXYYYXXYYXYX(i);
+                    l1[i] = b.GetGene(i);
                     m1[i] = false;
                 }
 
                 // Gets the current fitness.
-                fit = b.sXXYYYYYYXYXX();
+                fit = b.GetFitness();
 
                 // Executes while the stop condition is not satisfied.
                 while (g.Step())
@@ -420,10 +420,10 @@ namespace App.Splines
                     p1 = g.GetBestSolution();
 
                     // Updates the information of the individual with the best solution.
-                    p1.sXXYYXYYXXYYY(ref config);
+                    p1.Evaluate(ref config);
 
                     // Gets the current fitness.
-                    double f = p1.sXXYYYYYYXYXX();
+                    double f = p1.GetFitness();
 
                     // Checks if the current fitness is greater than the previous one.
                     if (f > fit)
@@ -438,7 +438,7 @@ namespace App.Splines
                         // Updates the item dimensions.
                         for (i = 0; i < config.DimensionCount; i++)
                         {
-                            l1[i] = p1.sXXYYYXXYYXYX(i);
+                            l1[i] = p1.GetGene(i);
                         }
                     }
 
@@ -452,26 +452,26 @@ namespace App.Splines
                 }
 
                 // Gets the number of utilized bins.
-                N = b.sXXYYXYXXXXYY();
+                N = b.GetLength();
 
                 for (j = 0; j < N; j++)
                 {
 
                     // Gets the bin occupation index.
-                    D[j] = b.sXXYYXYXXXYXX(j);
+                    D[j] = b.GetGeneValue(j);
 
                     if (j != 0)
                     {
                         // Bin j covers packing positions from just after bin j-1's last position
                         // up to its own last position.
-                        l = b.sXXYYXYXXXYYX(j - 1) + 1;
+                        l = b.GetGeneBit(j - 1) + 1;
                     }
                     else
                     {
                         l = 0;
                     }
 
-                    for (k = l; k <= b.sXXYYXYXXXYYX(j); k++)
+                    for (k = l; k <= b.GetGeneBit(j); k++)
                     {
 
                         // Gets the bin number for a given item.
@@ -732,6 +732,7 @@ namespace App.Splines
             if (itemCount < 1 || itemCount > maxDimension || binCapacity <= 0.0)
             {
                 // Also rejects non-positive capacity, since RunSegmented divides loads by it.
+                status = 0;
                 return ErrorDimension;
             }
 
@@ -742,6 +743,7 @@ namespace App.Splines
                 // rejected.
                 if (ItemSizes[i] > binCapacity)
                 {
+                    status = 0;
                     return ErrorItemSize;
                 }
             }
@@ -750,21 +752,23 @@ namespace App.Splines
             {
 
                 // Executes the optimization of a Cutting Stock 1D instance.
-                ObjectiveValue = this.RunSegmented(ref itemCount, ref binCapacity, ItemSizes, ref binCount, Assignment, BinLoads, ref interruptFlag, ref stopFlag, ref restartFlag);
+                Optimum = this.RunSegmented(ref itemCount, ref binCapacity, ItemSizes, ref binCount, Assignment, BinLoads, ref interruptFlag, ref stopFlag, ref restartFlag);
 
                 // Restarts the internal state.
                 status = 0;
 
                 // Returns the solution cost.
-                return ObjectiveValue;
+                return Optimum;
             }
             catch (System.ArithmeticException e)
             {
+                status = 0;
                 Console.WriteLine(bb.Messages.BB(), e.ToString());
                 return ErrorArithmetic;
             }
             catch (Exception e)
             {
+                status = 0;
                 Console.WriteLine(bb.Messages.ad(), e.ToString());
                 return ErrorException;
             }
@@ -808,10 +812,10 @@ namespace App.Splines
                 P[i] = -1;
                 D[i] = -1.0;
             }
-            ObjectiveValue = this.RunSegmented(ref I, ref L, C, ref N, P, D, ref GO, ref IC, ref EV);
+            Optimum = this.RunSegmented(ref I, ref L, C, ref N, P, D, ref GO, ref IC, ref EV);
 
             // Returns the solution cost.
-            return ObjectiveValue;
+            return Optimum;
         }
     }
 }
