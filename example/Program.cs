@@ -75,5 +75,14 @@ public static class Program
         var stock = LannoVex.CuttingStock1DFactory.Create(2, 10);
         Console.WriteLine("CuttingStock1DFactory Start: " + stock[0].Start() + ", again: " + stock[0].Start()
             + ", Evaluate best Optimum: " + LannoVex.CuttingStock1DFactory.Evaluate(stock, null).Optimum);
+
+        // a two-link planar arm, one row per link: [joint type, theta, d, a, alpha]
+        var arm = MathNet.Numerics.LinearAlgebra.Double.DenseMatrix.OfArray(new double[,] { { 0, 0, 0, 1, 0 }, { 0, 0, 0, 1, 0 } });
+        var joints = new MathNet.Numerics.LinearAlgebra.Double.DenseVector(new[] { 0, Math.PI / 2 });
+        ZenlaTia.IRobot serial = ZenlaTia.SerialRobot.SerialRobotFactory.CreateObject(arm, null);
+        Console.WriteLine("SerialRobotFactory degrees_of_freedom: " + serial.degrees_of_freedom + ", ForwardKinematics: " + string.Join(" ", serial.ForwardKinematics(joints))
+            + ", torque: " + string.Join(" ", serial.torque(joints, joints, joints)) + ", LicenseKey: '" + serial.LicenseKey + "'");
+        var robot = new ZenlaTia.Robot(arm, null);
+        Console.WriteLine("Robot ComputeTaskPose: " + string.Join(" ", robot.ComputeTaskPose(joints)) + ", power: " + string.Join(" ", robot.power(joints, joints, joints)));
     }
 }

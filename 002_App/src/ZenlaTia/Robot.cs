@@ -2,7 +2,6 @@ namespace ZenlaTia
 {
 using System;
 using MathNet.Numerics.LinearAlgebra.Double; // namespace of linear algebra methods
-using MathNet.Numerics.LinearAlgebra.Generic; // namespace of linear algebra methods
 using System.IO;
 using Security;
 using License;
@@ -66,7 +65,7 @@ using License;
                 else
                 {
 
-                    string information = LicenseValidator.aw(6, value, ref licensekey);
+                    string information = App.Splines.LicenseValidator.DecryptAndValidate(6, value, ref licensekey);
                     if (information != string.Empty)
                     {
                         licenses =  information;

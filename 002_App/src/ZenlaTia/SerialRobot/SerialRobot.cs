@@ -115,7 +115,7 @@ namespace ZenlaTia.SerialRobot {
 				Rz[1,0] = System.Math.Sin(x[5]);
 				Rz[0,1] = -System.Math.Sin(x[5]);
 				Rz[1,1] = System.Math.Cos(x[5]);
-				Rz[2,2] = 0.0;
+				Rz[2,2] = 1.0;
 
 				DenseVector P06 = (new DenseVector(3));
 				P06[0]=T06[0,3];
@@ -242,7 +242,7 @@ namespace ZenlaTia.SerialRobot {
 				Rz[1,0] = System.Math.Sin(x[5]);
 				Rz[0,1] = -System.Math.Sin(x[5]);
 				Rz[1,1] = System.Math.Cos(x[5]);
-				Rz[2,2] = 0.0;
+				Rz[2,2] = 1.0;
 
 				DenseVector p_orig = (new DenseVector(3));
 				p_orig[0]=x[0];
@@ -305,7 +305,7 @@ namespace ZenlaTia.SerialRobot {
 					xp_ik = (DenseVector)xp.SubVector(0,3)-Rp*P06_offset;
 
 					DenseVector xp_real = (new DenseVector(6));
-					xp_real = xp;
+					xp.CopyTo(xp_real);
 					xp_real[0]=xp_ik[0];
 					xp_real[1]=xp_ik[1];
 					xp_real[2]=xp_ik[2];
@@ -329,7 +329,7 @@ namespace ZenlaTia.SerialRobot {
 					xpp_ik = (DenseVector)xpp.SubVector(0,3)-Rpp*P06_offset;
 
 					DenseVector xpp_real = (new DenseVector(6));
-					xpp_real = xpp;
+					xpp.CopyTo(xpp_real);
 					xpp_real[0]=xpp_ik[0];
 					xpp_real[1]=xpp_ik[1];
 					xpp_real[2]=xpp_ik[2];
@@ -535,7 +535,7 @@ namespace ZenlaTia.SerialRobot {
 				}
 				else {
 					DenseMatrix Aux = DenseMatrix.CreateIdentity(6);
-					Aux.SetSubMatrix(3,3,3,3,links[i-1].R);
+					Aux.SetSubMatrix(3,3,3,3,links[i].R);
 					Ri6x6[i] = Ri6x6[i-1]*Aux;
 				}
 
