@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 // Calls each job that is in the build and prints what comes back. No licence exists here, so the
 // licensed jobs print their refusal.
@@ -84,5 +85,11 @@ public static class Program
             + ", torque: " + string.Join(" ", serial.torque(joints, joints, joints)) + ", LicenseKey: '" + serial.LicenseKey + "'");
         var robot = new ZenlaTia.Robot(arm, null);
         Console.WriteLine("Robot ComputeTaskPose: " + string.Join(" ", robot.ComputeTaskPose(joints)) + ", power: " + string.Join(" ", robot.power(joints, joints, joints)));
+
+        ZenlaTia.IRobot parallel = ZenlaTia.ParallelRobot.ParallelRobotFactory.CreateObject();
+        var pose = new MathNet.Numerics.LinearAlgebra.Double.DenseVector(6);
+        Console.WriteLine("ParallelRobotFactory ForwardKinematics: " + string.Join(" ", parallel.ForwardKinematics(pose)) + ", inv_kine: " + string.Join(" ", parallel.inv_kine(pose))
+            + ", robots made by Create(0): " + ZenlaTia.ParallelRobot.ParallelRobotFactory.Create(0).Length);
+        Console.WriteLine("ParallelRobot jacobian (ungated): " + string.Join(" ", ((ZenlaTia.ParallelRobot.ParallelRobot)parallel).jacobian().ToRowMajorArray().Select(v => v.ToString("0.###"))));
     }
 }

@@ -88,9 +88,9 @@ public class GeneticAlgorithm {
 				case OptionKind.Option5: 
 					// The stop test reads the counter before this generation's update, so it fires
 					// one call after the streak reaches SeedOffset; with SeedOffset 3, three
-					// qualifying generations are followed by a stop on the fourth check. Uses ==
-					// so a counter set past SeedOffset through its setter never stops.
-					if (this.generation > this.config.SeedOffset && this.stallCounter == this.config.SeedOffset) {
+					// qualifying generations are followed by a stop on the fourth check. A streak
+					// that began in the first generations has passed SeedOffset by then and stops too.
+					if (this.generation > this.config.SeedOffset && this.stallCounter >= this.config.SeedOffset) {
 						result = true;
 					}
 					if (this.population.GetSumValue() <= this.config.Results[i]) {

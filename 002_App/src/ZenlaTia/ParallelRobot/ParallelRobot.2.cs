@@ -308,7 +308,7 @@ namespace ZenlaTia.ParallelRobot
 
                 //---calculate the vector of arms for top view
                 act_arm.elbow.Offset = act_arm.elbow.pos;
-                act_arm.wrist.Offset = act_arm.wrist.pos;
+                act_arm.wrist.Offset = (DenseVector)act_arm.wrist.pos.Clone();
                 act_arm.wrist.Offset[2] = 0; //topview --> no z
             }
 
@@ -595,7 +595,7 @@ namespace ZenlaTia.ParallelRobot
             R2[1, 0] = Math.Sin(pose[5]);
             R2[0, 1] = -Math.Sin(pose[5]);
             R2[1, 1] = Math.Cos(pose[5]);
-            R2[2, 2] = 0;
+            R2[2, 2] = 1;
 
             DenseVector p2 = new DenseVector(3);
             p2[0] = effector.pos[0];
@@ -720,11 +720,8 @@ namespace ZenlaTia.ParallelRobot
 
             DenseMatrix first = new DenseMatrix(6, 6);
             first.SetSubMatrix(0, 0, A);
-            first[3, 3] = 1;
-            first[4, 4] = 1;
-            first[5, 5] = 1;
 
-            // Acceleration: ẍ = J̇·q̇ + J·q̈, with identity on the orientation slots.
+            // Acceleration: ẍ = J̇·q̇ + J·q̈; the orientation rows of J̇ are zero.
             xpp = first * qp + Jinv * qpp;
 
             for (j = 0; j < 6; j++)
@@ -916,7 +913,7 @@ namespace ZenlaTia.ParallelRobot
             R1[1, 0] = Math.Sin(x[5]);
             R1[0, 1] = -Math.Sin(x[5]);
             R1[1, 1] = Math.Cos(x[5]);
-            R1[2, 2] = 0;
+            R1[2, 2] = 1;
 
             DenseVector p1 = new DenseVector(3);
             p1[0] = x[0];
@@ -1051,9 +1048,6 @@ namespace ZenlaTia.ParallelRobot
 
             var BB = new DenseMatrix(6, 6);
             BB.SetSubMatrix(0, 0, AA);
-            BB[3, 3] = 1;
-            BB[4, 4] = 1;
-            BB[5, 5] = 1;
 
             // q̈ = J⁻¹·(ẍ − J̇·q̇).
             qpp = B * (J1 - BB * qp);
@@ -1233,7 +1227,7 @@ namespace ZenlaTia.ParallelRobot
             R[1, 0] = Math.Sin(q[5]);
             R[0, 1] = -Math.Sin(q[5]);
             R[1, 1] = Math.Cos(q[5]);
-            R[2, 2] = 0;
+            R[2, 2] = 1;
 
             // Moment of the payload's inertial force about the platform origin, acting at the
             // rotated TCP-plus-load offset.
