@@ -188,11 +188,12 @@ namespace ZenlaTia
         }
 
         /// <summary>
-        /// Transform from the base to the end of link count-1 for the stored q.
+        /// Transforms from the base to frames 0..count (frame i ends link i-1) for the stored q.
         /// </summary>
-        private DenseMatrix Frame(int count)
+        private DenseMatrix[] Frames(int count)
         {
-            DenseMatrix T = DenseMatrix.CreateIdentity(4);
+            DenseMatrix[] T = new DenseMatrix[count + 1];
+            T[0] = DenseMatrix.CreateIdentity(4);
             for (int i = 0; i < count; i++)
             {
                 DenseMatrix A = DenseMatrix.CreateIdentity(4);
@@ -200,7 +201,7 @@ namespace ZenlaTia
                 A[0, 3] = links[i].R[0, 0] * links[i].a;
                 A[1, 3] = links[i].R[1, 0] * links[i].a;
                 A[2, 3] = links[i].joint_type == Link.JointType.Revolute ? links[i].d : links[i].d + joints[i];
-                T = T * A;
+                T[i + 1] = T[i] * A;
             }
             return T;
         }
@@ -210,7 +211,7 @@ namespace ZenlaTia
         /// </summary>
         protected DenseMatrix kine()
         {
-            return Frame(dof);
+            return Frames(dof)[dof];
         }
 
         /// <summary>
@@ -220,13 +221,12 @@ namespace ZenlaTia
         protected DenseMatrix jacobian(int link)
         {
             DenseMatrix J = new DenseMatrix(6, dof);
-            DenseMatrix T = Frame(link + 1);
-            DenseVector pe = new DenseVector(new[] { T[0, 3], T[1, 3], T[2, 3] });
+            DenseMatrix[] T = Frames(link + 1);
+            DenseVector pe = new DenseVector(new[] { T[link + 1][0, 3], T[link + 1][1, 3], T[link + 1][2, 3] });
             for (int j = 0; j <= link; j++)
             {
-                DenseMatrix Tj = Frame(j);
-                DenseVector zj = new DenseVector(new[] { Tj[0, 2], Tj[1, 2], Tj[2, 2] });
-                DenseVector oj = new DenseVector(new[] { Tj[0, 3], Tj[1, 3], Tj[2, 3] });
+                DenseVector zj = new DenseVector(new[] { T[j][0, 2], T[j][1, 2], T[j][2, 2] });
+                DenseVector oj = new DenseVector(new[] { T[j][0, 3], T[j][1, 3], T[j][2, 3] });
                 DenseVector linear = links[j].joint_type == Link.JointType.Revolute ? CrossProduct(zj, pe - oj) : zj;
                 for (int k = 0; k < 3; k++)
                 {
