@@ -6,13 +6,12 @@ using Xunit;
 
 public class CuttingStockTests
 {
-    static CuttingStockSolver WithItems(ICuttingStock1D solver, double capacity)
+    static ICuttingStock1D WithItems(ICuttingStock1D solver, double capacity)
     {
-        var cs = (CuttingStockSolver)solver;
-        cs.ItemCount = 7;
-        cs.BinCapacity = capacity;
-        new double[] { 4, 4, 3, 3, 2, 2, 2 }.CopyTo(cs.ItemSizes, 0);
-        return cs;
+        solver.ItemCount = 7;
+        solver.BinCapacity = capacity;
+        new double[] { 4, 4, 3, 3, 2, 2, 2 }.CopyTo(solver.ItemSizes, 0);
+        return solver;
     }
 
     [Fact]
@@ -25,6 +24,10 @@ public class CuttingStockTests
         Assert.Equal(-1, solver.Start());
         Assert.Equal(-1, solver.Start());
         Assert.Equal(-1, solver.Optimum);
+        Assert.Equal(0, solver.Status);
+        solver.BinCapacity = 0;
+        Assert.Equal(-2, solver.Start());
+        Assert.Equal(-3, WithItems(solver, 3).Start());
         var many = CuttingStock1DFactory.Create(2, 10);
         foreach (var s in many) WithItems(s, 10);
         Assert.Equal(-1, CuttingStock1DFactory.Evaluate(many, null).Optimum);

@@ -26,18 +26,45 @@ public class GeneticTests
             : ga.StartRaw(ref max, ref n, x, new double[2], new double[] { 5, 5 }, new double[] { 0.5, 0.5 }, new byte[] { 1, 1 }, new byte[2], new double[2], new byte[2], ref infeasible, ref stop, ref halt, f, 10, 10, 0.9, 0.1, new Criteria());
     }
 
+    // Maximises -(x-3)^2-(y+1)^2 on [-10,10]^2, set up through the interface alone.
+    static IGeneticAlgorithms WithProblem(IGeneticAlgorithms ga, Action called)
+    {
+        ga.ActiveDimension = 2;
+        ga.ObjectiveFlag = 1;
+        for (int i = 0; i < 2; i++)
+        {
+            ga.LowerBounds[i] = -10;
+            ga.UpperBounds[i] = 10;
+            ga.Gradients[i] = 0.01;
+            ga.ActiveFlags[i] = 1;
+        }
+        ga.PopulationSize = 40;
+        ga.Generations = 50;
+        ga.FitnessFunction = o =>
+        {
+            called();
+            var p = ((IGeneticAlgorithms)o).Parameters;
+            return -Math.Pow(p[0] - 3, 2) - Math.Pow(p[1] + 1, 2);
+        };
+        return ga;
+    }
+
     [Fact]
     public void FactoryRunsRefuseWithoutLicence()
     {
         Assert.Null(GeneticAlgorithmsFactory.CreateObject(0));
-        var one = GeneticAlgorithmsFactory.CreateObject(2);
+        int calls = 0;
+        var one = WithProblem(GeneticAlgorithmsFactory.CreateObject(2), () => calls++);
         Assert.Equal(-1, one.Start());
         Assert.Equal(-1, StartRawUnlicensed(one, false));
         Assert.Equal(-1, StartRawUnlicensed(one, true));
         var many = GeneticAlgorithmsFactory.Create(3, 2);
+        foreach (var ga in many) WithProblem(ga, () => calls++);
         var ticks = new List<int>();
         Assert.Equal(0, GeneticAlgorithmsFactory.Evaluate(many, ticks.Add));
         Assert.Equal(0, ticks[0]);
+        Assert.Equal(0, calls);
+        Assert.Equal(0, many[2].RunState);
         GeneticAlgorithmsFactory.Dispose(many);
     }
 

@@ -4,11 +4,34 @@ using Xunit;
 
 public class HillClimbingTests
 {
+    // Minimises (x-2)^2 + (y+3)^2 on [-10,10]^2, set up through the interface alone.
+    static IHillClimbingAlgorithms WithProblem(IHillClimbingAlgorithms hc, Action called)
+    {
+        hc.Dimension = 2;
+        hc.Direction = 0;
+        for (int i = 0; i < 2; i++)
+        {
+            hc.Point[i] = 1;
+            hc.LowerBound[i] = -10;
+            hc.UpperBound[i] = 10;
+            hc.StepSizes[i] = 0.5;
+            hc.ActiveParams[i] = 1;
+        }
+        hc.ObjectiveFunction = o =>
+        {
+            called();
+            var p = ((IHillClimbingAlgorithms)o).Point;
+            return Math.Pow(p[0] - 2, 2) + Math.Pow(p[1] + 3, 2);
+        };
+        return hc;
+    }
+
     [Fact]
     public void FactoryRunsRefuseWithoutLicence()
     {
         Assert.Null(HillClimbingAlgorithmsFactory.CreateObject(0));
-        var one = HillClimbingAlgorithmsFactory.CreateObject(2);
+        int calls = 0;
+        var one = WithProblem(HillClimbingAlgorithmsFactory.CreateObject(2), () => calls++);
         Assert.Equal(-1, one.Start());
         byte max = 0, infeasible = 0, stop = 0, halt = 0;
         int n = 2;
@@ -16,7 +39,10 @@ public class HillClimbingTests
         Assert.Equal(-1, one.StartRaw(ref max, ref n, x, new double[2], new double[] { 5, 5 }, new double[] { 0.5, 0.5 }, new byte[] { 1, 1 }, new byte[2], new double[2], new byte[2], ref infeasible, ref stop, ref halt, () => 0, SearchTypes.SimpleCoordinateSearch, 0));
         Assert.Equal(new double[] { 1, 1 }, x);
         var many = HillClimbingAlgorithmsFactory.Create(2, 2);
+        foreach (var hc in many) WithProblem(hc, () => calls++);
         Assert.Equal(0, HillClimbingAlgorithmsFactory.Evaluate(many, null));
+        Assert.Equal(0, calls);
+        Assert.Equal(new double[] { 1, 1 }, many[1].Point);
         HillClimbingAlgorithmsFactory.Dispose(many);
     }
 
@@ -53,21 +79,19 @@ public class HillClimbingTests
         Assert.Equal(-2, items[0].Run());
         foreach (var item in items)
         {
-            var solver = (PatternSearchSolver)item;
             int target = item.Offset;
-            solver.LowerBounds[0] = solver.LowerBounds[1] = -10;
-            solver.UpperBounds[0] = solver.UpperBounds[1] = 10;
-            solver.Increments[0] = solver.Increments[1] = 1;
-            solver.Phase = 0;
-            solver.Objective = o => Math.Pow(((PatternSearchSolver)o).Values[0] - target, 2) + Math.Pow(((PatternSearchSolver)o).Values[1] + target, 2);
+            item.LowerBounds[0] = item.LowerBounds[1] = -10;
+            item.UpperBounds[0] = item.UpperBounds[1] = 10;
+            item.Increments[0] = item.Increments[1] = 1;
+            item.Phase = 0;
+            item.Objective = o => Math.Pow(((IBatchItem)o).Values[0] - target, 2) + Math.Pow(((IBatchItem)o).Values[1] + target, 2);
         }
         Assert.Equal(0, BatchRunner.RunAll(items, null));
         for (int i = 0; i < items.Length; i++)
         {
-            var solver = (PatternSearchSolver)items[i];
-            Assert.Equal(i, solver.BestValues[0], 0.05);
-            Assert.Equal(-i, solver.BestValues[1], 0.05);
-            Assert.Equal(0, solver.BestCost, 0.01);
+            Assert.Equal(i, items[i].BestValues[0], 0.05);
+            Assert.Equal(-i, items[i].BestValues[1], 0.05);
+            Assert.Equal(0, items[i].BestCost, 0.01);
         }
         BatchRunner.DisposeAll(items);
     }

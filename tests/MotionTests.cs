@@ -1,5 +1,4 @@
 using System;
-using App.Splines;
 using QuateTra;
 using Xunit;
 
@@ -11,7 +10,19 @@ public class MotionTests
         Assert.Single(PolyFactory.Create(0));
         foreach (var poly in new[] { PolyFactory.CreateObject(), PolyFactory.Create(2)[1] })
         {
+            // a Poly5 move of 3 over 2 that starts with slope 1 and ends with slope 0.5
+            poly.Grade = PolyGrades.Poly5;
+            poly.sX = 2;
+            poly.Displacement = 3;
+            poly.StartValue = 1;
+            poly.EndValue = 0.5;
             Assert.True(poly.DefineWithConstraints());
+            poly.Time = 0;
+            Assert.Equal(0, poly.Position, 9);
+            Assert.Equal(1, poly.Velocity, 9);
+            poly.Time = 2;
+            Assert.Equal(3, poly.Position, 9);
+            Assert.Equal(0.5, poly.Velocity, 9);
             Assert.True(poly.DefineWithFactors());
             Assert.Equal("", poly.LicenseKey);
             poly.LicenseKey = "not a licence";
@@ -21,9 +32,15 @@ public class MotionTests
         }
     }
 
-    static PolyMotionProfile RestToRest(PolyGrades grade)
+    static IPoly RestToRest(PolyGrades grade)
     {
-        return new PolyMotionProfile { Grade = grade, sX = 1, Displacement = 1, StartValue = 0, EndValue = 0, aStart = 0, aEnd = 0 };
+        var poly = PolyFactory.CreateObject();
+        poly.Grade = grade;
+        poly.sX = 1;
+        poly.Displacement = 1;
+        poly.StartValue = 0;
+        poly.EndValue = 0;
+        return poly;
     }
 
     [Theory]
@@ -64,7 +81,9 @@ public class MotionTests
     {
         var source = RestToRest(PolyGrades.Poly5);
         Assert.True(source.DefineWithConstraints());
-        var copy = new PolyMotionProfile { sX = 1, auto_define = false };
+        var copy = PolyFactory.CreateObject();
+        copy.sX = 1;
+        copy.auto_define = false;
         Array.Copy(source.Factor, copy.Factor, source.Factor.Length);
         Assert.True(copy.DefineWithFactors());
         Assert.Equal(PolyGrades.Poly5, copy.Grade);

@@ -1,27 +1,46 @@
-using App.Splines;
 using QuateTra;
 using Xunit;
 
 public class PathTests
 {
-    [Fact]
-    public void PathModelsCalculateAndRefuseExtremaWithoutLicence()
+    static ISpline Path(ISpline model, SplineTypes type, double[,] points)
     {
+        model.Dimension = 2;
+        model.PointCount = points.GetLength(0);
+        model.SplineType = type;
+        for (int i = 0; i < model.PointCount; i++)
+            for (int d = 0; d < 2; d++)
+                model.Splines1D[d].baseY[i + 1] = points[i, d];
+        return model;
+    }
+
+    [Fact]
+    public void PathModelsHitTheirVerticesAndRefuseExtremaWithoutLicence()
+    {
+        double[,] points = { { 0, 0 }, { 3, 4 }, { 3, 10 }, { 6, 10 } };
         foreach (var model in new[] { SplineFactory.CreateObject(), SplineFactory.Create(2)[1], ModelFactory.CreateModel(), ModelFactory.CreateModels(0)[0] })
         {
             // Two equal points give no rising knots.
             Assert.Equal(-3, model.Calculate());
+            Assert.Equal(0, Path(model, SplineTypes.Cubic, points).Calculate());
+            for (int d = 0; d < 2; d++)
+            {
+                double position = points[0, d];
+                for (int i = 1; i < 4; i++)
+                {
+                    var segment = model.Splines1D[d].Poly[i];
+                    segment.Time = segment.sX;
+                    position += segment.Position;
+                    Assert.Equal(points[i, d], position, 9);
+                }
+            }
             Assert.False(model.EvaluateExtrema());
         }
     }
 
-    static SplineModel ThreePointPath(SplineTypes type)
+    static ISpline ThreePointPath(SplineTypes type)
     {
-        var model = new SplineModel { PointCount = 3, SplineType = type };
-        double[,] points = { { 0, 0 }, { 3, 4 }, { 3, 10 } };
-        for (int i = 0; i < 3; i++)
-            for (int d = 0; d < 2; d++)
-                model.Splines1D[d].baseY[i + 1] = points[i, d];
+        var model = Path(SplineFactory.CreateObject(), type, new double[,] { { 0, 0 }, { 3, 4 }, { 3, 10 } });
         model.StartVelocities[0] = 2; model.StartVelocities[1] = 0;
         model.EndVelocities[0] = 0; model.EndVelocities[1] = 3;
         return model;
@@ -36,7 +55,7 @@ public class PathTests
         double[,] points = { { 0, 0 }, { 3, 4 }, { 3, 10 } };
         for (int d = 0; d < 2; d++)
         {
-            var axis = (MotionSpline)model.Splines1D[d];
+            var axis = model.Splines1D[d];
             for (int i = 0; i < 3; i++)
             {
                 Assert.Equal(knots[i], axis.baseX[i + 1], 9);

@@ -1,4 +1,3 @@
-using App.Splines;
 using QuateTra;
 using Xunit;
 
@@ -51,7 +50,7 @@ public class SplineTests
     [Fact]
     public void CubicSplinePassesThroughItsPointsWithSmoothJoins()
     {
-        var spline = (MotionSpline)Spline1DFactory.CreateObject();
+        var spline = Spline1DFactory.CreateObject();
         spline.NumberOfPoints = 4;
         spline.SplineType = SplineTypes.Cubic;
         for (int i = 1; i <= 4; i++)

@@ -15,6 +15,32 @@ public interface IIndexedWorker : IDisposable
 public interface IBatchItem : IIndexedWorker
 {
     int Optimize(ref byte Maximise, ref int NumberOfParameters, double[] CostIn, double[] MinValue, double[] MaxValue, double[] Increment, byte[] Active, byte[] Discrete, double[] BestCost, byte[] RandomStart, ref byte Restart, ref byte Stop, ref byte Pause, EvaluationCallback Delegate, SearchMode option, int RestoreFactor);
+
+    int ActiveCount { get; set; }
+    byte Phase { get; set; }
+    double[] Values { get; }
+    double[] LowerBounds { get; }
+    double[] UpperBounds { get; }
+    double[] Increments { get; }
+    byte[] LogarithmicSteps { get; }
+    double[] StepFactors { get; }
+    int[] StepLimits { get; }
+    int[] StepLevels { get; }
+    int[] LevelsPerPass { get; }
+    byte[] Enabled { get; }
+    byte[] Discrete { get; }
+    double[] BestValues { get; }
+    double BestCost { get; }
+    byte[] RandomStart { get; }
+    byte Stopped { get; set; }
+    byte Cancelled { get; set; }
+    byte Paused { get; set; }
+    ObjectiveFunction Objective { get; set; }
+    string Title { get; set; }
+    string Description { get; set; }
+    SearchMode Mode { get; set; }
+    int MaxRestarts { get; set; }
+    byte Running { get; }
 }
 
 /// <summary>

@@ -8,4 +8,5 @@ public interface ILinearProgram
     /// </summary>
     int LinSolveRaw(int n, ref double[,] a, int m, ref double[,] b);
     int SimplexRaw(int n, ref double[,] a, int m, int m1, int m2, int m3, ref double[] x);
+    string LicenseKey { get; set; }
 }

@@ -77,12 +77,44 @@ public interface IPoly
     double aStart { get; }
     double aEnd { get; }
     string LicenseKey { get; set; }
+
+    PolyGrades Grade { get; set; }
+    double Displacement { get; set; }
+    double StartValue { get; set; }
+    double EndValue { get; set; }
+    double StartCurvature { get; set; }
+    double EndCurvature { get; set; }
+    double Time { get; set; }
+    double Position { get; }
+    double Velocity { get; }
+    double Acceleration { get; }
+    double Jerk { get; }
+    double MinSlope { get; }
+    double MaxSlope { get; }
+    double MinCurvature { get; }
+    double MaxCurvature { get; }
+    double MinJerk { get; }
+    double MaxJerk { get; }
+    bool UseConstraints { get; set; }
+    bool IsSymmetric { get; set; }
+    string Identifier { get; set; }
 }
 
 public interface ISpline
 {
     int Calculate();
     bool EvaluateExtrema();
+
+    int Dimension { get; set; }
+    int PointCount { get; set; }
+    SplineTypes SplineType { get; set; }
+    double[] StartVelocities { get; }
+    double[] EndVelocities { get; }
+    ISpline1D[] Splines1D { get; }
+    double[] SmoothingDistances { get; }
+    double[] ExtremaMinimums { get; }
+    double[] ExtremaMaximums { get; }
+    string LicenseKey { get; set; }
 }
 
 public interface ISpline1D
@@ -131,4 +163,33 @@ public interface ISpline1D
     int EvaluateNormFunction(double x, ref double[] evalValue);
     double CalculateEndEffectorMove();
     int IterateEndEffectorMove();
+    int ComputeQuadraticSpline(int count, ref double[] x, ref double[] y, ref double[] slopes, ref double[] curvatures, double startSlope, double endSlope, double startCurvature, double endCurvature);
+
+    double CurrentTime { get; set; }
+    double Position { get; }
+    double Velocity { get; }
+    double Acceleration { get; }
+    double Jerk { get; }
+    double[] MinPositions { get; }
+    double[] MaxPositions { get; }
+    double[] MinVelocities { get; }
+    double[] MaxVelocities { get; }
+    double[] MinAccelerations { get; }
+    double[] MaxAccelerations { get; }
+    double[] MinJerks { get; }
+    double[] MaxJerks { get; }
+    double StartJerk { get; set; }
+    double EndJerk { get; set; }
+    double Displacement { get; set; }
+    double Speed { get; set; }
+    double Force { get; set; }
+    double Frequency { get; set; }
+    double Damping { get; set; }
+    double Amplitude { get; set; }
+    double Phase { get; set; }
+    bool IsEnabled { get; set; }
+    bool HasSlack { get; set; }
+    int SampleCount { get; set; }
+    int OutputCount { get; set; }
+    string Name { get; set; }
 }

@@ -12,6 +12,31 @@ public interface IGeneticAlgorithms : IParameterOptimization
     /// set while the run is in progress.
     /// </summary>
     int StartRaw101(ref byte Maximization, ref int Dimension, double[] OptiPara, double[] OptiParaMin, double[] OptiParaMax, double[] OptiParaStep, byte[] OptiParaIsInvolved, byte[] OptiParaMaxIterate, double[] OptiParaOptimum, byte[] RandomizeStartParam, ref byte InfeasibleSolution, ref byte BreakOptimization, ref byte HaltOptimization, TargetFunctionCallRaw TargetFunctionRaw, int PopulationSize, int MaxGenerations, double CrossoverProbability, double MutationProbability, IStoppingCriteria StopCriteria);
+
+    int ActiveDimension { get; set; }
+    byte ObjectiveFlag { get; set; }
+    double[] Parameters { get; }
+    double[] LowerBounds { get; }
+    double[] UpperBounds { get; }
+    double[] Gradients { get; }
+    byte[] ActiveFlags { get; }
+    double[] BestValues { get; }
+    double BestFitness { get; }
+    double ElitePercentage { get; set; }
+    byte ConvergedFlag { get; set; }
+    byte AbortFlag { get; set; }
+    byte RestartFlag { get; set; }
+    TargetFunctionCall FitnessFunction { get; set; }
+    string LicenseName { get; set; }
+    string LicenseKey { get; set; }
+    int PopulationSize { get; set; }
+    int Generations { get; set; }
+    double CrossoverRate { get; set; }
+    double MutationRate { get; set; }
+    byte StorePopulation { get; set; }
+    double[,] PopulationData { get; }
+    IStoppingCriteria StoppingCriteria { get; }
+    byte RunState { get; }
 }
 
 /// <summary>
