@@ -88,20 +88,20 @@ namespace ZenlaTia
     /// recursive Newton-Euler dynamics of the derived robots read. One row per link:
     /// initrobot = [joint type (0 revolute, 1 prismatic), theta, d, a, alpha, m, rx, ry, rz, Ixx,
     /// Iyy, Izz, Ixy, Iyz, Ixz], initmotor = [Im, Gr, B, Cf]; missing columns count as 0. The joint
-    /// variable adds to theta (revolute) or d (prismatic). The kinematics are protected, so callers
-    /// go through the derived robots' licence checks.
+    /// variable adds to theta (revolute) or d (prismatic). The kinematics are private protected, so
+    /// callers go through the derived robots' licence checks.
     /// </summary>
     public class RobotDH
     {
-        protected int dof;
-        protected Link[] links;
-        protected EnumRobotType robotType;
-        protected DenseVector z0 = new DenseVector(new double[] { 0, 0, 1 });
-        protected DenseVector gravity = new DenseVector(new double[] { 0, 0, 9.81 });
+        private protected int dof;
+        private protected Link[] links;
+        private protected EnumRobotType robotType;
+        private protected DenseVector z0 = new DenseVector(new double[] { 0, 0, 1 });
+        private protected DenseVector gravity = new DenseVector(new double[] { 0, 0, 9.81 });
         // Newton-Euler state, index 0 is the base and 1..dof the links; p[i] is the offset of
         // frame i from frame i-1, in frame i.
-        protected DenseVector[] w, wp, vp, a, F, N, f, n, p;
-        protected DenseVector qp, qpp;
+        private protected DenseVector[] w, wp, vp, a, F, N, f, n, p;
+        private protected DenseVector qp, qpp;
         private DenseVector joints;
 
         public RobotDH(DenseMatrix initrobot, DenseMatrix initmotor)
@@ -154,7 +154,7 @@ namespace ZenlaTia
         /// <summary>
         /// The joint positions. Setting them refreshes each link's R and p.
         /// </summary>
-        protected DenseVector q
+        private protected DenseVector q
         {
             get { return joints; }
             set
@@ -180,7 +180,7 @@ namespace ZenlaTia
         /// Picks the robot type from the joint types; a prismatic joint followed by three revolute
         /// ones is a DTTT_ROBOT.
         /// </summary>
-        protected void robotType_inv_kin()
+        private protected void robotType_inv_kin()
         {
             robotType = (dof == 4 && links[0].joint_type == Link.JointType.Prismatic && links[1].joint_type == Link.JointType.Revolute
                 && links[2].joint_type == Link.JointType.Revolute && links[3].joint_type == Link.JointType.Revolute)
@@ -209,7 +209,7 @@ namespace ZenlaTia
         /// <summary>
         /// Base-to-tool transform for the stored q.
         /// </summary>
-        protected DenseMatrix kine()
+        private protected DenseMatrix kine()
         {
             return Frames(dof)[dof];
         }
@@ -218,7 +218,7 @@ namespace ZenlaTia
         /// Geometric Jacobian (6 x dof, linear rows first) of the end of the given link, in base
         /// coordinates; columns of later joints are zero.
         /// </summary>
-        protected DenseMatrix jacobian(int link)
+        private protected DenseMatrix jacobian(int link)
         {
             DenseMatrix J = new DenseMatrix(6, dof);
             DenseMatrix[] T = Frames(link + 1);
@@ -237,7 +237,7 @@ namespace ZenlaTia
             return J;
         }
 
-        protected DenseMatrix jacobian()
+        private protected DenseMatrix jacobian()
         {
             return jacobian(dof - 1);
         }
@@ -246,7 +246,7 @@ namespace ZenlaTia
         /// Time derivative of the Jacobian at the stored q moving with the stored qp, as the
         /// central difference along qp.
         /// </summary>
-        protected DenseMatrix jacobian_dot()
+        private protected DenseMatrix jacobian_dot()
         {
             DenseVector q0 = joints;
             double h = 1E-6 / Math.Max(1.0, qp.AbsoluteMaximum());
@@ -263,7 +263,7 @@ namespace ZenlaTia
         /// orientation error, starting from the stored q. mj picks a solution branch in closed-form
         /// solvers; this general solver follows the start point instead.
         /// </summary>
-        protected DenseVector inv_kin(DenseMatrix T, int mj)
+        private protected DenseVector inv_kin(DenseMatrix T, int mj)
         {
             DenseVector start = joints;
             DenseVector x = (DenseVector)start.Clone();
@@ -295,7 +295,7 @@ namespace ZenlaTia
             return x;
         }
 
-        protected DenseVector CrossProduct(DenseVector u, DenseVector v)
+        private protected DenseVector CrossProduct(DenseVector u, DenseVector v)
         {
             return new DenseVector(new[] { u[1] * v[2] - u[2] * v[1], u[2] * v[0] - u[0] * v[2], u[0] * v[1] - u[1] * v[0] });
         }

@@ -506,8 +506,8 @@ namespace ZenlaTia.SerialRobot {
         }
 
         /// <summary>
-        /// Per-link kinetic energy 0.5*qp'*(m*Jv'*Jv + Jw'*R'*I*R*Jw)*qp. It reads the stored pose,
-        /// so q must already be set by an earlier call.
+        /// Per-link kinetic energy 0.5*qp'*(m*Jv'*Jv + Jw'*R*I*R'*Jw)*qp, where R maps the link
+        /// frame to the base. It reads the stored pose, so q must already be set by an earlier call.
         /// </summary>
         public DenseVector kinetic_energy(DenseVector qp) {
 			if (!this.CheckLicense()) {
@@ -556,7 +556,7 @@ namespace ZenlaTia.SerialRobot {
 					}
 				}
 
-				Ec[i] = 0.5*(qp*(mi[i]*Jvi[i].Transpose()*Jvi[i] + Jwi[i].Transpose()*Ri6x6[i].Transpose()*Mi[i]*Ri6x6[i]*Jwi[i])*qp);
+				Ec[i] = 0.5*(qp*(mi[i]*Jvi[i].Transpose()*Jvi[i] + Jwi[i].Transpose()*Ri6x6[i]*Mi[i]*Ri6x6[i].Transpose()*Jwi[i])*qp);
 
 			}
 
