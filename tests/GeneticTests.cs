@@ -105,6 +105,20 @@ public class GeneticTests
     }
 
     [Fact]
+    public void ShuffleMovesTheLastEntryAsOftenAsAnyOther()
+    {
+        var random = new RandomSource(1);
+        int moved = 0;
+        for (int k = 0; k < 400; k++)
+        {
+            var order = new[] { 0, 1 };
+            random.Shuffle(order, 2);
+            if (order[1] == 0) moved++;
+        }
+        Assert.InRange(moved, 150, 250);
+    }
+
+    [Fact]
     public void BestFitnessStopRuleEndsTheRunEarly()
     {
         int full = RunCore(1, 400, 0).calls;

@@ -73,6 +73,23 @@ public class HillClimbingTests
     }
 
     [Fact]
+    public void CappedLogarithmicStepsRefineDownToTheGivenIncrement()
+    {
+        var item = BatchRunner.CreateItem(1);
+        item.StepLimits[0] = -2;
+        item.StepLevels[0] = 4;
+        int n = 1;
+        byte minimise = 0, restart = 0, stop = 0, pause = 0;
+        var point = new double[] { 0 };
+        var increments = new double[] { 0.25 };
+        var best = new double[1];
+        Assert.Equal(0, item.Optimize(ref minimise, ref n, point, new double[] { -10 }, new double[] { 10 }, increments,
+            new byte[] { 1 }, new byte[1], best, new byte[1], ref restart, ref stop, ref pause, () => Math.Pow(point[0] - 0.75, 2), SearchMode.Standard, 0));
+        Assert.Equal(0.75, best[0], 9);
+        Assert.Equal(0.25, increments[0]);
+    }
+
+    [Fact]
     public void RunnerRunsEachItemOnItsOwnProblem()
     {
         var items = BatchRunner.CreateItems(3, 2);

@@ -33,6 +33,7 @@ internal sealed class FtpClient
             // further checks.
             this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + str1);
             this.reqFTP.Credentials = new NetworkCredential(this.ftpUserName, this.ftpPassword);
+            this.reqFTP.EnableSsl = true;
             // Binary transfer passes bytes unchanged. Passive mode has the client open the data
             // connection, and KeepAlive leaves the control connection open after the request.
             this.reqFTP.UseBinary = true;
@@ -81,6 +82,7 @@ internal sealed class FtpClient
     public bool Exists(string sourceFilename) {
         this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + sourceFilename);
         this.reqFTP.Credentials = new NetworkCredential(this.ftpUserName, this.ftpPassword);
+        this.reqFTP.EnableSsl = true;
         this.reqFTP.UseBinary = true;
         this.reqFTP.UsePassive = true;
         this.reqFTP.KeepAlive = true;
@@ -105,6 +107,7 @@ internal sealed class FtpClient
     public void Upload(string str1, string str2) {
         this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + str1);
         this.reqFTP.Credentials = new NetworkCredential(this.ftpUserName, this.ftpPassword);
+        this.reqFTP.EnableSsl = true;
         this.reqFTP.UseBinary = true;
         this.reqFTP.UsePassive = true;
         this.reqFTP.KeepAlive = true;
@@ -137,6 +140,7 @@ internal sealed class FtpClient
         {
             this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + str1);
             this.reqFTP.Credentials = new NetworkCredential(this.ftpUserName, this.ftpPassword);
+            this.reqFTP.EnableSsl = true;
             this.reqFTP.UseBinary = true;
             this.reqFTP.UsePassive = true;
             this.reqFTP.KeepAlive = true;
@@ -158,6 +162,7 @@ internal sealed class FtpClient
         {
             this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + str1);
             this.reqFTP.Credentials = new NetworkCredential(this.ftpUserName, this.ftpPassword);
+            this.reqFTP.EnableSsl = true;
             this.reqFTP.UseBinary = true;
             this.reqFTP.UsePassive = true;
             this.reqFTP.KeepAlive = true;
@@ -179,6 +184,7 @@ internal sealed class FtpClient
         {
             this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + str1);
             this.reqFTP.Credentials = new NetworkCredential(this.ftpUserName, this.ftpPassword);
+            this.reqFTP.EnableSsl = true;
             this.reqFTP.UseBinary = true;
             this.reqFTP.UsePassive = true;
             this.reqFTP.KeepAlive = true;
@@ -200,6 +206,7 @@ internal sealed class FtpClient
     public string ReadContent(string str1) {
         this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + str1);
         this.reqFTP.Credentials = new NetworkCredential(this.ftpUserName, this.ftpPassword);
+        this.reqFTP.EnableSsl = true;
         this.reqFTP.UseBinary = true;
         this.reqFTP.UsePassive = true;
         this.reqFTP.KeepAlive = true;
@@ -226,6 +233,7 @@ internal sealed class FtpClient
     public string ReadContentLoop(string str1) {
         this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + str1);
         this.reqFTP.Credentials = new NetworkCredential(this.ftpUserName, this.ftpPassword);
+        this.reqFTP.EnableSsl = true;
         this.reqFTP.UseBinary = true;
         this.reqFTP.UsePassive = true;
         this.reqFTP.KeepAlive = true;
@@ -260,6 +268,7 @@ internal sealed class FtpClient
         {
             this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + str);
             this.reqFTP.Credentials = new NetworkCredential(this.ftpUserName, this.ftpPassword);
+            this.reqFTP.EnableSsl = true;
             this.reqFTP.UseBinary = true;
             this.reqFTP.UsePassive = true;
             this.reqFTP.KeepAlive = true;
@@ -313,6 +322,7 @@ internal sealed class FtpClient
         {
             this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + str);
             this.reqFTP.Credentials = new NetworkCredential(this.ftpUserName, this.ftpPassword);
+            this.reqFTP.EnableSsl = true;
             this.reqFTP.UseBinary = true;
             this.reqFTP.UsePassive = true;
             this.reqFTP.KeepAlive = true;

@@ -419,21 +419,21 @@ internal sealed class PatternSearchSolver : IIndexedWorker, IDisposable, IBatchI
                                                 }
                                                 if (logarithmicSteps[i] != 0)
                                                 {
-                                                        // A negative stepLimits caps the finest level at
+                                                        // A negative stepLimits caps the coarsest level at
                                                         // factor^(-stepLimits). Example: limit -3, factor 2,
-                                                        // 6 levels give steps of 64, 32, 16 and then 8 times
-                                                        // the base. Setting ListLength to Count makes that
-                                                        // 8x level the last.
+                                                        // 6 levels give steps of 8, 4, 2 and then 1 times
+                                                        // the base. Setting ListLength to the cap plus Count
+                                                        // makes the next round take the level below the cap.
                                                         if (stepLimits[i] < 0)
                                                         {
-                                                                if (ListLength[i] - Count[i] > -stepLimits[i])
+                                                                if (ListLength[i] - Count[i] <= -stepLimits[i])
                                                                 {
                                                                         Increment[i] = OriginalIncrement[i] * Math.Pow(stepFactors[i], (ListLength[i] - Count[i]));
                                                                 }
                                                                 else
                                                                 {
                                                                         Increment[i] = OriginalIncrement[i] * Math.Pow(stepFactors[i], (-stepLimits[i]));
-                                                                        ListLength[i] = Count[i];
+                                                                        ListLength[i] = -stepLimits[i] + Count[i];
                                                                 }
                                                         }
                                                         else

@@ -269,7 +269,10 @@ public class Chromosome {//begin-class
 
       // the new feasibility of the solution is verified
       if (this.genes[index] > maxx || this.genes[index] < minx)
+      {
          this.genes[index] = config.Random.NextUniform(minx, maxx);
+         if ((int)config.Constraints[index] == 0) this.genes[index] = (double)(int)(this.genes[index] + 0.5);
+      }
 
       return;
 

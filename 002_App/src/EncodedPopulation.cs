@@ -20,7 +20,8 @@ public class EncodedPopulation : PopulationOptimizer
     int size = 2 * Problem.PopulationSize;
     FrontCount = 0; FrontCountChange = 0;
     CombinedPopulation = new RankedIndividual[size];
-    FrontSizes = new int[size];
+    // One slot more than the pool, for the empty front after the last one.
+    FrontSizes = new int[size + 1];
     // Each front row can hold the whole combined population, since one front may contain every
     // individual.
     Fronts = new int[size, size];
@@ -165,10 +166,11 @@ public class EncodedPopulation : PopulationOptimizer
           current = members[k];
           next = members[k + 1];
           previous = members[k - 1];
-          // Dividing by 1 + MedianValue (the largest fitness from ComputeDiversity) puts
-          // objectives on comparable scales and avoids a zero divisor when that value is 0.
-          nextValue = individuals[next].GetFitness(objective) / (1.0 + MedianValue[objective]);
-          previousValue = individuals[previous].GetFitness(objective) / (1.0 + MedianValue[objective]);
+          // Dividing by 1 + |MedianValue| (the largest fitness from ComputeDiversity) puts
+          // objectives on comparable scales and keeps the divisor at 1 or more, also for the
+          // negated fitness of a minimized objective.
+          nextValue = individuals[next].GetFitness(objective) / (1.0 + System.Math.Abs(MedianValue[objective]));
+          previousValue = individuals[previous].GetFitness(objective) / (1.0 + System.Math.Abs(MedianValue[objective]));
           distance[current] = distance[current] + System.Math.Abs(nextValue - previousValue);
         }
       }

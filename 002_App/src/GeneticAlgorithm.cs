@@ -222,6 +222,7 @@ public class GeneticAlgorithm {
 		this.generation = 0;
 		this.evaluations = this.config.PopulationSize;
 		this.extraEvaluations = 0;
+		this.stallCounter = this.stallCounterB = this.stallCounterC = this.stallCounterD = this.stallCounterE = this.stallCounterF = 0;
 		if (this.config.Encoding2 == OperatorPhase.Standard) {
 			this.population = new PopulationOptimizer(ref this.config, x0);
 		} else {

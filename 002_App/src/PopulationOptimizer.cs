@@ -457,7 +457,7 @@ public class PopulationOptimizer
 
     public void SetVarianceValue(double pFsum)
     {
-        this.CountValue[0] = pFsum;
+        this.VarianceValue[0] = pFsum;
     }
 
     public void SetSumValue(double pFsum)
@@ -467,7 +467,7 @@ public class PopulationOptimizer
 
     public void SetCountValue(double pFsum)
     {
-        this.VarianceValue[0] = pFsum;
+        this.CountValue[0] = pFsum;
     }
 
     public void SetDeviationValue(double pFsum)
@@ -636,7 +636,7 @@ public class PopulationOptimizer
 					test = (int)Problem.Random.NextUniform(0.0, 2 * Problem.PopulationSize);
 					if (test < Problem.PopulationSize)
 					{
-						if (this.Population[i].GetFitness() <= this.Population[test].GetFitness())
+						if (this.Population[i].GetFitness() >= this.Population[test].GetFitness())
 						{
 							count++;
 						}
@@ -644,15 +644,16 @@ public class PopulationOptimizer
 					else
 					{
 						test = test - Problem.PopulationSize;
-						if (this.Population[i].GetFitness() <= this.Offspring[test].GetFitness())
+						if (this.Population[i].GetFitness() >= this.Offspring[test].GetFitness())
 						{
 							count++;
 						}
 					}
 					//This ends the tournament selection
 				}
-				// An individual is filed in bucket count-1, so 10 tallies fill bucket 9. One that
-				// scores no tally is left out of every bucket.
+				// Each tally is an opponent this one matches or beats, since larger fitness is
+				// better. An individual is filed in bucket count-1, so 10 tallies fill bucket 9. One
+				// that scores no tally is left out of every bucket.
 				if (count != 0)
 				{
 					check[count - 1, fcount[count - 1]] = i;
@@ -665,7 +666,7 @@ public class PopulationOptimizer
 					test = (int)Problem.Random.NextUniform(0.0, 2 * Problem.PopulationSize);
 					if (test < Problem.PopulationSize)
 					{
-						if (this.Offspring[i].GetFitness() <= this.Population[test].GetFitness())
+						if (this.Offspring[i].GetFitness() >= this.Population[test].GetFitness())
 						{
 							count++;
 						}
@@ -673,7 +674,7 @@ public class PopulationOptimizer
 					else
 					{
 						test = test - Problem.PopulationSize;
-						if (this.Offspring[i].GetFitness() <= this.Offspring[test].GetFitness())
+						if (this.Offspring[i].GetFitness() >= this.Offspring[test].GetFitness())
 						{
 							count++;
 						}

@@ -63,8 +63,8 @@ public class RandomSource {
 		}
 	}
 	/// <summary>
-	/// Only the first count entries are permuted; target is drawn from [position, count), so it
-	/// never reaches count.
+	/// Only the first count entries are permuted; target is drawn from [position, count], so
+	/// every entry not yet placed can land at the current position.
 	/// </summary>
 	public void Shuffle(int[] values, int count) {
 		position = 1;
@@ -72,7 +72,7 @@ public class RandomSource {
 		// With step 1 this gives count passes, positions 1 through count.
 		remaining = (count - position + step) / step;
 		while(remaining > 0) {
-			target = (int) ((count - position) * NextDouble() + position);
+			target = (int) ((count - position + 1) * NextDouble() + position);
 			swap = values[target - 1];
 			values[target - 1] = values[position - 1];
 			values[position - 1] = swap;

@@ -10,6 +10,7 @@ public class ReplacementTournamentSelection : SelectionOperator {
 			// Contestants are drawn with replacement across tournaments, but within one tournament
 			// only the current winner is excluded.
 			winner = pop.Problem.Random.NextInt(0, pop.Problem.PopulationSize);
+			chosen[i] = winner;
 			for(j = 1; j < this.tournamentSize; j++) {
 				do {
 					challenger = pop.Problem.Random.NextInt(0, pop.Problem.PopulationSize);

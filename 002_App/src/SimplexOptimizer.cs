@@ -76,7 +76,7 @@ public class SimplexOptimizer : VariationOperator
   {
     int i, k;
     double centroidWeight, worstWeight;
-    double outcome = 2;
+    double outcome = 1;
     centroidWeight = (1.0 - coefficient) / (1.0 * freeCount);
     worstWeight = centroidWeight - coefficient;
     k = 0;
@@ -106,7 +106,8 @@ public class SimplexOptimizer : VariationOperator
       }
     }
     // Returns 2 when the trial beats the best point (expand next), 0.5 when it is worse than the
-    // next-worst (contract next), and 0 when a contraction fails to beat the worst (shrink next).
+    // next-worst (contract next), 0 when a contraction fails to beat the worst (shrink next), and 1
+    // otherwise (keep the reflection).
     trial.Evaluate(ref Definition);
     if (trial.IsBetter(ref Definition, trial, simplex[bestIndex]))
     {
@@ -161,11 +162,12 @@ public class SimplexOptimizer : VariationOperator
       if (SelectedIndices[i] > 0) { freeCount--; }
     }
     vertexCount = freeCount + 1;
-    simplex[0] = start;
+    // Each vertex is a copy of start, so moving one neither moves the others nor the caller's start.
+    simplex[0] = new Individual(ref Definition, start);
     j = 1;
     for (i = 0; i < Definition.DimensionCount; i++)
     {
-      simplex[j] = start;
+      simplex[j] = new Individual(ref Definition, start);
       if (SelectedIndices[i] == 0)
       {
         simplex[j].Mutate(ref Definition, i);

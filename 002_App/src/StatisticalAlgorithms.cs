@@ -100,9 +100,10 @@ public class TournamentSelector : PopulationSelector
     int i, start, k;
     int count = 0;
     int winner, challenger;
-    // Over tournamentSize rounds, each round reshuffles and runs about count / tournamentSize
-    // tournaments. For example, 12 individuals with size 3 run 4 tournaments per round, giving 12
-    // winners after 3 rounds.
+    // Over tournamentSize rounds, each round reshuffles and runs count / tournamentSize
+    // tournaments, rounded up; a last, short tournament takes its rivals from the start of the
+    // shuffled order. For example, 12 individuals with size 3 run 4 tournaments per round, giving
+    // 12 winners after 3 rounds. The rounds stop once every slot is filled.
     int[] shuffled = new int[pop.sXXYYXXYY.sYYXYYXXX];
     int[] selected = new int[pop.sXXYYXXYY.sYYXYYXXX];
 
@@ -115,12 +116,13 @@ public class TournamentSelector : PopulationSelector
     {
       pop.sXXYYXXYY.sXXYYYXXX.sXYXXYXYYYX(shuffled, pop.sXXYYXXYY.sYYXYYXXX);
       start = 0;
-      while (start < pop.sXXYYXXYY.sYYXYYXXX)
+      while (start < pop.sXXYYXXYY.sYYXYYXXX && count < pop.sXXYYXXYY.sYYXYYXXX)
       {
         winner = shuffled[start];
+        selected[count] = winner;
         for (k = 1; k < tournamentSize; ++k)
         {
-          challenger = shuffled[start + k];
+          challenger = shuffled[(start + k) % pop.sXXYYXXYY.sYYXYYXXX];
           // The winner carries forward, so each tournament is a chain of pairwise comparisons.
           if (CompareFitness(ref state, pop[winner], pop[challenger]) != 0)
             selected[count] = winner;
@@ -172,6 +174,7 @@ public class KTournamentSelector : PopulationSelector
       // Draws a random starting contestant for each slot, so the same individual can win more than
       // one slot.
       best = pop.sXXYYXXYY.sXXYYYXXX.sXYXXYXXX(0, pop.sXXYYXXYY.sYYXYYXXX);
+      selected[i] = best;
 
       for (j = 1; j < tournamentSize; ++j)
       {

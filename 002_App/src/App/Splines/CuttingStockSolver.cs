@@ -658,14 +658,15 @@ namespace App.Splines
                         }
                     }
 
-                    // Checks if the dimension becomes smaller than the segment size or if
-                    // there is any request to end execution.
-                    if ((remaining < segmentSize) || (GO > 0))
+                    // Checks if the dimension becomes smaller than the segment size, if the round
+                    // closed no bin or if there is any request to end execution.
+                    if ((remaining < segmentSize) || (x == 0) || (GO > 0) || (IC > 0))
                     {
-                        if (GO > 0)
+                        if (x == 0 || GO > 0 || IC > 0)
                         {
-                            // A stop request forces the next round to be the final one.
-                            passes = 1;
+                            // A round that closed no bin, an interrupt, a stop or a served pause
+                            // forces the next round to be the final one, which closes every bin.
+                            passes = Math.Min(passes, 1);
                         }
                         if (passes != 0)
                         {
@@ -678,7 +679,7 @@ namespace App.Splines
                         }
                     }
                 }
-                while (IC <= 0);
+                while (true);
             }
 
             // After the segmentation process, calculates the cost of the solution.

@@ -29,16 +29,16 @@ namespace App.Splines
             password = userPassword;
         }
         /// <summary>
-        /// Copies a remote file to a local path in binary mode. Every exception is caught, so the
-        /// caller gets no sign of a failed request, and a read failure leaves a partly written
-        /// local file.
+        /// Copies a remote file to a local path in binary mode. Returns false when the request
+        /// fails; a read failure leaves a partly written local file.
         /// </summary>
-        public void DownloadFile(string remoteFile, string localFile)
+        public bool DownloadFile(string remoteFile, string localFile)
         {
             try
             {
                 ftpRequest = (FtpWebRequest)WebRequest.Create(host + bb.Messages.aC() + remoteFile);
                 ftpRequest.Credentials = new NetworkCredential(userName, password);
+                ftpRequest.EnableSsl = true;
                 ftpRequest.UseBinary = true;
                 ftpRequest.UsePassive = true;
                 ftpRequest.KeepAlive = true;
@@ -67,8 +67,9 @@ namespace App.Splines
                 ftpStream.Close();
                 ftpResponse.Close();
                 ftpRequest = null;
+                return true;
             }
-            catch (Exception) { }
+            catch (Exception) { return false; }
         }
         /// <summary>
         /// Returns true only when the request completes without a WebException. Any WebException,
@@ -112,6 +113,7 @@ namespace App.Splines
         {
             ftpRequest = (FtpWebRequest)WebRequest.Create(host + bb.Messages.aC() + remoteFile);
             ftpRequest.Credentials = new NetworkCredential(userName, password);
+            ftpRequest.EnableSsl = true;
             ftpRequest.UseBinary = true;
             ftpRequest.UsePassive = true;
             ftpRequest.KeepAlive = true;
@@ -143,6 +145,7 @@ namespace App.Splines
             {
                 ftpRequest = (FtpWebRequest)WebRequest.Create(host + bb.Messages.aC() + remoteDirectory);
                 ftpRequest.Credentials = new NetworkCredential(userName, password);
+                ftpRequest.EnableSsl = true;
                 ftpRequest.UseBinary = true;
                 ftpRequest.UsePassive = true;
                 ftpRequest.KeepAlive = true;
@@ -165,6 +168,7 @@ namespace App.Splines
             {
                 ftpRequest = (FtpWebRequest)WebRequest.Create(host + bb.Messages.aC() + remoteFile);
                 ftpRequest.Credentials = new NetworkCredential(userName, password);
+                ftpRequest.EnableSsl = true;
                 ftpRequest.UseBinary = true;
                 ftpRequest.UsePassive = true;
                 ftpRequest.KeepAlive = true;
@@ -185,6 +189,7 @@ namespace App.Splines
             {
                 ftpRequest = (FtpWebRequest)WebRequest.Create(host + bb.Messages.aC() + remoteFile);
                 ftpRequest.Credentials = new NetworkCredential(userName, password);
+                ftpRequest.EnableSsl = true;
                 ftpRequest.UseBinary = true;
                 ftpRequest.UsePassive = true;
                 ftpRequest.KeepAlive = true;
@@ -205,6 +210,7 @@ namespace App.Splines
         {
             ftpRequest = (FtpWebRequest)WebRequest.Create(host + bb.Messages.aC() + remoteFile);
             ftpRequest.Credentials = new NetworkCredential(userName, password);
+            ftpRequest.EnableSsl = true;
             ftpRequest.UseBinary = true;
             ftpRequest.UsePassive = true;
             ftpRequest.KeepAlive = true;
@@ -232,6 +238,7 @@ namespace App.Splines
         {
             ftpRequest = (FtpWebRequest)WebRequest.Create(host + bb.Messages.aC() + remoteFile);
             ftpRequest.Credentials = new NetworkCredential(userName, password);
+            ftpRequest.EnableSsl = true;
             ftpRequest.UseBinary = true;
             ftpRequest.UsePassive = true;
             ftpRequest.KeepAlive = true;
@@ -264,6 +271,7 @@ namespace App.Splines
             {
                 ftpRequest = (FtpWebRequest)WebRequest.Create(host + bb.Messages.aC() + remoteDirectory);
                 ftpRequest.Credentials = new NetworkCredential(userName, password);
+                ftpRequest.EnableSsl = true;
                 ftpRequest.UseBinary = true;
                 ftpRequest.UsePassive = true;
                 ftpRequest.KeepAlive = true;
@@ -317,6 +325,7 @@ namespace App.Splines
             {
                 ftpRequest = (FtpWebRequest)WebRequest.Create(host + bb.Messages.aC() + remoteDirectory);
                 ftpRequest.Credentials = new NetworkCredential(userName, password);
+                ftpRequest.EnableSsl = true;
                 ftpRequest.UseBinary = true;
                 ftpRequest.UsePassive = true;
                 ftpRequest.KeepAlive = true;

@@ -312,8 +312,8 @@ namespace App.Splines
                                 if (divisions[i] < 0)
                                 {
                                     // Negative divisions cap the exponent at -divisions. After the
-                                    // cap is applied, the next pass drops to the finest level.
-                                    if (refinements[i] - refinementStep[i] > -divisions[i])
+                                    // capped pass, the next passes go on down to the finest level.
+                                    if (refinements[i] - refinementStep[i] <= -divisions[i])
                                     {
                                         // Example: count 7, step 1 gives multipliers 64, 32, 16,
                                         // 8, 4, 2 and finally 1, which is the base step.
@@ -323,7 +323,7 @@ namespace App.Splines
                                     {
                                         // Ограничение наибольшего шага
                                         steps[i] = baseSteps[i] * Math.Pow(logBases[i], -divisions[i]);
-                                        refinements[i] = refinementStep[i];
+                                        refinements[i] = -divisions[i] + refinementStep[i];
                                     }
                                 }
                                 else
