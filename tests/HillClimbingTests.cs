@@ -52,7 +52,8 @@ public class HillClimbingTests
         byte restart = 0, stop = 0, pause = 0;
         var point = new double[] { 0, 0 };
         var best = new double[2];
-        Assert.Equal(0, item.Optimize(ref maximise, ref n, point, new double[] { -10, -10 }, new double[] { 10, 10 }, new double[] { 1, 1 },
+        // Newton mode stops within a tenth of the increment, so 0.25 keeps it inside the 0.05 below.
+        Assert.Equal(0, item.Optimize(ref maximise, ref n, point, new double[] { -10, -10 }, new double[] { 10, 10 }, new double[] { 0.25, 0.25 },
             new byte[] { 1, 1 }, new byte[2], best, new byte[2], ref restart, ref stop, ref pause, () => f(point), mode, 0));
         return best;
     }

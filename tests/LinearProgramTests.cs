@@ -71,6 +71,21 @@ public class LinearSolverTests
     }
 
     [Fact]
+    public void SolveSimplexSolvesAsManyEqualityRowsAsVariables()
+    {
+        // maximise x1 + x2 subject to x1 + x2 = 2 and x1 - x2 = 0: optimum 2 at (1, 1).
+        var t = new double[6, 4];
+        t[1, 2] = 1; t[1, 3] = 1;
+        t[2, 1] = 2; t[2, 2] = -1; t[2, 3] = -1;
+        t[3, 2] = -1; t[3, 3] = 1;
+        var x = new double[3];
+        Assert.Equal(0, SolverFactory.CreateSolver().SolveSimplex(2, ref t, 2, 0, 0, 2, ref x));
+        Assert.Equal(1, x[1], 9);
+        Assert.Equal(1, x[2], 9);
+        Assert.Equal(2, t[1, 1], 9);
+    }
+
+    [Fact]
     public void SolveSimplexRejectsBadCountsNegativeRightHandSidesAndInfeasibleRows()
     {
         var solver = SolverFactory.CreateSolver();

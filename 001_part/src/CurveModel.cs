@@ -455,7 +455,7 @@ internal sealed class CurveModel : IModel
                         // The vertex sits at t = -linear / (2·quadratic), and its value is 4·Σc2²
                         // - linear²/(4·quadratic). For example, c2=1 and c3=-1 on one axis give
                         // linear=-24 and quadratic=36, so t=1/3 and the value is 4 - 576/144 = 0.
-                        if (-0.5 * linear / quadratic < elements[0].Segments[m].Span)
+                        if (-0.5 * linear / quadratic > 0 && -0.5 * linear / quadratic < elements[0].Segments[m].Span)
                         {
                             double extremum = -1.0 / quadratic * Math.Pow(linear, 2.0) / 4.0 + 4.0 * Math.Pow(elements[0].Segments[m].Coefficients[2], 2.0) + 4.0 * Math.Pow(elements[1].Segments[m].Coefficients[2], 2.0);
                             // A value below zero is skipped rather than passed to Math.Sqrt.
@@ -515,7 +515,7 @@ internal sealed class CurveModel : IModel
                         }
                         double linear = 24.0 * elements[0].Segments[n].Coefficients[2] * elements[0].Segments[n].Coefficients[3] + 24.0 * elements[1].Segments[n].Coefficients[2] * elements[1].Segments[n].Coefficients[3] + 24.0 * elements[2].Segments[n].Coefficients[2] * elements[2].Segments[n].Coefficients[3];
                         double quadratic = 36.0 * Math.Pow(elements[0].Segments[n].Coefficients[3], 2.0) + 36.0 * Math.Pow(elements[1].Segments[n].Coefficients[3], 2.0) + 36.0 * Math.Pow(elements[2].Segments[n].Coefficients[3], 2.0);
-                        if (-0.5 * linear / quadratic < elements[0].Segments[n].Span)
+                        if (-0.5 * linear / quadratic > 0 && -0.5 * linear / quadratic < elements[0].Segments[n].Span)
                         {
                             double extremum = -1.0 / quadratic * Math.Pow(linear, 2.0) / 4.0 + 4.0 * Math.Pow(elements[0].Segments[n].Coefficients[2], 2.0) + 4.0 * Math.Pow(elements[1].Segments[n].Coefficients[2], 2.0) + 4.0 * Math.Pow(elements[2].Segments[n].Coefficients[2], 2.0);
                             if (extremum >= 0.0)

@@ -48,6 +48,7 @@ internal sealed class FtpClient
             // Read returns 0 only at end of stream, which ends the loop; a shorter count is
             // written as it comes.
             int count = this.ftpStream.Read(buffer, 0, this.bufferSize);
+            Exception copyError = null;
             try
             {
                 while (count > 0)
@@ -58,19 +59,24 @@ internal sealed class FtpClient
             }
             catch (Exception exception)
             {
-                // A failure mid-copy is only logged, and the partial file is still closed and
-                // kept.
                 Console.WriteLine(exception.ToString());
+                copyError = exception;
             }
             stream.Close();
             this.ftpStream.Close();
             this.response.Close();
             this.reqFTP = null;
+            if (copyError != null)
+            {
+                // A failure mid-copy leaves no truncated file, and is reported like the others.
+                File.Delete(str2);
+                throw copyError;
+            }
         }
         catch (Exception exception2)
         {
-            // Any other failure, including creating the request or the local file, ends in a
-            // message box instead of reaching the caller.
+            // Any other failure, including creating the request or the local file, or a failure
+            // mid-copy, ends in a message box instead of reaching the caller.
             MessageBox.Show(exception2.ToString());
         }
     }

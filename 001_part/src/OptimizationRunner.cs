@@ -600,13 +600,14 @@ internal sealed class OptimizationRunner : IOptimizer, IDisposable
                 }
 
                 // Once fewer than chunkSize items remain, passes counts down from 2. The pass that
-                // runs with 0 keeps every bin and then ends the loop. finish sets passes to 1, so
-                // the next pass runs with 0.
-                if (remaining < chunkSize || finish > 0)
+                // runs with 0 keeps every bin and then ends the loop. A pass that kept no bin,
+                // finish, stop or a served pause set passes to at most 1, so the next pass runs
+                // with 0.
+                if (remaining < chunkSize || accepted == 0 || finish > 0 || stop > 0)
                 {
-                    if (finish > 0)
+                    if (accepted == 0 || finish > 0 || stop > 0)
                     {
-                        passes = 1;
+                        passes = Math.Min(passes, 1);
                     }
 
                     if (passes != 0)
@@ -618,11 +619,6 @@ internal sealed class OptimizationRunner : IOptimizer, IDisposable
                         binTotal = acceptedTotal;
                         break;
                     }
-                }
-
-                if (stop > 0)
-                {
-                    break;
                 }
             }
         }

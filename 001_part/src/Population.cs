@@ -622,6 +622,8 @@ public class Population
                         }
                         this.Offspring[i] = candidate;
                     }
+                    // The candidate now sits in Offspring, so the next repair gets a new one.
+                    candidate = new Individual(ref this.Config);
                 }
             }
         }
@@ -648,7 +650,7 @@ public class Population
             // Each parent and each offspring meets 10 opponents drawn from a joined pool of
             // 2·StartIndex. A draw k ≥ StartIndex means Offspring[k − StartIndex], and a draw may
             // hit the candidate itself. The score counts opponents whose auxiliary value is at
-            // least as large as the candidate's own.
+            // most as large as the candidate's own, since a larger value is fitter.
             for (index2 = 0; index2 < this.Config.StartIndex; index2++)
             {
                 int num4;
@@ -658,14 +660,14 @@ public class Population
                     num4 = (int) this.Config.Random.Next(0.0, (double) (2 * this.Config.StartIndex));
                     if (num4 < this.Config.StartIndex)
                     {
-                        if (this.Individuals[index2].GetAuxiliaryValue() <= this.Individuals[num4].GetAuxiliaryValue())
+                        if (this.Individuals[index2].GetAuxiliaryValue() >= this.Individuals[num4].GetAuxiliaryValue())
                         {
                             index3++;
                         }
                         continue;
                     }
                     num4 -= this.Config.StartIndex;
-                    if (this.Individuals[index2].GetAuxiliaryValue() <= this.Offspring[num4].GetAuxiliaryValue())
+                    if (this.Individuals[index2].GetAuxiliaryValue() >= this.Offspring[num4].GetAuxiliaryValue())
                     {
                         index3++;
                     }
@@ -682,14 +684,14 @@ public class Population
                     num4 = (int) this.Config.Random.Next(0.0, (double) (2 * this.Config.StartIndex));
                     if (num4 < this.Config.StartIndex)
                     {
-                        if (this.Offspring[index2].GetAuxiliaryValue() <= this.Individuals[num4].GetAuxiliaryValue())
+                        if (this.Offspring[index2].GetAuxiliaryValue() >= this.Individuals[num4].GetAuxiliaryValue())
                         {
                             index3++;
                         }
                         continue;
                     }
                     num4 -= this.Config.StartIndex;
-                    if (this.Offspring[index2].GetAuxiliaryValue() <= this.Offspring[num4].GetAuxiliaryValue())
+                    if (this.Offspring[index2].GetAuxiliaryValue() >= this.Offspring[num4].GetAuxiliaryValue())
                     {
                         index3++;
                     }
@@ -1131,7 +1133,7 @@ public class Population
         // entries, row by row: (0,1), (0,2), (0,3), (1,2), and so on.
         double[] numArray = new double[(this.Config.StartIndex * (this.Config.StartIndex - 1)) / 2];
         int num4 = 0;
-        for (int i = 0; i < (this.Config.StartIndex - 1); i++)
+        for (int i = 0; i < this.Config.StartIndex; i++)
         {
             int num7;
             int index = i + 1;

@@ -236,8 +236,13 @@ public sealed class Chromosome
             this.genes[i] = problem.Random.NextDoubleInRange(yl, yu);
 
         if (problem.IntegerFlags[i] == GeneKind.Integer) this.genes[i] = (int)(this.genes[i] + 0.5);
-        // A value outside the bounds after rounding is redrawn uniformly rather than clamped.
-        if (this.genes[i] > yu || this.genes[i] < yl) this.genes[i] = problem.Random.NextDoubleInRange(yl, yu);
+        // A value outside the bounds after rounding is redrawn uniformly rather than clamped, and an
+        // integer gene is rounded again.
+        if (this.genes[i] > yu || this.genes[i] < yl)
+        {
+            this.genes[i] = problem.Random.NextDoubleInRange(yl, yu);
+            if (problem.IntegerFlags[i] == GeneKind.Integer) this.genes[i] = (int)(this.genes[i] + 0.5);
+        }
     }
 
     // Swap a random gene with genes picked from weighted segments
@@ -328,12 +333,14 @@ public sealed class Chromosome
             dummy = n;
             n += this.genes[i];
 
-            if (n > problem.Capacity)
+            // A gene that alone exceeds Capacity is not revisited, as that would loop forever; it
+            // stays in the open segment, and the next gene closes that segment.
+            if (n > problem.Capacity && dummy != 0.0)
             {
                 i--;
                 this.segmentEnds[Hsize] = i;
                 // Slack is taken from the sum before the overflowing gene, which is at most
-                // Capacity, so it is never negative.
+                // Capacity unless one gene alone exceeds it, so it is negative only then.
                 this.segmentSlack[Hsize] = problem.Capacity - dummy;
                 Hsize++;
                 n = 0.0;
@@ -478,7 +485,7 @@ public sealed class Problem
 
     // Map the values onto the variables' ranges and evaluate
 
-    internal void Decode(double[] values, double[] objectives, double[] constraints, double violation, int violatedCount)
+    internal void Decode(double[] values, double[] objectives, double[] constraints, ref double violation, ref int violatedCount)
     {
         int i = 0;
         for (; i < this.ObjectiveCount; i++)
@@ -783,7 +790,7 @@ public class Individual
             for (int i = 0; i < problem.VariableCount; i++)
                 values[i] = this.Genome.GetValue(i);
 
-            problem.Decode(values, Fitness, Constraints, Violation, ViolatedCount);
+            problem.Decode(values, Fitness, Constraints, ref Violation, ref ViolatedCount);
         }
 
         // Store the objective so that a larger value is better

@@ -70,7 +70,7 @@ public sealed class RandomSource
 	/// </summary>
 	public int NextIntInRange(int p_low, int p_high)
 	{
-		return (int)(p_low + (p_high - p_low) * NextUniform());
+		return (int)Math.Floor(p_low + (p_high - p_low) * NextUniform());
 	}
 
 
@@ -117,7 +117,7 @@ public sealed class RandomSource
 
 		while(remaining > 0)
 		{
-			target= (int)((size-position)*NextUniform()+position);
+			target= (int)((size-position+1)*NextUniform()+position);
 			swapValue=list[target-1];
 			list[target-1]=list[position-1];
 			list[position-1]=swapValue;

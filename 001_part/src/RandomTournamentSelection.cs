@@ -22,6 +22,7 @@ public sealed class RandomTournamentSelection: SelectionOperator
 		for(j=0; j<SourcePopulation.Config.StartIndex; j++)
 		{
 			first = SourcePopulation.Config.Random.NextIntInRange(0,SourcePopulation.Config.StartIndex); // first random
+			picks[j]=first;
 
 			round=1;
 			while(round < tournamentSize)

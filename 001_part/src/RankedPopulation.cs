@@ -19,7 +19,8 @@ public sealed class RankedPopulation : Population
 
 		FrontCount = 0;
 		FrontCountChange = 0;
-		FrontSizes = new int[size];
+		// One slot more than the pool, for the empty front after the last one.
+		FrontSizes = new int[size + 1];
 		// FrontMembers[f,m] is member m of front f. Both dimensions take the full count because
 		// one front, or one member per front, can use it all.
 		FrontMembers = new int[size,size];
@@ -229,8 +230,9 @@ public sealed class RankedPopulation : Population
 					current=indices[j];
 					next=indices[j+1];
 					previous=indices[j-1];
-					nextValue=ch[next].GetValue(k)/(1+MinObjective[k]);
-					previousValue=ch[previous].GetValue(k)/(1+MinObjective[k]);
+					// 1 + |MinObjective| keeps the divisor at 1 or more, also for negated values.
+					nextValue=ch[next].GetValue(k)/(1+Math.Abs(MinObjective[k]));
+					previousValue=ch[previous].GetValue(k)/(1+Math.Abs(MinObjective[k]));
 					fList[current]=fList[current]+Math.Abs(nextValue-previousValue);
 				}
 			}

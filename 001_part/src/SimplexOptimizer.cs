@@ -82,6 +82,10 @@ public sealed class SimplexOptimizer: OptimizerBase
 			if(vertices[0].IsPreferred(ref ProblemDefinition, vertices[i], vertices[best]))
 				best=i;
 
+			// Vertices 0 and 1 are already ranked above; ranking 1 against itself would lose 0.
+			if(i == 1)
+				continue;
+
 			if(!vertices[0].IsPreferred(ref ProblemDefinition, vertices[i], vertices[worst]))
 			{
 				secondWorst =worst;
@@ -96,14 +100,14 @@ public sealed class SimplexOptimizer: OptimizerBase
 
 	/// <summary>
 	/// X = sum*D - worst*E with D=(1-α)/n and E=D-α. Example: n=2 and α=-1 give D=1 and E=2, so X =
-	/// 2*centroid(others) - worst. Returns 0.5 when not better than second worst (unless α is 0.5),
-	/// 0.0 when a contraction fails to beat worst, and otherwise 2.0.
+	/// 2*centroid(others) - worst. Returns 2.0 when better than best, 0.5 when not better than second
+	/// worst (unless α is 0.5), 0.0 when a contraction fails to beat worst, and otherwise 1.0.
 	/// </summary>
 	private double Reflect(double p_alpha, Individual p_target)
 	{
 		int j, k;
 		double D, E;
-		double confitDiff= 2.0;
+		double confitDiff= 1.0;
 
 		
 		D= (1.0 - p_alpha)/(1.0*freeCount);
@@ -157,9 +161,12 @@ public sealed class SimplexOptimizer: OptimizerBase
 
 
 
+		// The worst vertex takes a copy, so the next trial written into p_target leaves it alone,
+		// and the sums are rebuilt for the new vertex.
 		if(p_target.IsPreferred(ref ProblemDefinition, p_target, vertices[worst]))
 		{	
-			vertices[worst]=p_target;
+			vertices[worst]=new Individual(ref ProblemDefinition, p_target);
+			ComputeCentroidSums();
 		}
 
 		return confitDiff;
@@ -193,10 +200,11 @@ public sealed class SimplexOptimizer: OptimizerBase
 
 
 		k=1;
-		vertices[0] = p_indiv;
+		// Each vertex is a copy of p_indiv, so moving one neither moves the others nor the caller's.
+		vertices[0] = new Individual(ref ProblemDefinition, p_indiv);
 		for(j=0; j<ProblemDefinition.VariableCount; j++)
 		{
-			vertices[k]=p_indiv;
+			vertices[k]=new Individual(ref ProblemDefinition, p_indiv);
 			if(FixedMask[j] == 0)
 			{
 				vertices[k].MutateGene(ref ProblemDefinition, j);
@@ -225,7 +233,7 @@ public sealed class SimplexOptimizer: OptimizerBase
 				cnt> MaxIterations
 			)
 			{
-				p_target=vertices[best];
+				p_target.CopyFrom(ref ProblemDefinition, vertices[best]);
 				break;
 			}
 

@@ -500,10 +500,16 @@ internal sealed class SimplexSolver : ILinearSolver
     /// <summary>
     /// Writes the column with the largest entry in tableau row row+1 into column, and its signed
     /// value into maxValue. With useAbsolute set, magnitudes are compared instead. Ties keep the
-    /// earlier column. count must be at least 1.
+    /// earlier column. With count 0 there is no column left, and maxValue is 0.
     /// </summary>
     private void FindMaxColumn(ref double[,] tableau, int row, ref int[] columns, int count, int useAbsolute, ref int column, ref double maxValue)
     {
+        if (count < 1)
+        {
+            maxValue = 0.0;
+            return;
+        }
+
         column = columns[1];
         maxValue = tableau[row + 1, column + 1];
         int index = 2;

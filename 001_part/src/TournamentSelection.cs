@@ -12,8 +12,9 @@ public sealed class TournamentSelection : SelectionOperator
 
 	/// <summary>
 	/// Each pass shuffles and splits the candidates into consecutive groups of tournamentSize. Ties
-	/// go to the challenger. StartIndex must be a multiple of tournamentSize, or candidates[j+k]
-	/// runs past the end. Example: 6 and 2 give 3 winners per pass over 2 passes.
+	/// go to the challenger. When StartIndex is not a multiple of tournamentSize, the last group takes
+	/// its rivals from the start of the shuffled candidates, and the passes stop once StartIndex
+	/// winners are picked. Example: 6 and 2 give 3 winners per pass over 2 passes.
 	/// </summary>
 	public override void Select(ref Problem problem, int[] p_x_sort)
 	{
@@ -33,13 +34,14 @@ public sealed class TournamentSelection : SelectionOperator
 			SourcePopulation.Config.Random.ShufflePermutation(candidates, SourcePopulation.Config.StartIndex); // shuffling the candidates
 
 			j=0;
-			while(j<SourcePopulation.Config.StartIndex)
+			while(j<SourcePopulation.Config.StartIndex && count<SourcePopulation.Config.StartIndex)
 			{
 				winner = candidates[j]; // first of the candidates
+				picks[count]=winner;
 
 				for(k=1; k<tournamentSize; k++)
 				{
-					challenger=candidates[j+k];
+					challenger=candidates[(j+k)%SourcePopulation.Config.StartIndex];
 
 					if(CompareFitness(ref problem, SourcePopulation.GetIndividual(winner), SourcePopulation.GetIndividual(challenger))!=0)
 						picks[count]=winner;

@@ -310,6 +310,12 @@ namespace App.Splines
 
 		private void simp1(ref double[,] A, int mm, ref int[] ll, int nll, int iabf, ref int kp, ref double bmax)
 		{
+			// With no column left, as when the equality rows fix every variable, the maximum is 0.
+			if (nll < 1)
+			{
+				bmax = 0.0;
+				return;
+			}
 			kp = ll[1];
 			bmax = A[mm+1, kp+1];
 			for(int k = 2; k<=nll; k++)
