@@ -9,8 +9,8 @@ public sealed class TruncationSelection: SelectionOperator
 
 
 	/// <summary>
-	/// The best StartIndex/copies members are taken, each copies times. StartIndex must be a
-	/// multiple of copies. Example: 6 and 2 give the best three, twice each.
+	/// The best StartIndex/copies members are taken, each copies times; the last one fewer times
+	/// when StartIndex is not a multiple of copies. Example: 6 and 2 give the best three, twice each.
 	/// </summary>
 	public override void Select(ref Problem problem, int[] p_x_sort)
 	{
@@ -30,7 +30,7 @@ public sealed class TruncationSelection: SelectionOperator
 		h=0;
 		while(h< SourcePopulation.Config.StartIndex)
 		{
-			for(int i=0; i<copies; i++)
+			for(int i=0; i<copies && h<SourcePopulation.Config.StartIndex; i++)
 			{
 				picks[h++]=ranked[SourcePopulation.Config.StartIndex-1-j];
 			}

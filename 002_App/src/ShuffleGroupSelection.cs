@@ -13,10 +13,10 @@ public class ShuffleGroupSelection : SelectionOperator {
 		// Sorted ascending, so the best individuals end up at the back of order.
 		QuickSortIndices(ref config, pop, order, 0, pop.Problem.PopulationSize);
 		rank = 0;
-		// Each rank contributes copies entries; PopulationSize must be a multiple of copies, or
-		// chosen overruns.
+		// Each rank contributes copies entries; the last rank gets fewer when PopulationSize is not
+		// a multiple of copies.
 		for(count = 0; count < pop.Problem.PopulationSize; ) {
-			for(k = 0; k < this.copies; k++) {
+			for(k = 0; k < this.copies && count < pop.Problem.PopulationSize; k++) {
 				chosen[count++] = order[pop.Problem.PopulationSize - 1 - rank];
 			}
 			rank++;

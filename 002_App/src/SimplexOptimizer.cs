@@ -12,7 +12,7 @@ public class SimplexOptimizer : VariationOperator
 
   /// <summary>
   /// Sums each free dimension over all vertices, the worst one included; TryStep takes the worst
-  /// vertex back out through its weights. Call again whenever vertices change wholesale.
+  /// vertex back out through its weights. Call again whenever a vertex changes.
   /// </summary>
   private void ComputeCentroidSum()
   {
@@ -54,6 +54,11 @@ public class SimplexOptimizer : VariationOperator
       if (simplex[0].IsBetter(ref Definition, simplex[i], simplex[bestIndex]))
       {
         bestIndex = i;
+      }
+      // Vertices 0 and 1 are already ranked above; ranking 1 against itself would lose 0.
+      if (i == 1)
+      {
+        continue;
       }
       if (simplex[0].IsBetter(ref Definition, simplex[i], simplex[worstIndex]) == false)
       {
@@ -121,11 +126,13 @@ public class SimplexOptimizer : VariationOperator
     {
       outcome = 0;
     }
-    // The trial replaces the worst vertex only if it beats it. The array then holds the trial
-    // object itself, so the caller's trial instance is shared with the simplex.
+    // The trial replaces the worst vertex only if it beats it. The simplex takes a copy, so the
+    // next trial written into the caller's instance leaves the vertex alone, and the centroid sums
+    // are rebuilt for the new vertex.
     if (trial.IsBetter(ref Definition, trial, simplex[worstIndex]))
     {
-      simplex[worstIndex] = trial;
+      simplex[worstIndex] = new Individual(ref Definition, trial);
+      ComputeCentroidSum();
     }
     return outcome;
   }
@@ -185,7 +192,7 @@ public class SimplexOptimizer : VariationOperator
       // divisor nonzero when both objectives are 0.
       if (((2.0 * System.Math.Abs((simplex[worstIndex].GetObjective()) - (simplex[bestIndex].GetObjective()))) / (System.Math.Abs(simplex[worstIndex].GetObjective()) + System.Math.Abs(simplex[bestIndex].GetObjective()) + 0.0000000001) < Definition.MutationRate) || evaluations > Budget)
       {
-        result = simplex[bestIndex]; break;
+        result.CopyFrom(ref Definition, simplex[bestIndex]); break;
       }
       // Each iteration is charged two evaluations up front; the else branch below refunds one when
       // only the reflection ran.

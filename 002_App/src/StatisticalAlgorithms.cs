@@ -289,11 +289,11 @@ public class TruncationSelector : PopulationSelector
     j2 = 0;
     while (j2 < pop.sXXYYXXYY.sYYXYYXXX)
     {
-      for (j = 0; j < copies; ++j)
+      for (j = 0; j < copies && j2 < pop.sXXYYXXYY.sYYXYYXXX; ++j)
       {
         // Takes from the end of the sorted order and places `copies` consecutive copies of each.
         // For example, copies = 2 fills the slots with the last, last, second to last, second to
-        // last, and so on.
+        // last, and so on. The last one gets fewer copies when the slots run out.
         selected[j2] = sorted[pop.sXXYYXXYY.sYYXYYXXX - 1 - i];
         j2++;
       }

@@ -162,7 +162,7 @@ namespace App.Splines
         }
 
         /// <summary>
-        /// Array of loads of the used bins.
+        /// Array of the free space left in each used bin.
         /// </summary>
         public double[] BinLoads
         {
@@ -225,8 +225,8 @@ namespace App.Splines
         }
 
         /// <summary>
-        /// Ratio of bin load to capacity up to which a bin is closed during
-        /// the segmented execution. The minimum value is 0.001.
+        /// Ratio of a bin's free space to capacity up to which the bin is closed
+        /// during the segmented execution. The minimum value is 0.001.
         /// </summary>
         public double Tolerance
         {
@@ -311,7 +311,7 @@ namespace App.Splines
         /// <param name="C">Array of item sizes.</param>
         /// <param name="N">Number of used bins.</param>
         /// <param name="P">Array of bin numbers.</param>
-        /// <param name="D">Array of loads of the used bins.</param>
+        /// <param name="D">Array of the free space left in each used bin.</param>
         /// <param name="GO">Set to 1 when a pause has been served; a value
         /// above zero ends the execution.</param>
         /// <param name="IC">A value above zero pauses the execution until it
@@ -505,7 +505,7 @@ namespace App.Splines
         }
 
         /// <summary>
-        /// Packs S items in segments of generationCount items. Near-empty bins are closed and their
+        /// Packs S items in segments of generationCount items. Nearly full bins are closed and their
         /// items fixed, and the remaining items are re-segmented until few remain. Returns -1.0
         /// without solving when the license check fails.
         /// </summary>
@@ -798,7 +798,7 @@ namespace App.Splines
         /// <param name="C">Array of item sizes.</param>
         /// <param name="N">Number of used bins.</param>
         /// <param name="P">Array of bin numbers.</param>
-        /// <param name="D">Array of loads of the used bins.</param>
+        /// <param name="D">Array of the free space left in each used bin.</param>
         /// <param name="GO">Interruption flag.</param>
         /// <param name="IC">Stop flag.</param>
         /// <param name="EV">Restart flag.</param>

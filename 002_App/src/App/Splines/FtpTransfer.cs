@@ -30,7 +30,7 @@ namespace App.Splines
         }
         /// <summary>
         /// Copies a remote file to a local path in binary mode. Returns false when the request
-        /// fails; a read failure leaves a partly written local file.
+        /// fails; a read failure also deletes the partly written local file.
         /// </summary>
         public bool DownloadFile(string remoteFile, string localFile)
         {
@@ -51,6 +51,7 @@ namespace App.Splines
                 // The first read happens before the loop so that an empty remote file gives a zero
                 // count and leaves an empty local file.
                 int bytesRead = ftpStream.Read(buffer, 0, bufferSize);
+                bool copied = true;
                 try
                 {
                     while (bytesRead > 0)
@@ -62,12 +63,14 @@ namespace App.Splines
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex.ToString());
+                    copied = false;
                 }
                 localStream.Close();
                 ftpStream.Close();
                 ftpResponse.Close();
                 ftpRequest = null;
-                return true;
+                if (!copied) File.Delete(localFile);
+                return copied;
             }
             catch (Exception) { return false; }
         }
@@ -106,8 +109,8 @@ namespace App.Splines
             return true;
         }
         /// <summary>
-        /// Exceptions from creating the request or opening either stream reach the caller. Only
-        /// failures inside the copy loop are swallowed.
+        /// Exceptions from creating the request, opening either stream or the copy loop reach the
+        /// caller; a copy failure does so once both streams are closed.
         /// </summary>
         public void UploadFile(string remoteFile, string localFile)
         {
@@ -124,6 +127,7 @@ namespace App.Splines
             FileStream localStream = new FileStream(localFile, FileMode.Open);
             byte[] buffer = new byte[bufferSize];
             int bytesRead = localStream.Read(buffer, 0, bufferSize);
+            Exception copyError = null;
             try
             {
                 while (bytesRead != 0)
@@ -132,12 +136,13 @@ namespace App.Splines
                     bytesRead = localStream.Read(buffer, 0, bufferSize);
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex) { copyError = ex; }
             localStream.Close();
             ftpStream.Close();
             // The response is never fetched here, so the server's final reply to the upload is not
             // checked.
             ftpRequest = null;
+            if (copyError != null) throw copyError;
         }
         public void CreateDirectory(string remoteDirectory)
         {

@@ -1281,8 +1281,9 @@ namespace ZenlaTia.ParallelRobot
             var FF = new DenseVector(3);
 
             FF[0] = (payloadMass + m_wrist) * (-Gravity[0] + H20[0]) + PS[0];
-            FF[1] = -((payloadMass + m_wrist) * (-Gravity[1] + H20[1])) - PS[1];
-            FF[2] = -((payloadMass + m_wrist) * (-Gravity[2] + H20[2])) - PS[2];
+            // PS is already in the mirrored frame, so it is added like in x, not mirrored again.
+            FF[1] = -((payloadMass + m_wrist) * (-Gravity[1] + H20[1])) + PS[1];
+            FF[2] = -((payloadMass + m_wrist) * (-Gravity[2] + H20[2])) + PS[2];
 
             for (int i = 0; i < 3; i++)
                 AA.SetColumn(i, L3[i]);

@@ -337,6 +337,7 @@ namespace ZenlaTia.SerialRobot {
 					// Uses the qp solved just above, so jacobian_dot() and qp describe the same
 					// state.
 					qpp = invjacobian_mat*(xpp_real - (jacobian_dot()*qp));
+					this.qpp = qpp;
 				}
 				else {
 					DenseMatrix invjacobian_mat = (new DenseMatrix(6,6));
@@ -346,6 +347,7 @@ namespace ZenlaTia.SerialRobot {
 					this.qp = qp;
 
 					qpp = invjacobian_mat*(xpp - (jacobian_dot()*qp));	
+					this.qpp = qpp;
 				}
 			}
 
