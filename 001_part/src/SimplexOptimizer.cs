@@ -161,11 +161,11 @@ public sealed class SimplexOptimizer: OptimizerBase
 
 
 
-		// The worst vertex takes a copy, so the next trial written into p_target leaves it alone,
-		// and the sums are rebuilt for the new vertex.
+		// The trial is copied into the worst vertex, so the next trial written into p_target leaves
+		// it alone, and the sums are rebuilt for the new vertex.
 		if(p_target.IsPreferred(ref ProblemDefinition, p_target, vertices[worst]))
 		{	
-			vertices[worst]=new Individual(ref ProblemDefinition, p_target);
+			vertices[worst].CopyFrom(ref ProblemDefinition, p_target);
 			ComputeCentroidSums();
 		}
 
@@ -200,11 +200,12 @@ public sealed class SimplexOptimizer: OptimizerBase
 
 
 		k=1;
-		// Each vertex is a copy of p_indiv, so moving one neither moves the others nor the caller's.
-		vertices[0] = new Individual(ref ProblemDefinition, p_indiv);
+		// p_indiv is copied into each vertex made by the constructor, so moving one neither moves the
+		// others nor the caller's.
+		vertices[0].CopyFrom(ref ProblemDefinition, p_indiv);
 		for(j=0; j<ProblemDefinition.VariableCount; j++)
 		{
-			vertices[k]=new Individual(ref ProblemDefinition, p_indiv);
+			vertices[k].CopyFrom(ref ProblemDefinition, p_indiv);
 			if(FixedMask[j] == 0)
 			{
 				vertices[k].MutateGene(ref ProblemDefinition, j);

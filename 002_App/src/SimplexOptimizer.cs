@@ -126,12 +126,12 @@ public class SimplexOptimizer : VariationOperator
     {
       outcome = 0;
     }
-    // The trial replaces the worst vertex only if it beats it. The simplex takes a copy, so the
+    // The trial replaces the worst vertex only if it beats it. It is copied into the vertex, so the
     // next trial written into the caller's instance leaves the vertex alone, and the centroid sums
     // are rebuilt for the new vertex.
     if (trial.IsBetter(ref Definition, trial, simplex[worstIndex]))
     {
-      simplex[worstIndex] = new Individual(ref Definition, trial);
+      simplex[worstIndex].CopyFrom(ref Definition, trial);
       ComputeCentroidSum();
     }
     return outcome;
@@ -169,12 +169,13 @@ public class SimplexOptimizer : VariationOperator
       if (SelectedIndices[i] > 0) { freeCount--; }
     }
     vertexCount = freeCount + 1;
-    // Each vertex is a copy of start, so moving one neither moves the others nor the caller's start.
-    simplex[0] = new Individual(ref Definition, start);
+    // start is copied into each vertex made by the constructor, so moving one neither moves the
+    // others nor the caller's start.
+    simplex[0].CopyFrom(ref Definition, start);
     j = 1;
     for (i = 0; i < Definition.DimensionCount; i++)
     {
-      simplex[j] = new Individual(ref Definition, start);
+      simplex[j].CopyFrom(ref Definition, start);
       if (SelectedIndices[i] == 0)
       {
         simplex[j].Mutate(ref Definition, i);
