@@ -1,7 +1,7 @@
 using System;
 
 /// <summary>
-/// A solution vector of genes; when the replacement kind is bin packing it also holds the bin
+/// A solution vector of genes; when the mutation kind is bin packing it also holds the bin
 /// layout derived from the genes by ComputeBins.
 /// </summary>
 public class Chromosome {//begin-class
@@ -22,7 +22,7 @@ public class Chromosome {//begin-class
 
       // Bin arrays are sized to one bin per gene, the most ComputeBins can ever produce, so they
       // are allocated only for bin packing.
-      if (config.ReplacementKind == OperatorKind.BinPacking)
+      if (config.MutationKind == OperatorKind.BinPacking)
       {
          this.binCount = config.DimensionCount;
 
@@ -117,7 +117,7 @@ public class Chromosome {//begin-class
       int i = config.Random.NextInt(0, config.DimensionCount);
 
       // A gene may change only when phase 0 and its mask entry is 0, or when the phase is All.
-      if (((int)config.Encoding2 == 0 && mask[i] == 0) || config.Encoding2 == OperatorPhase.All)
+      if (((int)config.Encoding == 0 && mask[i] == 0) || config.Encoding == OperatorPhase.All)
       {
          if (config.Random.NextChance(config.MaxFitness))
          {
@@ -137,7 +137,7 @@ public class Chromosome {//begin-class
 
       for (int i = 0; i < config.DimensionCount; i++)
       {
-         if (((int)config.Encoding2 == 0 && mask[i] == 0) || config.Encoding2 == OperatorPhase.All)
+         if (((int)config.Encoding == 0 && mask[i] == 0) || config.Encoding == OperatorPhase.All)
          {
             if (config.Random.NextChance(config.MaxFitness))
             {
@@ -174,7 +174,7 @@ public class Chromosome {//begin-class
 
       for (int i = 0; i < config.DimensionCount; i++)
       {
-         if (((int)config.Encoding2 == 0 && mask[i] == 0) || config.Encoding2 == OperatorPhase.All)
+         if (((int)config.Encoding == 0 && mask[i] == 0) || config.Encoding == OperatorPhase.All)
          {
             if (config.Random.NextChance(config.MaxFitness))
             {
@@ -441,7 +441,7 @@ public class Chromosome {//begin-class
          this.genes[i] = source.genes[i];
 
       // Bin state is copied only for bin packing, where the arrays exist.
-      if (config.ReplacementKind == OperatorKind.BinPacking)
+      if (config.MutationKind == OperatorKind.BinPacking)
       {
          this.binCount = source.binCount;
 

@@ -79,7 +79,7 @@ public class CutPointCrossover : Crossover
 
       // For packing the children must be binned before selection; otherwise they replace the
       // parents unconditionally.
-      if (config.ScalingKind == RepairMode.Packing)
+      if (config.GenerationModel == RepairMode.Packing)
       {
          child1.Evaluate(ref config);
 

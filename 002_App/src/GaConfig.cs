@@ -22,7 +22,7 @@ public class GaConfig
     public ConstraintSpec[] Constraints;
     public double[,] Matrix;
     public ChromosomeState[] Variables;
-    public OperatorPhase Encoding2;
+    public OperatorPhase Encoding;
 
     public int PopulationSize;
 
@@ -34,13 +34,13 @@ public class GaConfig
     public double StepSize;
 
     public double Tolerance;
-    public InitKind CrossoverKind;
-    public Category MutationKind;
-    public CrossoverKind SelectionKind;
-    public OperatorKind ReplacementKind;
-    public RepairMode ScalingKind;
-    public ComparisonMode InitKind;
-    public ReplacementKind OutputKind;
+    public InitKind LocalSearchKind;
+    public Category SelectionKind;
+    public CrossoverKind CrossoverKind;
+    public OperatorKind MutationKind;
+    public RepairMode GenerationModel;
+    public ComparisonMode ConstraintHandling;
+    public ReplacementKind ScalingKind;
     public double[] Offsets;
     public int[] Indices;
     public double[] Deltas;
@@ -98,7 +98,7 @@ public class GaConfig
 				}
 			}
 		}
-		if (this.Encoding2 == OperatorPhase.Standard)
+		if (this.Encoding == OperatorPhase.Standard)
 		{
             outputs[0] = this.target_function_call();
 		}

@@ -41,7 +41,7 @@ public class GeneticAlgorithm {
 					}
 					break;
 				case OptionKind.Option1: 
-					switch (this.config.Encoding2) {
+					switch (this.config.Encoding) {
 					case OperatorPhase.Standard: 
 						if (this.population.GetScaleValue() <= this.config.Results[i]) {
 							result = true;
@@ -192,7 +192,7 @@ public class GeneticAlgorithm {
 		this.generation = 0;
 		this.evaluations = this.config.PopulationSize;
 		this.extraEvaluations = 0;
-		if (this.config.Encoding2 == OperatorPhase.Standard) {
+		if (this.config.Encoding == OperatorPhase.Standard) {
 			this.population = new PopulationOptimizer();
 		} else {
 			this.population = new EncodedPopulation();
@@ -209,7 +209,7 @@ public class GeneticAlgorithm {
 		this.generation = 0;
 		this.evaluations = this.config.PopulationSize;
 		this.extraEvaluations = 0;
-		if (this.config.Encoding2 == OperatorPhase.Standard) {
+		if (this.config.Encoding == OperatorPhase.Standard) {
 			this.population = new PopulationOptimizer(ref config, x0);
 		} else {
 			this.population = new EncodedPopulation();
@@ -223,7 +223,7 @@ public class GeneticAlgorithm {
 		this.evaluations = this.config.PopulationSize;
 		this.extraEvaluations = 0;
 		this.stallCounter = this.stallCounterB = this.stallCounterC = this.stallCounterD = this.stallCounterE = this.stallCounterF = 0;
-		if (this.config.Encoding2 == OperatorPhase.Standard) {
+		if (this.config.Encoding == OperatorPhase.Standard) {
 			this.population = new PopulationOptimizer(ref this.config, x0);
 		} else {
 			this.population = new EncodedPopulation();
@@ -236,9 +236,9 @@ public class GeneticAlgorithm {
 		if (this.IsTerminated()) {
 			return false;
 		}
-		// With no selection or mutation-only replacement, offspring are the current population in
+		// With no selection or the mutation-only kind, offspring are the current population in
 		// order; otherwise they follow the ranking produced by Select.
-		if (this.config.ScalingKind != RepairMode.NoSelection && this.config.ReplacementKind != OperatorKind.MutationOnly) {
+		if (this.config.GenerationModel != RepairMode.NoSelection && this.config.MutationKind != OperatorKind.MutationOnly) {
 			this.population.Select();
 			for (int i = 0; i < this.config.PopulationSize; i++) {
 				this.population.Offspring[i] = new Individual(ref this.config, this.population.Population[this.population.Ranks[i]]);
@@ -248,34 +248,34 @@ public class GeneticAlgorithm {
 				this.population.Offspring[i] = new Individual(ref this.config, this.population.Population[i]);
 			}
 		}
-		if (this.config.ReplacementKind != OperatorKind.MutationOnly) {
+		if (this.config.MutationKind != OperatorKind.MutationOnly) {
 			this.population.Cross();
 		}
 		this.population.Mutate();
-		// Mutation-only replacement mutates twice per generation.
-		if (this.config.ReplacementKind == OperatorKind.MutationOnly) {
+		// The mutation-only kind mutates twice per generation.
+		if (this.config.MutationKind == OperatorKind.MutationOnly) {
 			this.population.Mutate();
 		}
 		// The evaluation count comes from the population, so it may differ from PopulationSize.
 		int Zf_hat = this.population.EvaluateOffspring();
 		this.evaluations += Zf_hat;
-		if (this.config.ScalingKind == RepairMode.Clustering) {
+		if (this.config.GenerationModel == RepairMode.Clustering) {
 			this.population.ClusterCentroids();
 		}
-		if (this.config.CrossoverKind != InitKind.None) {
+		if (this.config.LocalSearchKind != InitKind.None) {
 			Zf_hat = this.population.UpdateArchive();
 			this.extraEvaluations += Zf_hat;
 		}
-		if (this.config.ReplacementKind != OperatorKind.MutationOnly) {
+		if (this.config.MutationKind != OperatorKind.MutationOnly) {
 			this.population.ComputeStatistics();
 		}
 		this.population.ScaleFitness();
 		this.population.ComputeDiversity();
 		// These settings need fitness reassigned after scaling, and diversity is then recomputed
 		// on the new fitness.
-		if (this.config.MutationKind == Category.Best || this.config.MutationKind == Category.Random2 || this.config.ScalingKind == RepairMode.Distance) {
+		if (this.config.SelectionKind == Category.Best || this.config.SelectionKind == Category.Random2 || this.config.GenerationModel == RepairMode.Distance) {
 			this.population.AssignFitness();
-			if (this.config.ScalingKind == RepairMode.Distance) {
+			if (this.config.GenerationModel == RepairMode.Distance) {
 				this.population.ComputeDistances();
 			}
 			this.population.ComputeDiversity();

@@ -28,7 +28,7 @@ public class Individual
         Crowding = 0;
         // Only the single-objective case evaluates here; for other kinds fitness and Genes are
         // still null, and Evaluate would fail on them.
-        if (config.Encoding2 == 0)
+        if (config.Encoding == 0)
         {
             fitness = new double[1];
             fitness[0] = 0;
@@ -53,7 +53,7 @@ public class Individual
         }
         Rank = 0;
         Crowding = 0;
-        if (config.Encoding2 == 0)
+        if (config.Encoding == 0)
         {
             fitness = new double[1];
             fitness[0] = 0;
@@ -71,7 +71,7 @@ public class Individual
     {
         Genome = new Chromosome(ref config);
         Genome.CopyFrom(ref config, other.Genome);
-        if (config.Encoding2 == 0)
+        if (config.Encoding == 0)
         {
             fitness = new double[1];
             fitness[0] = other.fitness[0];
@@ -98,7 +98,7 @@ public class Individual
     /// </summary>
     public void Mutate(ref GaConfig config, int[] indices)
     {
-        switch (config.ReplacementKind)
+        switch (config.MutationKind)
         {
             case OperatorKind.Binary: Genome.RandomMutation(ref config, indices);
                 break;
@@ -131,13 +131,13 @@ public class Individual
 
     public void SetObjective(ref GaConfig config, double objective)
     {
-        if (config.Encoding2 == 0) { Genes[0] = objective; }
+        if (config.Encoding == 0) { Genes[0] = objective; }
         else
         { throw new System.Exception(Messages.ObjectiveNotSingle()); }
     }
     public void SetFitness(ref GaConfig config, double value)
     {
-        if (config.Encoding2 == 0) { fitness[0] = value; }
+        if (config.Encoding == 0) { fitness[0] = value; }
         else { throw new System.Exception(Messages.FitnessNotSingle()); }
     }
     public void SetGene(int index, double value) => Genome.SetGene(index, value);
@@ -163,7 +163,7 @@ public class Individual
     /// </summary>
     public void Evaluate(ref GaConfig config)
     {
-        if (config.ReplacementKind == OperatorKind.Encoded)
+        if (config.MutationKind == OperatorKind.Encoded)
         {
             Genes[0] = Genome.ComputeBins(ref config);
         }
@@ -179,7 +179,7 @@ public class Individual
         }
         // Fitness is the objective for maximization and its negation for minimization, so larger
         // fitness is always better. For example, a minimized objective of 4 gives fitness -4.
-        if (config.Encoding2 == 0)
+        if (config.Encoding == 0)
         {
             if (config.Variables[0] == ChromosomeState.Maximization)
             {
@@ -324,7 +324,7 @@ public class Individual
     public bool IsBetter(ref GaConfig config, Individual left, Individual right)
     {
         bool isNoWorseThan1 = false;
-        switch (config.InitKind)
+        switch (config.ConstraintHandling)
         {
             case ComparisonMode.None: isNoWorseThan1 = IsBetterUnconstrained(ref config, left, right);
                 break;
@@ -348,7 +348,7 @@ public class Individual
     public Individual CopyFrom(ref GaConfig config, Individual other)
     {
         Genome.CopyFrom(ref config, other.Genome);
-        if (config.Encoding2 == 0)
+        if (config.Encoding == 0)
         {
             fitness[0] = other.fitness[0];
             Genes[0] = other.Genes[0];

@@ -41,7 +41,7 @@ public class PopulationOptimizer
 		Problem = new GaConfig();
 		this.Population = new Individual[Problem.PopulationSize];
 		this.Offspring = new Individual[Problem.PopulationSize];
-		if (Problem.Encoding2 == OperatorPhase.Standard)
+		if (Problem.Encoding == OperatorPhase.Standard)
 		{
 			this.BestIndividual = new Individual(ref Problem);
 			this.Visited = new int[Problem.DimensionCount];
@@ -67,7 +67,7 @@ public class PopulationOptimizer
 		}
         this.Ranks = new int[Problem.PopulationSize];
 
-        switch (Problem.MutationKind)
+        switch (Problem.SelectionKind)
         {
             case Category.Tournament:
                 Selector = new TournamentSelection(Problem.Indices[0], this);
@@ -87,7 +87,7 @@ public class PopulationOptimizer
             default:
                 throw new Exception("I don't know this Algorithm option");
         }
-        switch (Problem.SelectionKind)
+        switch (Problem.CrossoverKind)
         {
             case CrossoverKind.OnePoint:
                 Crossover = new CutPointCrossover(1);
@@ -119,7 +119,7 @@ public class PopulationOptimizer
                 throw new Exception("I don't know this repair before evaluation");
         }
 
-        if (Problem.Encoding2 == OperatorPhase.Standard)
+        if (Problem.Encoding == OperatorPhase.Standard)
         {
             this.BestValue = new double[1];
             this.BestValue[0] = 0.0;
@@ -146,7 +146,7 @@ public class PopulationOptimizer
             this.CountValue[0] = 0.0;
             this.TotalValue = new double[1];
             this.TotalValue[0] = 0.0;
-            switch (Problem.CrossoverKind)
+            switch (Problem.LocalSearchKind)
             {
                 case InitKind.None:
                     break;
@@ -161,10 +161,10 @@ public class PopulationOptimizer
 			ComputeDiversity();
             // These selectors and sharing use the reshaped fitness, so it is assigned before
             // sharing divides it.
-            if (Problem.MutationKind == Category.Best || Problem.MutationKind == Category.Random2 || Problem.ScalingKind == RepairMode.Sharing)
+            if (Problem.SelectionKind == Category.Best || Problem.SelectionKind == Category.Random2 || Problem.GenerationModel == RepairMode.Sharing)
             {
 				AssignFitness();
-                if (Problem.ScalingKind == RepairMode.Sharing)
+                if (Problem.GenerationModel == RepairMode.Sharing)
                 {
 					ComputeDistances();
                 }
@@ -189,7 +189,7 @@ public class PopulationOptimizer
         this.Offspring = new Individual[Problem.PopulationSize];
 
         //Algorithm option: Objective function
-        if (Problem.Encoding2 == OperatorPhase.Standard)
+        if (Problem.Encoding == OperatorPhase.Standard)
         {
             this.Visited = new int[Problem.DimensionCount];
 			for (int i = 0; i < Problem.DimensionCount; i++)
@@ -227,7 +227,7 @@ public class PopulationOptimizer
 
         this.Ranks = new int[Problem.PopulationSize];
 
-        switch (Problem.MutationKind)
+        switch (Problem.SelectionKind)
         {
             case Category.Tournament:
                 Selector = new TournamentSelection(Problem.Indices[0], this);
@@ -248,7 +248,7 @@ public class PopulationOptimizer
                 throw new Exception("I don't know this Algorithm option");
         }
 
-        switch (Problem.SelectionKind)
+        switch (Problem.CrossoverKind)
         {
             case CrossoverKind.OnePoint:
                 Crossover = new CutPointCrossover(1);
@@ -280,7 +280,7 @@ public class PopulationOptimizer
                 throw new Exception("I don't know this repair before evaluation");
         }
 
-        if (Problem.Encoding2 == OperatorPhase.Standard)
+        if (Problem.Encoding == OperatorPhase.Standard)
         {
             this.BestValue = new double[1];
             this.BestValue[0] = 0.0;
@@ -307,7 +307,7 @@ public class PopulationOptimizer
             this.CountValue[0] = 0.0;
             this.TotalValue = new double[1];
             this.TotalValue[0] = 0.0;
-            switch (Problem.CrossoverKind)
+            switch (Problem.LocalSearchKind)
             {
                 case InitKind.None:
                     break;
@@ -321,10 +321,10 @@ public class PopulationOptimizer
 			ComputeStatistics();
 			ScaleFitness();
 			ComputeDiversity();
-            if (Problem.MutationKind == Category.Best || Problem.MutationKind == Category.Random2 || Problem.ScalingKind == RepairMode.Sharing)
+            if (Problem.SelectionKind == Category.Best || Problem.SelectionKind == Category.Random2 || Problem.GenerationModel == RepairMode.Sharing)
             {
 				AssignFitness();
-                if (Problem.ScalingKind == RepairMode.Sharing)
+                if (Problem.GenerationModel == RepairMode.Sharing)
                 {
 					ComputeDistances();
                 }
@@ -500,7 +500,7 @@ public class PopulationOptimizer
     {
         // Evaluation is skipped only for Standard scaling when replacement is not Tournament. The
         // population size is returned either way.
-        if (Problem.ScalingKind == RepairMode.Standard && Problem.ReplacementKind != OperatorKind.Tournament)
+        if (Problem.GenerationModel == RepairMode.Standard && Problem.MutationKind != OperatorKind.Tournament)
         {
             return Problem.PopulationSize;
         }
@@ -518,7 +518,7 @@ public class PopulationOptimizer
 
     public int EvaluatePopulation()
     {
-        if (Problem.ScalingKind == RepairMode.Standard && Problem.ReplacementKind != OperatorKind.Tournament)
+        if (Problem.GenerationModel == RepairMode.Standard && Problem.MutationKind != OperatorKind.Tournament)
         {
             return Problem.PopulationSize;
         }
@@ -571,9 +571,9 @@ public class PopulationOptimizer
         Individual pTemp = new Individual(ref Problem);
 
         //Algorithm option: Objective function
-        if (Problem.Encoding2 == OperatorPhase.Standard)
+        if (Problem.Encoding == OperatorPhase.Standard)
         {
-            if (Problem.CrossoverKind != InitKind.None)
+            if (Problem.LocalSearchKind != InitKind.None)
             {
                 for (i = 0; i < Problem.PopulationSize; i++)
                 {
@@ -617,7 +617,7 @@ public class PopulationOptimizer
 		int[] fcount;
 		int[,] check;
 
-		if (Problem.ScalingKind == RepairMode.Standard && Problem.ReplacementKind == OperatorKind.Tournament)
+		if (Problem.GenerationModel == RepairMode.Standard && Problem.MutationKind == OperatorKind.Tournament)
 		{
 			fcount = new int[10];
 			check = new int[10, 2 * Problem.PopulationSize];
@@ -776,7 +776,7 @@ public class PopulationOptimizer
         // Polynomial case.
         if (Problem.Variables[0] == ChromosomeState.Maximization)
         {
-            switch (Problem.InitKind)
+            switch (Problem.ConstraintHandling)
             {
                 case ComparisonMode.None:
                 case ComparisonMode.Gaussian:
@@ -797,7 +797,7 @@ public class PopulationOptimizer
         }
         else
         {
-            switch (Problem.InitKind)
+            switch (Problem.ConstraintHandling)
             {
                 case ComparisonMode.None:
                 case ComparisonMode.Gaussian:
@@ -828,7 +828,7 @@ public class PopulationOptimizer
         //Algorithm option: Objective function
         if (Problem.Variables[0] == ChromosomeState.Maximization)
         {
-            switch (Problem.InitKind)
+            switch (Problem.ConstraintHandling)
             {
                 case ComparisonMode.None:
                 case ComparisonMode.Gaussian:
@@ -849,7 +849,7 @@ public class PopulationOptimizer
         }
         else
         {
-            switch (Problem.InitKind)
+            switch (Problem.ConstraintHandling)
             {
                 case ComparisonMode.None:
                 case ComparisonMode.Gaussian:
@@ -953,7 +953,7 @@ public class PopulationOptimizer
         double squared;
         double tmp;
 
-        switch (Problem.OutputKind)
+        switch (Problem.ScalingKind)
         {
             case ReplacementKind.Ranking:
                 for (j = 0; j < Problem.PopulationSize; j++)
@@ -1069,7 +1069,7 @@ public class PopulationOptimizer
 	{
 		// Only a gene not yet marked is fixed to the best individual's value across both arrays.
 		// Marking it again has no effect.
-		if (Problem.Encoding2 == OperatorPhase.Standard && Problem.ScalingKind == RepairMode.Standard && this.Visited[p_var] == 0)
+		if (Problem.Encoding == OperatorPhase.Standard && Problem.GenerationModel == RepairMode.Standard && this.Visited[p_var] == 0)
 		{
 			this.Visited[p_var] = 1;
 			for (int index1 = 0; index1 < Problem.PopulationSize; ++index1)
@@ -1083,7 +1083,7 @@ public class PopulationOptimizer
 	public void ResetVisited(int p_var)
 	{
 		this.Visited[p_var] = 0;
-		if (Problem.Encoding2 == OperatorPhase.Standard && Problem.ScalingKind == RepairMode.Standard)
+		if (Problem.Encoding == OperatorPhase.Standard && Problem.GenerationModel == RepairMode.Standard)
 		{
 			for (int index1 = 0; index1 < Problem.PopulationSize; ++index1)
 			{

@@ -42,7 +42,7 @@ public class RankedIndividual : Individual
     public int Dominates(ref GaConfig config, RankedIndividual left, RankedIndividual right)
     {//0 for not equal or wrong; 1 for l is better; -1 for  r is better//
         int pem_l = 0, pem_r = 0;
-        switch (config.InitKind)
+        switch (config.ConstraintHandling)
         {
             case ComparisonMode.None:
                 for (int ii = 0; ii < config.ConstraintCount; ii++)

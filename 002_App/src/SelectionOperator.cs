@@ -43,8 +43,8 @@ public abstract class SelectionOperator {
 	/// Returns 1 only when first is strictly better than second; ties give 0.
 	/// </summary>
 	public int CompareIndividuals(ref GaConfig config, Individual first, Individual second) {
-		if(pop.Problem.Encoding2 == OperatorPhase.Standard) {
-			ComparisonMode mode = pop.Problem.InitKind;
+		if(pop.Problem.Encoding == OperatorPhase.Standard) {
+			ComparisonMode mode = pop.Problem.ConstraintHandling;
 			// Fitness and ScaledFitness both compare raw Fitness values, higher winning.
 			if(mode == ComparisonMode.Fitness || mode == ComparisonMode.ScaledFitness) {
 				if(first.GetFitness() > second.GetFitness()) {
@@ -62,7 +62,7 @@ public abstract class SelectionOperator {
 				throw new System.Exception(Messages.InvalidMode());
 			}
 		} else {
-			switch(pop.Problem.Encoding2) {
+			switch(pop.Problem.Encoding) {
 				case OperatorPhase.Ranking:
 					if(((RankedIndividual) (object) first).CrowdedCompare((RankedIndividual) (object) first, (RankedIndividual) (object) second)) {
 						return 1;

@@ -90,7 +90,7 @@ public class SimulatedBinaryCrossover : Crossover
 
          }// end-for
 
-         if (config.ScalingKind == RepairMode.Packing)
+         if (config.GenerationModel == RepairMode.Packing)
          {
             child1.Evaluate(ref config);
 

@@ -55,7 +55,7 @@ public class UniformCrossover : Crossover
 
          }// end-for
 
-         if (config.ScalingKind == RepairMode.Packing)
+         if (config.GenerationModel == RepairMode.Packing)
          {
             child1.Evaluate(ref config);
 

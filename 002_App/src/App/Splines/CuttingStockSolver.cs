@@ -328,7 +328,7 @@ namespace App.Splines
 
             config = new GaConfig();
 
-            config.Encoding2 = OperatorPhase.Standard;
+            config.Encoding = OperatorPhase.Standard;
             config.DimensionCount = I;
             config.ScalingFactor = L;
             config.Constraints = new ConstraintSpec[config.DimensionCount];
@@ -351,20 +351,20 @@ namespace App.Splines
             config.PopulationSize = 300;
             config.TerminationLimit = 200;
             config.Threshold = 0.90;
-            config.ScalingKind = RepairMode.Linear;
-            config.MutationKind = Category.Tournament;
+            config.GenerationModel = RepairMode.Linear;
+            config.SelectionKind = Category.Tournament;
             config.Indices = new int[1];
             config.Indices[0] = 2;
             config.MinFitness = 0.0;
-            config.SelectionKind = CrossoverKind.Simulated;
+            config.CrossoverKind = CrossoverKind.Simulated;
             config.Deltas = new double[2];
             config.Deltas[0] = 0.5;
             config.Deltas[1] = 10.0;
             config.MaxFitness = 0.1;
-            config.ReplacementKind = OperatorKind.BinPacking;
-            config.OutputKind = ReplacementKind.Elitist;
-            config.InitKind = ComparisonMode.None;
-            config.CrossoverKind = InitKind.Random;
+            config.MutationKind = OperatorKind.BinPacking;
+            config.ScalingKind = ReplacementKind.Elitist;
+            config.ConstraintHandling = ComparisonMode.None;
+            config.LocalSearchKind = InitKind.Random;
             config.RepeatCount = 0;
             config.ElitePoolSize = config.PopulationSize;
 
@@ -374,7 +374,7 @@ namespace App.Splines
             Individual p1 = new Individual(ref config);
 
             // Checks the problem type.
-            if (config.Encoding2 is OperatorPhase.Standard)
+            if (config.Encoding is OperatorPhase.Standard)
             {
 
                 // One Dimensional Cutting Stock / Bin Packing.

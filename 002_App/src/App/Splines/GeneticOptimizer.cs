@@ -101,7 +101,7 @@ namespace App.Splines
 		{
 			config = new GaConfig();
 			config.target_function_call = targetFunction;
-			config.Encoding2 = OperatorPhase.RealValued;
+			config.Encoding = OperatorPhase.RealValued;
 			config.DimensionCount = dimension;
 			config.Constraints = new ConstraintSpec[config.DimensionCount];
 			config.Matrix = new double[config.DimensionCount, 2];
@@ -183,30 +183,30 @@ namespace App.Splines
 			config.ChromosomeBits = config.GenomeLength;
 			config.TerminationLimit = generationCount;
 			config.Threshold = 0.9;
-			config.ScalingKind = RepairMode.Linear;
+			config.GenerationModel = RepairMode.Linear;
 			config.Weights = null;
-			config.MutationKind = Category.Tournament;
+			config.SelectionKind = Category.Tournament;
 			config.Indices = new int[1]
 			{
 				2
 			};
 			config.MinFitness = crossover;
-			config.SelectionKind = CrossoverKind.Simulated;
+			config.CrossoverKind = CrossoverKind.Simulated;
 			config.Deltas = new double[2]
 			{
 				0.5,
 				10.0
 			};
 			config.MaxFitness = mutation;
-			config.ReplacementKind = OperatorKind.Gaussian;
+			config.MutationKind = OperatorKind.Gaussian;
 			config.Biases = new double[config.DimensionCount];
 			for (int i = 0; i < config.DimensionCount; i++)
 			{
 				config.Biases[i] = 0.05 * (config.Matrix[i, 1] - config.Matrix[i, 0]);
 			}
-			config.OutputKind = ReplacementKind.Elitist;
-			config.InitKind = ComparisonMode.None;
-			config.CrossoverKind = InitKind.Random;
+			config.ScalingKind = ReplacementKind.Elitist;
+			config.ConstraintHandling = ComparisonMode.None;
+			config.LocalSearchKind = InitKind.Random;
 			config.RepeatCount = 0;
 			if (criteria.Flag > 0)
 			{
@@ -252,7 +252,7 @@ namespace App.Splines
 				}
 			}
 			GeneticAlgorithm geneticAlgorithm = new GeneticAlgorithm(ref config, working);
-			if (config.Encoding2 == 0)
+			if (config.Encoding == 0)
 			{
 				Individual individual = new Individual(ref config);
 				individual = geneticAlgorithm.GetBestSolution();
@@ -908,7 +908,7 @@ namespace App.Splines
 			{
 				config = new GaConfig();
 				config.target_function_call = targetFunction;
-				config.Encoding2 = OperatorPhase.RealValued;
+				config.Encoding = OperatorPhase.RealValued;
 				config.DimensionCount = dimension;
 				config.Constraints = new ConstraintSpec[config.DimensionCount];
 				config.Matrix = new double[config.DimensionCount, 2];
@@ -951,29 +951,29 @@ namespace App.Splines
 				config.PopulationSize = population;
 				config.TerminationLimit = generationCount;
 				config.Threshold = 0.9;
-				config.ScalingKind = RepairMode.Linear;
+				config.GenerationModel = RepairMode.Linear;
 				config.Weights = null;
-				config.MutationKind = Category.Rank;
+				config.SelectionKind = Category.Rank;
 				config.Indices = new int[1]
 				{
 					3
 				};
 				config.MinFitness = crossover;
-				config.SelectionKind = CrossoverKind.Blend;
+				config.CrossoverKind = CrossoverKind.Blend;
 				config.Deltas = new double[1]
 				{
 					0.5
 				};
 				config.MaxFitness = mutation;
-				config.ReplacementKind = OperatorKind.Gaussian;
+				config.MutationKind = OperatorKind.Gaussian;
 				config.Biases = new double[config.DimensionCount];
 				for (int i = 0; i < config.DimensionCount; i++)
 				{
 					config.Biases[i] = 0.01 * (config.Matrix[i, 1] - config.Matrix[i, 0]);
 				}
-				config.OutputKind = ReplacementKind.Elitist;
-				config.InitKind = ComparisonMode.None;
-				config.CrossoverKind = InitKind.Random;
+				config.ScalingKind = ReplacementKind.Elitist;
+				config.ConstraintHandling = ComparisonMode.None;
+				config.LocalSearchKind = InitKind.Random;
 				config.RepeatCount = 0;
 				if (criteria.CheckBestFitnessChange > 0)
 				{
@@ -1019,7 +1019,7 @@ namespace App.Splines
 				// Here the whole population is elite, and no bound snapping takes place.
 				config.ElitePoolSize = config.PopulationSize;
 				GeneticAlgorithm geneticAlgorithm = new GeneticAlgorithm(ref config, working);
-				if (config.Encoding2 == 0)
+				if (config.Encoding == 0)
 				{
 					Individual individual = new Individual(ref config);
 					bool flag = false;
