@@ -736,19 +736,19 @@ namespace App.Splines
         // --------------------------------
         ~HillClimber()
         {
-            this.Dispose2(false);
+            this.Dispose(false);
         }
         // ------------------------------------------------------------- 
         // Высвобождение ресурсов до вызова деструктора сборщиком мусора
         // -------------------------------------------------------------
         public void Dispose()
         {
-            this.Dispose2(true);
+            this.Dispose(true);
         }
         // ------------------------------------- 
         // Защищенный метод деструктора класса
         // -------------------------------------
-        protected virtual void Dispose2(bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             if (!disposed)
             {
