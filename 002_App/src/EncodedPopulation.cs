@@ -32,13 +32,13 @@ public class EncodedPopulation : PopulationOptimizer
     BestValue = new double[Problem.ConstraintCount];
     WorstValue = new double[Problem.ConstraintCount];
     MeanValue = new double[Problem.ConstraintCount];
-    MedianValue = new double[Problem.ConstraintCount];
-    SpreadValue = new double[Problem.ConstraintCount];
-    RangeValue = new double[Problem.ConstraintCount];
-    ScaleValue = new double[Problem.ConstraintCount];
+    BestFitness = new double[Problem.ConstraintCount];
+    WorstFitness = new double[Problem.ConstraintCount];
+    MeanFitness = new double[Problem.ConstraintCount];
+    FitnessVariance = new double[Problem.ConstraintCount];
     // Fills the statistics from the initial Population, so the getters return defined values
     // before the first sort.
-    ComputeStatistics(0); ScaleFitness(0); ComputeDiversity(0);
+    ComputeObjectiveStatistics(0); ScaleFitness(0); ComputeFitnessStatistics(0);
   }
 
   /// <summary>
@@ -124,7 +124,7 @@ public class EncodedPopulation : PopulationOptimizer
 
   /// <summary>
   /// Requires SortNonDominated to have run on the same mode, since it reads Fronts and FrontCount.
-  /// It also uses MedianValue from ComputeDiversity. Distances add up over all objectives.
+  /// It also uses BestFitness from ComputeFitnessStatistics. Distances add up over all objectives.
   /// </summary>
   public void ComputeCrowdingDistance(int mode)
   {
@@ -166,11 +166,11 @@ public class EncodedPopulation : PopulationOptimizer
           current = members[k];
           next = members[k + 1];
           previous = members[k - 1];
-          // Dividing by 1 + |MedianValue| (the largest fitness from ComputeDiversity) puts
+          // Dividing by 1 + |BestFitness| (the largest fitness from ComputeFitnessStatistics) puts
           // objectives on comparable scales and keeps the divisor at 1 or more, also for the
           // negated fitness of a minimized objective.
-          nextValue = individuals[next].GetFitness(objective) / (1.0 + System.Math.Abs(MedianValue[objective]));
-          previousValue = individuals[previous].GetFitness(objective) / (1.0 + System.Math.Abs(MedianValue[objective]));
+          nextValue = individuals[next].GetFitness(objective) / (1.0 + System.Math.Abs(BestFitness[objective]));
+          previousValue = individuals[previous].GetFitness(objective) / (1.0 + System.Math.Abs(BestFitness[objective]));
           distance[current] = distance[current] + System.Math.Abs(nextValue - previousValue);
         }
       }
@@ -249,7 +249,7 @@ public class EncodedPopulation : PopulationOptimizer
     }
   }
 
-  public void ComputeStatistics(int mode)
+  public void ComputeObjectiveStatistics(int mode)
   {
     //Bounds and mean of each objective
     int i, objective;
@@ -308,10 +308,10 @@ public class EncodedPopulation : PopulationOptimizer
   }
 
   /// <summary>
-  /// Works on fitness, not raw objectives. MedianValue gets the maximum, SpreadValue the minimum,
-  /// RangeValue the mean and ScaleValue the population variance.
+  /// Works on fitness, not raw objectives. BestFitness gets the maximum, WorstFitness the minimum,
+  /// MeanFitness the mean and FitnessVariance the population variance.
   /// </summary>
-  public void ComputeDiversity(int mode)
+  public void ComputeFitnessStatistics(int mode)
   {
     //Bounds, mean and variance of the fitness in each objective
     int i, objective;
@@ -335,24 +335,24 @@ public class EncodedPopulation : PopulationOptimizer
     weight = (1.0 / (1.0 * count));
     for (objective = 0; objective < Problem.ConstraintCount; objective++)
     {
-      MedianValue[objective] = SpreadValue[objective] = individuals[0].GetFitness(objective);
-      RangeValue[objective] = weight * individuals[0].GetFitness(objective);
-      ScaleValue[objective] = weight * individuals[0].GetFitness(objective) * individuals[0].GetFitness(objective);
+      BestFitness[objective] = WorstFitness[objective] = individuals[0].GetFitness(objective);
+      MeanFitness[objective] = weight * individuals[0].GetFitness(objective);
+      FitnessVariance[objective] = weight * individuals[0].GetFitness(objective) * individuals[0].GetFitness(objective);
       for (i = 1; i < count; i++)
       {
-        RangeValue[objective] = RangeValue[objective] + (weight * individuals[i].GetFitness(objective));
-        ScaleValue[objective] = ScaleValue[objective] + (weight * individuals[i].GetFitness(objective) * individuals[i].GetFitness(objective));
-        if (individuals[i].GetFitness(objective) > MedianValue[objective])
+        MeanFitness[objective] = MeanFitness[objective] + (weight * individuals[i].GetFitness(objective));
+        FitnessVariance[objective] = FitnessVariance[objective] + (weight * individuals[i].GetFitness(objective) * individuals[i].GetFitness(objective));
+        if (individuals[i].GetFitness(objective) > BestFitness[objective])
         {
-          MedianValue[objective] = individuals[i].GetFitness(objective);
+          BestFitness[objective] = individuals[i].GetFitness(objective);
         }
-        if (individuals[i].GetFitness(objective) < SpreadValue[objective])
+        if (individuals[i].GetFitness(objective) < WorstFitness[objective])
         {
-          SpreadValue[objective] = individuals[i].GetFitness(objective);
+          WorstFitness[objective] = individuals[i].GetFitness(objective);
         }
       }
       // Variance is E[x^2] - mean^2. For fitness values 1 and 3: 5 - 2*2 = 1.
-      ScaleValue[objective] = ScaleValue[objective] - (RangeValue[objective] * RangeValue[objective]);
+      FitnessVariance[objective] = FitnessVariance[objective] - (MeanFitness[objective] * MeanFitness[objective]);
     }
   }
 
@@ -451,24 +451,24 @@ public class EncodedPopulation : PopulationOptimizer
     return MeanValue[index];
   }
 
-  public double GetMedianValue(int index)
+  public double GetBestFitness(int index)
   {
-    return MedianValue[index];
+    return BestFitness[index];
   }
 
-  public double GetSpreadValue(int index)
+  public double GetWorstFitness(int index)
   {
-    return SpreadValue[index];
+    return WorstFitness[index];
   }
 
-  public double GetRangeValue(int index)
+  public double GetMeanFitness(int index)
   {
-    return RangeValue[index];
+    return MeanFitness[index];
   }
 
-  public double GetScaleValue(int index)
+  public double GetFitnessVariance(int index)
   {
-    return ScaleValue[index];
+    return FitnessVariance[index];
   }
 
   public void SetFrontCount(int value)
@@ -496,23 +496,23 @@ public class EncodedPopulation : PopulationOptimizer
     MeanValue[index] = value;
   }
 
-  public void SetMedianValue(int index, double value)
+  public void SetBestFitness(int index, double value)
   {
-    MedianValue[index] = value;
+    BestFitness[index] = value;
   }
 
-  public void SetSpreadValue(int index, double value)
+  public void SetWorstFitness(int index, double value)
   {
-    SpreadValue[index] = value;
+    WorstFitness[index] = value;
   }
 
-  public void SetRangeValue(int index, double value)
+  public void SetMeanFitness(int index, double value)
   {
-    RangeValue[index] = value;
+    MeanFitness[index] = value;
   }
 
-  public void SetScaleValue(int index, double value)
+  public void SetFitnessVariance(int index, double value)
   {
-    ScaleValue[index] = value;
+    FitnessVariance[index] = value;
   }
 }

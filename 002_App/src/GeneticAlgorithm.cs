@@ -43,7 +43,7 @@ public class GeneticAlgorithm {
 				case OptionKind.Option1: 
 					switch (this.config.Encoding) {
 					case OperatorPhase.Standard: 
-						if (this.population.GetScaleValue() <= this.config.Results[i]) {
+						if (this.population.GetFitnessVariance() <= this.config.Results[i]) {
 							result = true;
 						}
 						break;
@@ -51,7 +51,7 @@ public class GeneticAlgorithm {
 						for (int j = 0; j < this.config.ConstraintCount; j++) {
 							// Fires as soon as any one of the ConstraintCount scale values reaches
 							// the threshold.
-							if (((EncodedPopulation)this.population).GetScaleValue(j) >= this.config.Results[i]) {
+							if (((EncodedPopulation)this.population).GetFitnessVariance(j) >= this.config.Results[i]) {
 								result = true;
 								break;
 							}
@@ -60,7 +60,7 @@ public class GeneticAlgorithm {
 					}
 					break;
 				case OptionKind.Option3: 
-					if (this.population.GetRangeValue() >= this.config.Results[i]) {
+					if (this.population.GetMeanFitness() >= this.config.Results[i]) {
 						result = true;
 					}
 					break;
@@ -93,7 +93,7 @@ public class GeneticAlgorithm {
 					if (this.generation > this.config.SeedOffset && this.stallCounter >= this.config.SeedOffset) {
 						result = true;
 					}
-					if (this.population.GetSumValue() <= this.config.Results[i]) {
+					if (this.population.GetBestFitnessChange() <= this.config.Results[i]) {
 						this.stallCounter++;
 					} else {
 						this.stallCounter = 0;
@@ -106,7 +106,7 @@ public class GeneticAlgorithm {
 						if (this.stallCounterE == this.config.SeedOffset) {
 							result = true;
 						}
-						if (this.population.GetVarianceValue() <= this.config.Results[i]) {
+						if (this.population.GetMeanFitnessChange() <= this.config.Results[i]) {
 							this.stallCounterE++;
 						} else {
 							this.stallCounterE = 0;
@@ -118,7 +118,7 @@ public class GeneticAlgorithm {
 						if (this.stallCounterF == this.config.SeedOffset) {
 							result = true;
 						}
-						if (this.population.GetMedianValue() <= this.config.Results[i]) {
+						if (this.population.GetBestFitness() <= this.config.Results[i]) {
 							this.stallCounterF++;
 						} else {
 							this.stallCounterF = 0;
@@ -130,7 +130,7 @@ public class GeneticAlgorithm {
 						if (this.stallCounterC == this.config.SeedOffset) {
 							result = true;
 						}
-						if (this.population.GetCountValue() <= this.config.Results[i]) {
+						if (this.population.GetBestValueChange() <= this.config.Results[i]) {
 							this.stallCounterC++;
 						} else {
 							this.stallCounterC = 0;
@@ -142,7 +142,7 @@ public class GeneticAlgorithm {
 						if (this.stallCounterD == this.config.SeedOffset) {
 							result = true;
 						}
-						if (this.population.GetDeviationValue() <= this.config.Results[i]) {
+						if (this.population.GetMeanValueChange() <= this.config.Results[i]) {
 							this.stallCounterD++;
 						} else {
 							this.stallCounterD = 0;
@@ -150,7 +150,7 @@ public class GeneticAlgorithm {
 					}
 					break;
 				case OptionKind.Option10: 
-					if (((EncodedPopulation)this.population).GetSpreadValue() <= this.config.Results[i]) {
+					if (((EncodedPopulation)this.population).GetWorstFitness() <= this.config.Results[i]) {
 						result = true;
 					}
 					break;
@@ -267,10 +267,10 @@ public class GeneticAlgorithm {
 			this.extraEvaluations += Zf_hat;
 		}
 		if (this.config.MutationKind != OperatorKind.MutationOnly) {
-			this.population.ComputeStatistics();
+			this.population.ComputeObjectiveStatistics();
 		}
 		this.population.ScaleFitness();
-		this.population.ComputeDiversity();
+		this.population.ComputeFitnessStatistics();
 		// These settings need fitness reassigned after scaling, and diversity is then recomputed
 		// on the new fitness.
 		if (this.config.SelectionKind == Category.Best || this.config.SelectionKind == Category.Random2 || this.config.GenerationModel == RepairMode.Distance) {
@@ -278,7 +278,7 @@ public class GeneticAlgorithm {
 			if (this.config.GenerationModel == RepairMode.Distance) {
 				this.population.ComputeDistances();
 			}
-			this.population.ComputeDiversity();
+			this.population.ComputeFitnessStatistics();
 		}
 		this.population.SortPopulation();
 		this.generation++;
@@ -310,7 +310,7 @@ public class GeneticAlgorithm {
 		localAgent.Mutate();
 		int Zf_hat = localAgent.EvaluateOffspring();
 		this.evaluations += Zf_hat;
-		localAgent.ComputeStatistics(1);
+		localAgent.ComputeObjectiveStatistics(1);
 		localAgent.ScaleFitness(1);
 		for (int i = 0; i < popSize; i++) {
 			// CombinedPool holds parents at 0..popSize-1 and offspring at popSize..2*popSize-1;
@@ -320,7 +320,7 @@ public class GeneticAlgorithm {
 		for (int i = 0; i < popSize; i++) {
 			localAgent.CombinedPopulation[i + popSize] = (RankedIndividual)localAgent.Offspring[i];
 		}
-		localAgent.ComputeDiversity(2);
+		localAgent.ComputeFitnessStatistics(2);
 		localAgent.SortNonDominated(2);
 		localAgent.ComputeCrowdingDistance(2);
 		int front = 0;

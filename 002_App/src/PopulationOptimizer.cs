@@ -26,15 +26,15 @@ public class PopulationOptimizer
 	protected double[] BestValue;
 	protected double[] WorstValue;
 	protected double[] MeanValue;
-	protected double[] MedianValue;
-	protected double[] SpreadValue;
-	protected double[] RangeValue;
-	protected double[] ScaleValue;
-	protected double[] DeviationValue;
-	protected double[] VarianceValue;
-	protected double[] SumValue;
-	protected double[] CountValue;
-	protected double[] TotalValue;
+	protected double[] BestFitness;
+	protected double[] WorstFitness;
+	protected double[] MeanFitness;
+	protected double[] FitnessVariance;
+	protected double[] BestFitnessChange;
+	protected double[] MeanFitnessChange;
+	protected double[] FitnessVarianceChange;
+	protected double[] BestValueChange;
+	protected double[] MeanValueChange;
 
 	public PopulationOptimizer()
 	{
@@ -127,25 +127,25 @@ public class PopulationOptimizer
             this.WorstValue[0] = 0.0;
             this.MeanValue = new double[1];
             this.MeanValue[0] = 0.0;
-            this.MedianValue = new double[1];
-            this.MedianValue[0] = 0.0;
-            this.SpreadValue = new double[1];
-            this.SpreadValue[0] = 0.0;
-            this.RangeValue = new double[1];
-            this.RangeValue[0] = 0.0;
-            this.ScaleValue = new double[1];
-            this.ScaleValue[0] = 0.0;
+            this.BestFitness = new double[1];
+            this.BestFitness[0] = 0.0;
+            this.WorstFitness = new double[1];
+            this.WorstFitness[0] = 0.0;
+            this.MeanFitness = new double[1];
+            this.MeanFitness[0] = 0.0;
+            this.FitnessVariance = new double[1];
+            this.FitnessVariance[0] = 0.0;
 
-            this.DeviationValue = new double[1];
-            this.DeviationValue[0] = 0.0;
-            this.VarianceValue = new double[1];
-            this.VarianceValue[0] = 0.0;
-            this.SumValue = new double[1];
-            this.SumValue[0] = 0.0;
-            this.CountValue = new double[1];
-            this.CountValue[0] = 0.0;
-            this.TotalValue = new double[1];
-            this.TotalValue[0] = 0.0;
+            this.BestFitnessChange = new double[1];
+            this.BestFitnessChange[0] = 0.0;
+            this.MeanFitnessChange = new double[1];
+            this.MeanFitnessChange[0] = 0.0;
+            this.FitnessVarianceChange = new double[1];
+            this.FitnessVarianceChange[0] = 0.0;
+            this.BestValueChange = new double[1];
+            this.BestValueChange[0] = 0.0;
+            this.MeanValueChange = new double[1];
+            this.MeanValueChange[0] = 0.0;
             switch (Problem.LocalSearchKind)
             {
                 case InitKind.None:
@@ -156,9 +156,9 @@ public class PopulationOptimizer
                 default:
                     throw new Exception("Only repair of lost and low columns is implemented");
             }
-			ComputeStatistics();
+			ComputeObjectiveStatistics();
 			ScaleFitness();
-			ComputeDiversity();
+			ComputeFitnessStatistics();
             // These selectors and sharing use the reshaped fitness, so it is assigned before
             // sharing divides it.
             if (Problem.SelectionKind == Category.Best || Problem.SelectionKind == Category.Random2 || Problem.GenerationModel == RepairMode.Sharing)
@@ -168,12 +168,12 @@ public class PopulationOptimizer
                 {
 					ComputeDistances();
                 }
-				ComputeDiversity();
+				ComputeFitnessStatistics();
             }
 			SortPopulation();
-			ComputeStatistics();
+			ComputeObjectiveStatistics();
 			ScaleFitness();
-			ComputeDiversity();
+			ComputeFitnessStatistics();
 
         }        
     }
@@ -288,25 +288,25 @@ public class PopulationOptimizer
             this.WorstValue[0] = 0.0;
             this.MeanValue = new double[1];
             this.MeanValue[0] = 0.0;
-            this.MedianValue = new double[1];
-            this.MedianValue[0] = 0.0;
-            this.SpreadValue = new double[1];
-            this.SpreadValue[0] = 0.0;
-            this.RangeValue = new double[1];
-            this.RangeValue[0] = 0.0;
-            this.ScaleValue = new double[1];
-            this.ScaleValue[0] = 0.0;
+            this.BestFitness = new double[1];
+            this.BestFitness[0] = 0.0;
+            this.WorstFitness = new double[1];
+            this.WorstFitness[0] = 0.0;
+            this.MeanFitness = new double[1];
+            this.MeanFitness[0] = 0.0;
+            this.FitnessVariance = new double[1];
+            this.FitnessVariance[0] = 0.0;
 
-            this.DeviationValue = new double[1];
-            this.DeviationValue[0] = 0.0;
-            this.VarianceValue = new double[1];
-            this.VarianceValue[0] = 0.0;
-            this.SumValue = new double[1];
-            this.SumValue[0] = 0.0;
-            this.CountValue = new double[1];
-            this.CountValue[0] = 0.0;
-            this.TotalValue = new double[1];
-            this.TotalValue[0] = 0.0;
+            this.BestFitnessChange = new double[1];
+            this.BestFitnessChange[0] = 0.0;
+            this.MeanFitnessChange = new double[1];
+            this.MeanFitnessChange[0] = 0.0;
+            this.FitnessVarianceChange = new double[1];
+            this.FitnessVarianceChange[0] = 0.0;
+            this.BestValueChange = new double[1];
+            this.BestValueChange[0] = 0.0;
+            this.MeanValueChange = new double[1];
+            this.MeanValueChange[0] = 0.0;
             switch (Problem.LocalSearchKind)
             {
                 case InitKind.None:
@@ -318,9 +318,9 @@ public class PopulationOptimizer
                     throw new Exception("Only repair of lost and low columns is implemented");
             }
 
-			ComputeStatistics();
+			ComputeObjectiveStatistics();
 			ScaleFitness();
-			ComputeDiversity();
+			ComputeFitnessStatistics();
             if (Problem.SelectionKind == Category.Best || Problem.SelectionKind == Category.Random2 || Problem.GenerationModel == RepairMode.Sharing)
             {
 				AssignFitness();
@@ -328,7 +328,7 @@ public class PopulationOptimizer
                 {
 					ComputeDistances();
                 }
-				ComputeDiversity();
+				ComputeFitnessStatistics();
             }
 			// The population is evaluated and its fitness set, then Offspring is aliased to the
 			// same instances so that sorting and statistics see one evaluated set.
@@ -339,9 +339,9 @@ public class PopulationOptimizer
 				this.Offspring[i] = this.Population[i];
 			}
 			SortPopulation();
-			ComputeStatistics();
+			ComputeObjectiveStatistics();
 			ScaleFitness();
-			ComputeDiversity();
+			ComputeFitnessStatistics();
         }
     }
 
@@ -365,49 +365,49 @@ public class PopulationOptimizer
         return this.MeanValue[0];
     }
 
-    public double GetMedianValue()
+    public double GetBestFitness()
     {
-        return this.MedianValue[0];
+        return this.BestFitness[0];
     }
 
-    public double GetSpreadValue()
+    public double GetWorstFitness()
     {
-        return this.SpreadValue[0];
+        return this.WorstFitness[0];
     }
 
-    public double GetRangeValue()
+    public double GetMeanFitness()
     {
-        return this.RangeValue[0];
+        return this.MeanFitness[0];
     }
 
-    public double GetScaleValue()
+    public double GetFitnessVariance()
     {
-        return this.ScaleValue[0];
+        return this.FitnessVariance[0];
     }
 
-    public double GetDeviationValue()
+    public double GetMeanValueChange()
     {
-        return this.TotalValue[0];
+        return this.MeanValueChange[0];
     }
 
-    public double GetCountValue()
+    public double GetBestValueChange()
     {
-        return this.CountValue[0];
+        return this.BestValueChange[0];
     }
 
-    public double GetSumChange()
+    public double GetFitnessVarianceChange()
     {
-        return this.SumValue[0];
+        return this.FitnessVarianceChange[0];
     }
 
-    public double GetVarianceValue()
+    public double GetMeanFitnessChange()
     {
-        return this.VarianceValue[0];
+        return this.MeanFitnessChange[0];
     }
 
-    public double GetSumValue()
+    public double GetBestFitnessChange()
     {
-        return this.DeviationValue[0];
+        return this.BestFitnessChange[0];
     }
 
     public void SetGeneration(int pNoffspring)
@@ -430,49 +430,49 @@ public class PopulationOptimizer
         this.MeanValue[0] = pFsum;
     }
 
-    public void SetMedianValue(double pFsum)
+    public void SetBestFitness(double pFsum)
     {
-        this.MedianValue[0] = pFsum;
+        this.BestFitness[0] = pFsum;
     }
 
-    public void SetSpreadValue(double pFsum)
+    public void SetWorstFitness(double pFsum)
     {
-        this.SpreadValue[0] = pFsum;
+        this.WorstFitness[0] = pFsum;
     }
 
-    public void SetRangeValue(double pFsum)
+    public void SetMeanFitness(double pFsum)
     {
-        this.RangeValue[0] = pFsum;
+        this.MeanFitness[0] = pFsum;
     }
 
-    public void SetScaleValue(double pFsum)
+    public void SetFitnessVariance(double pFsum)
     {
-        this.ScaleValue[0] = pFsum;
+        this.FitnessVariance[0] = pFsum;
     }
 
-    public void SetTotalValue(double pFsum)
+    public void SetMeanValueChange(double pFsum)
     {
-        this.TotalValue[0] = pFsum;
+        this.MeanValueChange[0] = pFsum;
     }
 
-    public void SetVarianceValue(double pFsum)
+    public void SetMeanFitnessChange(double pFsum)
     {
-        this.VarianceValue[0] = pFsum;
+        this.MeanFitnessChange[0] = pFsum;
     }
 
-    public void SetSumValue(double pFsum)
+    public void SetFitnessVarianceChange(double pFsum)
     {
-        this.SumValue[0] = pFsum;
+        this.FitnessVarianceChange[0] = pFsum;
     }
 
-    public void SetCountValue(double pFsum)
+    public void SetBestValueChange(double pFsum)
     {
-        this.CountValue[0] = pFsum;
+        this.BestValueChange[0] = pFsum;
     }
 
-    public void SetDeviationValue(double pFsum)
+    public void SetBestFitnessChange(double pFsum)
     {
-        this.DeviationValue[0] = pFsum;
+        this.BestFitnessChange[0] = pFsum;
     }
 
     public double Fitness(int pParentIndex)
@@ -870,14 +870,14 @@ public class PopulationOptimizer
         }
     }
 
-    public void ComputeStatistics()
+    public void ComputeObjectiveStatistics()
     {
         int j, i1, i2;
         double div = 1.0 / (1.0 * Problem.PopulationSize);
         // The previous best and mean are read before being overwritten, so that the change values
         // below reflect this call against the last one.
-        double oldMean = this.BestValue[0];
-        double oldStDev = this.MeanValue[0];
+        double oldBest = this.BestValue[0];
+        double oldMean = this.MeanValue[0];
 
 		i1 = i2 = 0;
 		this.MeanValue[0] = div * this.Offspring[0].GetObjective();
@@ -899,27 +899,26 @@ public class PopulationOptimizer
         this.WorstValue[0] = this.Offspring[i2].GetObjective();
         // Absolute change in best objective and in mean objective since the last call. On the
         // first call they are measured from 0.
-        this.CountValue[0] = Math.Abs(oldMean - this.BestValue[0]);
-        this.TotalValue[0] = Math.Abs(oldStDev - this.MeanValue[0]);        
+        this.BestValueChange[0] = Math.Abs(oldBest - this.BestValue[0]);
+        this.MeanValueChange[0] = Math.Abs(oldMean - this.MeanValue[0]);        
     }
 
-    public void ComputeDiversity()
+    public void ComputeFitnessStatistics()
     {
         int j, i1, i2;
         double div = 1.0 / (1.0 * Problem.PopulationSize);
-        // Previous values are captured first, for the same reason as in ComputeStatistics.
-        double oldMean = this.MedianValue[0];
-        double oldStDev;
-        oldStDev = this.RangeValue[0];
-        double oldOMean = this.ScaleValue[0];
+        // Previous values are captured first, for the same reason as in ComputeObjectiveStatistics.
+        double oldBest = this.BestFitness[0];
+        double oldMean = this.MeanFitness[0];
+        double oldVariance = this.FitnessVariance[0];
 
-		this.ScaleValue[0] = (div * this.Offspring[0].GetFitness() * this.Offspring[0].GetFitness());
-		this.RangeValue[0] = div * this.Offspring[0].GetFitness();
+		this.FitnessVariance[0] = (div * this.Offspring[0].GetFitness() * this.Offspring[0].GetFitness());
+		this.MeanFitness[0] = div * this.Offspring[0].GetFitness();
 		i1 = i2 = 0;
 		for (j = 1; j < Problem.PopulationSize; j++)
 		{
-			this.RangeValue[0] += div * this.Offspring[j].GetFitness();
-			this.ScaleValue[0] += div * this.Offspring[j].GetFitness() * this.Offspring[j].GetFitness();
+			this.MeanFitness[0] += div * this.Offspring[j].GetFitness();
+			this.FitnessVariance[0] += div * this.Offspring[j].GetFitness() * this.Offspring[j].GetFitness();
 
 			if (this.Selector.CompareIndividuals(ref Problem, this.Offspring[j], this.Offspring[i1]) != 0)
 			{
@@ -932,17 +931,16 @@ public class PopulationOptimizer
 		}
 
         // The variance comes out as E[f^2] - mean^2. For fitnesses 1 and 3: 5 - 2^2 = 1.
-        // RangeValue holds the mean fitness.
-        this.ScaleValue[0] -= (this.RangeValue[0] * this.RangeValue[0]);
+        this.FitnessVariance[0] -= (this.MeanFitness[0] * this.MeanFitness[0]);
 
-        this.MedianValue[0] = this.Offspring[i1].GetFitness();
-        this.SpreadValue[0] = this.Offspring[i2].GetFitness();
+        this.BestFitness[0] = this.Offspring[i1].GetFitness();
+        this.WorstFitness[0] = this.Offspring[i2].GetFitness();
         // Points at the offspring instance and does not copy it, so later changes to that
         // offspring show through BestIndividual.
         this.BestIndividual = this.Offspring[i1];
-        this.DeviationValue[0] = Math.Abs(oldMean - this.MedianValue[0]);
-        this.VarianceValue[0] = Math.Abs(oldStDev - this.RangeValue[0]);
-        this.SumValue[0] = Math.Abs(oldOMean - this.ScaleValue[0]);
+        this.BestFitnessChange[0] = Math.Abs(oldBest - this.BestFitness[0]);
+        this.MeanFitnessChange[0] = Math.Abs(oldMean - this.MeanFitness[0]);
+        this.FitnessVarianceChange[0] = Math.Abs(oldVariance - this.FitnessVariance[0]);
     }
 
     public void AssignFitness()
@@ -977,7 +975,7 @@ public class PopulationOptimizer
                 break;
             case ReplacementKind.Sigma:
                 sigma = Problem.Offsets[0];
-                squared = Math.Sqrt(this.ScaleValue[0]);
+                squared = Math.Sqrt(this.FitnessVariance[0]);
                 for (j = 0; j < Problem.PopulationSize; j++)
                 {
                     // Below an sd of 1e-4 the sigma formula would divide by nearly zero, so a
@@ -987,11 +985,11 @@ public class PopulationOptimizer
                         tmp = sigma * squared;
                         // Sigma scaling (f - mean + c*sd) / (c*sd). With mean 10, sd 2 and c 2, f
                         // = 12 gives (12 - 10 + 4) / 4 = 1.5.
-                        tmp = (this.Offspring[j].GetFitness() - this.RangeValue[0] + tmp) / tmp;
+                        tmp = (this.Offspring[j].GetFitness() - this.MeanFitness[0] + tmp) / tmp;
                     }
                     else
                     {
-                        tmp = (this.Offspring[j].GetFitness() + this.RangeValue[0]) / (2.0 * this.RangeValue[0]);
+                        tmp = (this.Offspring[j].GetFitness() + this.MeanFitness[0]) / (2.0 * this.MeanFitness[0]);
                     }
                     // Negative scaled values are raised to 0.1, so every individual keeps a small
                     // chance of selection.
@@ -1005,11 +1003,11 @@ public class PopulationOptimizer
             default:
                 // Shifts all fitnesses up by the worst one when it is negative, so the worst
                 // becomes 0 and none is negative.
-                if (this.SpreadValue[0] < 0.0)
+                if (this.WorstFitness[0] < 0.0)
                 {
                     for (j = 0; j < Problem.PopulationSize; j++)
                     {
-                        tmp = this.Offspring[j].GetFitness() - this.SpreadValue[0];
+                        tmp = this.Offspring[j].GetFitness() - this.WorstFitness[0];
                         this.Offspring[j].SetFitness(ref Problem, tmp);
                     }
                 }

@@ -9,9 +9,9 @@ public class StochasticUniversalSampling : SelectionOperator {
 		double pointer = pop.Problem.Random.NextDouble();
 		double sum = 0d;
 		for(i = 0; i < pop.Problem.PopulationSize; i++) {
-			// Each share is fitness divided by GetRangeValue; an individual receives one copy per
+			// Each share is fitness divided by GetMeanFitness; an individual receives one copy per
 			// pointer its share covers.
-			sum += pop.Fitness(i) / pop.GetRangeValue();
+			sum += pop.Fitness(i) / pop.GetMeanFitness();
 			while(sum > pointer) {
 				chosen[count++] = i;
 				pointer++;
