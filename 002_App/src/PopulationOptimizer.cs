@@ -16,7 +16,7 @@ public class PopulationOptimizer
 
 	protected SelectionOperator Selector;
 	protected Crossover Crossover;
-	protected VariationOperator Sampler;
+	protected VariationOperator LocalSearch;
 
 	public Individual BestIndividual;
 	public GaConfig Problem;
@@ -151,7 +151,7 @@ public class PopulationOptimizer
                 case InitKind.None:
                     break;
                 case InitKind.Custom:
-                    this.Sampler = new SimplexOptimizer(ref Problem);
+                    this.LocalSearch = new SimplexOptimizer(ref Problem);
                     break;
                 default:
                     throw new Exception("Only repair of lost and low columns is implemented");
@@ -312,7 +312,7 @@ public class PopulationOptimizer
                 case InitKind.None:
                     break;
                 case InitKind.Custom:
-                    this.Sampler = new SimplexOptimizer(ref Problem);
+                    this.LocalSearch = new SimplexOptimizer(ref Problem);
                     break;
                 default:
                     throw new Exception("Only repair of lost and low columns is implemented");
@@ -582,7 +582,7 @@ public class PopulationOptimizer
                     // reports.
                     if (Problem.Random.NextChance(Problem.Tolerance))
                     {
-                        noIterations += this.Sampler.Optimize(Offspring[i], pTemp, Visited);
+                        noIterations += this.LocalSearch.Optimize(Offspring[i], pTemp, Visited);
                         // With a probability of StepSize the refined result replaces the
                         // offspring. Otherwise the offspring's genes are copied into a fresh
                         // individual that takes its place.
