@@ -44,7 +44,7 @@ public class Chromosome {//begin-class
 
          // A constraint of 0 marks a whole-number gene; adding 0.5 and truncating rounds
          // non-negative values, e.g. 3.6 becomes 4.
-         if ((int)config.Constraints[i] == 0) this.genes[i] = (double)(int)(this.genes[i] + 0.5);
+         if (config.Constraints[i] == ConstraintSpec.Fixed) this.genes[i] = (int)(this.genes[i] + 0.5);
 
       }//endfor
 
@@ -117,13 +117,13 @@ public class Chromosome {//begin-class
       int i = config.Random.NextInt(0, config.DimensionCount);
 
       // A gene may change only when phase 0 and its mask entry is 0, or when the phase is All.
-      if (((int)config.Encoding == 0 && mask[i] == 0) || config.Encoding == OperatorPhase.All)
+      if ((config.Encoding == OperatorPhase.Standard && mask[i] == 0) || config.Encoding == OperatorPhase.All)
       {
          if (config.Random.NextChance(config.MaxFitness))
          {
             this.genes[i] = config.Random.NextUniform(config.Matrix[i, 0], config.Matrix[i, 1]);
 
-            if ((int)config.Constraints[i] == 0) this.genes[i] = (double)(int)(this.genes[i] + 0.5);
+            if (config.Constraints[i] == ConstraintSpec.Fixed) this.genes[i] = (int)(this.genes[i] + 0.5);
 
          }
 
@@ -137,7 +137,7 @@ public class Chromosome {//begin-class
 
       for (int i = 0; i < config.DimensionCount; i++)
       {
-         if (((int)config.Encoding == 0 && mask[i] == 0) || config.Encoding == OperatorPhase.All)
+         if ((config.Encoding == OperatorPhase.Standard && mask[i] == 0) || config.Encoding == OperatorPhase.All)
          {
             if (config.Random.NextChance(config.MaxFitness))
             {
@@ -145,7 +145,7 @@ public class Chromosome {//begin-class
                // into bounds.
                this.genes[i] = this.genes[i] + config.Biases[i] * config.Random.NextUniform(-1.0, 1.0);
 
-               if ((int)config.Constraints[i] == 0) this.genes[i] = (int)(this.genes[i] + 0.5);
+               if (config.Constraints[i] == ConstraintSpec.Fixed) this.genes[i] = (int)(this.genes[i] + 0.5);
 
                // the new feasibility of the solution is verified
                if (this.genes[i] > config.Matrix[i, 1]) this.genes[i] = config.Matrix[i, 1];
@@ -174,7 +174,7 @@ public class Chromosome {//begin-class
 
       for (int i = 0; i < config.DimensionCount; i++)
       {
-         if (((int)config.Encoding == 0 && mask[i] == 0) || config.Encoding == OperatorPhase.All)
+         if ((config.Encoding == OperatorPhase.Standard && mask[i] == 0) || config.Encoding == OperatorPhase.All)
          {
             if (config.Random.NextChance(config.MaxFitness))
             {
@@ -212,7 +212,7 @@ public class Chromosome {//begin-class
                else { this.genes[i] = config.Random.NextUniform(minx, maxx); }//end-else
 
                // the new feasibility of the solution is verified
-               if ((int)config.Constraints[i] == 0) this.genes[i] = (double)(int)(this.genes[i] + 0.5);
+               if (config.Constraints[i] == ConstraintSpec.Fixed) this.genes[i] = (int)(this.genes[i] + 0.5);
 
                if (this.genes[i] > config.Matrix[i, 1]) this.genes[i] = config.Matrix[i, 1];
 
@@ -265,13 +265,13 @@ public class Chromosome {//begin-class
       }//end-if
       else { this.genes[index] = config.Random.NextUniform(minx, maxx); }//end-else
 
-      if ((int)config.Constraints[index] == 0) this.genes[index] = (double)(int)(this.genes[index] + 0.5);
+      if (config.Constraints[index] == ConstraintSpec.Fixed) this.genes[index] = (int)(this.genes[index] + 0.5);
 
       // the new feasibility of the solution is verified
       if (this.genes[index] > maxx || this.genes[index] < minx)
       {
          this.genes[index] = config.Random.NextUniform(minx, maxx);
-         if ((int)config.Constraints[index] == 0) this.genes[index] = (double)(int)(this.genes[index] + 0.5);
+         if (config.Constraints[index] == ConstraintSpec.Fixed) this.genes[index] = (int)(this.genes[index] + 0.5);
       }
 
       return;

@@ -292,7 +292,7 @@ public class EncodedPopulation : PopulationOptimizer
           }
         }
         // Sense value 0 is handled as minimization: lower values are best.
-        if ((int)Problem.Variables[objective] == 0)
+        if (Problem.Variables[objective] == ChromosomeState.Minimization)
         {
           if (individuals[i].GetObjective(objective) < BestValue[objective])
           {

@@ -28,7 +28,7 @@ public class Individual
         Crowding = 0;
         // Only the single-objective case evaluates here; for other kinds fitness and Genes are
         // still null, and Evaluate would fail on them.
-        if (config.Encoding == 0)
+        if (config.Encoding == OperatorPhase.Standard)
         {
             fitness = new double[1];
             fitness[0] = 0;
@@ -53,7 +53,7 @@ public class Individual
         }
         Rank = 0;
         Crowding = 0;
-        if (config.Encoding == 0)
+        if (config.Encoding == OperatorPhase.Standard)
         {
             fitness = new double[1];
             fitness[0] = 0;
@@ -71,7 +71,7 @@ public class Individual
     {
         Genome = new Chromosome(ref config);
         Genome.CopyFrom(ref config, other.Genome);
-        if (config.Encoding == 0)
+        if (config.Encoding == OperatorPhase.Standard)
         {
             fitness = new double[1];
             fitness[0] = other.fitness[0];
@@ -131,13 +131,13 @@ public class Individual
 
     public void SetObjective(ref GaConfig config, double objective)
     {
-        if (config.Encoding == 0) { Genes[0] = objective; }
+        if (config.Encoding == OperatorPhase.Standard) { Genes[0] = objective; }
         else
         { throw new System.Exception(Messages.ObjectiveNotSingle()); }
     }
     public void SetFitness(ref GaConfig config, double value)
     {
-        if (config.Encoding == 0) { fitness[0] = value; }
+        if (config.Encoding == OperatorPhase.Standard) { fitness[0] = value; }
         else { throw new System.Exception(Messages.FitnessNotSingle()); }
     }
     public void SetGene(int index, double value) => Genome.SetGene(index, value);
@@ -147,7 +147,7 @@ public class Individual
         double x = config.Random.NextUniform(config.Matrix[index, 0], config.Matrix[index, 1]);
         // A Constraints entry of 0 marks an integer gene. The (int) cast truncates toward zero, so
         // 2.6 becomes 3, but -2.6 becomes -2.
-        if (config.Constraints[index] == 0) { x = (int)(x + 0.5); }
+        if (config.Constraints[index] == ConstraintSpec.Fixed) { x = (int)(x + 0.5); }
         Genome.SetGene(index, x);
     }
 
@@ -179,7 +179,7 @@ public class Individual
         }
         // Fitness is the objective for maximization and its negation for minimization, so larger
         // fitness is always better. For example, a minimized objective of 4 gives fitness -4.
-        if (config.Encoding == 0)
+        if (config.Encoding == OperatorPhase.Standard)
         {
             if (config.Variables[0] == ChromosomeState.Maximization)
             {
@@ -348,7 +348,7 @@ public class Individual
     public Individual CopyFrom(ref GaConfig config, Individual other)
     {
         Genome.CopyFrom(ref config, other.Genome);
-        if (config.Encoding == 0)
+        if (config.Encoding == OperatorPhase.Standard)
         {
             fitness[0] = other.fitness[0];
             Genes[0] = other.Genes[0];

@@ -93,7 +93,7 @@ public class SimplexOptimizer : VariationOperator
         value = (centroidSum[k++] * centroidWeight) - (simplex[worstIndex][i] * worstWeight);
         // Integer dimensions round as (int)(v + 0.5), which truncates toward zero: 2.6 gives 3,
         // but -2.7 gives -2.
-        if ((int)Definition.Constraints[i] == 0) { value = (int)(value + 0.5); }
+        if (Definition.Constraints[i] == ConstraintSpec.Fixed) { value = (int)(value + 0.5); }
         if (value > Definition.Matrix[i, 1])
         {
           value = Definition.Matrix[i, 1];
@@ -217,7 +217,7 @@ public class SimplexOptimizer : VariationOperator
               for (j = 0; j < Definition.DimensionCount; j++)
               {
                 midpoint = 0.5 * (simplex[i][j] + simplex[bestIndex][j]);
-                if ((int)Definition.Constraints[j] == 0)
+                if (Definition.Constraints[j] == ConstraintSpec.Fixed)
                 {
                   midpoint = (int)(midpoint + 0.5);
                 }

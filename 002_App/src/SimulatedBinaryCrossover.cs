@@ -77,11 +77,11 @@ public class SimulatedBinaryCrossover : Crossover
 
                   //the two new children are generated
                   y = 0.5 * (yi + ys - exp * (ys - yi));
-                  if ((int)config.Constraints[q] == 0) y = (double)(int)(y + 0.5);
+                  if (config.Constraints[q] == ConstraintSpec.Fixed) y = (int)(y + 0.5);
                   child1.SetGene(q, y);
 
                   y = 0.5 * (yi + ys + exp * (ys - yi));
-                  if ((int)config.Constraints[q] == 0) y = (double)(int)(y + 0.5);
+                  if (config.Constraints[q] == ConstraintSpec.Fixed) y = (int)(y + 0.5);
                   child2.SetGene(q, y);
 
                }//end-if

@@ -252,7 +252,7 @@ namespace App.Splines
 				}
 			}
 			GeneticAlgorithm geneticAlgorithm = new GeneticAlgorithm(ref config, working);
-			if (config.Encoding == 0)
+			if (config.Encoding == OperatorPhase.Standard)
 			{
 				Individual individual = new Individual(ref config);
 				individual = geneticAlgorithm.GetBestSolution();
@@ -1019,7 +1019,7 @@ namespace App.Splines
 				// Here the whole population is elite, and no bound snapping takes place.
 				config.ElitePoolSize = config.PopulationSize;
 				GeneticAlgorithm geneticAlgorithm = new GeneticAlgorithm(ref config, working);
-				if (config.Encoding == 0)
+				if (config.Encoding == OperatorPhase.Standard)
 				{
 					Individual individual = new Individual(ref config);
 					bool flag = false;
