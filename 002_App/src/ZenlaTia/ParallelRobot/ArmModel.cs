@@ -21,7 +21,7 @@ namespace ZenlaTia.ParallelRobot
     /// </summary>
     public class LinkGeometry: KinematicVectors
     {
-        public double LinkLength;
+        public double JointAngle;
         public int JointIndex;
         public int ParentIndex;
         public int ChildIndex;

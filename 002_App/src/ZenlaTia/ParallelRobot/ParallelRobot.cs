@@ -231,10 +231,10 @@ namespace ZenlaTia.ParallelRobot
             get
             {
                 DenseVector joints = new DenseVector(degrees_of_freedom);
-                // The shoulder LinkLength fields hold the three joint angles in radians.
-                joints[0] = arms[0].shoulder.LinkLength;
-                joints[1] = arms[1].shoulder.LinkLength;
-                joints[2] = arms[2].shoulder.LinkLength;
+                // The shoulders hold the three joint angles in radians.
+                joints[0] = arms[0].shoulder.JointAngle;
+                joints[1] = arms[1].shoulder.JointAngle;
+                joints[2] = arms[2].shoulder.JointAngle;
                 // Slots 3 to 5 always read as zero here. The rotation value lives only in the q
                 // and x vectors the callers pass in.
                 joints[3] = 0;
@@ -246,9 +246,9 @@ namespace ZenlaTia.ParallelRobot
             {
                 // Only value[0..2] are read, so value needs at least three entries. Higher slots
                 // are ignored.
-                arms[0].shoulder.LinkLength = value[0];
-                arms[1].shoulder.LinkLength = value[1];
-                arms[2].shoulder.LinkLength = value[2];
+                arms[0].shoulder.JointAngle = value[0];
+                arms[1].shoulder.JointAngle = value[1];
+                arms[2].shoulder.JointAngle = value[2];
             }
         }
 
@@ -351,14 +351,14 @@ namespace ZenlaTia.ParallelRobot
             //---Trajektorien generieren
             for (i = 0; i < 100; i++)
             {
-                arms[0].shoulder.LinkLength = (-90 + 180 * (i * 0.01)) * Math.PI / 180;
+                arms[0].shoulder.JointAngle = (-90 + 180 * (i * 0.01)) * Math.PI / 180;
                 for (j = 0; j < 100; j++)
                 {
-                    arms[1].shoulder.LinkLength = (-90 + 180 * (j * 0.01))
+                    arms[1].shoulder.JointAngle = (-90 + 180 * (j * 0.01))
                         * Math.PI / 180;
                     for (k = 0; k < 100; k++)
                     {
-                        arms[2].shoulder.LinkLength = (-90 + 180 * (k * 0.01))
+                        arms[2].shoulder.JointAngle = (-90 + 180 * (k * 0.01))
                             * Math.PI / 180;
                         forward_kine_withoutEqEE();
 
@@ -407,8 +407,8 @@ namespace ZenlaTia.ParallelRobot
                 arms[i].elbow.pos = (DenseVector)arms[i].elbow.pos.Normalize(2);
                 // Swing the elbow about the shoulder by the joint angle. Positive angles lower the
                 // elbow because of the negated sine.
-                arms[i].elbow.pos *= Math.Cos(-arms[i].shoulder.LinkLength);
-                arms[i].elbow.pos[2] = Math.Sin(-arms[i].shoulder.LinkLength);
+                arms[i].elbow.pos *= Math.Cos(-arms[i].shoulder.JointAngle);
+                arms[i].elbow.pos[2] = Math.Sin(-arms[i].shoulder.JointAngle);
                 arms[i].elbow.pos *= shoulder_to_elbow;
 
                 arms[i].elbow.pos += arms[i].shoulder.pos;
@@ -509,12 +509,12 @@ namespace ZenlaTia.ParallelRobot
                 f = (shw * shw - f2 * f2 + m.L2Norm() * m.L2Norm()) / (2 * m.L2Norm());
                 N = m;
                 N = (DenseVector)N.Normalize(2);
-                DenseVector refe = arm_tmp.shoulder.pos + (N * f);
+                DenseVector circleCenter = arm_tmp.shoulder.pos + (N * f);
                 double f3 = Math.Sqrt(shw * shw - f * f);
                 DenseVector gf = Cross(h, N);
                 // Picks the elbow on the +Cross(h, N) side. This must match the branch that
                 // forward_kine_withoutEqEE produces, or round trips will disagree.
-                DenseVector b2 = refe + gf * f3;
+                DenseVector b2 = circleCenter + gf * f3;
 
                 arm_tmp.elbow.pos = b2;
                 double height = arm_tmp.elbow.pos[2] - arm_tmp.shoulder.pos[2];
@@ -526,10 +526,10 @@ namespace ZenlaTia.ParallelRobot
                 // gives an angle beyond ±90°.
                 if (arm_tmp.elbow.Offset.DotProduct(dif) < 0) inv_length = -inv_length;
                 //lets start the REAL shit
-                arm_tmp.shoulder.JointIndex = (int)arm_tmp.shoulder.LinkLength;
+                arm_tmp.shoulder.JointIndex = (int)arm_tmp.shoulder.JointAngle;
                 // Same sign convention as the forward solve: an elbow above the shoulder gives a
                 // negative angle.
-                arm_tmp.shoulder.LinkLength = Math.Atan2(-(height), (inv_length));
+                arm_tmp.shoulder.JointAngle = Math.Atan2(-(height), (inv_length));
             }
         }
 
@@ -939,9 +939,9 @@ namespace ZenlaTia.ParallelRobot
             inv_kine();
             var qy = new DenseVector(degrees_of_freedom);
 
-            qy[0] = arms[0].shoulder.LinkLength;
-            qy[1] = arms[1].shoulder.LinkLength;
-            qy[2] = arms[2].shoulder.LinkLength;
+            qy[0] = arms[0].shoulder.JointAngle;
+            qy[1] = arms[1].shoulder.JointAngle;
+            qy[2] = arms[2].shoulder.JointAngle;
             qy[3] = 0;
             qy[4] = 0;
             // The rotation slot is passed through unchanged. Slots 3 and 4 are always zero.
@@ -1231,18 +1231,18 @@ namespace ZenlaTia.ParallelRobot
 
             // Moment of the payload's inertial force about the platform origin, acting at the
             // rotated TCP-plus-load offset.
-            DenseVector eMioo = Cross(R * (p + c_Load), payloadMass * -H20);
+            DenseVector payloadMoment = Cross(R * (p + c_Load), payloadMass * -H20);
 
             // Torque needed for the load's spin acceleration about z, using the parallel-axis term
             // for the load's offset.
             var q00 = (I_Load[5] + payloadMass * (c_Load[0] * c_Load[0] + c_Load[1] * c_Load[1])) * qpp[5];
             var q1 = new DenseVector(3);
 
-            q1[0] = External_Torque[0] + eMioo[0];
-            q1[1] = -External_Torque[1] - eMioo[1];
-            q1[2] = -External_Torque[2] - eMioo[2] - q00;
+            q1[0] = External_Torque[0] + payloadMoment[0];
+            q1[1] = -External_Torque[1] - payloadMoment[1];
+            q1[2] = -External_Torque[2] - payloadMoment[2] - q00;
 
-            T[5] = -(-External_Torque[2] - eMioo[2] - q00);
+            T[5] = -(-External_Torque[2] - payloadMoment[2] - q00);
 
             DenseVector[] E0 = new DenseVector[3];
 
@@ -1271,11 +1271,11 @@ namespace ZenlaTia.ParallelRobot
 
             for (int i = 0; i < 3; i++)
             {
-                double MMMM = (DenseVector)L2[i].Normalize(2) * (DenseVector)L3[i].Normalize(2);
+                double cosine = (DenseVector)L2[i].Normalize(2) * (DenseVector)L3[i].Normalize(2);
                 // Converts each axis moment into a force along the lower link, dividing by the
                 // sine of the angle between L2 and L3. It grows without bound as they become
                 // collinear.
-                Tq[1][i] = Tq[0][i] / Math.Sqrt(1 - MMMM * MMMM);
+                Tq[1][i] = Tq[0][i] / Math.Sqrt(1 - cosine * cosine);
             }
 
             var FF = new DenseVector(3);
