@@ -88,17 +88,17 @@ using License;
         {
             if (!licenseunit())
                 return new DenseVector(6);
-            DenseMatrix Tile;
+            DenseMatrix T;
             DenseVector r = new DenseVector(6);
             DenseVector p = new DenseVector(3);
             // The joint state is stored on the base before kine() because kine() reads it from
             // there.
             base.q= q;
-            Tile=base.kine();
-            r[0] = Tile[0, 3];
-            r[1] = Tile[1, 3];
-            r[2] = Tile[2, 3];
-            p = GlobalMembersHomogen.irpy(Tile);
+            T=base.kine();
+            r[0] = T[0, 3];
+            r[1] = T[1, 3];
+            r[2] = T[2, 3];
+            p = GlobalMembersHomogen.irpy(T);
             r[3] = p[0];
             r[4] = p[1];
             r[5] = p[2];
@@ -108,7 +108,6 @@ using License;
         {
             if (!licenseunit())
                 return -1;
-            DenseMatrix Tile = new DenseMatrix(4, 4);
             // q, qp and qpp must be stored before jacobian() and jacobian_dot() run, since both
             // read the base state.
             base.q = q;
@@ -124,7 +123,7 @@ using License;
         {
             if (!licenseunit())
                 return new DenseVector(6);
-            DenseMatrix Tile = new DenseMatrix(4, 4);
+            DenseMatrix T = new DenseMatrix(4, 4);
             DenseVector r = new DenseVector(3);
             DenseVector p = new DenseVector(6);
             r[0] = x[0];
@@ -132,8 +131,8 @@ using License;
             r[2] = x[2];
             // The pose is rebuilt as trans · Rz(x[5]) · Ry(x[4]) · Rx(x[3]), so x[3..5] are taken
             // in the same roll-pitch-yaw order that ComputeTaskPose returns.
-            Tile = GlobalMembersHomogen.trans(r) * GlobalMembersHomogen.rotz(x[5]) * GlobalMembersHomogen.roty(x[4]) * GlobalMembersHomogen.rotx(x[3]);
-            p = base.inv_kin(Tile, 0);
+            T = GlobalMembersHomogen.trans(r) * GlobalMembersHomogen.rotz(x[5]) * GlobalMembersHomogen.roty(x[4]) * GlobalMembersHomogen.rotx(x[3]);
+            p = base.inv_kin(T, 0);
             // Storing the solution makes later jacobian() calls use the solved pose; inv_kin_dyn
             // depends on this.
             base.q = p;
@@ -146,13 +145,13 @@ using License;
             q = inv_kin(x);
             // The Jacobian is inverted directly, so it must be square and non-singular at the
             // solved pose.
-            DenseMatrix Tile = (DenseMatrix)jacobian().Inverse();
-            qp = Tile * xp;
+            DenseMatrix Jinv = (DenseMatrix)jacobian().Inverse();
+            qp = Jinv * xp;
             // qp must be stored before jacobian_dot(), because that call reads the base velocity.
             base.qp = qp;
             // Joint acceleration is J⁻¹(xpp − Jdot·qp), found by solving the derivative of the
             // velocity mapping for qpp.
-            qpp = Tile * (xpp - jacobian_dot() * qp);
+            qpp = Jinv * (xpp - jacobian_dot() * qp);
             return 0;
         }
         private DenseVector inverse_dynamic(DenseVector q,DenseVector qp,DenseVector qpp,DenseVector fend,DenseVector pend)        
