@@ -56,7 +56,7 @@ namespace DordeNor.GA
                 for (int i = 0; i < geneticAlgorithms.Length; i++)
                 {
                     geneticAlgorithms[i] = new App.Splines.GeneticOptimizer(MaxDimension);
-                    ((IParameterOptimization)geneticAlgorithms[i]).Id = i;
+                    geneticAlgorithms[i].Id = i;
                 }
 
                 return geneticAlgorithms;

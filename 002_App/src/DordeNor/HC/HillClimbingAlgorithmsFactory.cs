@@ -37,16 +37,16 @@ namespace DordeNor.HC
             Number = Math.Max(1, Number);
             if (MaxDimension > 0 && MaxDimension <= 100000)
             {
-                IHillClimbingAlgorithms[] HillClimbingAlgorithms_ = new IHillClimbingAlgorithms[Number];
-                for (int i = 0; i < HillClimbingAlgorithms_.Length; i++)
+                IHillClimbingAlgorithms[] hillClimbingAlgorithms = new IHillClimbingAlgorithms[Number];
+                for (int i = 0; i < hillClimbingAlgorithms.Length; i++)
                 {
-                    HillClimbingAlgorithms_[i] = new HillClimber(MaxDimension);
+                    hillClimbingAlgorithms[i] = new HillClimber(MaxDimension);
                     // ------------------------------------------------ 
                     // Установка серийного номера вычислителей
                     // ------------------------------------------------
-                    ((IParameterOptimization)HillClimbingAlgorithms_[i]).Id = i;
+                    hillClimbingAlgorithms[i].Id = i;
                 }
-                return HillClimbingAlgorithms_;
+                return hillClimbingAlgorithms;
             }
             else
             {
