@@ -40,11 +40,11 @@ public class Chromosome {//begin-class
       {
          // Each gene starts uniformly between its lower bound in column 0 and its upper bound in
          // column 1 of the matrix.
-         this.genes[i] = config.Random.NextUniform(config.Matrix[i, 0], config.Matrix[i, 1]);
+         this.genes[i] = config.Random.NextUniform(config.Bounds[i, 0], config.Bounds[i, 1]);
 
          // A constraint of 0 marks a whole-number gene; adding 0.5 and truncating rounds
          // non-negative values, e.g. 3.6 becomes 4.
-         if (config.Constraints[i] == ConstraintSpec.Fixed) this.genes[i] = (int)(this.genes[i] + 0.5);
+         if (config.GeneKinds[i] == ConstraintSpec.Fixed) this.genes[i] = (int)(this.genes[i] + 0.5);
 
       }//endfor
 
@@ -119,11 +119,11 @@ public class Chromosome {//begin-class
       // A gene may change only when phase 0 and its mask entry is 0, or when the phase is All.
       if ((config.Encoding == OperatorPhase.Standard && mask[i] == 0) || config.Encoding == OperatorPhase.All)
       {
-         if (config.Random.NextChance(config.MaxFitness))
+         if (config.Random.NextChance(config.MutationRate))
          {
-            this.genes[i] = config.Random.NextUniform(config.Matrix[i, 0], config.Matrix[i, 1]);
+            this.genes[i] = config.Random.NextUniform(config.Bounds[i, 0], config.Bounds[i, 1]);
 
-            if (config.Constraints[i] == ConstraintSpec.Fixed) this.genes[i] = (int)(this.genes[i] + 0.5);
+            if (config.GeneKinds[i] == ConstraintSpec.Fixed) this.genes[i] = (int)(this.genes[i] + 0.5);
 
          }
 
@@ -139,18 +139,18 @@ public class Chromosome {//begin-class
       {
          if ((config.Encoding == OperatorPhase.Standard && mask[i] == 0) || config.Encoding == OperatorPhase.All)
          {
-            if (config.Random.NextChance(config.MaxFitness))
+            if (config.Random.NextChance(config.MutationRate))
             {
                // Steps by up to the gene's bias in either direction, then rounds and clamps back
                // into bounds.
                this.genes[i] = this.genes[i] + config.Biases[i] * config.Random.NextUniform(-1.0, 1.0);
 
-               if (config.Constraints[i] == ConstraintSpec.Fixed) this.genes[i] = (int)(this.genes[i] + 0.5);
+               if (config.GeneKinds[i] == ConstraintSpec.Fixed) this.genes[i] = (int)(this.genes[i] + 0.5);
 
                // the new feasibility of the solution is verified
-               if (this.genes[i] > config.Matrix[i, 1]) this.genes[i] = config.Matrix[i, 1];
+               if (this.genes[i] > config.Bounds[i, 1]) this.genes[i] = config.Bounds[i, 1];
 
-               if (this.genes[i] < config.Matrix[i, 0]) this.genes[i] = config.Matrix[i, 0];
+               if (this.genes[i] < config.Bounds[i, 0]) this.genes[i] = config.Bounds[i, 0];
 
             }//end-if
 
@@ -176,10 +176,10 @@ public class Chromosome {//begin-class
       {
          if ((config.Encoding == OperatorPhase.Standard && mask[i] == 0) || config.Encoding == OperatorPhase.All)
          {
-            if (config.Random.NextChance(config.MaxFitness))
+            if (config.Random.NextChance(config.MutationRate))
             {
-               double minx = config.Matrix[i, 0];
-               double maxx = config.Matrix[i, 1];
+               double minx = config.Bounds[i, 0];
+               double maxx = config.Bounds[i, 1];
 
                // A gene at or below its lower bound is redrawn uniformly instead of perturbed.
                if (this.genes[i] > minx)
@@ -212,11 +212,11 @@ public class Chromosome {//begin-class
                else { this.genes[i] = config.Random.NextUniform(minx, maxx); }//end-else
 
                // the new feasibility of the solution is verified
-               if (config.Constraints[i] == ConstraintSpec.Fixed) this.genes[i] = (int)(this.genes[i] + 0.5);
+               if (config.GeneKinds[i] == ConstraintSpec.Fixed) this.genes[i] = (int)(this.genes[i] + 0.5);
 
-               if (this.genes[i] > config.Matrix[i, 1]) this.genes[i] = config.Matrix[i, 1];
+               if (this.genes[i] > config.Bounds[i, 1]) this.genes[i] = config.Bounds[i, 1];
 
-               if (this.genes[i] < config.Matrix[i, 0]) this.genes[i] = config.Matrix[i, 0];
+               if (this.genes[i] < config.Bounds[i, 0]) this.genes[i] = config.Bounds[i, 0];
 
             }//end-if
 
@@ -237,8 +237,8 @@ public class Chromosome {//begin-class
       // Unlike the mask overload, this one has no default and needs biases to be set.
       int eta = (int)config.Biases[0];
 
-      minx = config.Matrix[index, 0];
-      maxx = config.Matrix[index, 1];
+      minx = config.Bounds[index, 0];
+      maxx = config.Bounds[index, 1];
 
       if (this.genes[index] > minx)
       {
@@ -265,13 +265,13 @@ public class Chromosome {//begin-class
       }//end-if
       else { this.genes[index] = config.Random.NextUniform(minx, maxx); }//end-else
 
-      if (config.Constraints[index] == ConstraintSpec.Fixed) this.genes[index] = (int)(this.genes[index] + 0.5);
+      if (config.GeneKinds[index] == ConstraintSpec.Fixed) this.genes[index] = (int)(this.genes[index] + 0.5);
 
       // the new feasibility of the solution is verified
       if (this.genes[index] > maxx || this.genes[index] < minx)
       {
          this.genes[index] = config.Random.NextUniform(minx, maxx);
-         if (config.Constraints[index] == ConstraintSpec.Fixed) this.genes[index] = (int)(this.genes[index] + 0.5);
+         if (config.GeneKinds[index] == ConstraintSpec.Fixed) this.genes[index] = (int)(this.genes[index] + 0.5);
       }
 
       return;
@@ -357,7 +357,7 @@ public class Chromosome {//begin-class
    }//end-method
 
    /// <summary>
-   /// Packs genes in order into bins of capacity ScalingFactor, records each bin's end and free
+   /// Packs genes in order into bins of capacity BinCapacity, records each bin's end and free
    /// space, and returns a fitness parameter.
    /// </summary>
    public double ComputeBins(ref GaConfig config)
@@ -373,13 +373,13 @@ public class Chromosome {//begin-class
       {
          H = sum;
          sum += this.genes[i];
-         if (sum > config.ScalingFactor)
+         if (sum > config.BinCapacity)
          {
             // Stepping back lets the overflowing gene be read again as the first gene of the next
             // bin; its end is the last gene that fit.
             i--;
             this.binEnds[num] = i;
-            this.freeSpace[num] = config.ScalingFactor - H;
+            this.freeSpace[num] = config.BinCapacity - H;
             num++;
             sum = 0.0;
          }
@@ -390,7 +390,7 @@ public class Chromosome {//begin-class
       if (sum != 0)
       {
          this.binEnds[num] = config.DimensionCount - 1;
-         this.freeSpace[num] = config.ScalingFactor - sum;
+         this.freeSpace[num] = config.BinCapacity - sum;
          num++;
       }
       this.binCount = num;
@@ -404,7 +404,7 @@ public class Chromosome {//begin-class
          {
             // Each non-full bin adds the square root of its free fraction plus 1/binCount; e.g.
             // capacity 10, free 2.5 adds 0.5 + 1/binCount.
-            fparam += Math.Sqrt(this.freeSpace[num] / config.ScalingFactor) + ((double)1.0 / this.binCount);
+            fparam += Math.Sqrt(this.freeSpace[num] / config.BinCapacity) + ((double)1.0 / this.binCount);
             // Weight grows as free space shrinks, favouring fuller bins in SwapMutation.
             this.weights[num] = Math.Sqrt(1.0 / this.freeSpace[num]);
             sum += this.weights[num];

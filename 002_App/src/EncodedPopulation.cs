@@ -29,13 +29,13 @@ public class EncodedPopulation : PopulationOptimizer
     {
       CombinedPopulation[i] = new RankedIndividual(ref Problem);
     }
-    BestValue = new double[Problem.ConstraintCount];
-    WorstValue = new double[Problem.ConstraintCount];
-    MeanValue = new double[Problem.ConstraintCount];
-    BestFitness = new double[Problem.ConstraintCount];
-    WorstFitness = new double[Problem.ConstraintCount];
-    MeanFitness = new double[Problem.ConstraintCount];
-    FitnessVariance = new double[Problem.ConstraintCount];
+    BestValue = new double[Problem.ObjectiveCount];
+    WorstValue = new double[Problem.ObjectiveCount];
+    MeanValue = new double[Problem.ObjectiveCount];
+    BestFitness = new double[Problem.ObjectiveCount];
+    WorstFitness = new double[Problem.ObjectiveCount];
+    MeanFitness = new double[Problem.ObjectiveCount];
+    FitnessVariance = new double[Problem.ObjectiveCount];
     // Fills the statistics from the initial Population, so the getters return defined values
     // before the first sort.
     ComputeObjectiveStatistics(0); ScaleFitness(0); ComputeFitnessStatistics(0);
@@ -150,7 +150,7 @@ public class EncodedPopulation : PopulationOptimizer
     for (i = 0; i < FrontCount; i++)
     {
       members = new int[FrontSizes[i]];
-      for (objective = 0; objective < Problem.ConstraintCount; objective++)
+      for (objective = 0; objective < Problem.ObjectiveCount; objective++)
       {
         // The member list is reloaded for each objective because SortByFitness reorders it in
         // place.
@@ -273,14 +273,14 @@ public class EncodedPopulation : PopulationOptimizer
     // Every individual counts with weight 1/count, so MeanValue is the plain average of the raw
     // objectives.
     weight = (1.0 / (1.0 * count));
-    for (objective = 0; objective < Problem.ConstraintCount; objective++)
+    for (objective = 0; objective < Problem.ObjectiveCount; objective++)
     {
       BestValue[objective] = WorstValue[objective] = individuals[0].GetObjective(objective);
       MeanValue[objective] = weight * individuals[0].GetObjective(objective);
       for (i = 1; i < count; i++)
       {
         MeanValue[objective] = MeanValue[objective] + (weight * individuals[i].GetObjective(objective));
-        if (Problem.Variables[objective] == ChromosomeState.Maximization)
+        if (Problem.ObjectiveSenses[objective] == ChromosomeState.Maximization)
         {
           if (individuals[i].GetObjective(objective) > BestValue[objective])
           {
@@ -292,7 +292,7 @@ public class EncodedPopulation : PopulationOptimizer
           }
         }
         // Sense value 0 is handled as minimization: lower values are best.
-        if (Problem.Variables[objective] == ChromosomeState.Minimization)
+        if (Problem.ObjectiveSenses[objective] == ChromosomeState.Minimization)
         {
           if (individuals[i].GetObjective(objective) < BestValue[objective])
           {
@@ -333,7 +333,7 @@ public class EncodedPopulation : PopulationOptimizer
       individuals = CombinedPopulation;
     }
     weight = (1.0 / (1.0 * count));
-    for (objective = 0; objective < Problem.ConstraintCount; objective++)
+    for (objective = 0; objective < Problem.ObjectiveCount; objective++)
     {
       BestFitness[objective] = WorstFitness[objective] = individuals[0].GetFitness(objective);
       MeanFitness[objective] = weight * individuals[0].GetFitness(objective);
@@ -381,9 +381,9 @@ public class EncodedPopulation : PopulationOptimizer
       count = 2 * Problem.PopulationSize;
       individuals = CombinedPopulation;
     }
-    for (objective = 0; objective < Problem.ConstraintCount; objective++)
+    for (objective = 0; objective < Problem.ObjectiveCount; objective++)
     {
-      if (Problem.Variables[objective] == ChromosomeState.Maximization)
+      if (Problem.ObjectiveSenses[objective] == ChromosomeState.Maximization)
       {
         for (i = 0; i < count; i++)
         {

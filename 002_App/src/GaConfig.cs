@@ -7,10 +7,10 @@ public class GaConfig
 
     public int ParameterCount;
 
+    public int ObjectiveCount;
     public int ConstraintCount;
-    public int ChromosomeBits;
-    public double MutationRate;
-    public int ElitismCount;
+    public double LocalSearchTolerance;
+    public int LocalSearchBudget;
     public double[] CurrentValues;
     public double[] LowerBounds;
     public double[] UpperBounds;
@@ -18,10 +18,10 @@ public class GaConfig
     public byte[] ActiveFlags;
     public DordeNor.GA.TargetFunctionCallRaw target_function_call;
     public RandomSource Random = new RandomSource();
-    public double ScalingFactor;
-    public ConstraintSpec[] Constraints;
-    public double[,] Matrix;
-    public ChromosomeState[] Variables;
+    public double BinCapacity;
+    public ConstraintSpec[] GeneKinds;
+    public double[,] Bounds;
+    public ChromosomeState[] ObjectiveSenses;
     public OperatorPhase Encoding;
 
     public int PopulationSize;
@@ -29,11 +29,11 @@ public class GaConfig
     public int ElitePoolSize;
 
     public int TerminationLimit;
-    public double MinFitness;
-    public double MaxFitness;
+    public double CrossoverRate;
+    public double MutationRate;
     public double StepSize;
 
-    public double Tolerance;
+    public double LocalSearchRate;
     public InitKind LocalSearchKind;
     public Category SelectionKind;
     public CrossoverKind CrossoverKind;
@@ -47,13 +47,13 @@ public class GaConfig
 
     public double[] Weights;
     public double[] Biases;
-    public int SeedOffset;
+    public int StallGenerations;
 
 
-    public int RepeatCount;
+    public int StopRuleCount;
 
-    public double[] Results;
-    public OptionKind[] Operators;
+    public double[] StopLimits;
+    public OptionKind[] StopRules;
     public double Threshold;
 
     /// <summary>
@@ -63,9 +63,9 @@ public class GaConfig
     /// </summary>
     internal void ApplyBounds(double[] normalizedValues, double[] outputs, double[] reservedValues, double reservedScale, int reservedCount)
 	{
-		// The first ConstraintCount outputs are cleared before mapping; outputs needs at least
+		// The first ObjectiveCount outputs are cleared before mapping; outputs needs at least
 		// that many entries, and at least one in standard encoding.
-		for (int i = 0; i < this.ConstraintCount; i++)
+		for (int i = 0; i < this.ObjectiveCount; i++)
 			outputs[i] = 0.0;
 
 		for (int i = 0; i < this.DimensionCount; i++)

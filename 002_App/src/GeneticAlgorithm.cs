@@ -18,7 +18,7 @@ public class GeneticAlgorithm {
 	private int stallCounterE;
 	private int stallCounterF;
 	/// <summary>
-	/// Checks the global generation limit first, then each of the first RepeatCount stop rules in
+	/// Checks the global generation limit first, then each of the first StopRuleCount stop rules in
 	/// order, returning at the first that fires, so rules after it are not reached that call and
 	/// their stall counters are not updated.
 	/// </summary>
@@ -27,31 +27,31 @@ public class GeneticAlgorithm {
 		if (this.generation >= this.config.TerminationLimit) {
 			result = true;
 		} else {
-			// Operators and Results are indexed together, so both must hold at least RepeatCount
+			// StopRules and StopLimits are indexed together, so both must hold at least StopRuleCount
 			// entries; an unknown rule kind throws.
-			for (int i = 0; i < this.config.RepeatCount; i++) {
-				switch (this.config.Operators[i]) {
+			for (int i = 0; i < this.config.StopRuleCount; i++) {
+				switch (this.config.StopRules[i]) {
 				default:
 					throw new Exception(Messages.InvalidOption());
 				case OptionKind.Option0: 
 					// Counts extra archive evaluations together with regular ones against the
 					// budget.
-					if (this.evaluations + this.extraEvaluations >= this.config.Results[i]) {
+					if (this.evaluations + this.extraEvaluations >= this.config.StopLimits[i]) {
 						result = true;
 					}
 					break;
 				case OptionKind.Option1: 
 					switch (this.config.Encoding) {
 					case OperatorPhase.Standard: 
-						if (this.population.GetFitnessVariance() <= this.config.Results[i]) {
+						if (this.population.GetFitnessVariance() <= this.config.StopLimits[i]) {
 							result = true;
 						}
 						break;
 					case OperatorPhase.Encoded: 
-						for (int j = 0; j < this.config.ConstraintCount; j++) {
-							// Fires as soon as any one of the ConstraintCount scale values reaches
+						for (int j = 0; j < this.config.ObjectiveCount; j++) {
+							// Fires as soon as any one of the ObjectiveCount scale values reaches
 							// the threshold.
-							if (((EncodedPopulation)this.population).GetFitnessVariance(j) >= this.config.Results[i]) {
+							if (((EncodedPopulation)this.population).GetFitnessVariance(j) >= this.config.StopLimits[i]) {
 								result = true;
 								break;
 							}
@@ -60,26 +60,26 @@ public class GeneticAlgorithm {
 					}
 					break;
 				case OptionKind.Option3: 
-					if (this.population.GetMeanFitness() >= this.config.Results[i]) {
+					if (this.population.GetMeanFitness() >= this.config.StopLimits[i]) {
 						result = true;
 					}
 					break;
 				case OptionKind.Option4: 
-					if (this.population.GetMeanValue() >= this.config.Results[i]) {
+					if (this.population.GetMeanValue() >= this.config.StopLimits[i]) {
 						result = true;
 					}
 					break;
 				case OptionKind.Option2: 
-					// Direction comes from the first entry of Variables only, so it must be set to
+					// Direction comes from the first entry of ObjectiveSenses only, so it must be set to
 					// minimization or maximization; any other value never fires this rule.
-					switch (this.config.Variables[0]) {
+					switch (this.config.ObjectiveSenses[0]) {
 					case ChromosomeState.Minimization: 
-						if (this.population.GetBestValue() <= this.config.Results[i]) {
+						if (this.population.GetBestValue() <= this.config.StopLimits[i]) {
 							result = true;
 						}
 						break;
 					case ChromosomeState.Maximization: 
-						if (this.population.GetBestValue() >= this.config.Results[i]) {
+						if (this.population.GetBestValue() >= this.config.StopLimits[i]) {
 							result = true;
 						}
 						break;
@@ -87,13 +87,13 @@ public class GeneticAlgorithm {
 					break;
 				case OptionKind.Option5: 
 					// The stop test reads the counter before this generation's update, so it fires
-					// one call after the streak reaches SeedOffset; with SeedOffset 3, three
+					// one call after the streak reaches StallGenerations; with StallGenerations 3, three
 					// qualifying generations are followed by a stop on the fourth check. A streak
-					// that began in the first generations has passed SeedOffset by then and stops too.
-					if (this.generation > this.config.SeedOffset && this.stallCounter >= this.config.SeedOffset) {
+					// that began in the first generations has passed StallGenerations by then and stops too.
+					if (this.generation > this.config.StallGenerations && this.stallCounter >= this.config.StallGenerations) {
 						result = true;
 					}
-					if (this.population.GetBestFitnessChange() <= this.config.Results[i]) {
+					if (this.population.GetBestFitnessChange() <= this.config.StopLimits[i]) {
 						this.stallCounter++;
 					} else {
 						this.stallCounter = 0;
@@ -101,12 +101,12 @@ public class GeneticAlgorithm {
 					break;
 				case OptionKind.Option6: 
 					// Unlike the rule above, the counter is neither tested nor advanced until the
-					// generation exceeds SeedOffset.
-					if (this.generation > this.config.SeedOffset) {
-						if (this.stallCounterE == this.config.SeedOffset) {
+					// generation exceeds StallGenerations.
+					if (this.generation > this.config.StallGenerations) {
+						if (this.stallCounterE == this.config.StallGenerations) {
 							result = true;
 						}
-						if (this.population.GetMeanFitnessChange() <= this.config.Results[i]) {
+						if (this.population.GetMeanFitnessChange() <= this.config.StopLimits[i]) {
 							this.stallCounterE++;
 						} else {
 							this.stallCounterE = 0;
@@ -114,11 +114,11 @@ public class GeneticAlgorithm {
 					}
 					break;
 				case OptionKind.Option7: 
-					if (this.generation > this.config.SeedOffset) {
-						if (this.stallCounterF == this.config.SeedOffset) {
+					if (this.generation > this.config.StallGenerations) {
+						if (this.stallCounterF == this.config.StallGenerations) {
 							result = true;
 						}
-						if (this.population.GetBestFitness() <= this.config.Results[i]) {
+						if (this.population.GetBestFitness() <= this.config.StopLimits[i]) {
 							this.stallCounterF++;
 						} else {
 							this.stallCounterF = 0;
@@ -126,11 +126,11 @@ public class GeneticAlgorithm {
 					}
 					break;
 				case OptionKind.Option8: 
-					if (this.generation > this.config.SeedOffset) {
-						if (this.stallCounterC == this.config.SeedOffset) {
+					if (this.generation > this.config.StallGenerations) {
+						if (this.stallCounterC == this.config.StallGenerations) {
 							result = true;
 						}
-						if (this.population.GetBestValueChange() <= this.config.Results[i]) {
+						if (this.population.GetBestValueChange() <= this.config.StopLimits[i]) {
 							this.stallCounterC++;
 						} else {
 							this.stallCounterC = 0;
@@ -138,11 +138,11 @@ public class GeneticAlgorithm {
 					}
 					break;
 				case OptionKind.Option9: 
-					if (this.generation > this.config.SeedOffset) {
-						if (this.stallCounterD == this.config.SeedOffset) {
+					if (this.generation > this.config.StallGenerations) {
+						if (this.stallCounterD == this.config.StallGenerations) {
 							result = true;
 						}
-						if (this.population.GetMeanValueChange() <= this.config.Results[i]) {
+						if (this.population.GetMeanValueChange() <= this.config.StopLimits[i]) {
 							this.stallCounterD++;
 						} else {
 							this.stallCounterD = 0;
@@ -150,21 +150,21 @@ public class GeneticAlgorithm {
 					}
 					break;
 				case OptionKind.Option10: 
-					if (((EncodedPopulation)this.population).GetWorstFitness() <= this.config.Results[i]) {
+					if (((EncodedPopulation)this.population).GetWorstFitness() <= this.config.StopLimits[i]) {
 						result = true;
 					}
 					break;
 				case OptionKind.Option11: 
-					if (((EncodedPopulation)this.population).GetFrontCount() <= this.config.Results[i]) {
+					if (((EncodedPopulation)this.population).GetFrontCount() <= this.config.StopLimits[i]) {
 						result = true;
 					}
 					break;
 				case OptionKind.Option12: 
-					if (this.generation > this.config.SeedOffset) {
-						if (this.stallCounterB == this.config.SeedOffset) {
+					if (this.generation > this.config.StallGenerations) {
+						if (this.stallCounterB == this.config.StallGenerations) {
 							result = true;
 						}
-						if (((EncodedPopulation)this.population).GetFrontCountChange() <= this.config.Results[i]) {
+						if (((EncodedPopulation)this.population).GetFrontCountChange() <= this.config.StopLimits[i]) {
 							this.stallCounterB++;
 						} else {
 							this.stallCounterB = 0;

@@ -14,15 +14,15 @@ public class Individual
     public Individual(ref GaConfig config)
     {
         Genome = new Chromosome(ref config);
-        // Violations stays null when ChromosomeBits is 0, so every read of it elsewhere is guarded
-        // by ChromosomeBits > 0.
-        if (config.ChromosomeBits == 0)
+        // Violations stays null when ConstraintCount is 0, so every read of it elsewhere is guarded
+        // by ConstraintCount > 0.
+        if (config.ConstraintCount == 0)
         {
             Violations = null;
         }
         else
         {
-            Violations = new double[config.ChromosomeBits];
+            Violations = new double[config.ConstraintCount];
         }
         Rank = 0;
         Crowding = 0;
@@ -43,13 +43,13 @@ public class Individual
         // Genes are written before Violations exists; this is fine because SetGenes only touches
         // Genome.
         SetGenes(ref config, values);
-        if (config.ChromosomeBits == 0)
+        if (config.ConstraintCount == 0)
         {
             Violations = null;
         }
         else
         {
-            Violations = new double[config.ChromosomeBits];
+            Violations = new double[config.ConstraintCount];
         }
         Rank = 0;
         Crowding = 0;
@@ -64,7 +64,7 @@ public class Individual
     }
 
     /// <summary>
-    /// Copy constructor. Rank, Crowding and Violations are copied only when ChromosomeBits &gt; 0;
+    /// Copy constructor. Rank, Crowding and Violations are copied only when ConstraintCount &gt; 0;
     /// otherwise Rank and Crowding keep their default of 0.
     /// </summary>
     public Individual(ref GaConfig config, Individual other)
@@ -78,11 +78,11 @@ public class Individual
             Genes = new double[1];
             Genes[0] = other.Genes[0];
         }
-        if (config.ChromosomeBits > 0)
+        if (config.ConstraintCount > 0)
         {
             Rank = other.Rank;
-            Violations = new double[config.ChromosomeBits];
-            for (int ii = 0; ii < config.ChromosomeBits; ii++)
+            Violations = new double[config.ConstraintCount];
+            for (int ii = 0; ii < config.ConstraintCount; ii++)
             {
                 Violations[ii] = other.Violations[ii];
             }
@@ -144,10 +144,10 @@ public class Individual
     public void SetGeneValue(int index, double value) => Genome.SetGene(index, value);
     public void RandomizeGene(ref GaConfig config, int index)
     {
-        double x = config.Random.NextUniform(config.Matrix[index, 0], config.Matrix[index, 1]);
-        // A Constraints entry of 0 marks an integer gene. The (int) cast truncates toward zero, so
+        double x = config.Random.NextUniform(config.Bounds[index, 0], config.Bounds[index, 1]);
+        // A GeneKinds entry of 0 marks an integer gene. The (int) cast truncates toward zero, so
         // 2.6 becomes 3, but -2.6 becomes -2.
-        if (config.Constraints[index] == ConstraintSpec.Fixed) { x = (int)(x + 0.5); }
+        if (config.GeneKinds[index] == ConstraintSpec.Fixed) { x = (int)(x + 0.5); }
         Genome.SetGene(index, x);
     }
 
@@ -181,7 +181,7 @@ public class Individual
         // fitness is always better. For example, a minimized objective of 4 gives fitness -4.
         if (config.Encoding == OperatorPhase.Standard)
         {
-            if (config.Variables[0] == ChromosomeState.Maximization)
+            if (config.ObjectiveSenses[0] == ChromosomeState.Maximization)
             {
                 SetFitness(ref config, Genes[0]);
             }
@@ -206,17 +206,17 @@ public class Individual
         {
             Genome.SetGene(ii, values[ii]);
         }
-        // The objective count here is ConstraintCount, so Genes must be at least that long.
-        for (int ii = 0; ii < config.ConstraintCount; ii++)
+        // The objective count here is ObjectiveCount, so Genes must be at least that long.
+        for (int ii = 0; ii < config.ObjectiveCount; ii++)
         {
             Genes[ii] = objectives[ii];
         }
-        if (config.ChromosomeBits > 0)
+        if (config.ConstraintCount > 0)
         {
             Rank = 0;
             // Rank becomes the number of violations of at least 1e-5. For example, {0, 2e-5, 0.3}
             // gives Rank 2.
-            for (int ii = 0; ii < config.ChromosomeBits; ii++)
+            for (int ii = 0; ii < config.ConstraintCount; ii++)
             {
                 Violations[ii] = violations[ii];
                 if (Violations[ii] >= 1e-5) Rank++;
@@ -238,7 +238,7 @@ public class Individual
         switch (mode)
         {
             case 0:
-                if (config.Variables[0] == ChromosomeState.Maximization)
+                if (config.ObjectiveSenses[0] == ChromosomeState.Maximization)
                 {
                     ai = left.Genes[0];
                     bi = right.Genes[0];
@@ -283,7 +283,7 @@ public class Individual
     /// </summary>
     public bool IsBetterPenalized(ref GaConfig config, Individual left, Individual right)
     {
-        if (config.Variables[0] == ChromosomeState.Maximization)
+        if (config.ObjectiveSenses[0] == ChromosomeState.Maximization)
         {
             if (left.Genes[0] - left.Crowding > right.Genes[0] - right.Crowding)
             {
@@ -301,7 +301,7 @@ public class Individual
     }
     public bool IsBetterUnconstrained(ref GaConfig config, Individual left, Individual right)
     {//--没有考虑约束--//
-        if (config.Variables[0] == ChromosomeState.Maximization)
+        if (config.ObjectiveSenses[0] == ChromosomeState.Maximization)
         {
             if (left.Genes[0] > right.Genes[0])
             {
@@ -353,10 +353,10 @@ public class Individual
             fitness[0] = other.fitness[0];
             Genes[0] = other.Genes[0];
         }
-        if (config.ChromosomeBits > 0)
+        if (config.ConstraintCount > 0)
         {
             Rank = other.Rank;
-            for (int ii = 0; ii < config.ChromosomeBits; ii++)
+            for (int ii = 0; ii < config.ConstraintCount; ii++)
             {
                 Violations[ii] = other.Violations[ii];
             }

@@ -549,8 +549,8 @@ public class PopulationOptimizer
 		// even.
 		for (int i = 0; i < Problem.PopulationSize; i+=2)
 		{
-			// Each pair is crossed with a probability taken from Problem.MinFitness.
-			if (Problem.Random.NextChance(Problem.MinFitness))
+			// Each pair is crossed with a probability taken from Problem.CrossoverRate.
+			if (Problem.Random.NextChance(Problem.CrossoverRate))
 			{
 				this.Crossover.Cross(ref Problem, Offspring[i], Offspring[i + 1]);
 			}
@@ -578,9 +578,9 @@ public class PopulationOptimizer
                 for (i = 0; i < Problem.PopulationSize; i++)
                 {
                     // Local refinement runs on each offspring with a probability of
-                    // Problem.Tolerance. The return value adds up the iterations the sampler
+                    // Problem.LocalSearchRate. The return value adds up the iterations the sampler
                     // reports.
-                    if (Problem.Random.NextChance(Problem.Tolerance))
+                    if (Problem.Random.NextChance(Problem.LocalSearchRate))
                     {
                         noIterations += this.LocalSearch.Optimize(Offspring[i], pTemp, Visited);
                         // With a probability of StepSize the refined result replaces the
@@ -774,7 +774,7 @@ public class PopulationOptimizer
         // Fitness is turned so that larger is always better. Under minimisation the objective is
         // negated, so an objective of 5 with a penalty of 2 gives a fitness of -7 in the
         // Polynomial case.
-        if (Problem.Variables[0] == ChromosomeState.Maximization)
+        if (Problem.ObjectiveSenses[0] == ChromosomeState.Maximization)
         {
             switch (Problem.ConstraintHandling)
             {
@@ -826,7 +826,7 @@ public class PopulationOptimizer
         int j;
 
         //Algorithm option: Objective function
-        if (Problem.Variables[0] == ChromosomeState.Maximization)
+        if (Problem.ObjectiveSenses[0] == ChromosomeState.Maximization)
         {
             switch (Problem.ConstraintHandling)
             {
@@ -1173,14 +1173,14 @@ public class PopulationOptimizer
 		for(i=0; i<Problem.PopulationSize; i++) 
 		  newPart[i] = new  Individual(ref Problem,this.Population[i]);
 
-		// Starts at the squared diagonal of the bounds box from Matrix, so any sampled member
+		// Starts at the squared diagonal of the bounds box from Bounds, so any sampled member
 		// within the bounds counts as closer.
 		separationDistance = 0.0;
 		// separation distance of distribution bound
 		for(i=0; i<Problem.DimensionCount; i++) 
 			separationDistance += 
-				(Problem.Matrix[i, 1] - Problem.Matrix[i, 0])
-				* (Problem.Matrix[i, 1] - Problem.Matrix[i, 0]);
+				(Problem.Bounds[i, 1] - Problem.Bounds[i, 0])
+				* (Problem.Bounds[i, 1] - Problem.Bounds[i, 0]);
 
 		for(i=0; i<Problem.PopulationSize; i++) {
 			distance = separationDistance;

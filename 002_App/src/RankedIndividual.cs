@@ -1,7 +1,7 @@
 using System;
 /// <summary>
 /// Multi-objective solution with Pareto front rank and crowding distance. Objective arrays are
-/// sized by ConstraintCount.
+/// sized by ObjectiveCount.
 /// </summary>
 public class RankedIndividual : Individual
 {
@@ -11,8 +11,8 @@ public class RankedIndividual : Individual
     {
         // The base constructor leaves these null unless ObjectiveKind is 0, so they are allocated
         // before Evaluate runs.
-        fitness = new double[config.ConstraintCount];
-        Genes = new double[config.ConstraintCount];
+        fitness = new double[config.ObjectiveCount];
+        Genes = new double[config.ObjectiveCount];
         FrontRank = 0;
         CrowdingDistance = 0;
         Evaluate(ref config);
@@ -21,17 +21,17 @@ public class RankedIndividual : Individual
     {
         // Throws InvalidCastException when other is not a RankedIndividual.
         RankedIndividual typed = (RankedIndividual)other;//转为真正类型//
-        fitness = new double[config.ConstraintCount];
-        Genes = new double[config.ConstraintCount];
-        for (int ii = 0; ii < config.ConstraintCount; ii++) { fitness[ii] = typed.fitness[ii]; Genes[ii] = typed.Genes[ii]; }
+        fitness = new double[config.ObjectiveCount];
+        Genes = new double[config.ObjectiveCount];
+        for (int ii = 0; ii < config.ObjectiveCount; ii++) { fitness[ii] = typed.fitness[ii]; Genes[ii] = typed.Genes[ii]; }
         FrontRank = typed.FrontRank;
         CrowdingDistance = typed.CrowdingDistance;
     }
     public RankedIndividual(ref GaConfig config, RankedIndividual other) : base(ref config, other)
     {
-        fitness = new double[config.ConstraintCount];
-        Genes = new double[config.ConstraintCount];
-        for (int ii = 0; ii < config.ConstraintCount; ii++) { fitness[ii] = other.fitness[ii]; Genes[ii] = other.Genes[ii]; }
+        fitness = new double[config.ObjectiveCount];
+        Genes = new double[config.ObjectiveCount];
+        for (int ii = 0; ii < config.ObjectiveCount; ii++) { fitness[ii] = other.fitness[ii]; Genes[ii] = other.Genes[ii]; }
         FrontRank = other.FrontRank;
         CrowdingDistance = other.CrowdingDistance;
     }
@@ -45,7 +45,7 @@ public class RankedIndividual : Individual
         switch (config.ConstraintHandling)
         {
             case ComparisonMode.None:
-                for (int ii = 0; ii < config.ConstraintCount; ii++)
+                for (int ii = 0; ii < config.ObjectiveCount; ii++)
                 {
                     if (left.fitness[ii] > right.fitness[ii])
                     {
@@ -58,7 +58,7 @@ public class RankedIndividual : Individual
                 }
                 break;
             case ComparisonMode.Polynomial:
-                for (int ii = 0; ii < config.ConstraintCount; ii++)
+                for (int ii = 0; ii < config.ObjectiveCount; ii++)
                 {
                     if (left.fitness[ii] > right.fitness[ii])
                     {
@@ -74,7 +74,7 @@ public class RankedIndividual : Individual
                 // When both are feasible, they compare on objectives only.
                 if (left.Crowding <= 1.0e-10 && right.Crowding <= 1.0e-10)
                 {
-                    for (int ii = 0; ii < config.ConstraintCount; ii++)
+                    for (int ii = 0; ii < config.ObjectiveCount; ii++)
                     {
                         if (left.fitness[ii] > right.fitness[ii])
                         {
@@ -88,7 +88,7 @@ public class RankedIndividual : Individual
                 }
                 else if ((left.Crowding <= 1.0e-10 && right.Crowding <= 1.0e-10) || (Math.Abs(left.Crowding - right.Crowding) <= 1.0e-10))
                 {
-                    for (int ii = 0; ii < config.ConstraintCount; ii++)
+                    for (int ii = 0; ii < config.ObjectiveCount; ii++)
                     {
                         if (left.fitness[ii] > right.fitness[ii])
                         {
@@ -154,7 +154,7 @@ public class RankedIndividual : Individual
     /// </summary>
     public RankedIndividual CopyFrom(ref GaConfig config, RankedIndividual other)
     {
-        for (int ii = 0; ii < config.ConstraintCount; ii++) { fitness[ii] = other.fitness[ii]; Genes[ii] = other.Genes[ii]; }
+        for (int ii = 0; ii < config.ObjectiveCount; ii++) { fitness[ii] = other.fitness[ii]; Genes[ii] = other.Genes[ii]; }
         FrontRank = other.FrontRank;
         CrowdingDistance = other.CrowdingDistance;
         return this;
@@ -162,7 +162,7 @@ public class RankedIndividual : Individual
     public RankedIndividual CopyFrom(ref GaConfig config, Individual other)
     {
         RankedIndividual typed = (RankedIndividual)other;//转为真正类型//
-        for (int ii = 0; ii < config.ConstraintCount; ii++) { fitness[ii] = typed.fitness[ii]; Genes[ii] = typed.Genes[ii]; }
+        for (int ii = 0; ii < config.ObjectiveCount; ii++) { fitness[ii] = typed.fitness[ii]; Genes[ii] = typed.Genes[ii]; }
         FrontRank = typed.FrontRank;
         CrowdingDistance = typed.CrowdingDistance;
         return this;

@@ -93,14 +93,14 @@ public class SimplexOptimizer : VariationOperator
         value = (centroidSum[k++] * centroidWeight) - (simplex[worstIndex][i] * worstWeight);
         // Integer dimensions round as (int)(v + 0.5), which truncates toward zero: 2.6 gives 3,
         // but -2.7 gives -2.
-        if (Definition.Constraints[i] == ConstraintSpec.Fixed) { value = (int)(value + 0.5); }
-        if (value > Definition.Matrix[i, 1])
+        if (Definition.GeneKinds[i] == ConstraintSpec.Fixed) { value = (int)(value + 0.5); }
+        if (value > Definition.Bounds[i, 1])
         {
-          value = Definition.Matrix[i, 1];
+          value = Definition.Bounds[i, 1];
         }
-        else if (value < Definition.Matrix[i, 0])
+        else if (value < Definition.Bounds[i, 0])
         {
-          value = Definition.Matrix[i, 0];
+          value = Definition.Bounds[i, 0];
         }
         trial.SetGene(i, value);
       }
@@ -153,7 +153,7 @@ public class SimplexOptimizer : VariationOperator
 
   /// <summary>
   /// Returns the number of evaluations used. The loop stops once the relative gap between worst and
-  /// best objective falls below MutationRate, or once evaluations exceed Budget.
+  /// best objective falls below LocalSearchTolerance, or once evaluations exceed Budget.
   /// </summary>
   public override int Optimize(Individual start, Individual result, int[] selected)
   {
@@ -191,7 +191,7 @@ public class SimplexOptimizer : VariationOperator
       RankVertices();
       // Relative gap: worst 1.01 and best 1.0 give 0.02 / 2.01, about 0.00995. The 1e-10 keeps the
       // divisor nonzero when both objectives are 0.
-      if (((2.0 * System.Math.Abs((simplex[worstIndex].GetObjective()) - (simplex[bestIndex].GetObjective()))) / (System.Math.Abs(simplex[worstIndex].GetObjective()) + System.Math.Abs(simplex[bestIndex].GetObjective()) + 0.0000000001) < Definition.MutationRate) || evaluations > Budget)
+      if (((2.0 * System.Math.Abs((simplex[worstIndex].GetObjective()) - (simplex[bestIndex].GetObjective()))) / (System.Math.Abs(simplex[worstIndex].GetObjective()) + System.Math.Abs(simplex[bestIndex].GetObjective()) + 0.0000000001) < Definition.LocalSearchTolerance) || evaluations > Budget)
       {
         result.CopyFrom(ref Definition, simplex[bestIndex]); break;
       }
@@ -217,17 +217,17 @@ public class SimplexOptimizer : VariationOperator
               for (j = 0; j < Definition.DimensionCount; j++)
               {
                 midpoint = 0.5 * (simplex[i][j] + simplex[bestIndex][j]);
-                if (Definition.Constraints[j] == ConstraintSpec.Fixed)
+                if (Definition.GeneKinds[j] == ConstraintSpec.Fixed)
                 {
                   midpoint = (int)(midpoint + 0.5);
                 }
-                if (midpoint > Definition.Matrix[j, 1])
+                if (midpoint > Definition.Bounds[j, 1])
                 {
-                  midpoint = Definition.Matrix[j, 1];
+                  midpoint = Definition.Bounds[j, 1];
                 }
-                else if (midpoint < Definition.Matrix[j, 0])
+                else if (midpoint < Definition.Bounds[j, 0])
                 {
-                  midpoint = Definition.Matrix[j, 0];
+                  midpoint = Definition.Bounds[j, 0];
                 }
                 simplex[i].SetGene(j, midpoint);
               }

@@ -38,7 +38,7 @@ public class SimulatedBinaryCrossover : Crossover
       if (config.Deltas == null) temp = 10.0;
       else temp = config.Deltas[1];
 
-      // The pair was already chosen for crossover at the rate MinFitness by the caller.
+      // The pair was already chosen for crossover at the rate CrossoverRate by the caller.
       {
          for (q = 0; q < config.DimensionCount; q++)
          {
@@ -48,8 +48,8 @@ public class SimulatedBinaryCrossover : Crossover
                if (Math.Abs(child1[q] - child2[q]) >= 1E-10)
                {
                   // calculates the beta value for the simulated binary crossover
-                  double xmin = config.Matrix[q, 0];
-                  double xmax = config.Matrix[q, 1];
+                  double xmin = config.Bounds[q, 0];
+                  double xmax = config.Bounds[q, 1];
 
                   if (child2[q] > child1[q])
                   {
@@ -77,11 +77,11 @@ public class SimulatedBinaryCrossover : Crossover
 
                   //the two new children are generated
                   y = 0.5 * (yi + ys - exp * (ys - yi));
-                  if (config.Constraints[q] == ConstraintSpec.Fixed) y = (int)(y + 0.5);
+                  if (config.GeneKinds[q] == ConstraintSpec.Fixed) y = (int)(y + 0.5);
                   child1.SetGene(q, y);
 
                   y = 0.5 * (yi + ys + exp * (ys - yi));
-                  if (config.Constraints[q] == ConstraintSpec.Fixed) y = (int)(y + 0.5);
+                  if (config.GeneKinds[q] == ConstraintSpec.Fixed) y = (int)(y + 0.5);
                   child2.SetGene(q, y);
 
                }//end-if

@@ -38,7 +38,7 @@ public class UniformCrossover : Crossover
       // for each gene a probability of exchange is generated
       // if it falls below the gene probability,
       // the gene is exchanged between the children
-      // The pair was already chosen for crossover at the rate MinFitness by the caller.
+      // The pair was already chosen for crossover at the rate CrossoverRate by the caller.
       {
          for (q = 0; q < config.DimensionCount; q++)
          {

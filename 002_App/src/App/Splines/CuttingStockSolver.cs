@@ -330,24 +330,24 @@ namespace App.Splines
 
             config.Encoding = OperatorPhase.Standard;
             config.DimensionCount = I;
-            config.ScalingFactor = L;
-            config.Constraints = new ConstraintSpec[config.DimensionCount];
+            config.BinCapacity = L;
+            config.GeneKinds = new ConstraintSpec[config.DimensionCount];
             // m1 marks items already given a bin, so items with equal sizes still get distinct
             // bins.
             m1 = new bool[config.DimensionCount];
             double[] l1 = new double[config.DimensionCount];
-            config.Matrix = new double[config.DimensionCount, 2];
+            config.Bounds = new double[config.DimensionCount, 2];
             for (i = 0; i < config.DimensionCount; i++)
             {
-                config.Constraints[i] = ConstraintSpec.Variable;
-                config.Matrix[i, 0] = 0.0;
-                config.Matrix[i, 1] = 1.0;
+                config.GeneKinds[i] = ConstraintSpec.Variable;
+                config.Bounds[i, 0] = 0.0;
+                config.Bounds[i, 1] = 1.0;
             }
             config.ParameterCount = 1;
-            config.ConstraintCount = config.ParameterCount;
-            config.Variables = new ChromosomeState[config.ConstraintCount];
+            config.ObjectiveCount = config.ParameterCount;
+            config.ObjectiveSenses = new ChromosomeState[config.ObjectiveCount];
             config.GenomeLength = 0;
-            config.ChromosomeBits = config.GenomeLength;
+            config.ConstraintCount = config.GenomeLength;
             config.PopulationSize = 300;
             config.TerminationLimit = 200;
             config.Threshold = 0.90;
@@ -355,17 +355,17 @@ namespace App.Splines
             config.SelectionKind = Category.Tournament;
             config.Indices = new int[1];
             config.Indices[0] = 2;
-            config.MinFitness = 0.0;
+            config.CrossoverRate = 0.0;
             config.CrossoverKind = CrossoverKind.Simulated;
             config.Deltas = new double[2];
             config.Deltas[0] = 0.5;
             config.Deltas[1] = 10.0;
-            config.MaxFitness = 0.1;
+            config.MutationRate = 0.1;
             config.MutationKind = OperatorKind.BinPacking;
             config.ScalingKind = ReplacementKind.Elitist;
             config.ConstraintHandling = ComparisonMode.None;
             config.LocalSearchKind = InitKind.Random;
-            config.RepeatCount = 0;
+            config.StopRuleCount = 0;
             config.ElitePoolSize = config.PopulationSize;
 
             GeneticAlgorithm g = new GeneticAlgorithm(ref config, C);

@@ -103,8 +103,8 @@ namespace App.Splines
 			config.target_function_call = targetFunction;
 			config.Encoding = OperatorPhase.RealValued;
 			config.DimensionCount = dimension;
-			config.Constraints = new ConstraintSpec[config.DimensionCount];
-			config.Matrix = new double[config.DimensionCount, 2];
+			config.GeneKinds = new ConstraintSpec[config.DimensionCount];
+			config.Bounds = new double[config.DimensionCount, 2];
 			config.ActiveFlags = active;
 			config.CurrentValues = values;
 			config.LowerBounds = lower;
@@ -125,9 +125,9 @@ namespace App.Splines
 			{
 				if (active[i] > 0)
 				{
-					config.Constraints[i] = ConstraintSpec.Variable;
-					config.Matrix[i, 0] = 0.0;
-					config.Matrix[i, 1] = 1.0;
+					config.GeneKinds[i] = ConstraintSpec.Variable;
+					config.Bounds[i, 0] = 0.0;
+					config.Bounds[i, 1] = 1.0;
 					// Only whole-number steps count as a grid. If the start value is off the grid
 					// counted from the lower bound, the lower bound moves so that the start value
 					// lies on a grid point.
@@ -160,27 +160,27 @@ namespace App.Splines
 				}
 				else
 				{
-					config.Constraints[i] = ConstraintSpec.Fixed;
-					config.Matrix[i, 0] = 0.0;
-					config.Matrix[i, 1] = 1.0;
+					config.GeneKinds[i] = ConstraintSpec.Fixed;
+					config.Bounds[i, 0] = 0.0;
+					config.Bounds[i, 1] = 1.0;
 				}
 			}
 			config.ParameterCount = 1;
-			config.ConstraintCount = config.ParameterCount;
-			config.Variables = new ChromosomeState[config.ConstraintCount];
-			for (int i = 0; i < config.ConstraintCount; i++)
+			config.ObjectiveCount = config.ParameterCount;
+			config.ObjectiveSenses = new ChromosomeState[config.ObjectiveCount];
+			for (int i = 0; i < config.ObjectiveCount; i++)
 			{
 				if (maximize > 0)
 				{
-					config.Variables[i] = ChromosomeState.Maximization;
+					config.ObjectiveSenses[i] = ChromosomeState.Maximization;
 				}
 				else
 				{
-					config.Variables[i] = ChromosomeState.Minimization;
+					config.ObjectiveSenses[i] = ChromosomeState.Minimization;
 				}
 			}
 			config.GenomeLength = 0;
-			config.ChromosomeBits = config.GenomeLength;
+			config.ConstraintCount = config.GenomeLength;
 			config.TerminationLimit = generationCount;
 			config.Threshold = 0.9;
 			config.GenerationModel = RepairMode.Linear;
@@ -190,48 +190,48 @@ namespace App.Splines
 			{
 				2
 			};
-			config.MinFitness = crossover;
+			config.CrossoverRate = crossover;
 			config.CrossoverKind = CrossoverKind.Simulated;
 			config.Deltas = new double[2]
 			{
 				0.5,
 				10.0
 			};
-			config.MaxFitness = mutation;
+			config.MutationRate = mutation;
 			config.MutationKind = OperatorKind.Gaussian;
 			config.Biases = new double[config.DimensionCount];
 			for (int i = 0; i < config.DimensionCount; i++)
 			{
-				config.Biases[i] = 0.05 * (config.Matrix[i, 1] - config.Matrix[i, 0]);
+				config.Biases[i] = 0.05 * (config.Bounds[i, 1] - config.Bounds[i, 0]);
 			}
 			config.ScalingKind = ReplacementKind.Elitist;
 			config.ConstraintHandling = ComparisonMode.None;
 			config.LocalSearchKind = InitKind.Random;
-			config.RepeatCount = 0;
+			config.StopRuleCount = 0;
 			if (criteria.Flag > 0)
 			{
-				config.RepeatCount++;
+				config.StopRuleCount++;
 			}
 			if (criteria.Tag > 0)
 			{
-				config.RepeatCount++;
+				config.StopRuleCount++;
 			}
-			if (config.RepeatCount > 0)
+			if (config.StopRuleCount > 0)
 			{
-				config.SeedOffset = criteria.Id;
-				config.Operators = new OptionKind[config.RepeatCount];
-				config.Results = new double[config.RepeatCount];
+				config.StallGenerations = criteria.Id;
+				config.StopRules = new OptionKind[config.StopRuleCount];
+				config.StopLimits = new double[config.StopRuleCount];
 				int index = 0;
 				if (criteria.Flag > 0)
 				{
-					config.Operators[index] = OptionKind.Option5;
-					config.Results[index] = criteria.Weight;
+					config.StopRules[index] = OptionKind.Option5;
+					config.StopLimits[index] = criteria.Weight;
 					index++;
 				}
 				if (criteria.Tag > 0)
 				{
-					config.Operators[index] = OptionKind.Option6;
-					config.Results[index] = criteria.Scale;
+					config.StopRules[index] = OptionKind.Option6;
+					config.StopLimits[index] = criteria.Scale;
 					index++;
 				}
 			}
@@ -910,8 +910,8 @@ namespace App.Splines
 				config.target_function_call = targetFunction;
 				config.Encoding = OperatorPhase.RealValued;
 				config.DimensionCount = dimension;
-				config.Constraints = new ConstraintSpec[config.DimensionCount];
-				config.Matrix = new double[config.DimensionCount, 2];
+				config.GeneKinds = new ConstraintSpec[config.DimensionCount];
+				config.Bounds = new double[config.DimensionCount, 2];
 				config.ActiveFlags = active;
 				config.CurrentValues = values;
 				config.LowerBounds = lower;
@@ -921,33 +921,33 @@ namespace App.Splines
 				{
 					if (active[i] > 0)
 					{
-						config.Constraints[i] = ConstraintSpec.Variable;
-						config.Matrix[i, 0] = 0.0;
-						config.Matrix[i, 1] = 1.0;
+						config.GeneKinds[i] = ConstraintSpec.Variable;
+						config.Bounds[i, 0] = 0.0;
+						config.Bounds[i, 1] = 1.0;
 					}
 					else
 					{
-						config.Constraints[i] = ConstraintSpec.Fixed;
-						config.Matrix[i, 0] = 0.0;
-						config.Matrix[i, 1] = 1.0;
+						config.GeneKinds[i] = ConstraintSpec.Fixed;
+						config.Bounds[i, 0] = 0.0;
+						config.Bounds[i, 1] = 1.0;
 					}
 				}
 				config.ParameterCount = 1;
-				config.ConstraintCount = config.ParameterCount;
-				config.Variables = new ChromosomeState[config.ConstraintCount];
-				for (int i = 0; i < config.ConstraintCount; i++)
+				config.ObjectiveCount = config.ParameterCount;
+				config.ObjectiveSenses = new ChromosomeState[config.ObjectiveCount];
+				for (int i = 0; i < config.ObjectiveCount; i++)
 				{
 					if (maximize > 0)
 					{
-						config.Variables[i] = ChromosomeState.Maximization;
+						config.ObjectiveSenses[i] = ChromosomeState.Maximization;
 					}
 					else
 					{
-						config.Variables[i] = ChromosomeState.Minimization;
+						config.ObjectiveSenses[i] = ChromosomeState.Minimization;
 					}
 				}
 				config.GenomeLength = 0;
-				config.ChromosomeBits = config.GenomeLength;
+				config.ConstraintCount = config.GenomeLength;
 				config.PopulationSize = population;
 				config.TerminationLimit = generationCount;
 				config.Threshold = 0.9;
@@ -958,47 +958,47 @@ namespace App.Splines
 				{
 					3
 				};
-				config.MinFitness = crossover;
+				config.CrossoverRate = crossover;
 				config.CrossoverKind = CrossoverKind.Blend;
 				config.Deltas = new double[1]
 				{
 					0.5
 				};
-				config.MaxFitness = mutation;
+				config.MutationRate = mutation;
 				config.MutationKind = OperatorKind.Gaussian;
 				config.Biases = new double[config.DimensionCount];
 				for (int i = 0; i < config.DimensionCount; i++)
 				{
-					config.Biases[i] = 0.01 * (config.Matrix[i, 1] - config.Matrix[i, 0]);
+					config.Biases[i] = 0.01 * (config.Bounds[i, 1] - config.Bounds[i, 0]);
 				}
 				config.ScalingKind = ReplacementKind.Elitist;
 				config.ConstraintHandling = ComparisonMode.None;
 				config.LocalSearchKind = InitKind.Random;
-				config.RepeatCount = 0;
+				config.StopRuleCount = 0;
 				if (criteria.CheckBestFitnessChange > 0)
 				{
-					config.RepeatCount++;
+					config.StopRuleCount++;
 				}
 				if (criteria.CheckAvgFitnessChange > 0)
 				{
-					config.RepeatCount++;
+					config.StopRuleCount++;
 				}
-				if (config.RepeatCount > 0)
+				if (config.StopRuleCount > 0)
 				{
-					config.SeedOffset = criteria.Generations;
-					config.Operators = new OptionKind[config.RepeatCount];
-					config.Results = new double[config.RepeatCount];
+					config.StallGenerations = criteria.Generations;
+					config.StopRules = new OptionKind[config.StopRuleCount];
+					config.StopLimits = new double[config.StopRuleCount];
 					int index = 0;
 					if (criteria.CheckBestFitnessChange > 0)
 					{
-						config.Operators[index] = OptionKind.Option5;
-						config.Results[index] = criteria.MinBestFitnessChange;
+						config.StopRules[index] = OptionKind.Option5;
+						config.StopLimits[index] = criteria.MinBestFitnessChange;
 						index++;
 					}
 					if (criteria.CheckAvgFitnessChange > 0)
 					{
-						config.Operators[index] = OptionKind.Option6;
-						config.Results[index] = criteria.MinAvgFitnessChange;
+						config.StopRules[index] = OptionKind.Option6;
+						config.StopLimits[index] = criteria.MinAvgFitnessChange;
 						index++;
 					}
 				}
@@ -1081,13 +1081,13 @@ namespace App.Splines
 							// mutation rate to 0.2. One more with both active ends the run. Small
 							// settings (population ≤ 20 and limit ≤ 200) switch reseeding back off
 							// after the raise.
-							if (config.MaxFitness == 0.2 && flag)
+							if (config.MutationRate == 0.2 && flag)
 							{
 								break;
 							}
 							if (flag)
 							{
-								config.MaxFitness = 0.2;
+								config.MutationRate = 0.2;
 								if (config.PopulationSize <= 20 && config.TerminationLimit <= 200)
 								{
 									flag = false;
