@@ -11,12 +11,12 @@ public class GeneticAlgorithm {
 	private int extraEvaluations;
 	private PopulationOptimizer population;
 	private GaConfig config;
-	private int stallCounter;
-	private int stallCounterC;
-	private int stallCounterB;
-	private int stallCounterD;
-	private int stallCounterE;
-	private int stallCounterF;
+	private int bestFitnessChangeStall;
+	private int bestValueChangeStall;
+	private int frontCountChangeStall;
+	private int meanValueChangeStall;
+	private int meanFitnessChangeStall;
+	private int bestFitnessStall;
 	/// <summary>
 	/// Checks the global generation limit first, then each of the first StopRuleCount stop rules in
 	/// order, returning at the first that fires, so rules after it are not reached that call and
@@ -90,62 +90,62 @@ public class GeneticAlgorithm {
 					// one call after the streak reaches StallGenerations; with StallGenerations 3, three
 					// qualifying generations are followed by a stop on the fourth check. A streak
 					// that began in the first generations has passed StallGenerations by then and stops too.
-					if (this.generation > this.config.StallGenerations && this.stallCounter >= this.config.StallGenerations) {
+					if (this.generation > this.config.StallGenerations && this.bestFitnessChangeStall >= this.config.StallGenerations) {
 						result = true;
 					}
 					if (this.population.GetBestFitnessChange() <= this.config.StopLimits[i]) {
-						this.stallCounter++;
+						this.bestFitnessChangeStall++;
 					} else {
-						this.stallCounter = 0;
+						this.bestFitnessChangeStall = 0;
 					}
 					break;
 				case OptionKind.Option6: 
 					// Unlike the rule above, the counter is neither tested nor advanced until the
 					// generation exceeds StallGenerations.
 					if (this.generation > this.config.StallGenerations) {
-						if (this.stallCounterE == this.config.StallGenerations) {
+						if (this.meanFitnessChangeStall == this.config.StallGenerations) {
 							result = true;
 						}
 						if (this.population.GetMeanFitnessChange() <= this.config.StopLimits[i]) {
-							this.stallCounterE++;
+							this.meanFitnessChangeStall++;
 						} else {
-							this.stallCounterE = 0;
+							this.meanFitnessChangeStall = 0;
 						}
 					}
 					break;
 				case OptionKind.Option7: 
 					if (this.generation > this.config.StallGenerations) {
-						if (this.stallCounterF == this.config.StallGenerations) {
+						if (this.bestFitnessStall == this.config.StallGenerations) {
 							result = true;
 						}
 						if (this.population.GetBestFitness() <= this.config.StopLimits[i]) {
-							this.stallCounterF++;
+							this.bestFitnessStall++;
 						} else {
-							this.stallCounterF = 0;
+							this.bestFitnessStall = 0;
 						}
 					}
 					break;
 				case OptionKind.Option8: 
 					if (this.generation > this.config.StallGenerations) {
-						if (this.stallCounterC == this.config.StallGenerations) {
+						if (this.bestValueChangeStall == this.config.StallGenerations) {
 							result = true;
 						}
 						if (this.population.GetBestValueChange() <= this.config.StopLimits[i]) {
-							this.stallCounterC++;
+							this.bestValueChangeStall++;
 						} else {
-							this.stallCounterC = 0;
+							this.bestValueChangeStall = 0;
 						}
 					}
 					break;
 				case OptionKind.Option9: 
 					if (this.generation > this.config.StallGenerations) {
-						if (this.stallCounterD == this.config.StallGenerations) {
+						if (this.meanValueChangeStall == this.config.StallGenerations) {
 							result = true;
 						}
 						if (this.population.GetMeanValueChange() <= this.config.StopLimits[i]) {
-							this.stallCounterD++;
+							this.meanValueChangeStall++;
 						} else {
-							this.stallCounterD = 0;
+							this.meanValueChangeStall = 0;
 						}
 					}
 					break;
@@ -161,13 +161,13 @@ public class GeneticAlgorithm {
 					break;
 				case OptionKind.Option12: 
 					if (this.generation > this.config.StallGenerations) {
-						if (this.stallCounterB == this.config.StallGenerations) {
+						if (this.frontCountChangeStall == this.config.StallGenerations) {
 							result = true;
 						}
 						if (((EncodedPopulation)this.population).GetFrontCountChange() <= this.config.StopLimits[i]) {
-							this.stallCounterB++;
+							this.frontCountChangeStall++;
 						} else {
-							this.stallCounterB = 0;
+							this.frontCountChangeStall = 0;
 						}
 					}
 					break;
@@ -222,7 +222,7 @@ public class GeneticAlgorithm {
 		this.generation = 0;
 		this.evaluations = this.config.PopulationSize;
 		this.extraEvaluations = 0;
-		this.stallCounter = this.stallCounterB = this.stallCounterC = this.stallCounterD = this.stallCounterE = this.stallCounterF = 0;
+		this.bestFitnessChangeStall = this.frontCountChangeStall = this.bestValueChangeStall = this.meanValueChangeStall = this.meanFitnessChangeStall = this.bestFitnessStall = 0;
 		if (this.config.Encoding == OperatorPhase.Standard) {
 			this.population = new PopulationOptimizer(ref this.config, x0);
 		} else {
@@ -392,28 +392,28 @@ public class GeneticAlgorithm {
 		return this.extraEvaluations;
 	}
 
-	public int GetStallCounter() {
-		return this.stallCounter;
+	public int GetBestFitnessChangeStall() {
+		return this.bestFitnessChangeStall;
 	}
 
-	public int GetStallCounterC() {
-		return this.stallCounterC;
+	public int GetBestValueChangeStall() {
+		return this.bestValueChangeStall;
 	}
 
-	public int GetStallCounterB() {
-		return this.stallCounterB;
+	public int GetFrontCountChangeStall() {
+		return this.frontCountChangeStall;
 	}
 
-	public int GetStallCounterD() {
-		return this.stallCounterD;
+	public int GetMeanValueChangeStall() {
+		return this.meanValueChangeStall;
 	}
 
-	public int GetStallCounterE() {
-		return this.stallCounterE;
+	public int GetMeanFitnessChangeStall() {
+		return this.meanFitnessChangeStall;
 	}
 
-	public int GetStallCounterF() {
-		return this.stallCounterF;
+	public int GetBestFitnessStall() {
+		return this.bestFitnessStall;
 	}
 
 	public void SetGeneration(int value) {
@@ -428,27 +428,27 @@ public class GeneticAlgorithm {
 		this.extraEvaluations = value;
 	}
 
-	public void SetStallCounter(int value) {
-		this.stallCounter = value;
+	public void SetBestFitnessChangeStall(int value) {
+		this.bestFitnessChangeStall = value;
 	}
 
-	public void SetStallCounterC(int value) {
-		this.stallCounterC = value;
+	public void SetBestValueChangeStall(int value) {
+		this.bestValueChangeStall = value;
 	}
 
-	public void SetStallCounterB(int value) {
-		this.stallCounterB = value;
+	public void SetFrontCountChangeStall(int value) {
+		this.frontCountChangeStall = value;
 	}
 
-	public void SetStallCounterD(int value) {
-		this.stallCounterD = value;
+	public void SetMeanValueChangeStall(int value) {
+		this.meanValueChangeStall = value;
 	}
 
-	public void SetStallCounterE(int value) {
-		this.stallCounterE = value;
+	public void SetMeanFitnessChangeStall(int value) {
+		this.meanFitnessChangeStall = value;
 	}
 
-	public void SetStallCounterF(int value) {
-		this.stallCounterF = value;
+	public void SetBestFitnessStall(int value) {
+		this.bestFitnessStall = value;
 	}
 }
