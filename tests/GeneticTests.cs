@@ -86,7 +86,7 @@ public class GeneticTests
         var values = new double[2];
         int calls = 0;
         TargetFunctionCallRaw target = () => { calls++; return -Math.Pow(values[0] - 3, 2) - Math.Pow(values[1] + 1, 2); };
-        var criteria = new App.Splines.DataRecord { Id = 5, Flag = checkBest, Weight = 1E-6 };
+        var criteria = new App.Splines.DataRecord { Generations = 5, CheckBestFitnessChange = checkBest, MinBestFitnessChange = 1E-6 };
         object[] args = { (byte)1, 2, values, new double[] { -10, -10 }, new double[] { 10, 10 }, new double[] { step, step },
             new byte[] { 1, 1 }, new byte[2], new double[] { 0, 0 }, new byte[2], (byte)0, (byte)0, (byte)0, target, 40, generations, 0.9, 0.1, criteria };
         var runCore = optimizer.GetType().GetMethod("RunCore", BindingFlags.NonPublic | BindingFlags.Instance);

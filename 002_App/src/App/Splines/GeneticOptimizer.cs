@@ -208,30 +208,30 @@ namespace App.Splines
 			config.ConstraintHandling = ComparisonMode.None;
 			config.LocalSearchKind = InitKind.Random;
 			config.StopRuleCount = 0;
-			if (criteria.Flag > 0)
+			if (criteria.CheckBestFitnessChange > 0)
 			{
 				config.StopRuleCount++;
 			}
-			if (criteria.Tag > 0)
+			if (criteria.CheckAvgFitnessChange > 0)
 			{
 				config.StopRuleCount++;
 			}
 			if (config.StopRuleCount > 0)
 			{
-				config.StallGenerations = criteria.Id;
+				config.StallGenerations = criteria.Generations;
 				config.StopRules = new OptionKind[config.StopRuleCount];
 				config.StopLimits = new double[config.StopRuleCount];
 				int index = 0;
-				if (criteria.Flag > 0)
+				if (criteria.CheckBestFitnessChange > 0)
 				{
 					config.StopRules[index] = OptionKind.Option5;
-					config.StopLimits[index] = criteria.Weight;
+					config.StopLimits[index] = criteria.MinBestFitnessChange;
 					index++;
 				}
-				if (criteria.Tag > 0)
+				if (criteria.CheckAvgFitnessChange > 0)
 				{
 					config.StopRules[index] = OptionKind.Option6;
-					config.StopLimits[index] = criteria.Scale;
+					config.StopLimits[index] = criteria.MinAvgFitnessChange;
 					index++;
 				}
 			}
@@ -851,11 +851,11 @@ namespace App.Splines
 			}
 			// The stopping criteria are copied into this instance before the running check, so a
 			// call rejected with -4 still replaces the stored criteria.
-			criteriaData.Tag = criteria.CheckAvgFitnessChange;
-			criteriaData.Flag = criteria.CheckBestFitnessChange;
-			criteriaData.Id = criteria.Generations;
-			criteriaData.Scale = criteria.MinAvgFitnessChange;
-			criteriaData.Weight = criteria.MinBestFitnessChange;
+			criteriaData.CheckAvgFitnessChange = criteria.CheckAvgFitnessChange;
+			criteriaData.CheckBestFitnessChange = criteria.CheckBestFitnessChange;
+			criteriaData.Generations = criteria.Generations;
+			criteriaData.MinAvgFitnessChange = criteria.MinAvgFitnessChange;
+			criteriaData.MinBestFitnessChange = criteria.MinBestFitnessChange;
 			if (runState == 1)
 			{
 				return -4;
@@ -899,11 +899,11 @@ namespace App.Splines
 			{
 				return -1;
 			}
-			criteriaData.Tag = criteria.CheckAvgFitnessChange;
-			criteriaData.Flag = criteria.CheckBestFitnessChange;
-			criteriaData.Id = criteria.Generations;
-			criteriaData.Scale = criteria.MinAvgFitnessChange;
-			criteriaData.Weight = criteria.MinBestFitnessChange;
+			criteriaData.CheckAvgFitnessChange = criteria.CheckAvgFitnessChange;
+			criteriaData.CheckBestFitnessChange = criteria.CheckBestFitnessChange;
+			criteriaData.Generations = criteria.Generations;
+			criteriaData.MinAvgFitnessChange = criteria.MinAvgFitnessChange;
+			criteriaData.MinBestFitnessChange = criteria.MinBestFitnessChange;
 			try
 			{
 				config = new GaConfig();
@@ -1163,11 +1163,11 @@ namespace App.Splines
 			{
 				get
 				{
-					return owner.criteriaData.Id;
+					return owner.criteriaData.Generations;
 				}
 				set
 				{
-					owner.criteriaData.Id = value;
+					owner.criteriaData.Generations = value;
 				}
 			}
 
@@ -1175,11 +1175,11 @@ namespace App.Splines
 			{
 				get
 				{
-					return owner.criteriaData.Flag;
+					return owner.criteriaData.CheckBestFitnessChange;
 				}
 				set
 				{
-					owner.criteriaData.Flag = value;
+					owner.criteriaData.CheckBestFitnessChange = value;
 				}
 			}
 
@@ -1187,11 +1187,11 @@ namespace App.Splines
 			{
 				get
 				{
-					return owner.criteriaData.Weight;
+					return owner.criteriaData.MinBestFitnessChange;
 				}
 				set
 				{
-					owner.criteriaData.Weight = value;
+					owner.criteriaData.MinBestFitnessChange = value;
 				}
 			}
 
@@ -1199,11 +1199,11 @@ namespace App.Splines
 			{
 				get
 				{
-					return owner.criteriaData.Tag;
+					return owner.criteriaData.CheckAvgFitnessChange;
 				}
 				set
 				{
-					owner.criteriaData.Tag = value;
+					owner.criteriaData.CheckAvgFitnessChange = value;
 				}
 			}
 
@@ -1211,11 +1211,11 @@ namespace App.Splines
 			{
 				get
 				{
-					return owner.criteriaData.Scale;
+					return owner.criteriaData.MinAvgFitnessChange;
 				}
 				set
 				{
-					owner.criteriaData.Scale = value;
+					owner.criteriaData.MinAvgFitnessChange = value;
 				}
 			}
 		}

@@ -50,9 +50,9 @@ internal static class NumericConstants
 /// </summary>
 internal struct DataRecord
 {
-    public int Id;
-    public byte Flag;
-    public double Weight;
-    public byte Tag;
-    public double Scale;
+    public int Generations;
+    public byte CheckBestFitnessChange;
+    public double MinBestFitnessChange;
+    public byte CheckAvgFitnessChange;
+    public double MinAvgFitnessChange;
 }
