@@ -1,13 +1,13 @@
 using System;
 /// <summary>
-/// A candidate solution. fitness and Genes are allocated here only for a single objective
-/// (ObjectiveKind 0); otherwise a derived class must allocate them before they are read.
+/// A candidate solution. fitness and Objectives are allocated here only for a single objective
+/// (Encoding Standard); otherwise a derived class must allocate them before they are read.
 /// </summary>
 public class Individual
 {
     protected Chromosome Genome;
     protected double[] fitness;
-    protected double[] Genes;
+    protected double[] Objectives;
     protected double Crowding;
     protected int Rank;
     protected double[] Violations;
@@ -26,14 +26,14 @@ public class Individual
         }
         Rank = 0;
         Crowding = 0;
-        // Only the single-objective case evaluates here; for other kinds fitness and Genes are
+        // Only the single-objective case evaluates here; for other kinds fitness and Objectives are
         // still null, and Evaluate would fail on them.
         if (config.Encoding == OperatorPhase.Standard)
         {
             fitness = new double[1];
             fitness[0] = 0;
-            Genes = new double[1];
-            Genes[0] = 0;
+            Objectives = new double[1];
+            Objectives[0] = 0;
             Evaluate(ref config);
         }
     }
@@ -57,8 +57,8 @@ public class Individual
         {
             fitness = new double[1];
             fitness[0] = 0;
-            Genes = new double[1];
-            Genes[0] = 0;
+            Objectives = new double[1];
+            Objectives[0] = 0;
             Evaluate(ref config);
         }
     }
@@ -75,8 +75,8 @@ public class Individual
         {
             fitness = new double[1];
             fitness[0] = other.fitness[0];
-            Genes = new double[1];
-            Genes[0] = other.Genes[0];
+            Objectives = new double[1];
+            Objectives[0] = other.Objectives[0];
         }
         if (config.ConstraintCount > 0)
         {
@@ -126,12 +126,12 @@ public class Individual
     public void SetCrowding(double crowding) => Crowding = crowding;
     public void SetRank(int rank) => Rank = rank;
 
-    public double GetObjective() => Genes[0];
+    public double GetObjective() => Objectives[0];
     public double GetFitness() => fitness[0];
 
     public void SetObjective(ref GaConfig config, double objective)
     {
-        if (config.Encoding == OperatorPhase.Standard) { Genes[0] = objective; }
+        if (config.Encoding == OperatorPhase.Standard) { Objectives[0] = objective; }
         else
         { throw new System.Exception(Messages.ObjectiveNotSingle()); }
     }
@@ -158,14 +158,14 @@ public class Individual
     public int GetGeneBit(int index) => Genome.GetBinEnd(index);
 
     /// <summary>
-    /// Fills Genes, Violations and the rest from the current genome, then derives fitness for a
+    /// Fills Objectives, Violations and the rest from the current genome, then derives fitness for a
     /// single objective.
     /// </summary>
     public void Evaluate(ref GaConfig config)
     {
         if (config.MutationKind == OperatorKind.Encoded)
         {
-            Genes[0] = Genome.ComputeBins(ref config);
+            Objectives[0] = Genome.ComputeBins(ref config);
         }
         else
         {
@@ -175,7 +175,7 @@ public class Individual
                 phenoType[ii] = Genome[ii];
             }
             // Only the first DimensionCount genes are passed on as the phenotype.
-            config.ApplyBounds(phenoType, Genes, Violations, Crowding, Rank);
+            config.ApplyBounds(phenoType, Objectives, Violations, Crowding, Rank);
         }
         // Fitness is the objective for maximization and its negation for minimization, so larger
         // fitness is always better. For example, a minimized objective of 4 gives fitness -4.
@@ -183,11 +183,11 @@ public class Individual
         {
             if (config.ObjectiveSenses[0] == ChromosomeState.Maximization)
             {
-                SetFitness(ref config, Genes[0]);
+                SetFitness(ref config, Objectives[0]);
             }
             else
             {
-                SetFitness(ref config, -Genes[0]);
+                SetFitness(ref config, -Objectives[0]);
             }
         }
 
@@ -206,10 +206,10 @@ public class Individual
         {
             Genome.SetGene(ii, values[ii]);
         }
-        // The objective count here is ObjectiveCount, so Genes must be at least that long.
+        // The objective count here is ObjectiveCount, so Objectives must be at least that long.
         for (int ii = 0; ii < config.ObjectiveCount; ii++)
         {
-            Genes[ii] = objectives[ii];
+            Objectives[ii] = objectives[ii];
         }
         if (config.ConstraintCount > 0)
         {
@@ -240,13 +240,13 @@ public class Individual
             case 0:
                 if (config.ObjectiveSenses[0] == ChromosomeState.Maximization)
                 {
-                    ai = left.Genes[0];
-                    bi = right.Genes[0];
+                    ai = left.Objectives[0];
+                    bi = right.Objectives[0];
                 }
                 else
                 {
-                    ai = -left.Genes[0];
-                    bi = -right.Genes[0];
+                    ai = -left.Objectives[0];
+                    bi = -right.Objectives[0];
                 }
                 break;
             case 1:
@@ -285,14 +285,14 @@ public class Individual
     {
         if (config.ObjectiveSenses[0] == ChromosomeState.Maximization)
         {
-            if (left.Genes[0] - left.Crowding > right.Genes[0] - right.Crowding)
+            if (left.Objectives[0] - left.Crowding > right.Objectives[0] - right.Crowding)
             {
                 return true;
             }
         }
         else
         {
-            if (left.Genes[0] + left.Crowding < right.Genes[0] + right.Crowding)
+            if (left.Objectives[0] + left.Crowding < right.Objectives[0] + right.Crowding)
             {
                 return true;
             }
@@ -303,14 +303,14 @@ public class Individual
     {//--没有考虑约束--//
         if (config.ObjectiveSenses[0] == ChromosomeState.Maximization)
         {
-            if (left.Genes[0] > right.Genes[0])
+            if (left.Objectives[0] > right.Objectives[0])
             {
                 return true;
             }
         }
         else
         {
-            if (left.Genes[0] < right.Genes[0])
+            if (left.Objectives[0] < right.Objectives[0])
             {
                 return true;
             }
@@ -343,7 +343,7 @@ public class Individual
     public double this[int index] { get => Genome[index]; set { } }
 
     /// <summary>
-    /// Requires fitness and Genes to be allocated already; only index 0 is copied here.
+    /// Requires fitness and Objectives to be allocated already; only index 0 is copied here.
     /// </summary>
     public Individual CopyFrom(ref GaConfig config, Individual other)
     {
@@ -351,7 +351,7 @@ public class Individual
         if (config.Encoding == OperatorPhase.Standard)
         {
             fitness[0] = other.fitness[0];
-            Genes[0] = other.Genes[0];
+            Objectives[0] = other.Objectives[0];
         }
         if (config.ConstraintCount > 0)
         {

@@ -12,7 +12,7 @@ public class RankedIndividual : Individual
         // The base constructor leaves these null unless ObjectiveKind is 0, so they are allocated
         // before Evaluate runs.
         fitness = new double[config.ObjectiveCount];
-        Genes = new double[config.ObjectiveCount];
+        Objectives = new double[config.ObjectiveCount];
         FrontRank = 0;
         CrowdingDistance = 0;
         Evaluate(ref config);
@@ -22,16 +22,16 @@ public class RankedIndividual : Individual
         // Throws InvalidCastException when other is not a RankedIndividual.
         RankedIndividual typed = (RankedIndividual)other;//转为真正类型//
         fitness = new double[config.ObjectiveCount];
-        Genes = new double[config.ObjectiveCount];
-        for (int ii = 0; ii < config.ObjectiveCount; ii++) { fitness[ii] = typed.fitness[ii]; Genes[ii] = typed.Genes[ii]; }
+        Objectives = new double[config.ObjectiveCount];
+        for (int ii = 0; ii < config.ObjectiveCount; ii++) { fitness[ii] = typed.fitness[ii]; Objectives[ii] = typed.Objectives[ii]; }
         FrontRank = typed.FrontRank;
         CrowdingDistance = typed.CrowdingDistance;
     }
     public RankedIndividual(ref GaConfig config, RankedIndividual other) : base(ref config, other)
     {
         fitness = new double[config.ObjectiveCount];
-        Genes = new double[config.ObjectiveCount];
-        for (int ii = 0; ii < config.ObjectiveCount; ii++) { fitness[ii] = other.fitness[ii]; Genes[ii] = other.Genes[ii]; }
+        Objectives = new double[config.ObjectiveCount];
+        for (int ii = 0; ii < config.ObjectiveCount; ii++) { fitness[ii] = other.fitness[ii]; Objectives[ii] = other.Objectives[ii]; }
         FrontRank = other.FrontRank;
         CrowdingDistance = other.CrowdingDistance;
     }
@@ -126,9 +126,9 @@ public class RankedIndividual : Individual
         return false;
     }
     public void SetFitness(int index, double value) { fitness[index] = value; }
-    public void SetObjective(int index, double objective) { Genes[index] = objective; }
+    public void SetObjective(int index, double objective) { Objectives[index] = objective; }
     public double GetFitness(int ii) => fitness[ii];
-    public double GetObjective(int ii) => Genes[ii];
+    public double GetObjective(int ii) => Objectives[ii];
 
     public double GetViolation(int ii) => Violations[ii];
 
@@ -154,7 +154,7 @@ public class RankedIndividual : Individual
     /// </summary>
     public RankedIndividual CopyFrom(ref GaConfig config, RankedIndividual other)
     {
-        for (int ii = 0; ii < config.ObjectiveCount; ii++) { fitness[ii] = other.fitness[ii]; Genes[ii] = other.Genes[ii]; }
+        for (int ii = 0; ii < config.ObjectiveCount; ii++) { fitness[ii] = other.fitness[ii]; Objectives[ii] = other.Objectives[ii]; }
         FrontRank = other.FrontRank;
         CrowdingDistance = other.CrowdingDistance;
         return this;
@@ -162,7 +162,7 @@ public class RankedIndividual : Individual
     public RankedIndividual CopyFrom(ref GaConfig config, Individual other)
     {
         RankedIndividual typed = (RankedIndividual)other;//转为真正类型//
-        for (int ii = 0; ii < config.ObjectiveCount; ii++) { fitness[ii] = typed.fitness[ii]; Genes[ii] = typed.Genes[ii]; }
+        for (int ii = 0; ii < config.ObjectiveCount; ii++) { fitness[ii] = typed.fitness[ii]; Objectives[ii] = typed.Objectives[ii]; }
         FrontRank = typed.FrontRank;
         CrowdingDistance = typed.CrowdingDistance;
         return this;
