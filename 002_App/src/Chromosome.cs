@@ -143,7 +143,7 @@ public class Chromosome {//begin-class
             {
                // Steps by up to the gene's bias in either direction, then rounds and clamps back
                // into bounds.
-               this.genes[i] = this.genes[i] + config.Biases[i] * config.Random.NextUniform(-1.0, 1.0);
+               this.genes[i] = this.genes[i] + config.MutationParameters[i] * config.Random.NextUniform(-1.0, 1.0);
 
                if (config.GeneKinds[i] == ConstraintSpec.Fixed) this.genes[i] = (int)(this.genes[i] + 0.5);
 
@@ -169,8 +169,8 @@ public class Chromosome {//begin-class
 
       // Without biases the distribution index defaults to 20; a larger index keeps mutations
       // closer to the current value.
-      if (config.Biases == null) { eta = 20; }//end-if
-      else { eta = (int)config.Biases[0]; }//end-else
+      if (config.MutationParameters == null) { eta = 20; }//end-if
+      else { eta = (int)config.MutationParameters[0]; }//end-else
 
       for (int i = 0; i < config.DimensionCount; i++)
       {
@@ -235,7 +235,7 @@ public class Chromosome {//begin-class
       double maxx;
 
       // Unlike the mask overload, this one has no default and needs biases to be set.
-      int eta = (int)config.Biases[0];
+      int eta = (int)config.MutationParameters[0];
 
       minx = config.Bounds[index, 0];
       maxx = config.Bounds[index, 1];

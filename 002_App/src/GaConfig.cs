@@ -31,7 +31,7 @@ public class GaConfig
     public int TerminationLimit;
     public double CrossoverRate;
     public double MutationRate;
-    public double StepSize;
+    public double LocalSearchKeepRate;
 
     public double LocalSearchRate;
     public InitKind LocalSearchKind;
@@ -41,12 +41,12 @@ public class GaConfig
     public RepairMode GenerationModel;
     public ComparisonMode ConstraintHandling;
     public ReplacementKind ScalingKind;
-    public double[] Offsets;
-    public int[] Indices;
-    public double[] Deltas;
+    public double[] ScalingParameters;
+    public int[] SelectionParameters;
+    public double[] CrossoverParameters;
 
-    public double[] Weights;
-    public double[] Biases;
+    public double[] GenerationModelParameters;
+    public double[] MutationParameters;
     public int StallGenerations;
 
 
@@ -54,7 +54,7 @@ public class GaConfig
 
     public double[] StopLimits;
     public OptionKind[] StopRules;
-    public double Threshold;
+    public double GenerationGap;
 
     /// <summary>
     /// Maps normalised genes onto bounded values in CurrentValues for active dimensions, then calls

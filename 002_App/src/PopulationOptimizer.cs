@@ -70,16 +70,16 @@ public class PopulationOptimizer
         switch (Problem.SelectionKind)
         {
             case Category.Tournament:
-                Selector = new TournamentSelection(Problem.Indices[0], this);
+                Selector = new TournamentSelection(Problem.SelectionParameters[0], this);
                 break;
             case Category.Best:
                 Selector = new StochasticUniversalSampling(this);
                 break;
             case Category.Roulette:
-                Selector = new ShuffleGroupSelection(Problem.Indices[0], this);
+                Selector = new ShuffleGroupSelection(Problem.SelectionParameters[0], this);
                 break;
             case Category.Rank:
-                Selector = new ReplacementTournamentSelection(Problem.Indices[0], this);
+                Selector = new ReplacementTournamentSelection(Problem.SelectionParameters[0], this);
                 break;
             case Category.Random2:
                 Selector = new RouletteWheelSelection(this);
@@ -96,23 +96,23 @@ public class PopulationOptimizer
                 Crossover = new CutPointCrossover(2);
                 break;
             case CrossoverKind.Blend:
-                if (Problem.Deltas == null)
+                if (Problem.CrossoverParameters == null)
                 {
                     Crossover = new UniformCrossover();
                 }
                 else
                 {
-                    Crossover = new UniformCrossover(Problem.Deltas[0]);
+                    Crossover = new UniformCrossover(Problem.CrossoverParameters[0]);
                 }
                 break;
             case CrossoverKind.Simulated:
-                if (Problem.Deltas == null)
+                if (Problem.CrossoverParameters == null)
                 {
                     Crossover = new SimulatedBinaryCrossover();
                 }
                 else
                 {
-                    Crossover = new SimulatedBinaryCrossover(Problem.Deltas[0]);
+                    Crossover = new SimulatedBinaryCrossover(Problem.CrossoverParameters[0]);
                 }
                 break;
             default:
@@ -230,16 +230,16 @@ public class PopulationOptimizer
         switch (Problem.SelectionKind)
         {
             case Category.Tournament:
-                Selector = new TournamentSelection(Problem.Indices[0], this);
+                Selector = new TournamentSelection(Problem.SelectionParameters[0], this);
                 break;
             case Category.Best:
                 Selector = new StochasticUniversalSampling(this);
                 break;
             case Category.Roulette:
-                Selector = new ShuffleGroupSelection(Problem.Indices[0], this);
+                Selector = new ShuffleGroupSelection(Problem.SelectionParameters[0], this);
                 break;
             case Category.Rank:
-                Selector = new ReplacementTournamentSelection(Problem.Indices[0], this);
+                Selector = new ReplacementTournamentSelection(Problem.SelectionParameters[0], this);
                 break;
             case Category.Random2:
                 Selector = new RouletteWheelSelection(this);
@@ -257,23 +257,23 @@ public class PopulationOptimizer
                 Crossover = new CutPointCrossover(2);
                 break;
             case CrossoverKind.Blend:
-                if (Problem.Deltas == null)
+                if (Problem.CrossoverParameters == null)
                 {
                     Crossover = new UniformCrossover();
                 }
                 else
                 {
-                    Crossover = new UniformCrossover(Problem.Deltas[0]);
+                    Crossover = new UniformCrossover(Problem.CrossoverParameters[0]);
                 }
                 break;
             case CrossoverKind.Simulated:
-                if (Problem.Deltas == null)
+                if (Problem.CrossoverParameters == null)
                 {
                     Crossover = new SimulatedBinaryCrossover();
                 }
                 else
                 {
-                    Crossover = new SimulatedBinaryCrossover(Problem.Deltas[0]);
+                    Crossover = new SimulatedBinaryCrossover(Problem.CrossoverParameters[0]);
                 }
                 break;
             default:
@@ -583,10 +583,10 @@ public class PopulationOptimizer
                     if (Problem.Random.NextChance(Problem.LocalSearchRate))
                     {
                         noIterations += this.LocalSearch.Optimize(Offspring[i], pTemp, Visited);
-                        // With a probability of StepSize the refined result replaces the
+                        // With a probability of LocalSearchKeepRate the refined result replaces the
                         // offspring. Otherwise the offspring's genes are copied into a fresh
                         // individual that takes its place.
-                        if (Problem.Random.NextChance(Problem.StepSize))
+                        if (Problem.Random.NextChance(Problem.LocalSearchKeepRate))
                         {
                             this.Offspring[i] = pTemp;
                         }
@@ -726,7 +726,7 @@ public class PopulationOptimizer
 
 		// With a threshold of 1 the offspring become the next population outright, by swapping
 		// arrays without copying.
-		if (Math.Abs(Problem.Threshold - 1.0) <= 1e-10)  //Single parent approach
+		if (Math.Abs(Problem.GenerationGap - 1.0) <= 1e-10)  //Single parent approach
 		{
 			Individual[] temp = this.Offspring;
 			this.Offspring = this.Population;
@@ -749,9 +749,9 @@ public class PopulationOptimizer
 		newPart = new Individual[Problem.PopulationSize];
 
 
-		// Number of best parents kept. For N = 10 and Threshold 0.8, (int)(0.2*10) = 2 parents and
+		// Number of best parents kept. For N = 10 and GenerationGap 0.8, (int)(0.2*10) = 2 parents and
 		// 8 offspring survive.
-		int offspring = (int)((1.0 - Problem.Threshold) * Problem.PopulationSize);
+		int offspring = (int)((1.0 - Problem.GenerationGap) * Problem.PopulationSize);
 		for (j = 0; j < offspring; j++)
 		{
 			// QuickSort orders index arrays by ascending fitness, so reading from the end takes
@@ -974,7 +974,7 @@ public class PopulationOptimizer
                 }
                 break;
             case ReplacementKind.Sigma:
-                sigma = Problem.Offsets[0];
+                sigma = Problem.ScalingParameters[0];
                 squared = Math.Sqrt(this.FitnessVariance[0]);
                 for (j = 0; j < Problem.PopulationSize; j++)
                 {
@@ -1101,9 +1101,9 @@ public class PopulationOptimizer
 
 	public void ComputeDistances()
 	{
-		// Weights[0] is the sharing radius and Weights[1] the exponent of the sharing curve.
-		var staticPenalty = Problem.Weights[0];
-		var alpha = Problem.Weights[1];
+		// GenerationModelParameters[0] is the sharing radius and [1] the exponent of the sharing curve.
+		var sharingRadius = Problem.GenerationModelParameters[0];
+		var alpha = Problem.GenerationModelParameters[1];
 		// Sized N(N-1)/2, one slot per unordered pair. For N = 10 that is 45.
 		double[] distance = new double[Problem.PopulationSize * (Problem.PopulationSize - 1) / 2];
 
@@ -1127,11 +1127,11 @@ public class PopulationOptimizer
 
 				// store distance
 				var index = Problem.PopulationSize * i + (j - i - 1) - i * (i + 1) / 2;
-				if (dist < staticPenalty)
+				if (dist < sharingRadius)
 				{
 					// The sharing value falls from 1 at distance 0 to 0 at the radius. With radius
 					// 2 and alpha 1, a distance of 1 gives 0.5.
-					distance[index] = 1 - Math.Pow(dist / staticPenalty, alpha);
+					distance[index] = 1 - Math.Pow(dist / sharingRadius, alpha);
 				}
 				else
 				{
@@ -1162,7 +1162,7 @@ public class PopulationOptimizer
     
 	public void ClusterCentroids()
 	{
-		int peakNo = (int)Problem.Weights[0];
+		int peakNo = (int)Problem.GenerationModelParameters[0];
 		int k, i, j;
 		int bestIndex = 0;
 		int I;

@@ -35,8 +35,8 @@ public class SimulatedBinaryCrossover : Crossover
       Individual child2 = new Individual(ref config, parent2);
 
       // Distribution index, default 10; a larger value keeps children closer to the parents.
-      if (config.Deltas == null) temp = 10.0;
-      else temp = config.Deltas[1];
+      if (config.CrossoverParameters == null) temp = 10.0;
+      else temp = config.CrossoverParameters[1];
 
       // The pair was already chosen for crossover at the rate CrossoverRate by the caller.
       {

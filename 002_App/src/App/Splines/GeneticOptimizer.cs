@@ -182,27 +182,27 @@ namespace App.Splines
 			config.GenomeLength = 0;
 			config.ConstraintCount = config.GenomeLength;
 			config.TerminationLimit = generationCount;
-			config.Threshold = 0.9;
+			config.GenerationGap = 0.9;
 			config.GenerationModel = RepairMode.Linear;
-			config.Weights = null;
+			config.GenerationModelParameters = null;
 			config.SelectionKind = Category.Tournament;
-			config.Indices = new int[1]
+			config.SelectionParameters = new int[1]
 			{
 				2
 			};
 			config.CrossoverRate = crossover;
 			config.CrossoverKind = CrossoverKind.Simulated;
-			config.Deltas = new double[2]
+			config.CrossoverParameters = new double[2]
 			{
 				0.5,
 				10.0
 			};
 			config.MutationRate = mutation;
 			config.MutationKind = OperatorKind.Gaussian;
-			config.Biases = new double[config.DimensionCount];
+			config.MutationParameters = new double[config.DimensionCount];
 			for (int i = 0; i < config.DimensionCount; i++)
 			{
-				config.Biases[i] = 0.05 * (config.Bounds[i, 1] - config.Bounds[i, 0]);
+				config.MutationParameters[i] = 0.05 * (config.Bounds[i, 1] - config.Bounds[i, 0]);
 			}
 			config.ScalingKind = ReplacementKind.Elitist;
 			config.ConstraintHandling = ComparisonMode.None;
@@ -950,26 +950,26 @@ namespace App.Splines
 				config.ConstraintCount = config.GenomeLength;
 				config.PopulationSize = population;
 				config.TerminationLimit = generationCount;
-				config.Threshold = 0.9;
+				config.GenerationGap = 0.9;
 				config.GenerationModel = RepairMode.Linear;
-				config.Weights = null;
+				config.GenerationModelParameters = null;
 				config.SelectionKind = Category.Rank;
-				config.Indices = new int[1]
+				config.SelectionParameters = new int[1]
 				{
 					3
 				};
 				config.CrossoverRate = crossover;
 				config.CrossoverKind = CrossoverKind.Blend;
-				config.Deltas = new double[1]
+				config.CrossoverParameters = new double[1]
 				{
 					0.5
 				};
 				config.MutationRate = mutation;
 				config.MutationKind = OperatorKind.Gaussian;
-				config.Biases = new double[config.DimensionCount];
+				config.MutationParameters = new double[config.DimensionCount];
 				for (int i = 0; i < config.DimensionCount; i++)
 				{
-					config.Biases[i] = 0.01 * (config.Bounds[i, 1] - config.Bounds[i, 0]);
+					config.MutationParameters[i] = 0.01 * (config.Bounds[i, 1] - config.Bounds[i, 0]);
 				}
 				config.ScalingKind = ReplacementKind.Elitist;
 				config.ConstraintHandling = ComparisonMode.None;
