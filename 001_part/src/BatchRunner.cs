@@ -35,7 +35,7 @@ public sealed class BatchRunner
         for (int i = 0; i < ret.Length; i++)
         {
             ret[i] = new PatternSearchSolver(size);
-            ((IIndexedWorker)ret[i]).Offset = i;
+            ret[i].Offset = i;
         }
         return ret;
     }
@@ -87,7 +87,7 @@ public sealed class BatchRunner
     /// </summary>
     private static void RunWorker(object item)
     {
-        ((IIndexedWorker)(IBatchItem)item).Run();
+        ((IBatchItem)item).Run();
     }
 
     public static void DisposeAll(IBatchItem[] items)

@@ -843,23 +843,23 @@ internal sealed class PatternSearchSolver : IIndexedWorker, IDisposable, IBatchI
         }
 
         /// <summary>
-        /// The finalizer and Dispose both go through Dispose2.
+        /// The finalizer and Dispose both go through Dispose(bool).
         /// </summary>
         ~PatternSearchSolver()
         {
-                Dispose2(false);
+                Dispose(false);
         }
 
         public void Dispose()
         {
-                Dispose2(true);
+                Dispose(true);
         }
 
         /// <summary>
         /// Only the first call has an effect. cancelled is the Stop flag passed in by
         /// Run, so disposing during a run ends it at the next Stop check.
         /// </summary>
-        protected void Dispose2(bool disposing)
+        protected void Dispose(bool disposing)
         {
                 if (!disposed)
                 {
