@@ -26,12 +26,12 @@ internal sealed class FtpClient
         this.ftpPassword = ftpPassword;
     }
 
-    public void Download(string str1, string str2) {
+    public void Download(string remoteFile, string localFile) {
         try
         {
             // The URI joins the server string, a MessageTable entry and the remote path with no
             // further checks.
-            this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + str1);
+            this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + remoteFile);
             this.reqFTP.Credentials = new NetworkCredential(this.ftpUserName, this.ftpPassword);
             this.reqFTP.EnableSsl = true;
             // Binary transfer passes bytes unchanged. Passive mode has the client open the data
@@ -43,7 +43,7 @@ internal sealed class FtpClient
             this.response = (FtpWebResponse) this.reqFTP.GetResponse();
             this.ftpStream = this.response.GetResponseStream();
             // FileMode.Create truncates an existing local file before any bytes arrive.
-            FileStream stream = new FileStream(str2, FileMode.Create);
+            FileStream stream = new FileStream(localFile, FileMode.Create);
             byte[] buffer = new byte[this.bufferSize];
             // Read returns 0 only at end of stream, which ends the loop; a shorter count is
             // written as it comes.
@@ -69,7 +69,7 @@ internal sealed class FtpClient
             if (copyError != null)
             {
                 // A failure mid-copy leaves no truncated file, and is reported like the others.
-                File.Delete(str2);
+                File.Delete(localFile);
                 throw copyError;
             }
         }
@@ -110,8 +110,8 @@ internal sealed class FtpClient
     /// Nothing here catches a failure to open the request stream or the local file, so those
     /// exceptions reach the caller.
     /// </summary>
-    public void Upload(string str1, string str2) {
-        this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + str1);
+    public void Upload(string remoteFile, string localFile) {
+        this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + remoteFile);
         this.reqFTP.Credentials = new NetworkCredential(this.ftpUserName, this.ftpPassword);
         this.reqFTP.EnableSsl = true;
         this.reqFTP.UseBinary = true;
@@ -119,8 +119,8 @@ internal sealed class FtpClient
         this.reqFTP.KeepAlive = true;
         this.reqFTP.Method = MessageTable.Get(-265470830);
         this.ftpStream = this.reqFTP.GetRequestStream();
-        // FileMode.Open requires str2 to exist already.
-        FileStream stream = new FileStream(str2, FileMode.Open);
+        // FileMode.Open requires localFile to exist already.
+        FileStream stream = new FileStream(localFile, FileMode.Open);
         byte[] buffer = new byte[this.bufferSize];
         int count = stream.Read(buffer, 0, this.bufferSize);
         try
@@ -141,10 +141,10 @@ internal sealed class FtpClient
         this.reqFTP = null;
     }
 
-    public void MakeDirectory(string str1) {
+    public void MakeDirectory(string remoteDirectory) {
         try
         {
-            this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + str1);
+            this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + remoteDirectory);
             this.reqFTP.Credentials = new NetworkCredential(this.ftpUserName, this.ftpPassword);
             this.reqFTP.EnableSsl = true;
             this.reqFTP.UseBinary = true;
@@ -163,18 +163,18 @@ internal sealed class FtpClient
         }
     }
 
-    public void Rename(string str1, string str2) {
+    public void Rename(string remoteFile, string newName) {
         try
         {
-            this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + str1);
+            this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + remoteFile);
             this.reqFTP.Credentials = new NetworkCredential(this.ftpUserName, this.ftpPassword);
             this.reqFTP.EnableSsl = true;
             this.reqFTP.UseBinary = true;
             this.reqFTP.UsePassive = true;
             this.reqFTP.KeepAlive = true;
             this.reqFTP.Method = MessageTable.Get(-265470740);
-            // RenameTo carries the new name, while str1 is the current one.
-            this.reqFTP.RenameTo = str2;
+            // RenameTo carries the new name, while remoteFile is the current one.
+            this.reqFTP.RenameTo = newName;
             this.response = (FtpWebResponse) this.reqFTP.GetResponse();
             this.response.Close();
             this.reqFTP = null;
@@ -185,10 +185,10 @@ internal sealed class FtpClient
         }
     }
 
-    public void DeleteFile(string str1) {
+    public void DeleteFile(string remoteFile) {
         try
         {
-            this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + str1);
+            this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + remoteFile);
             this.reqFTP.Credentials = new NetworkCredential(this.ftpUserName, this.ftpPassword);
             this.reqFTP.EnableSsl = true;
             this.reqFTP.UseBinary = true;
@@ -209,8 +209,8 @@ internal sealed class FtpClient
     /// Returns null when reading the body fails. Errors from GetResponse are not caught and reach
     /// the caller.
     /// </summary>
-    public string ReadContent(string str1) {
-        this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + str1);
+    public string ReadContent(string remoteFile) {
+        this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + remoteFile);
         this.reqFTP.Credentials = new NetworkCredential(this.ftpUserName, this.ftpPassword);
         this.reqFTP.EnableSsl = true;
         this.reqFTP.UseBinary = true;
@@ -236,8 +236,8 @@ internal sealed class FtpClient
         return str;
     }
 
-    public string ReadContentLoop(string str1) {
-        this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + str1);
+    public string ReadContentLoop(string remoteFile) {
+        this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + remoteFile);
         this.reqFTP.Credentials = new NetworkCredential(this.ftpUserName, this.ftpPassword);
         this.reqFTP.EnableSsl = true;
         this.reqFTP.UseBinary = true;
@@ -268,11 +268,11 @@ internal sealed class FtpClient
         return str;
     }
 
-    public string[] ListDirectory(string str) {
+    public string[] ListDirectory(string remoteDirectory) {
 
         try
         {
-            this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + str);
+            this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + remoteDirectory);
             this.reqFTP.Credentials = new NetworkCredential(this.ftpUserName, this.ftpPassword);
             this.reqFTP.EnableSsl = true;
             this.reqFTP.UseBinary = true;
@@ -323,10 +323,10 @@ internal sealed class FtpClient
     /// <summary>
     /// Same flow as ListDirectory with a different method; each element is one raw listing line.
     /// </summary>
-    public string[] ListDirectoryDetails(string str) {
+    public string[] ListDirectoryDetails(string remoteDirectory) {
         try
         {
-            this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + str);
+            this.reqFTP = (FtpWebRequest) WebRequest.Create(this.ftpServerIP + MessageTable.Get(-265480186) + remoteDirectory);
             this.reqFTP.Credentials = new NetworkCredential(this.ftpUserName, this.ftpPassword);
             this.reqFTP.EnableSsl = true;
             this.reqFTP.UseBinary = true;
