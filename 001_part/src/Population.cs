@@ -446,69 +446,69 @@ public class Population
         return this.MinObjectiveChange[0];
     }
 
-    public void WriteIteration(int tda)
+    public void WriteIteration(int value)
     {
-        this.Iteration = tda;
+        this.Iteration = value;
     }
 
-    public void WriteMinFitness(double tda)
+    public void WriteMinFitness(double value)
     {
-        this.MinFitness[0] = tda;
+        this.MinFitness[0] = value;
     }
 
-    public void WriteMaxFitness(double tda)
+    public void WriteMaxFitness(double value)
     {
-        this.MaxFitness[0] = tda;
+        this.MaxFitness[0] = value;
     }
 
-    public void WriteMeanFitness(double tda)
+    public void WriteMeanFitness(double value)
     {
-        this.MeanFitness[0] = tda;
+        this.MeanFitness[0] = value;
     }
 
-    public void WriteMinObjective(double tda)
+    public void WriteMinObjective(double value)
     {
-        this.MinObjective[0] = tda;
+        this.MinObjective[0] = value;
     }
 
-    public void WriteMaxObjective(double tda)
+    public void WriteMaxObjective(double value)
     {
-        this.MaxObjective[0] = tda;
+        this.MaxObjective[0] = value;
     }
 
-    public void WriteMeanObjective(double tda)
+    public void WriteMeanObjective(double value)
     {
-        this.MeanObjective[0] = tda;
+        this.MeanObjective[0] = value;
     }
 
-    public void WriteObjectiveVariance(double tda)
+    public void WriteObjectiveVariance(double value)
     {
-        this.ObjectiveVariance[0] = tda;
+        this.ObjectiveVariance[0] = value;
     }
 
-    public void WriteMeanFitnessChange(double tda)
+    public void WriteMeanFitnessChange(double value)
     {
-        this.MeanFitnessChange[0] = tda;
+        this.MeanFitnessChange[0] = value;
     }
 
-    public void WriteMinFitnessChange(double tda)
+    public void WriteMinFitnessChange(double value)
     {
-        this.MinFitnessChange[0] = tda;
+        this.MinFitnessChange[0] = value;
     }
 
-    public void WriteVarianceChange(double tda)
+    public void WriteVarianceChange(double value)
     {
-        this.VarianceChange[0] = tda;
+        this.VarianceChange[0] = value;
     }
 
-    public void WriteMeanObjectiveChange(double tda)
+    public void WriteMeanObjectiveChange(double value)
     {
-        this.MeanObjectiveChange[0] = tda;
+        this.MeanObjectiveChange[0] = value;
     }
 
-    public void WriteMinObjectiveChange(double tda)
+    public void WriteMinObjectiveChange(double value)
     {
-        this.MinObjectiveChange[0] = tda;
+        this.MinObjectiveChange[0] = value;
     }
 
     public double GetIndividualValue(int rd)
@@ -597,7 +597,7 @@ public class Population
     /// </summary>
     public int RepairPopulation()
     {
-        int num2 = 0;
+        int iterations = 0;
         Individual candidate = new Individual(ref this.Config);
         if ((this.Config.Feasibility == 0) && (this.Config.Parameters != ParameterSpec.None))
         {
@@ -605,8 +605,7 @@ public class Population
             {
                 if (this.Config.Random.Flip(this.Config.ScaleFactor))
                 {
-                    int num3 = this.Repair.Optimize(this.Offspring[i], candidate, this.VariableFlags);
-                    num2 += num3;
+                    iterations += this.Repair.Optimize(this.Offspring[i], candidate, this.VariableFlags);
                     // With probability RestartThreshold the repaired genes are kept. Otherwise the
                     // offspring's own genes are copied into the candidate before it takes the
                     // slot.
@@ -627,7 +626,7 @@ public class Population
                 }
             }
         }
-        return num2;
+        return iterations;
     }
 
     /// <summary>
@@ -638,107 +637,106 @@ public class Population
     {
         if ((this.Config.Layout == LayoutKind.Tournament) && (this.Config.Representation == MutationKind.Stochastic))
         {
-            int index2;
-            // numArray counts entries per score, and numArray2 holds the candidate codes for score
-            // s in row s − 1. Each row has room for all 2·StartIndex candidates.
-            int[] numArray = new int[10];
-            int[,] numArray2 = new int[10, 2 * this.Config.StartIndex];
+            int slot;
+            // scoreCounts counts entries per score, and scoreMembers holds the candidate codes for
+            // score s in row s − 1. Each row has room for all 2·StartIndex candidates.
+            int[] scoreCounts = new int[10];
+            int[,] scoreMembers = new int[10, 2 * this.Config.StartIndex];
             for (int i = 0; i < 10; i++)
             {
-                numArray[i] = 0;
+                scoreCounts[i] = 0;
             }
             // Each parent and each offspring meets 10 opponents drawn from a joined pool of
             // 2·StartIndex. A draw k ≥ StartIndex means Offspring[k − StartIndex], and a draw may
             // hit the candidate itself. The score counts opponents whose auxiliary value is at
             // most as large as the candidate's own, since a larger value is fitter.
-            for (index2 = 0; index2 < this.Config.StartIndex; index2++)
+            for (slot = 0; slot < this.Config.StartIndex; slot++)
             {
-                int num4;
-                int index3 = 0;
+                int opponent;
+                int score = 0;
                 for (int j = 0; j < 10; j++)
                 {
-                    num4 = (int) this.Config.Random.Next(0.0, (double) (2 * this.Config.StartIndex));
-                    if (num4 < this.Config.StartIndex)
+                    opponent = (int) this.Config.Random.Next(0.0, (double) (2 * this.Config.StartIndex));
+                    if (opponent < this.Config.StartIndex)
                     {
-                        if (this.Individuals[index2].GetAuxiliaryValue() >= this.Individuals[num4].GetAuxiliaryValue())
+                        if (this.Individuals[slot].GetAuxiliaryValue() >= this.Individuals[opponent].GetAuxiliaryValue())
                         {
-                            index3++;
+                            score++;
                         }
                         continue;
                     }
-                    num4 -= this.Config.StartIndex;
-                    if (this.Individuals[index2].GetAuxiliaryValue() >= this.Offspring[num4].GetAuxiliaryValue())
+                    opponent -= this.Config.StartIndex;
+                    if (this.Individuals[slot].GetAuxiliaryValue() >= this.Offspring[opponent].GetAuxiliaryValue())
                     {
-                        index3++;
+                        score++;
                     }
                 }
                 // A score of 0 is not recorded, so that candidate can never be picked.
-                if (index3 != 0)
+                if (score != 0)
                 {
-                    numArray2[index3 - 1, numArray[index3 - 1]] = index2;
-                    numArray[index3 - 1]++;
+                    scoreMembers[score - 1, scoreCounts[score - 1]] = slot;
+                    scoreCounts[score - 1]++;
                 }
-                index3 = 0;
+                score = 0;
                 for (int j = 0; j < 10; j++)
                 {
-                    num4 = (int) this.Config.Random.Next(0.0, (double) (2 * this.Config.StartIndex));
-                    if (num4 < this.Config.StartIndex)
+                    opponent = (int) this.Config.Random.Next(0.0, (double) (2 * this.Config.StartIndex));
+                    if (opponent < this.Config.StartIndex)
                     {
-                        if (this.Offspring[index2].GetAuxiliaryValue() >= this.Individuals[num4].GetAuxiliaryValue())
+                        if (this.Offspring[slot].GetAuxiliaryValue() >= this.Individuals[opponent].GetAuxiliaryValue())
                         {
-                            index3++;
+                            score++;
                         }
                         continue;
                     }
-                    num4 -= this.Config.StartIndex;
-                    if (this.Offspring[index2].GetAuxiliaryValue() >= this.Offspring[num4].GetAuxiliaryValue())
+                    opponent -= this.Config.StartIndex;
+                    if (this.Offspring[slot].GetAuxiliaryValue() >= this.Offspring[opponent].GetAuxiliaryValue())
                     {
-                        index3++;
+                        score++;
                     }
                 }
-                if (index3 != 0)
+                if (score != 0)
                 {
                     // Offspring are stored as StartIndex + i to tell them apart from parents.
-                    numArray2[index3 - 1, numArray[index3 - 1]] = this.Config.StartIndex + index2;
-                    numArray[index3 - 1]++;
+                    scoreMembers[score - 1, scoreCounts[score - 1]] = this.Config.StartIndex + slot;
+                    scoreCounts[score - 1]++;
                 }
             }
-            Individual[] axArray = new Individual[this.Config.StartIndex];
-            index2 = 0;
+            Individual[] nextGeneration = new Individual[this.Config.StartIndex];
+            slot = 0;
             // Rows are drained from score 10 downward until StartIndex members are taken. Within a
             // row, candidates come in index order, with each parent ahead of the offspring of the
             // same index.
-            int index = 9;
-            while (index >= 0)
+            int row = 9;
+            while (row >= 0)
             {
-                for (int j = 0; j < numArray[index]; j++)
+                for (int j = 0; j < scoreCounts[row]; j++)
                 {
-                    if (numArray2[index, j] < this.Config.StartIndex)
+                    if (scoreMembers[row, j] < this.Config.StartIndex)
                     {
-                        axArray[index2] = new Individual(ref this.Config, this.Individuals[numArray2[index, j]]);
+                        nextGeneration[slot] = new Individual(ref this.Config, this.Individuals[scoreMembers[row, j]]);
                     }
                     else
                     {
-                        int[,] numArray3 = numArray2;
                         // Decodes the offspring index in place; the table is not read again
                         // afterwards.
-                        numArray3[index, j] -= this.Config.StartIndex;
-                        axArray[index2] = new Individual(ref this.Config, this.Offspring[numArray2[index, j]]);
+                        scoreMembers[row, j] -= this.Config.StartIndex;
+                        nextGeneration[slot] = new Individual(ref this.Config, this.Offspring[scoreMembers[row, j]]);
                     }
-                    index2++;
-                    if (index2 == this.Config.StartIndex)
+                    slot++;
+                    if (slot == this.Config.StartIndex)
                     {
                         break;
                     }
                 }
-                if (index2 == this.Config.StartIndex)
+                if (slot == this.Config.StartIndex)
                 {
                     break;
                 }
-                index--;
+                row--;
             }
-            this.Individuals = axArray;
-            axArray = null;
+            this.Individuals = nextGeneration;
+            nextGeneration = null;
         }
         else
         {
@@ -746,39 +744,39 @@ public class Population
             // become the buffer for the next offspring.
             if (Math.Abs((double) (this.Config.Threshold - 1.0)) <= 1E-10)
             {
-                Individual[] axArray3 = this.Offspring;
+                Individual[] swap = this.Offspring;
                 this.Offspring = this.Individuals;
-                this.Individuals = axArray3;
+                this.Individuals = swap;
             }
             else
             {
-                int num6;
-                int[] numArray4 = new int[this.Config.StartIndex];
-                int[] numArray5 = new int[this.Config.StartIndex];
+                int slot;
+                int[] offspringOrder = new int[this.Config.StartIndex];
+                int[] parentOrder = new int[this.Config.StartIndex];
                 for (int i = 0; i < this.Config.StartIndex; i++)
                 {
-                    numArray4[i] = i;
-                    numArray5[i] = i;
+                    offspringOrder[i] = i;
+                    parentOrder[i] = i;
                 }
                 // Sorts the index arrays, not the members, ascending by auxiliary value.
-                this.QuickSort(this.Offspring, numArray4, 0, this.Config.StartIndex - 1);
-                this.QuickSort(this.Individuals, numArray5, 0, this.Config.StartIndex - 1);
-                Individual[] axArray = new Individual[this.Config.StartIndex];
+                this.QuickSort(this.Offspring, offspringOrder, 0, this.Config.StartIndex - 1);
+                this.QuickSort(this.Individuals, parentOrder, 0, this.Config.StartIndex - 1);
+                Individual[] nextGeneration = new Individual[this.Config.StartIndex];
                 // Worked example: StartIndex 8 and Threshold 0.75 give (int)(0.25 × 8) = 2. That
                 // takes the 2 parents with the largest auxiliary values, then the 6 offspring with
                 // the largest ones. The cast truncates, so a product just under a whole number
                 // rounds down.
-                int num5 = (int) ((1.0 - this.Config.Threshold) * this.Config.StartIndex);
-                for (num6 = 0; num6 < num5; num6++)
+                int keptParents = (int) ((1.0 - this.Config.Threshold) * this.Config.StartIndex);
+                for (slot = 0; slot < keptParents; slot++)
                 {
-                    axArray[num6] = new Individual(ref this.Config, this.Individuals[numArray5[(this.Config.StartIndex - 1) - num6]]);
+                    nextGeneration[slot] = new Individual(ref this.Config, this.Individuals[parentOrder[(this.Config.StartIndex - 1) - slot]]);
                 }
-                for (num6 = num5; num6 < this.Config.StartIndex; num6++)
+                for (slot = keptParents; slot < this.Config.StartIndex; slot++)
                 {
-                    axArray[num6] = new Individual(ref this.Config, this.Offspring[numArray4[((this.Config.StartIndex - 1) - num6) + num5]]);
+                    nextGeneration[slot] = new Individual(ref this.Config, this.Offspring[offspringOrder[((this.Config.StartIndex - 1) - slot) + keptParents]]);
                 }
-                this.Individuals = axArray;
-                axArray = null;
+                this.Individuals = nextGeneration;
+                nextGeneration = null;
             }
         }
     }
@@ -897,30 +895,30 @@ public class Population
     /// </summary>
     public void ComputeFitnessStatistics()
     {
-        double num3 = this.MeanFitness[0];
-        double num = 1.0 / (1.0 * this.Config.StartIndex);
-        double num2 = this.MinFitness[0];
-        int index = 0;
-        int num5 = 0;
-        this.MeanFitness[0] = num * this.Offspring[0].GetFitness();
+        double oldMean = this.MeanFitness[0];
+        double weight = 1.0 / (1.0 * this.Config.StartIndex);
+        double oldMin = this.MinFitness[0];
+        int minIndex = 0;
+        int maxIndex = 0;
+        this.MeanFitness[0] = weight * this.Offspring[0].GetFitness();
         for (int i = 1; i < this.Config.StartIndex; i++)
         {
-            this.MeanFitness[0] += num * this.Offspring[i].GetFitness();
-            // The argument order decides which extreme lands in index and which in num5. Swapping
-            // the arguments swaps MinFitness and MaxFitness.
-            if (this.Offspring[0].IsPreferred(ref this.Config, this.Offspring[i], this.Offspring[index]))
+            this.MeanFitness[0] += weight * this.Offspring[i].GetFitness();
+            // The argument order decides which extreme lands in minIndex and which in maxIndex.
+            // Swapping the arguments swaps MinFitness and MaxFitness.
+            if (this.Offspring[0].IsPreferred(ref this.Config, this.Offspring[i], this.Offspring[minIndex]))
             {
-                index = i;
+                minIndex = i;
             }
-            if (this.Offspring[0].IsPreferred(ref this.Config, this.Offspring[num5], this.Offspring[i]))
+            if (this.Offspring[0].IsPreferred(ref this.Config, this.Offspring[maxIndex], this.Offspring[i]))
             {
-                num5 = i;
+                maxIndex = i;
             }
         }
-        this.MinFitness[0] = this.Offspring[index].GetFitness();
-        this.MaxFitness[0] = this.Offspring[num5].GetFitness();
-        this.MinFitnessChange[0] = Math.Abs((double) (num2 - this.MinFitness[0]));
-        this.MeanFitnessChange[0] = Math.Abs((double) (num3 - this.MeanFitness[0]));
+        this.MinFitness[0] = this.Offspring[minIndex].GetFitness();
+        this.MaxFitness[0] = this.Offspring[maxIndex].GetFitness();
+        this.MinFitnessChange[0] = Math.Abs((double) (oldMin - this.MinFitness[0]));
+        this.MeanFitnessChange[0] = Math.Abs((double) (oldMean - this.MeanFitness[0]));
     }
 
     /// <summary>
@@ -929,37 +927,37 @@ public class Population
     /// </summary>
     public void ComputeObjectiveStatistics()
     {
-        double num3 = this.MeanObjective[0];
-        double num4 = this.ObjectiveVariance[0];
-        double num = 1.0 / (1.0 * this.Config.StartIndex);
-        double num2 = this.MinObjective[0];
-        int index = 0;
-        int num6 = 0;
-        this.ObjectiveVariance[0] = num * this.Offspring[0].GetAuxiliaryValue() * this.Offspring[0].GetAuxiliaryValue();
-        this.MeanObjective[0] = num * this.Offspring[0].GetAuxiliaryValue();
+        double oldMean = this.MeanObjective[0];
+        double oldVariance = this.ObjectiveVariance[0];
+        double weight = 1.0 / (1.0 * this.Config.StartIndex);
+        double oldMin = this.MinObjective[0];
+        int minIndex = 0;
+        int maxIndex = 0;
+        this.ObjectiveVariance[0] = weight * this.Offspring[0].GetAuxiliaryValue() * this.Offspring[0].GetAuxiliaryValue();
+        this.MeanObjective[0] = weight * this.Offspring[0].GetAuxiliaryValue();
         for (int i = 1; i < this.Config.StartIndex; i++)
         {
-            this.MeanObjective[0] += num * this.Offspring[i].GetAuxiliaryValue();
-            this.ObjectiveVariance[0] += num * this.Offspring[i].GetAuxiliaryValue() * this.Offspring[i].GetAuxiliaryValue();
-            if (this.RankingMethod.CompareFitness(ref this.Config, this.Offspring[i], this.Offspring[index]) != 0)
+            this.MeanObjective[0] += weight * this.Offspring[i].GetAuxiliaryValue();
+            this.ObjectiveVariance[0] += weight * this.Offspring[i].GetAuxiliaryValue() * this.Offspring[i].GetAuxiliaryValue();
+            if (this.RankingMethod.CompareFitness(ref this.Config, this.Offspring[i], this.Offspring[minIndex]) != 0)
             {
-                index = i;
+                minIndex = i;
             }
-            if (this.RankingMethod.CompareFitness(ref this.Config, this.Offspring[num6], this.Offspring[i]) != 0)
+            if (this.RankingMethod.CompareFitness(ref this.Config, this.Offspring[maxIndex], this.Offspring[i]) != 0)
             {
-                num6 = i;
+                maxIndex = i;
             }
         }
         // Population variance, computed as E[x²] − mean². Example: values 1 and 3 give 5 − 4 = 1.
         this.ObjectiveVariance[0] -= this.MeanObjective[0] * this.MeanObjective[0];
-        this.MinObjective[0] = this.Offspring[index].GetAuxiliaryValue();
-        this.MaxObjective[0] = this.Offspring[num6].GetAuxiliaryValue();
+        this.MinObjective[0] = this.Offspring[minIndex].GetAuxiliaryValue();
+        this.MaxObjective[0] = this.Offspring[maxIndex].GetAuxiliaryValue();
         // Best refers to the offspring object itself, not a copy, so it changes whenever that
         // object changes.
-        this.Best = this.Offspring[index];
-        this.MinObjectiveChange[0] = Math.Abs((double) (num2 - this.MinObjective[0]));
-        this.MeanObjectiveChange[0] = Math.Abs((double) (num3 - this.MeanObjective[0]));
-        this.VarianceChange[0] = Math.Abs((double) (num4 - this.ObjectiveVariance[0]));
+        this.Best = this.Offspring[minIndex];
+        this.MinObjectiveChange[0] = Math.Abs((double) (oldMin - this.MinObjective[0]));
+        this.MeanObjectiveChange[0] = Math.Abs((double) (oldMean - this.MeanObjective[0]));
+        this.VarianceChange[0] = Math.Abs((double) (oldVariance - this.ObjectiveVariance[0]));
     }
 
     /// <summary>
@@ -968,57 +966,57 @@ public class Population
     /// </summary>
     public void ApplyRankScaling()
     {
-        double num = 0.0;
-        int[] numArray = new int[this.Config.StartIndex];
+        double value = 0.0;
+        int[] order = new int[this.Config.StartIndex];
         switch (this.Config.Ranking)
         {
             case DistributionKind.Rank:
             {
                 for (int i = 0; i < this.Config.StartIndex; i++)
                 {
-                    numArray[i] = i;
+                    order[i] = i;
                 }
-                this.QuickSort(this.Offspring, numArray, 0, this.Config.StartIndex - 1);
-                num = 1.0 * this.Config.StartIndex;
+                this.QuickSort(this.Offspring, order, 0, this.Config.StartIndex - 1);
+                value = 1.0 * this.Config.StartIndex;
                 // Rank scaling gives the largest value StartIndex and each step down one less.
                 // When CompareFitness returns 0 for neighbours, the lower one gets the same
                 // number. Example with three distinct values: 3, 2, 1.
-                this.Offspring[numArray[this.Config.StartIndex - 1]].SetAuxiliaryValue(ref this.Config, num);
+                this.Offspring[order[this.Config.StartIndex - 1]].SetAuxiliaryValue(ref this.Config, value);
                 for (int i = this.Config.StartIndex - 2; i >= 0; i--)
                 {
-                    if (this.RankingMethod.CompareFitness(ref this.Config, this.Offspring[numArray[i + 1]], this.Offspring[numArray[i]]) != 0)
+                    if (this.RankingMethod.CompareFitness(ref this.Config, this.Offspring[order[i + 1]], this.Offspring[order[i]]) != 0)
                     {
-                        num = this.Offspring[numArray[i + 1]].GetAuxiliaryValue() - 1.0;
+                        value = this.Offspring[order[i + 1]].GetAuxiliaryValue() - 1.0;
                     }
-                    this.Offspring[numArray[i]].SetAuxiliaryValue(ref this.Config, num);
+                    this.Offspring[order[i]].SetAuxiliaryValue(ref this.Config, value);
                 }
                 return;
             }
             case DistributionKind.Sigma:
             {
-                double num2 = this.Config.Weights[0];
-                double d = Math.Sqrt(this.ObjectiveVariance[0]);
+                double c = this.Config.Weights[0];
+                double sigma = Math.Sqrt(this.ObjectiveVariance[0]);
                 for (int i = 0; i < this.Config.StartIndex; i++)
                 {
-                    if (d >= 0.0001)
+                    if (sigma >= 0.0001)
                     {
-                        double num5 = num2 * d;
+                        double cSigma = c * sigma;
                         // Sigma scaling with c = Weights[0] is (x − mean + cσ)/(cσ). Example: c 2,
                         // σ 1, mean 10 and x 11 give 3/2 = 1.5. Anything below mean − cσ would go
                         // negative and is set to 0.1 instead.
-                        num = ((this.Offspring[i].GetAuxiliaryValue() - this.MeanObjective[0]) + num5) / num5;
+                        value = ((this.Offspring[i].GetAuxiliaryValue() - this.MeanObjective[0]) + cSigma) / cSigma;
                     }
                     else
                     {
                         // With σ under 1e−4, all values are close to the mean, so this gives about
                         // 1 for each.
-                        num = (this.Offspring[i].GetAuxiliaryValue() + this.MeanObjective[0]) / (2.0 * this.MeanObjective[0]);
+                        value = (this.Offspring[i].GetAuxiliaryValue() + this.MeanObjective[0]) / (2.0 * this.MeanObjective[0]);
                     }
-                    if (num < 0.0)
+                    if (value < 0.0)
                     {
-                        num = 0.1;
+                        value = 0.1;
                     }
-                    this.Offspring[i].SetAuxiliaryValue(ref this.Config, num);
+                    this.Offspring[i].SetAuxiliaryValue(ref this.Config, value);
                 }
                 return;
             }
@@ -1029,95 +1027,95 @@ public class Population
         {
             for (int i = 0; i < this.Config.StartIndex; i++)
             {
-                num = this.Offspring[i].GetAuxiliaryValue() - this.MaxObjective[0];
-                this.Offspring[i].SetAuxiliaryValue(ref this.Config, num);
+                value = this.Offspring[i].GetAuxiliaryValue() - this.MaxObjective[0];
+                this.Offspring[i].SetAuxiliaryValue(ref this.Config, value);
             }
         }
     }
 
     /// <summary>
-    /// Sorts rda[tda..ids] ascending by the auxiliary value of dso[rda[k]]; dso itself is left
-    /// untouched.
+    /// Sorts order[low..high] ascending by the auxiliary value of members[order[k]]; members
+    /// itself is left untouched.
     /// </summary>
-    private void QuickSort(Individual[] dso, int[] rda, int tda, int ids)
+    private void QuickSort(Individual[] members, int[] order, int low, int high)
     {
-        if (tda < ids)
+        if (low < high)
         {
-            int num = this.Partition(dso, rda, tda, ids);
-            this.QuickSort(dso, rda, tda, num - 1);
-            this.QuickSort(dso, rda, num + 1, ids);
+            int pivot = this.Partition(members, order, low, high);
+            this.QuickSort(members, order, low, pivot - 1);
+            this.QuickSort(members, order, pivot + 1, high);
         }
     }
 
-    private int Partition(Individual[] odso, int[] rda, int tda, int ids)
+    private int Partition(Individual[] members, int[] order, int low, int high)
     {
         // The pivot is the first element of the range. On exit, every position left of the
         // returned index holds a value ≤ pivot and every position to the right holds a larger one.
-        int num = tda + 1;
-        double num2 = odso[rda[tda]].GetAuxiliaryValue();
-        int num4 = ids;
-        while (num <= num4)
+        int left = low + 1;
+        double pivotValue = members[order[low]].GetAuxiliaryValue();
+        int right = high;
+        while (left <= right)
         {
-            while ((num <= num4) && (odso[rda[num]].GetAuxiliaryValue() <= num2))
+            while ((left <= right) && (members[order[left]].GetAuxiliaryValue() <= pivotValue))
             {
-                num++;
+                left++;
             }
-            while ((num <= num4) && (odso[rda[num4]].GetAuxiliaryValue() > num2))
+            while ((left <= right) && (members[order[right]].GetAuxiliaryValue() > pivotValue))
             {
-                num4--;
+                right--;
             }
-            if (num < num4)
+            if (left < right)
             {
-                int num3 = rda[num];
-                rda[num] = rda[num4];
-                rda[num4] = num3;
-                num++;
-                num4--;
+                int temp = order[left];
+                order[left] = order[right];
+                order[right] = temp;
+                left++;
+                right--;
             }
         }
-        // num4 ends on the last element ≤ pivot, so swapping the pivot there puts it in its final
+        // right ends on the last element ≤ pivot, so swapping the pivot there puts it in its final
         // place.
-        int num5 = rda[tda];
-        rda[tda] = rda[num4];
-        rda[num4] = num5;
-        return num4;
+        int pivotEntry = order[low];
+        order[low] = order[right];
+        order[right] = pivotEntry;
+        return right;
     }
 
     /// <summary>
-    /// Pins variable tda to Best's current value in every member, once; repeat calls do nothing
+    /// Pins the variable to Best's current value in every member, once; repeat calls do nothing
     /// while the flag is 1. Applies only to Feasibility 0 with Standard layout.
     /// </summary>
-    public void ActivateVariable(int tda)
+    public void ActivateVariable(int variable)
     {
-        if (((this.Config.Feasibility == 0) && (this.Config.Layout == LayoutKind.Standard)) && (this.VariableFlags[tda] == 0))
+        if (((this.Config.Feasibility == 0) && (this.Config.Layout == LayoutKind.Standard)) && (this.VariableFlags[variable] == 0))
         {
-            this.VariableFlags[tda] = 1;
+            this.VariableFlags[variable] = 1;
             for (int i = 0; i < this.Config.StartIndex; i++)
             {
-                this.Individuals[i].AssignGene(tda, this.Best.ReadGene(tda));
-                this.Offspring[i].AssignGene(tda, this.Best.ReadGene(tda));
+                this.Individuals[i].AssignGene(variable, this.Best.ReadGene(variable));
+                this.Offspring[i].AssignGene(variable, this.Best.ReadGene(variable));
             }
         }
     }
 
-    public void DeactivateVariable(int tda)
+    public void DeactivateVariable(int variable)
     {
         // The flag is cleared in every mode, but genes are redrawn only in the mode where
         // ActivateVariable pins them.
-        this.VariableFlags[tda] = 0;
+        this.VariableFlags[variable] = 0;
         if ((this.Config.Feasibility == 0) && (this.Config.Layout == LayoutKind.Standard))
         {
             for (int i = 0; i < this.Config.StartIndex; i++)
             {
-                this.Individuals[i].RandomizeGene(ref this.Config, tda);
-                this.Offspring[i].RandomizeGene(ref this.Config, tda);
+                this.Individuals[i].RandomizeGene(ref this.Config, variable);
+                this.Offspring[i].RandomizeGene(ref this.Config, variable);
             }
         }
     }
 
-    public Individual GetIndividual(int tda)
+    public Individual GetIndividual(int index)
     {
-        return this.Individuals[tda];
+        return this.Individuals[index];
     }
 
     /// <summary>
@@ -1127,53 +1125,53 @@ public class Population
     /// </summary>
     public void ApplyFitnessSharing()
     {
-        double num = this.Config.Scales[0];
-        double num2 = this.Config.Scales[1];
+        double sigma = this.Config.Scales[0];
+        double alpha = this.Config.Scales[1];
         // Each unordered pair is computed once and stored in a packed triangle of N(N − 1)/2
         // entries, row by row: (0,1), (0,2), (0,3), (1,2), and so on.
-        double[] numArray = new double[(this.Config.StartIndex * (this.Config.StartIndex - 1)) / 2];
-        int num4 = 0;
+        double[] sharing = new double[(this.Config.StartIndex * (this.Config.StartIndex - 1)) / 2];
+        int pair = 0;
         for (int i = 0; i < this.Config.StartIndex; i++)
         {
-            int num7;
-            int index = i + 1;
-            double num5 = 0.0;
-            double num6 = 1.0;
-            while (index < this.Config.StartIndex)
+            int k;
+            int other = i + 1;
+            double distance = 0.0;
+            double nicheCount = 1.0;
+            while (other < this.Config.StartIndex)
             {
-                num5 = 0.0;
-                for (num7 = 0; num7 < this.Config.VariableCount; num7++)
+                distance = 0.0;
+                for (k = 0; k < this.Config.VariableCount; k++)
                 {
-                    double num9 = this.Offspring[i].ReadGene(num7);
-                    double num10 = this.Offspring[index].ReadGene(num7);
-                    num5 += (num9 - num10) * (num9 - num10);
+                    double gene = this.Offspring[i].ReadGene(k);
+                    double otherGene = this.Offspring[other].ReadGene(k);
+                    distance += (gene - otherGene) * (gene - otherGene);
                 }
-                num5 = Math.Sqrt(num5);
-                if (num5 < num)
+                distance = Math.Sqrt(distance);
+                if (distance < sigma)
                 {
-                    numArray[num4] = 1.0 - Math.Pow((double) (num5 / num), num2);
+                    sharing[pair] = 1.0 - Math.Pow((double) (distance / sigma), alpha);
                 }
                 else
                 {
-                    numArray[num4] = 0.0;
+                    sharing[pair] = 0.0;
                 }
-                num6 += numArray[num4++];
-                index++;
+                nicheCount += sharing[pair++];
+                other++;
             }
             // Pairs (j, i) with j < i were stored while row j was handled, so they can be read
             // back here. Row j starts at N·j − j(j + 1)/2, which gives the index below. Example
             // with N 4: pair (1, 3) sits at 4 + 1 − 1 = 4.
-            index = 0;
-            while (index < i)
+            other = 0;
+            while (other < i)
             {
-                num7 = (this.Config.StartIndex * index) + ((i - index) - 1) - ((index * (index + 1)) / 2);
-                num6 += numArray[num7];
-                index++;
+                k = (this.Config.StartIndex * other) + ((i - other) - 1) - ((other * (other + 1)) / 2);
+                nicheCount += sharing[k];
+                other++;
             }
             // The constructors run rank scaling before sharing, so the values divided here are the
             // scaled ones.
-            double num11 = this.Offspring[i].GetAuxiliaryValue() / num6;
-            this.Offspring[i].SetAuxiliaryValue(ref this.Config, num11);
+            double shared = this.Offspring[i].GetAuxiliaryValue() / nicheCount;
+            this.Offspring[i].SetAuxiliaryValue(ref this.Config, shared);
         }
     }
 
@@ -1184,46 +1182,46 @@ public class Population
     /// </summary>
     public void ApplyCrowding()
     {
-        int num = (int) this.Config.Scales[0];
-        Individual[] axArray = new Individual[this.Config.StartIndex];
+        int drawCount = (int) this.Config.Scales[0];
+        Individual[] nextGeneration = new Individual[this.Config.StartIndex];
         for (int i = 0; i < this.Config.StartIndex; i++)
         {
-            axArray[i] = new Individual(ref this.Config, this.Individuals[i]);
+            nextGeneration[i] = new Individual(ref this.Config, this.Individuals[i]);
         }
         // The starting bound is the squared diagonal of the variable box, so any member closer
         // than that corner-to-corner distance is accepted.
-        double num2 = 0.0;
+        double diagonal = 0.0;
         for (int i = 0; i < this.Config.VariableCount; i++)
         {
-            num2 += (this.Config.Bounds[i, 1] - this.Config.Bounds[i, 0]) * (this.Config.Bounds[i, 1] - this.Config.Bounds[i, 0]);
+            diagonal += (this.Config.Bounds[i, 1] - this.Config.Bounds[i, 0]) * (this.Config.Bounds[i, 1] - this.Config.Bounds[i, 0]);
         }
-        int num4 = 0;
+        int nearest = 0;
         for (int i = 0; i < this.Config.StartIndex; i++)
         {
-            double num3 = num2;
-            for (int j = 0; j < num; j++)
+            double nearestDistance = diagonal;
+            for (int j = 0; j < drawCount; j++)
             {
-                double num5 = 0.0;
-                int index = this.Config.Random.Next(0, this.Config.StartIndex);
+                double distance = 0.0;
+                int drawn = this.Config.Random.Next(0, this.Config.StartIndex);
                 for (int k = 0; k < this.Config.VariableCount; k++)
                 {
-                    num5 += (axArray[index].ReadGene(k) - this.Offspring[i].ReadGene(k)) * (axArray[index].ReadGene(k) - this.Offspring[i].ReadGene(k));
+                    distance += (nextGeneration[drawn].ReadGene(k) - this.Offspring[i].ReadGene(k)) * (nextGeneration[drawn].ReadGene(k) - this.Offspring[i].ReadGene(k));
                 }
-                if (num5 < num3)
+                if (distance < nearestDistance)
                 {
-                    num4 = index;
-                    num3 = num5;
+                    nearest = drawn;
+                    nearestDistance = distance;
                 }
             }
             // A replaced slot holds the offspring object itself, not a copy.
-            if (this.Offspring[0].IsPreferred(ref this.Config, this.Offspring[i], axArray[num4]))
+            if (this.Offspring[0].IsPreferred(ref this.Config, this.Offspring[i], nextGeneration[nearest]))
             {
-                axArray[num4] = this.Offspring[i];
+                nextGeneration[nearest] = this.Offspring[i];
             }
         }
         for (int i = 0; i < this.Config.StartIndex; i++)
         {
-            this.Offspring[i] = axArray[i];
+            this.Offspring[i] = nextGeneration[i];
         }
     }
 }
