@@ -336,7 +336,7 @@ internal sealed class OptimizationRunner : IOptimizer, IDisposable
         this.problem.Senses = new Neighborhood[this.problem.ObjectiveCount];
         this.problem.PopulationCount = 0;
         this.problem.ConstraintCount = this.problem.PopulationCount;
-        this.problem.StartIndex = 300;
+        this.problem.PopulationSize = 300;
         this.problem.Phase = 200;
         this.problem.Threshold = 0.9;
         this.problem.Layout = LayoutKind.Default;
@@ -354,7 +354,7 @@ internal sealed class OptimizationRunner : IOptimizer, IDisposable
         this.problem.SelectionScheme = ConstraintMode.None;
         this.problem.Parameters = ParameterSpec.Default;
         this.problem.GroupCount = 0;
-        this.problem.EndIndex = this.problem.StartIndex;
+        this.problem.SeedCount = this.problem.PopulationSize;
         Optimizer optimizer = new Optimizer(ref this.problem, sizes);
         Individual best = new Individual(ref this.problem);
         Individual candidate = new Individual(ref this.problem);

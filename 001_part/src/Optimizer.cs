@@ -19,7 +19,7 @@ public sealed class Optimizer
                         problem = definition;
                 }
                 generation = 0;
-                startIndex = problem.StartIndex;
+                startIndex = problem.PopulationSize;
                 evaluations = 0;
                 // A zero Feasibility gives a plain Population. Otherwise a RankedPopulation is
                 // built, with fronts sorted and crowding assigned.
@@ -41,7 +41,7 @@ public sealed class Optimizer
                         problem = definition;
                 }
                 generation = 0;
-                startIndex = problem.StartIndex;
+                startIndex = problem.PopulationSize;
                 evaluations = 0;
                 if ((int)problem.Feasibility == 0)
                 {

@@ -3,7 +3,7 @@ using System.Reflection;
 
 /// <summary>
 /// Holds the current generation in Individuals and the next in Offspring, both of length
-/// Config.StartIndex. The auxiliary value is what selection, sorting and scaling compare, oriented
+/// Config.PopulationSize. The auxiliary value is what selection, sorting and scaling compare, oriented
 /// so that a larger value means a better objective.
 /// </summary>
 [DefaultMember("Item")]
@@ -41,15 +41,15 @@ public class Population
     protected double[] MinFitnessChange;
     protected double[] MeanFitnessChange;
     /// <summary>
-    /// Builds a random population of Config.StartIndex members from a default Problem. Feasibility
+    /// Builds a random population of Config.PopulationSize members from a default Problem. Feasibility
     /// 0 uses Individual. Any other value uses Solution and stops after operator setup, with no
     /// statistics, flags or first selection.
     /// </summary>
     public Population()
     {
         this.Config = new Problem();
-        this.Individuals = new Individual[this.Config.StartIndex];
-        this.Offspring = new Individual[this.Config.StartIndex];
+        this.Individuals = new Individual[this.Config.PopulationSize];
+        this.Offspring = new Individual[this.Config.PopulationSize];
         int index;
         if (this.Config.Feasibility == 0)
         {
@@ -59,7 +59,7 @@ public class Population
             {
                 this.VariableFlags[index] = 0;
             }
-            for (index = 0; index < this.Config.StartIndex; index++)
+            for (index = 0; index < this.Config.PopulationSize; index++)
             {
                 this.Individuals[index] = new Individual(ref this.Config);
                 this.Offspring[index] = new Individual(ref this.Config, this.Individuals[index]);
@@ -68,13 +68,13 @@ public class Population
         else
         {
             this.Best = new Solution(ref this.Config);
-            for (index = 0; index < this.Config.StartIndex; index++)
+            for (index = 0; index < this.Config.PopulationSize; index++)
             {
                 this.Individuals[index] = new Solution(ref this.Config);
                 this.Offspring[index] = new Solution(ref this.Config, this.Individuals[index]);
             }
         }
-        this.Ranks = new int[this.Config.StartIndex];
+        this.Ranks = new int[this.Config.PopulationSize];
         // Ranks[0] is the size argument for the operators that take one; unsupported values throw.
         switch (this.Config.Operators)
         {
@@ -203,8 +203,8 @@ public class Population
     }
 
     /// <summary>
-    /// Seeds the first Config.EndIndex members with the genes in sols and fills the rest randomly,
-    /// so EndIndex must not exceed StartIndex. Config becomes the caller's Problem object itself,
+    /// Seeds the first Config.SeedCount members with the genes in sols and fills the rest randomly,
+    /// so SeedCount must not exceed PopulationSize. Config becomes the caller's Problem object itself,
     /// so changes made through either reference are seen by both.
     /// </summary>
     public Population(ref Problem pso, double[] sols)
@@ -216,8 +216,8 @@ public class Population
             this.Config = new Problem();
             this.Config = pso;
         }
-        this.Individuals = new Individual[this.Config.StartIndex];
-        this.Offspring = new Individual[this.Config.StartIndex];
+        this.Individuals = new Individual[this.Config.PopulationSize];
+        this.Offspring = new Individual[this.Config.PopulationSize];
         int index;
         if (this.Config.Feasibility == 0)
         {
@@ -226,12 +226,12 @@ public class Population
             {
                 this.VariableFlags[index] = 0;
             }
-            for (index = 0; index < this.Config.EndIndex; index++)
+            for (index = 0; index < this.Config.SeedCount; index++)
             {
                 this.Individuals[index] = new Individual(ref this.Config, sols);
                 this.Offspring[index] = new Individual(ref this.Config, sols);
             }
-            for (index = this.Config.EndIndex; index < this.Config.StartIndex; index++)
+            for (index = this.Config.SeedCount; index < this.Config.PopulationSize; index++)
             {
                 this.Individuals[index] = new Individual(ref this.Config);
                 this.Offspring[index] = new Individual(ref this.Config, this.Individuals[index]);
@@ -240,20 +240,20 @@ public class Population
         }
         else
         {
-            for (index = 0; index < this.Config.StartIndex; index++)
+            for (index = 0; index < this.Config.PopulationSize; index++)
             {
                 this.Individuals[index] = new Solution(ref this.Config);
                 this.Offspring[index] = new Solution(ref this.Config, this.Individuals[index]);
             }
             // Solution members are created randomly first and then overwritten from sols.
-            for (index = 0; index < this.Config.EndIndex; index++)
+            for (index = 0; index < this.Config.SeedCount; index++)
             {
                 this.Individuals[index].SetGenes(ref this.Config, sols);
                 this.Offspring[index].SetGenes(ref this.Config, sols);
             }
             this.Best = new Solution(ref this.Config);
         }
-        this.Ranks = new int[this.Config.StartIndex];
+        this.Ranks = new int[this.Config.PopulationSize];
         switch (this.Config.Operators)
         {
             case OperatorSpec.Tournament:
@@ -368,7 +368,7 @@ public class Population
             // point at them before the first selection.
             this.EvaluateIndividuals();
             this.MutateIndividuals();
-            for (index = 0; index < this.Config.StartIndex; index++)
+            for (index = 0; index < this.Config.PopulationSize; index++)
             {
                 // After this, each Offspring slot refers to the same object as the matching
                 // Individuals slot, not to a copy.
@@ -533,30 +533,30 @@ public class Population
 
     /// <summary>
     /// Scoring is skipped only for tournament layout without stochastic representation, and
-    /// StartIndex is returned either way.
+    /// PopulationSize is returned either way.
     /// </summary>
     public int EvaluateOffspring()
     {
         if ((this.Config.Layout != LayoutKind.Tournament) || (this.Config.Representation == MutationKind.Stochastic))
         {
-            for (int i = 0; i < this.Config.StartIndex; i++)
+            for (int i = 0; i < this.Config.PopulationSize; i++)
             {
                 this.Offspring[i].Evaluate(ref this.Config);
             }
         }
-        return this.Config.StartIndex;
+        return this.Config.PopulationSize;
     }
 
     public int EvaluateIndividuals()
     {
         if ((this.Config.Layout != LayoutKind.Tournament) || (this.Config.Representation == MutationKind.Stochastic))
         {
-            for (int i = 0; i < this.Config.StartIndex; i++)
+            for (int i = 0; i < this.Config.PopulationSize; i++)
             {
                 this.Individuals[i].Evaluate(ref this.Config);
             }
         }
-        return this.Config.StartIndex;
+        return this.Config.PopulationSize;
     }
 
     public void ResetState()
@@ -570,9 +570,9 @@ public class Population
 
     public void RecombinePairs()
     {
-        // Works on pairs (0,1), (2,3) and so on. StartIndex must be even, otherwise the last i has
+        // Works on pairs (0,1), (2,3) and so on. PopulationSize must be even, otherwise the last i has
         // no partner at i + 1.
-        for (int i = 0; i < this.Config.StartIndex; i += 2)
+        for (int i = 0; i < this.Config.PopulationSize; i += 2)
         {
             // Each pair is recombined in place with probability CrossoverRate.
             if (this.Config.Random.Flip(this.Config.CrossoverRate))
@@ -584,7 +584,7 @@ public class Population
 
     public void UpdateOffspring()
     {
-        for (int i = 0; i < this.Config.StartIndex; i++)
+        for (int i = 0; i < this.Config.PopulationSize; i++)
         {
             this.Offspring[i].Mutate(ref this.Config, this.VariableFlags);
         }
@@ -601,7 +601,7 @@ public class Population
         Individual candidate = new Individual(ref this.Config);
         if ((this.Config.Feasibility == 0) && (this.Config.Parameters != ParameterSpec.None))
         {
-            for (int i = 0; i < this.Config.StartIndex; i++)
+            for (int i = 0; i < this.Config.PopulationSize; i++)
             {
                 if (this.Config.Random.Flip(this.Config.ScaleFactor))
                 {
@@ -639,25 +639,25 @@ public class Population
         {
             int slot;
             // scoreCounts counts entries per score, and scoreMembers holds the candidate codes for
-            // score s in row s − 1. Each row has room for all 2·StartIndex candidates.
+            // score s in row s − 1. Each row has room for all 2·PopulationSize candidates.
             int[] scoreCounts = new int[10];
-            int[,] scoreMembers = new int[10, 2 * this.Config.StartIndex];
+            int[,] scoreMembers = new int[10, 2 * this.Config.PopulationSize];
             for (int i = 0; i < 10; i++)
             {
                 scoreCounts[i] = 0;
             }
             // Each parent and each offspring meets 10 opponents drawn from a joined pool of
-            // 2·StartIndex. A draw k ≥ StartIndex means Offspring[k − StartIndex], and a draw may
+            // 2·PopulationSize. A draw k ≥ PopulationSize means Offspring[k − PopulationSize], and a draw may
             // hit the candidate itself. The score counts opponents whose auxiliary value is at
             // most as large as the candidate's own, since a larger value is fitter.
-            for (slot = 0; slot < this.Config.StartIndex; slot++)
+            for (slot = 0; slot < this.Config.PopulationSize; slot++)
             {
                 int opponent;
                 int score = 0;
                 for (int j = 0; j < 10; j++)
                 {
-                    opponent = (int) this.Config.Random.Next(0.0, (double) (2 * this.Config.StartIndex));
-                    if (opponent < this.Config.StartIndex)
+                    opponent = (int) this.Config.Random.Next(0.0, (double) (2 * this.Config.PopulationSize));
+                    if (opponent < this.Config.PopulationSize)
                     {
                         if (this.Individuals[slot].GetAuxiliaryValue() >= this.Individuals[opponent].GetAuxiliaryValue())
                         {
@@ -665,7 +665,7 @@ public class Population
                         }
                         continue;
                     }
-                    opponent -= this.Config.StartIndex;
+                    opponent -= this.Config.PopulationSize;
                     if (this.Individuals[slot].GetAuxiliaryValue() >= this.Offspring[opponent].GetAuxiliaryValue())
                     {
                         score++;
@@ -680,8 +680,8 @@ public class Population
                 score = 0;
                 for (int j = 0; j < 10; j++)
                 {
-                    opponent = (int) this.Config.Random.Next(0.0, (double) (2 * this.Config.StartIndex));
-                    if (opponent < this.Config.StartIndex)
+                    opponent = (int) this.Config.Random.Next(0.0, (double) (2 * this.Config.PopulationSize));
+                    if (opponent < this.Config.PopulationSize)
                     {
                         if (this.Offspring[slot].GetAuxiliaryValue() >= this.Individuals[opponent].GetAuxiliaryValue())
                         {
@@ -689,7 +689,7 @@ public class Population
                         }
                         continue;
                     }
-                    opponent -= this.Config.StartIndex;
+                    opponent -= this.Config.PopulationSize;
                     if (this.Offspring[slot].GetAuxiliaryValue() >= this.Offspring[opponent].GetAuxiliaryValue())
                     {
                         score++;
@@ -697,14 +697,14 @@ public class Population
                 }
                 if (score != 0)
                 {
-                    // Offspring are stored as StartIndex + i to tell them apart from parents.
-                    scoreMembers[score - 1, scoreCounts[score - 1]] = this.Config.StartIndex + slot;
+                    // Offspring are stored as PopulationSize + i to tell them apart from parents.
+                    scoreMembers[score - 1, scoreCounts[score - 1]] = this.Config.PopulationSize + slot;
                     scoreCounts[score - 1]++;
                 }
             }
-            Individual[] nextGeneration = new Individual[this.Config.StartIndex];
+            Individual[] nextGeneration = new Individual[this.Config.PopulationSize];
             slot = 0;
-            // Rows are drained from score 10 downward until StartIndex members are taken. Within a
+            // Rows are drained from score 10 downward until PopulationSize members are taken. Within a
             // row, candidates come in index order, with each parent ahead of the offspring of the
             // same index.
             int row = 9;
@@ -712,7 +712,7 @@ public class Population
             {
                 for (int j = 0; j < scoreCounts[row]; j++)
                 {
-                    if (scoreMembers[row, j] < this.Config.StartIndex)
+                    if (scoreMembers[row, j] < this.Config.PopulationSize)
                     {
                         nextGeneration[slot] = new Individual(ref this.Config, this.Individuals[scoreMembers[row, j]]);
                     }
@@ -720,16 +720,16 @@ public class Population
                     {
                         // Decodes the offspring index in place; the table is not read again
                         // afterwards.
-                        scoreMembers[row, j] -= this.Config.StartIndex;
+                        scoreMembers[row, j] -= this.Config.PopulationSize;
                         nextGeneration[slot] = new Individual(ref this.Config, this.Offspring[scoreMembers[row, j]]);
                     }
                     slot++;
-                    if (slot == this.Config.StartIndex)
+                    if (slot == this.Config.PopulationSize)
                     {
                         break;
                     }
                 }
-                if (slot == this.Config.StartIndex)
+                if (slot == this.Config.PopulationSize)
                 {
                     break;
                 }
@@ -751,29 +751,29 @@ public class Population
             else
             {
                 int slot;
-                int[] offspringOrder = new int[this.Config.StartIndex];
-                int[] parentOrder = new int[this.Config.StartIndex];
-                for (int i = 0; i < this.Config.StartIndex; i++)
+                int[] offspringOrder = new int[this.Config.PopulationSize];
+                int[] parentOrder = new int[this.Config.PopulationSize];
+                for (int i = 0; i < this.Config.PopulationSize; i++)
                 {
                     offspringOrder[i] = i;
                     parentOrder[i] = i;
                 }
                 // Sorts the index arrays, not the members, ascending by auxiliary value.
-                this.QuickSort(this.Offspring, offspringOrder, 0, this.Config.StartIndex - 1);
-                this.QuickSort(this.Individuals, parentOrder, 0, this.Config.StartIndex - 1);
-                Individual[] nextGeneration = new Individual[this.Config.StartIndex];
-                // Worked example: StartIndex 8 and Threshold 0.75 give (int)(0.25 × 8) = 2. That
+                this.QuickSort(this.Offspring, offspringOrder, 0, this.Config.PopulationSize - 1);
+                this.QuickSort(this.Individuals, parentOrder, 0, this.Config.PopulationSize - 1);
+                Individual[] nextGeneration = new Individual[this.Config.PopulationSize];
+                // Worked example: PopulationSize 8 and Threshold 0.75 give (int)(0.25 × 8) = 2. That
                 // takes the 2 parents with the largest auxiliary values, then the 6 offspring with
                 // the largest ones. The cast truncates, so a product just under a whole number
                 // rounds down.
-                int keptParents = (int) ((1.0 - this.Config.Threshold) * this.Config.StartIndex);
+                int keptParents = (int) ((1.0 - this.Config.Threshold) * this.Config.PopulationSize);
                 for (slot = 0; slot < keptParents; slot++)
                 {
-                    nextGeneration[slot] = new Individual(ref this.Config, this.Individuals[parentOrder[(this.Config.StartIndex - 1) - slot]]);
+                    nextGeneration[slot] = new Individual(ref this.Config, this.Individuals[parentOrder[(this.Config.PopulationSize - 1) - slot]]);
                 }
-                for (slot = keptParents; slot < this.Config.StartIndex; slot++)
+                for (slot = keptParents; slot < this.Config.PopulationSize; slot++)
                 {
-                    nextGeneration[slot] = new Individual(ref this.Config, this.Offspring[offspringOrder[((this.Config.StartIndex - 1) - slot) + keptParents]]);
+                    nextGeneration[slot] = new Individual(ref this.Config, this.Offspring[offspringOrder[((this.Config.PopulationSize - 1) - slot) + keptParents]]);
                 }
                 this.Individuals = nextGeneration;
                 nextGeneration = null;
@@ -796,7 +796,7 @@ public class Population
                 case ConstraintMode.None:
                 case ConstraintMode.Rejection:
                 {
-                    for (int i = 0; i < this.Config.StartIndex; i++)
+                    for (int i = 0; i < this.Config.PopulationSize; i++)
                     {
                         this.Offspring[i].SetAuxiliaryValue(ref this.Config, this.Offspring[i].GetFitness());
                     }
@@ -804,7 +804,7 @@ public class Population
                 }
                 case ConstraintMode.Penalty:
                 {
-                    for (int i = 0; i < this.Config.StartIndex; i++)
+                    for (int i = 0; i < this.Config.PopulationSize; i++)
                     {
                         this.Offspring[i].SetAuxiliaryValue(ref this.Config, this.Offspring[i].GetFitness() - this.Offspring[i].GetViolation());
                     }
@@ -818,7 +818,7 @@ public class Population
             case ConstraintMode.None:
             case ConstraintMode.Rejection:
             {
-                for (int i = 0; i < this.Config.StartIndex; i++)
+                for (int i = 0; i < this.Config.PopulationSize; i++)
                 {
                     this.Offspring[i].SetAuxiliaryValue(ref this.Config, -this.Offspring[i].GetFitness());
                 }
@@ -826,7 +826,7 @@ public class Population
             }
             case ConstraintMode.Penalty:
             {
-                for (int i = 0; i < this.Config.StartIndex; i++)
+                for (int i = 0; i < this.Config.PopulationSize; i++)
                 {
                     this.Offspring[i].SetAuxiliaryValue(ref this.Config, (-this.Offspring[i].GetFitness() - this.Offspring[i].GetViolation()));
                 }
@@ -848,7 +848,7 @@ public class Population
                 case ConstraintMode.None:
                 case ConstraintMode.Rejection:
                 {
-                    for (int i = 0; i < this.Config.StartIndex; i++)
+                    for (int i = 0; i < this.Config.PopulationSize; i++)
                     {
                         this.Individuals[i].SetAuxiliaryValue(ref this.Config, this.Individuals[i].GetFitness());
                     }
@@ -856,7 +856,7 @@ public class Population
                 }
                 case ConstraintMode.Penalty:
                 {
-                    for (int i = 0; i < this.Config.StartIndex; i++)
+                    for (int i = 0; i < this.Config.PopulationSize; i++)
                     {
                         this.Individuals[i].SetAuxiliaryValue(ref this.Config, this.Individuals[i].GetFitness() - this.Individuals[i].GetViolation());
                     }
@@ -870,7 +870,7 @@ public class Population
             case ConstraintMode.None:
             case ConstraintMode.Rejection:
             {
-                for (int i = 0; i < this.Config.StartIndex; i++)
+                for (int i = 0; i < this.Config.PopulationSize; i++)
                 {
                     this.Individuals[i].SetAuxiliaryValue(ref this.Config, -this.Individuals[i].GetFitness());
                 }
@@ -878,7 +878,7 @@ public class Population
             }
             case ConstraintMode.Penalty:
             {
-                for (int i = 0; i < this.Config.StartIndex; i++)
+                for (int i = 0; i < this.Config.PopulationSize; i++)
                 {
                     this.Individuals[i].SetAuxiliaryValue(ref this.Config, (-this.Individuals[i].GetFitness() - this.Individuals[i].GetViolation()));
                 }
@@ -891,17 +891,17 @@ public class Population
     /// <summary>
     /// Computes the mean of Offspring fitness and the two extremes chosen by IsPreferred. The
     /// change fields are absolute differences from the previous call's values, which start at 0.
-    /// Needs StartIndex ≥ 1.
+    /// Needs PopulationSize ≥ 1.
     /// </summary>
     public void ComputeFitnessStatistics()
     {
         double oldMean = this.MeanFitness[0];
-        double weight = 1.0 / (1.0 * this.Config.StartIndex);
+        double weight = 1.0 / (1.0 * this.Config.PopulationSize);
         double oldMin = this.MinFitness[0];
         int minIndex = 0;
         int maxIndex = 0;
         this.MeanFitness[0] = weight * this.Offspring[0].GetFitness();
-        for (int i = 1; i < this.Config.StartIndex; i++)
+        for (int i = 1; i < this.Config.PopulationSize; i++)
         {
             this.MeanFitness[0] += weight * this.Offspring[i].GetFitness();
             // The argument order decides which extreme lands in minIndex and which in maxIndex.
@@ -929,13 +929,13 @@ public class Population
     {
         double oldMean = this.MeanObjective[0];
         double oldVariance = this.ObjectiveVariance[0];
-        double weight = 1.0 / (1.0 * this.Config.StartIndex);
+        double weight = 1.0 / (1.0 * this.Config.PopulationSize);
         double oldMin = this.MinObjective[0];
         int minIndex = 0;
         int maxIndex = 0;
         this.ObjectiveVariance[0] = weight * this.Offspring[0].GetAuxiliaryValue() * this.Offspring[0].GetAuxiliaryValue();
         this.MeanObjective[0] = weight * this.Offspring[0].GetAuxiliaryValue();
-        for (int i = 1; i < this.Config.StartIndex; i++)
+        for (int i = 1; i < this.Config.PopulationSize; i++)
         {
             this.MeanObjective[0] += weight * this.Offspring[i].GetAuxiliaryValue();
             this.ObjectiveVariance[0] += weight * this.Offspring[i].GetAuxiliaryValue() * this.Offspring[i].GetAuxiliaryValue();
@@ -967,22 +967,22 @@ public class Population
     public void ApplyRankScaling()
     {
         double value = 0.0;
-        int[] order = new int[this.Config.StartIndex];
+        int[] order = new int[this.Config.PopulationSize];
         switch (this.Config.Ranking)
         {
             case DistributionKind.Rank:
             {
-                for (int i = 0; i < this.Config.StartIndex; i++)
+                for (int i = 0; i < this.Config.PopulationSize; i++)
                 {
                     order[i] = i;
                 }
-                this.QuickSort(this.Offspring, order, 0, this.Config.StartIndex - 1);
-                value = 1.0 * this.Config.StartIndex;
-                // Rank scaling gives the largest value StartIndex and each step down one less.
+                this.QuickSort(this.Offspring, order, 0, this.Config.PopulationSize - 1);
+                value = 1.0 * this.Config.PopulationSize;
+                // Rank scaling gives the largest value PopulationSize and each step down one less.
                 // When CompareFitness returns 0 for neighbours, the lower one gets the same
                 // number. Example with three distinct values: 3, 2, 1.
-                this.Offspring[order[this.Config.StartIndex - 1]].SetAuxiliaryValue(ref this.Config, value);
-                for (int i = this.Config.StartIndex - 2; i >= 0; i--)
+                this.Offspring[order[this.Config.PopulationSize - 1]].SetAuxiliaryValue(ref this.Config, value);
+                for (int i = this.Config.PopulationSize - 2; i >= 0; i--)
                 {
                     if (this.RankingMethod.CompareFitness(ref this.Config, this.Offspring[order[i + 1]], this.Offspring[order[i]]) != 0)
                     {
@@ -996,7 +996,7 @@ public class Population
             {
                 double c = this.Config.Weights[0];
                 double sigma = Math.Sqrt(this.ObjectiveVariance[0]);
-                for (int i = 0; i < this.Config.StartIndex; i++)
+                for (int i = 0; i < this.Config.PopulationSize; i++)
                 {
                     if (sigma >= 0.0001)
                     {
@@ -1025,7 +1025,7 @@ public class Population
         // that it becomes 0. Example: max −2 and x −5 give −3.
         if (this.MaxObjective[0] < 0.0)
         {
-            for (int i = 0; i < this.Config.StartIndex; i++)
+            for (int i = 0; i < this.Config.PopulationSize; i++)
             {
                 value = this.Offspring[i].GetAuxiliaryValue() - this.MaxObjective[0];
                 this.Offspring[i].SetAuxiliaryValue(ref this.Config, value);
@@ -1090,7 +1090,7 @@ public class Population
         if (((this.Config.Feasibility == 0) && (this.Config.Layout == LayoutKind.Standard)) && (this.VariableFlags[variable] == 0))
         {
             this.VariableFlags[variable] = 1;
-            for (int i = 0; i < this.Config.StartIndex; i++)
+            for (int i = 0; i < this.Config.PopulationSize; i++)
             {
                 this.Individuals[i].AssignGene(variable, this.Best.ReadGene(variable));
                 this.Offspring[i].AssignGene(variable, this.Best.ReadGene(variable));
@@ -1105,7 +1105,7 @@ public class Population
         this.VariableFlags[variable] = 0;
         if ((this.Config.Feasibility == 0) && (this.Config.Layout == LayoutKind.Standard))
         {
-            for (int i = 0; i < this.Config.StartIndex; i++)
+            for (int i = 0; i < this.Config.PopulationSize; i++)
             {
                 this.Individuals[i].RandomizeGene(ref this.Config, variable);
                 this.Offspring[i].RandomizeGene(ref this.Config, variable);
@@ -1129,15 +1129,15 @@ public class Population
         double alpha = this.Config.Scales[1];
         // Each unordered pair is computed once and stored in a packed triangle of N(N − 1)/2
         // entries, row by row: (0,1), (0,2), (0,3), (1,2), and so on.
-        double[] sharing = new double[(this.Config.StartIndex * (this.Config.StartIndex - 1)) / 2];
+        double[] sharing = new double[(this.Config.PopulationSize * (this.Config.PopulationSize - 1)) / 2];
         int pair = 0;
-        for (int i = 0; i < this.Config.StartIndex; i++)
+        for (int i = 0; i < this.Config.PopulationSize; i++)
         {
             int k;
             int other = i + 1;
             double distance = 0.0;
             double nicheCount = 1.0;
-            while (other < this.Config.StartIndex)
+            while (other < this.Config.PopulationSize)
             {
                 distance = 0.0;
                 for (k = 0; k < this.Config.VariableCount; k++)
@@ -1164,7 +1164,7 @@ public class Population
             other = 0;
             while (other < i)
             {
-                k = (this.Config.StartIndex * other) + ((i - other) - 1) - ((other * (other + 1)) / 2);
+                k = (this.Config.PopulationSize * other) + ((i - other) - 1) - ((other * (other + 1)) / 2);
                 nicheCount += sharing[k];
                 other++;
             }
@@ -1183,8 +1183,8 @@ public class Population
     public void ApplyCrowding()
     {
         int drawCount = (int) this.Config.Scales[0];
-        Individual[] nextGeneration = new Individual[this.Config.StartIndex];
-        for (int i = 0; i < this.Config.StartIndex; i++)
+        Individual[] nextGeneration = new Individual[this.Config.PopulationSize];
+        for (int i = 0; i < this.Config.PopulationSize; i++)
         {
             nextGeneration[i] = new Individual(ref this.Config, this.Individuals[i]);
         }
@@ -1196,13 +1196,13 @@ public class Population
             diagonal += (this.Config.Bounds[i, 1] - this.Config.Bounds[i, 0]) * (this.Config.Bounds[i, 1] - this.Config.Bounds[i, 0]);
         }
         int nearest = 0;
-        for (int i = 0; i < this.Config.StartIndex; i++)
+        for (int i = 0; i < this.Config.PopulationSize; i++)
         {
             double nearestDistance = diagonal;
             for (int j = 0; j < drawCount; j++)
             {
                 double distance = 0.0;
-                int drawn = this.Config.Random.Next(0, this.Config.StartIndex);
+                int drawn = this.Config.Random.Next(0, this.Config.PopulationSize);
                 for (int k = 0; k < this.Config.VariableCount; k++)
                 {
                     distance += (nextGeneration[drawn].ReadGene(k) - this.Offspring[i].ReadGene(k)) * (nextGeneration[drawn].ReadGene(k) - this.Offspring[i].ReadGene(k));
@@ -1219,7 +1219,7 @@ public class Population
                 nextGeneration[nearest] = this.Offspring[i];
             }
         }
-        for (int i = 0; i < this.Config.StartIndex; i++)
+        for (int i = 0; i < this.Config.PopulationSize; i++)
         {
             this.Offspring[i] = nextGeneration[i];
         }

@@ -451,8 +451,8 @@ public sealed class Problem
 
     public Neighborhood[] Senses;	// Maximize or minimize
     public ComparisonMode Feasibility;
-    public int StartIndex;
-    public int EndIndex;
+    public int PopulationSize;
+    public int SeedCount;
     public int Phase;
     public double CrossoverRate;
     public double MutationRate;

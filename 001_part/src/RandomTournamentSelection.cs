@@ -10,24 +10,24 @@ public sealed class RandomTournamentSelection: SelectionOperator
 	}
 
 	/// <summary>
-	/// A draw equal to the current winner is redrawn without counting a round, so StartIndex must
+	/// A draw equal to the current winner is redrawn without counting a round, so PopulationSize must
 	/// be at least 2 when tournamentSize &gt; 1. Ties go to the second draw.
 	/// </summary>
 	public override void Select(ref Problem problem, int[] p_x_sort)
 	{
 		int j, round, second;
 		int first;
-		int[] picks=new int[SourcePopulation.Config.StartIndex];
+		int[] picks=new int[SourcePopulation.Config.PopulationSize];
 
-		for(j=0; j<SourcePopulation.Config.StartIndex; j++)
+		for(j=0; j<SourcePopulation.Config.PopulationSize; j++)
 		{
-			first = SourcePopulation.Config.Random.NextIntInRange(0,SourcePopulation.Config.StartIndex); // first random
+			first = SourcePopulation.Config.Random.NextIntInRange(0,SourcePopulation.Config.PopulationSize); // first random
 			picks[j]=first;
 
 			round=1;
 			while(round < tournamentSize)
 			{
-				second = SourcePopulation.Config.Random.NextIntInRange(0,SourcePopulation.Config.StartIndex); //2nd random
+				second = SourcePopulation.Config.Random.NextIntInRange(0,SourcePopulation.Config.PopulationSize); //2nd random
 
 				if(second==first) continue;
 
@@ -41,7 +41,7 @@ public sealed class RandomTournamentSelection: SelectionOperator
 			}
 		}			
 
-		for(j=0; j<SourcePopulation.Config.StartIndex; j++)
+		for(j=0; j<SourcePopulation.Config.PopulationSize; j++)
 		{
 			p_x_sort[j]=picks[j];
 		}

@@ -1,8 +1,8 @@
 using System;
 /// <summary>
-/// Pool of 2*StartIndex solutions ranked into Pareto fronts. In every method, GA selects the data:
-/// 0 is Individuals (StartIndex long), 1 is Offspring (StartIndex long, statistics methods only)
-/// and 2 is Solutions (2*StartIndex long).
+/// Pool of 2*PopulationSize solutions ranked into Pareto fronts. In every method, GA selects the data:
+/// 0 is Individuals (PopulationSize long), 1 is Offspring (PopulationSize long, statistics methods only)
+/// and 2 is Solutions (2*PopulationSize long).
 /// </summary>
 public sealed class RankedPopulation : Population
 {
@@ -15,7 +15,7 @@ public sealed class RankedPopulation : Population
 	public RankedPopulation()
 	{
 		int i;
-		int size=2*Config.StartIndex;
+		int size=2*Config.PopulationSize;
 
 		FrontCount = 0;
 		FrontCountChange = 0;
@@ -68,11 +68,11 @@ public sealed class RankedPopulation : Population
 
 
 		if(GA==0)
-			size=Config.StartIndex;
+			size=Config.PopulationSize;
 
 		else if(GA==2)
 		{
-			size=2*Config.StartIndex;
+			size=2*Config.PopulationSize;
 			ch = Solutions;
 		}
 
@@ -188,11 +188,11 @@ public sealed class RankedPopulation : Population
 		Solution[] ch = (Solution[])Individuals; // 0: Population
 
 		if(GA==0)
-			size=Config.StartIndex;
+			size=Config.PopulationSize;
 
 		else if(GA==2)
 		{
-			size=2*Config.StartIndex;
+			size=2*Config.PopulationSize;
 			ch = Solutions;
 		}
 
@@ -374,17 +374,17 @@ public sealed class RankedPopulation : Population
 		Solution[] ch = (Solution[])Individuals; // 0: Population
 
 		if(GA ==0)
-			size=Config.StartIndex;
+			size=Config.PopulationSize;
 
 		else if(GA == 1)
 		{
-			size=Config.StartIndex;
+			size=Config.PopulationSize;
 			ch = (Solution[])Offspring;
 		}
 
 		else if(GA == 2)
 		{
-			size =2 * Config.StartIndex;
+			size =2 * Config.PopulationSize;
 			ch = Solutions;
 		}
 
@@ -442,17 +442,17 @@ public sealed class RankedPopulation : Population
 		Solution[] ch = (Solution[])Individuals;  // 0: Population
 		
 		if(GA ==0)
-			size=Config.StartIndex;
+			size=Config.PopulationSize;
 
 		else if(GA == 1)
 		{
-			size=Config.StartIndex;
+			size=Config.PopulationSize;
 			ch = (Solution[])Offspring;
 		}
 
 		else if(GA == 2)
 		{
-			size =2 * Config.StartIndex;
+			size =2 * Config.PopulationSize;
 			ch = Solutions;
 		}
 
@@ -499,17 +499,17 @@ public sealed class RankedPopulation : Population
 		Solution[] ch = (Solution[])Individuals;  // 0: Population
 
 		if(GA ==0)
-			size=Config.StartIndex;
+			size=Config.PopulationSize;
 
 		else if(GA == 1)
 		{
-			size=Config.StartIndex;
+			size=Config.PopulationSize;
 			ch = (Solution[])Offspring;
 		}
 
 		else if(GA == 2)
 		{
-			size =2 * Config.StartIndex;
+			size =2 * Config.PopulationSize;
 			ch = Solutions;
 		}
 

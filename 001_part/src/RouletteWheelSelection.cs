@@ -17,24 +17,24 @@ public sealed class RouletteWheelSelection:SelectionOperator{
 
 		int j;
 		int h;
-		int[] picks=new int[SourcePopulation.Config.StartIndex];
+		int[] picks=new int[SourcePopulation.Config.PopulationSize];
 		double r;
-		double[] cumulative= new double[SourcePopulation.Config.StartIndex]; // culsum
+		double[] cumulative= new double[SourcePopulation.Config.PopulationSize]; // culsum
 
 		cumulative[0]= SourcePopulation.GetIndividualValue(0);
 
-		for(j=1; j< SourcePopulation.Config.StartIndex; j++)
+		for(j=1; j< SourcePopulation.Config.PopulationSize; j++)
 		{
 			cumulative[j]=cumulative[j-1] + SourcePopulation.GetIndividualValue(j);
 		}
 
 
 
-		for(j=0; j< SourcePopulation.Config.StartIndex; j++)
+		for(j=0; j< SourcePopulation.Config.PopulationSize; j++)
 		{
-			r= SourcePopulation.Config.Random.NextDoubleInRange(0.0, cumulative[SourcePopulation.Config.StartIndex-1]);
+			r= SourcePopulation.Config.Random.NextDoubleInRange(0.0, cumulative[SourcePopulation.Config.PopulationSize-1]);
 
-			for(h=0; h< SourcePopulation.Config.StartIndex; h++)
+			for(h=0; h< SourcePopulation.Config.PopulationSize; h++)
 			{
 				if(cumulative[h]>= r)
 				{
@@ -44,7 +44,7 @@ public sealed class RouletteWheelSelection:SelectionOperator{
 			}
 		}
 
-		for(j=0; j< SourcePopulation.Config.StartIndex; j++)
+		for(j=0; j< SourcePopulation.Config.PopulationSize; j++)
 		{
 			p_x_sort[j]=picks[j];
 		}

@@ -1,6 +1,6 @@
 using System;
 /// <summary>
-/// Select writes StartIndex indices into SourcePopulation to p_x_sort.
+/// Select writes PopulationSize indices into SourcePopulation to p_x_sort.
 /// </summary>
 public abstract class SelectionOperator
 {

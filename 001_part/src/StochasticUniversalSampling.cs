@@ -16,13 +16,13 @@ public sealed class StochasticUniversalSampling: SelectionOperator
 	{
 		int j=0;
 		int count=0;
-		int[] picks=new int[SourcePopulation.Config.StartIndex];
+		int[] picks=new int[SourcePopulation.Config.PopulationSize];
 		double pointer;
 		double cumulative=0;
 
 		pointer= SourcePopulation.Config.Random.NextUniform();
 
-		for(j=0; j<SourcePopulation.Config.StartIndex; j++)
+		for(j=0; j<SourcePopulation.Config.PopulationSize; j++)
 		{
 			cumulative+= SourcePopulation.GetIndividualValue(j)/SourcePopulation.ReadMeanObjective();
 
@@ -34,7 +34,7 @@ public sealed class StochasticUniversalSampling: SelectionOperator
 			}
 		}
 
-		for(j=0; j<SourcePopulation.Config.StartIndex; j++)
+		for(j=0; j<SourcePopulation.Config.PopulationSize; j++)
 		{
 			p_x_sort[j]=picks[j];
 		}

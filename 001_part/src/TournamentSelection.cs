@@ -12,8 +12,8 @@ public sealed class TournamentSelection : SelectionOperator
 
 	/// <summary>
 	/// Each pass shuffles and splits the candidates into consecutive groups of tournamentSize. Ties
-	/// go to the challenger. When StartIndex is not a multiple of tournamentSize, the last group takes
-	/// its rivals from the start of the shuffled candidates, and the passes stop once StartIndex
+	/// go to the challenger. When PopulationSize is not a multiple of tournamentSize, the last group takes
+	/// its rivals from the start of the shuffled candidates, and the passes stop once PopulationSize
 	/// winners are picked. Example: 6 and 2 give 3 winners per pass over 2 passes.
 	/// </summary>
 	public override void Select(ref Problem problem, int[] p_x_sort)
@@ -21,27 +21,27 @@ public sealed class TournamentSelection : SelectionOperator
 		int i, j, k;
 		int count=0;
 		int winner, challenger;
-		int[] candidates=new int[SourcePopulation.Config.StartIndex];
-		int[] picks=new int[SourcePopulation.Config.StartIndex];
+		int[] candidates=new int[SourcePopulation.Config.PopulationSize];
+		int[] picks=new int[SourcePopulation.Config.PopulationSize];
 
-		for(i=0; i<SourcePopulation.Config.StartIndex; i++)
+		for(i=0; i<SourcePopulation.Config.PopulationSize; i++)
 		{
 			candidates[i]=i;
 		}
 
 		for(i=0; i< tournamentSize; i++)
 		{
-			SourcePopulation.Config.Random.ShufflePermutation(candidates, SourcePopulation.Config.StartIndex); // shuffling the candidates
+			SourcePopulation.Config.Random.ShufflePermutation(candidates, SourcePopulation.Config.PopulationSize); // shuffling the candidates
 
 			j=0;
-			while(j<SourcePopulation.Config.StartIndex && count<SourcePopulation.Config.StartIndex)
+			while(j<SourcePopulation.Config.PopulationSize && count<SourcePopulation.Config.PopulationSize)
 			{
 				winner = candidates[j]; // first of the candidates
 				picks[count]=winner;
 
 				for(k=1; k<tournamentSize; k++)
 				{
-					challenger=candidates[(j+k)%SourcePopulation.Config.StartIndex];
+					challenger=candidates[(j+k)%SourcePopulation.Config.PopulationSize];
 
 					if(CompareFitness(ref problem, SourcePopulation.GetIndividual(winner), SourcePopulation.GetIndividual(challenger))!=0)
 						picks[count]=winner;
@@ -57,7 +57,7 @@ public sealed class TournamentSelection : SelectionOperator
 		}
 
 
-		for(i=0; i<SourcePopulation.Config.StartIndex; i++)
+		for(i=0; i<SourcePopulation.Config.PopulationSize; i++)
 		{
 			p_x_sort[i]=picks[i];
 		}
