@@ -1,7 +1,7 @@
 using System;
 
 /// <summary>
-/// Packs the first ActiveSize sizes in ValueBuffer into bins whose capacity is Tolerance. Run and
+/// Packs the first ItemCount sizes in ItemSizes into bins whose capacity is BinCapacity. Run and
 /// Search return the packing score, or a negative status code.
 /// </summary>
 internal sealed class OptimizationRunner : IOptimizer, IDisposable
@@ -12,11 +12,11 @@ internal sealed class OptimizationRunner : IOptimizer, IDisposable
 
     private int maxItems;
 
-    private int activeSize;
+    private int itemCount;
 
-    private double tolerance;
+    private double binCapacity;
 
-    private double[] valueBuffer;
+    private double[] itemSizes;
 
     private int binCount;
 
@@ -24,17 +24,17 @@ internal sealed class OptimizationRunner : IOptimizer, IDisposable
 
     private double[] binLoads;
 
-    private byte modeFlag;
+    private byte finishFlag;
 
-    private byte statusCode;
+    private byte stopFlag;
 
-    private byte flagByte;
+    private byte pauseFlag;
 
     private double score;
 
-    private int maxIterations;
+    private int segmentSize;
 
-    private double minImprovement;
+    private double tolerance;
 
     private byte running;
 
@@ -43,13 +43,13 @@ internal sealed class OptimizationRunner : IOptimizer, IDisposable
         // Sizes below 1 are raised to 1, so every buffer has at least one slot.
         size = Math.Max(1, size);
         this.maxItems = size;
-        this.activeSize = this.maxItems;
-        this.ValueBuffer = new double[this.maxItems];
+        this.itemCount = this.maxItems;
+        this.ItemSizes = new double[this.maxItems];
         this.SetBinAssignments(new int[this.maxItems]);
         this.SetBinLoads(new double[this.maxItems]);
         for (int index = 0; index < this.maxItems; index++)
         {
-            this.ValueBuffer[index] = 0.0;
+            this.ItemSizes[index] = 0.0;
             // A value of -1 marks an item with no bin and a bin slot with no load. Run writes
             // these markers again before each search.
             this.BinAssignments[index] = -1;
@@ -58,8 +58,8 @@ internal sealed class OptimizationRunner : IOptimizer, IDisposable
 
         // With these defaults items are packed 50 at a time, and a bin must be at most 1% full to
         // be kept before the last pass.
-        this.maxIterations = 50;
-        this.minImprovement = 0.01;
+        this.segmentSize = 50;
+        this.tolerance = 0.01;
     }
 
     private static bool registered = false;
@@ -79,58 +79,58 @@ internal sealed class OptimizationRunner : IOptimizer, IDisposable
     }
 
     /// <summary>
-    /// Run passes statusCode as the stop flag. Setting it to 1 here makes a running search break at
+    /// Run passes stopFlag to the search. Setting it to 1 here makes a running search break at
     /// its next check.
     /// </summary>
     protected void MarkDisposed(bool disposing)
     {
         if (!this.disposed)
         {
-            this.statusCode = ((byte)1);
+            this.stopFlag = ((byte)1);
             this.disposed = true;
         }
     }
 
-    public int ActiveSize
+    public int ItemCount
     {
         get
         {
-            return this.activeSize;
+            return this.itemCount;
         }
 
         set
         {
             // Only the upper end is clamped. Run rejects a value below 1 with -2.
-            this.activeSize = Math.Min(value, this.maxItems);
+            this.itemCount = Math.Min(value, this.maxItems);
         }
     }
 
     /// <summary>
-    /// Used as the bin capacity. Run needs it to be above zero and no smaller than any active size.
+    /// Run needs the capacity to be above zero and no smaller than any active size.
     /// </summary>
-    public double Tolerance
+    public double BinCapacity
     {
         get
         {
-            return this.tolerance;
+            return this.binCapacity;
         }
 
         set
         {
-            this.tolerance = value;
+            this.binCapacity = value;
         }
     }
 
-    public double[] ValueBuffer
+    public double[] ItemSizes
     {
         get
         {
-            return this.valueBuffer;
+            return this.itemSizes;
         }
 
         set
         {
-            this.valueBuffer = value;
+            this.itemSizes = value;
         }
     }
 
@@ -168,42 +168,42 @@ internal sealed class OptimizationRunner : IOptimizer, IDisposable
         this.binLoads = value;
     }
 
-    public byte ModeFlag
+    public byte FinishFlag
     {
         get
         {
-            return this.modeFlag;
+            return this.finishFlag;
         }
 
         set
         {
-            this.modeFlag = value;
+            this.finishFlag = value;
         }
     }
 
-    public byte StatusCode
+    public byte StopFlag
     {
         get
         {
-            return this.statusCode;
+            return this.stopFlag;
         }
 
         set
         {
-            this.statusCode = value;
+            this.stopFlag = value;
         }
     }
 
-    public byte FlagByte
+    public byte PauseFlag
     {
         get
         {
-            return this.flagByte;
+            return this.pauseFlag;
         }
 
         set
         {
-            this.flagByte = value;
+            this.pauseFlag = value;
         }
     }
 
@@ -224,19 +224,19 @@ internal sealed class OptimizationRunner : IOptimizer, IDisposable
     /// OptimizeAll uses this as its chunk size. 0 packs every item as one group, with no multi-pass
     /// loop.
     /// </summary>
-    public int MaxIterations
+    public int SegmentSize
     {
         get
         {
-            return this.maxIterations;
+            return this.segmentSize;
         }
 
         set
         {
-            this.maxIterations = value;
-            if (this.maxIterations < 0)
+            this.segmentSize = value;
+            if (this.segmentSize < 0)
             {
-                this.maxIterations = 0;
+                this.segmentSize = 0;
             }
         }
     }
@@ -245,19 +245,19 @@ internal sealed class OptimizationRunner : IOptimizer, IDisposable
     /// OptimizeAll compares each bin's load/capacity ratio against this value. It never goes below
     /// 0.001.
     /// </summary>
-    public double MinImprovement
+    public double Tolerance
     {
         get
         {
-            return this.minImprovement;
+            return this.tolerance;
         }
 
         set
         {
-            this.minImprovement = value;
-            if (this.minImprovement < 0.001)
+            this.tolerance = value;
+            if (this.tolerance < 0.001)
             {
-                this.minImprovement = 0.001;
+                this.tolerance = 0.001;
             }
         }
     }
@@ -481,7 +481,7 @@ internal sealed class OptimizationRunner : IOptimizer, IDisposable
         bool[] placed = new bool[remaining];
         int acceptedTotal = 0;
         int passes = 2;
-        int chunkSize = this.maxIterations;
+        int chunkSize = this.segmentSize;
         if (!this.CheckRegistration())
         {
             return -1.0;
@@ -556,10 +556,10 @@ internal sealed class OptimizationRunner : IOptimizer, IDisposable
                 bin = 0;
                 while (bin < groupBins)
                 {
-                    // A bin is kept when load/capacity is at or below MinImprovement. When passes
+                    // A bin is kept when load/capacity is at or below Tolerance. When passes
                     // is 0, every bin is kept. Example: with capacity 10 and a threshold of 0.01,
                     // a load of 0.05 gives 0.005 and is kept.
-                    if (groupLoads[bin] / capacity <= this.minImprovement || passes == 0)
+                    if (groupLoads[bin] / capacity <= this.tolerance || passes == 0)
                     {
                         loads[acceptedTotal + accepted] = groupLoads[bin];
                         item = 0;
@@ -666,16 +666,16 @@ internal sealed class OptimizationRunner : IOptimizer, IDisposable
         }
 
         // -2 means an invalid active size or a capacity at or below zero.
-        if (this.activeSize < 1 || this.activeSize > this.maxItems || this.tolerance <= 0.0)
+        if (this.itemCount < 1 || this.itemCount > this.maxItems || this.binCapacity <= 0.0)
         {
             this.running = 0;
             return -2.0;
         }
 
-        for (int position = 0; position < this.activeSize; position++)
+        for (int position = 0; position < this.itemCount; position++)
         {
             // -3 means some item is larger than a bin.
-            if (this.ValueBuffer[position] > this.tolerance)
+            if (this.ItemSizes[position] > this.binCapacity)
             {
                 this.running = 0;
                 return -3.0;
@@ -684,9 +684,9 @@ internal sealed class OptimizationRunner : IOptimizer, IDisposable
 
         try
         {
-            // ModeFlag, StatusCode and FlagByte are passed by reference as the finish, stop and
+            // FinishFlag, StopFlag and PauseFlag are passed by reference as the finish, stop and
             // pause flags. Changing them from another thread steers the search while it runs.
-            this.SetScore(this.OptimizeAll(ref this.activeSize, ref this.tolerance, this.ValueBuffer, ref this.binCount, this.BinAssignments, this.BinLoads, ref this.modeFlag, ref this.statusCode, ref this.flagByte));
+            this.SetScore(this.OptimizeAll(ref this.itemCount, ref this.binCapacity, this.ItemSizes, ref this.binCount, this.BinAssignments, this.BinLoads, ref this.finishFlag, ref this.stopFlag, ref this.pauseFlag));
             this.running = 0;
             return this.Score;
         }
