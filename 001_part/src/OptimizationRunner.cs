@@ -313,7 +313,7 @@ internal sealed class OptimizationRunner : IOptimizer, IDisposable
         bool[] assigned;
         double bestFitness = 0.0;
         this.problem = new Problem();
-        this.problem.Feasibility = ComparisonMode.Standard;
+        this.problem.Encoding = ComparisonMode.Standard;
         this.problem.VariableCount = count;
         this.problem.Capacity = capacity;
         // Every gene is a real number in [0, 1].
@@ -337,28 +337,28 @@ internal sealed class OptimizationRunner : IOptimizer, IDisposable
         this.problem.PopulationCount = 0;
         this.problem.ConstraintCount = this.problem.PopulationCount;
         this.problem.PopulationSize = 300;
-        this.problem.Phase = 200;
-        this.problem.Threshold = 0.9;
-        this.problem.Layout = LayoutKind.Default;
-        this.problem.Operators = OperatorSpec.Default;
+        this.problem.TerminationLimit = 200;
+        this.problem.GenerationGap = 0.9;
+        this.problem.GenerationModel = LayoutKind.Default;
+        this.problem.SelectionKind = OperatorSpec.Default;
         this.problem.Ranks = new int[1];
         this.problem.Ranks[0] = 2;
         this.problem.CrossoverRate = 0.0;
-        this.problem.Archive = ArchiveStore.Group;
+        this.problem.CrossoverKind = ArchiveStore.Group;
         this.problem.DistributionIndices = new double[2];
         this.problem.DistributionIndices[0] = 0.5;
         this.problem.DistributionIndices[1] = 10.0;
         this.problem.MutationRate = 0.1;
-        this.problem.Representation = MutationKind.Group;
-        this.problem.Ranking = DistributionKind.Uniform;
-        this.problem.SelectionScheme = ConstraintMode.None;
-        this.problem.Parameters = ParameterSpec.Default;
+        this.problem.MutationKind = MutationKind.Group;
+        this.problem.ScalingKind = DistributionKind.Uniform;
+        this.problem.ConstraintHandling = ConstraintMode.None;
+        this.problem.LocalSearchKind = ParameterSpec.Default;
         this.problem.GroupCount = 0;
         this.problem.SeedCount = this.problem.PopulationSize;
         Optimizer optimizer = new Optimizer(ref this.problem, sizes);
         Individual best = new Individual(ref this.problem);
         Individual candidate = new Individual(ref this.problem);
-        if (this.problem.Feasibility == ComparisonMode.Standard)
+        if (this.problem.Encoding == ComparisonMode.Standard)
         {
             best = optimizer.wu();
             best.Evaluate(ref this.problem);

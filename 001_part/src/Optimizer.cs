@@ -21,9 +21,9 @@ public sealed class Optimizer
                 generation = 0;
                 startIndex = problem.PopulationSize;
                 evaluations = 0;
-                // A zero Feasibility gives a plain Population. Otherwise a RankedPopulation is
+                // A zero Encoding gives a plain Population. Otherwise a RankedPopulation is
                 // built, with fronts sorted and crowding assigned.
-                if ((int)problem.Feasibility == 0)
+                if ((int)problem.Encoding == 0)
                 {
                         population = new Population();
                         return;
@@ -43,7 +43,7 @@ public sealed class Optimizer
                 generation = 0;
                 startIndex = problem.PopulationSize;
                 evaluations = 0;
-                if ((int)problem.Feasibility == 0)
+                if ((int)problem.Encoding == 0)
                 {
                         // The plain population is built from the definition and the given values.
                         population = new Population(ref definition, values);

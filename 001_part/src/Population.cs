@@ -3,8 +3,8 @@ using System.Reflection;
 
 /// <summary>
 /// Holds the current generation in Individuals and the next in Offspring, both of length
-/// Config.PopulationSize. The auxiliary value is what selection, sorting and scaling compare, oriented
-/// so that a larger value means a better objective.
+/// Config.PopulationSize. The auxiliary value is what selection, sorting and scaling compare,
+/// oriented so that a larger value means a better objective.
 /// </summary>
 [DefaultMember("Item")]
 public class Population
@@ -21,11 +21,11 @@ public class Population
     protected OptimizerBase Repair;
     /// <summary>
     /// One flag per variable; 1 marks a variable pinned by ActivateVariable. Created only when
-    /// Feasibility is 0.
+    /// Encoding is 0.
     /// </summary>
     protected int[] VariableFlags;
     /// <summary>
-    /// Each statistic lives in a one-element array. These arrays are created only when Feasibility
+    /// Each statistic lives in a one-element array. These arrays are created only when Encoding
     /// is 0, so the Read and Write accessors need that mode.
     /// </summary>
     protected double[] MinFitness;
@@ -41,7 +41,7 @@ public class Population
     protected double[] MinFitnessChange;
     protected double[] MeanFitnessChange;
     /// <summary>
-    /// Builds a random population of Config.PopulationSize members from a default Problem. Feasibility
+    /// Builds a random population of Config.PopulationSize members from a default Problem. Encoding
     /// 0 uses Individual. Any other value uses Solution and stops after operator setup, with no
     /// statistics, flags or first selection.
     /// </summary>
@@ -51,7 +51,7 @@ public class Population
         this.Individuals = new Individual[this.Config.PopulationSize];
         this.Offspring = new Individual[this.Config.PopulationSize];
         int index;
-        if (this.Config.Feasibility == 0)
+        if (this.Config.Encoding == 0)
         {
             this.Best = new Individual(ref this.Config);
             this.VariableFlags = new int[this.Config.VariableCount];
@@ -76,7 +76,7 @@ public class Population
         }
         this.Ranks = new int[this.Config.PopulationSize];
         // Ranks[0] is the size argument for the operators that take one; unsupported values throw.
-        switch (this.Config.Operators)
+        switch (this.Config.SelectionKind)
         {
             case OperatorSpec.Tournament:
                 this.RankingMethod = new TournamentSelection(this.Config.Ranks[0], this);
@@ -101,7 +101,7 @@ public class Population
             default:
                 throw new Exception(MessageTable.Get(-265470671));
         }
-        switch (this.Config.Archive)
+        switch (this.Config.CrossoverKind)
         {
             case ArchiveStore.OnePoint:
                 this.Recombination = new PointCrossover(1);
@@ -138,7 +138,7 @@ public class Population
             default:
                 throw new Exception(MessageTable.Get(-265470611));
         }
-        if (this.Config.Feasibility == 0)
+        if (this.Config.Encoding == 0)
         {
             // These must exist before the first ComputeFitnessStatistics, which reads the previous
             // values to compute the change terms.
@@ -166,7 +166,7 @@ public class Population
             this.MinFitnessChange[0] = 0.0;
             this.MeanFitnessChange = new double[1];
             this.MeanFitnessChange[0] = 0.0;
-            switch (this.Config.Parameters)
+            switch (this.Config.LocalSearchKind)
             {
                 case ParameterSpec.None:
                     break;
@@ -185,10 +185,10 @@ public class Population
             this.ComputeObjectiveStatistics();
             // These schemes work on rescaled auxiliary values. Objective statistics are taken
             // again because scaling rewrote those values.
-            if (((this.Config.Operators == OperatorSpec.StochasticUniversal) || (this.Config.Operators == OperatorSpec.RouletteWheel)) || (this.Config.Layout == LayoutKind.Sharing))
+            if (((this.Config.SelectionKind == OperatorSpec.StochasticUniversal) || (this.Config.SelectionKind == OperatorSpec.RouletteWheel)) || (this.Config.GenerationModel == LayoutKind.Sharing))
             {
                 this.ApplyRankScaling();
-                if (this.Config.Layout == LayoutKind.Sharing)
+                if (this.Config.GenerationModel == LayoutKind.Sharing)
                 {
                     this.ApplyFitnessSharing();
                 }
@@ -204,8 +204,8 @@ public class Population
 
     /// <summary>
     /// Seeds the first Config.SeedCount members with the genes in sols and fills the rest randomly,
-    /// so SeedCount must not exceed PopulationSize. Config becomes the caller's Problem object itself,
-    /// so changes made through either reference are seen by both.
+    /// so SeedCount must not exceed PopulationSize. Config becomes the caller's Problem object
+    /// itself, so changes made through either reference are seen by both.
     /// </summary>
     public Population(ref Problem pso, double[] sols)
     {
@@ -219,7 +219,7 @@ public class Population
         this.Individuals = new Individual[this.Config.PopulationSize];
         this.Offspring = new Individual[this.Config.PopulationSize];
         int index;
-        if (this.Config.Feasibility == 0)
+        if (this.Config.Encoding == 0)
         {
             this.VariableFlags = new int[this.Config.VariableCount];
             for (index = 0; index < this.Config.VariableCount; index++)
@@ -254,7 +254,7 @@ public class Population
             this.Best = new Solution(ref this.Config);
         }
         this.Ranks = new int[this.Config.PopulationSize];
-        switch (this.Config.Operators)
+        switch (this.Config.SelectionKind)
         {
             case OperatorSpec.Tournament:
                 this.RankingMethod = new TournamentSelection(this.Config.Ranks[0], this);
@@ -279,7 +279,7 @@ public class Population
             default:
                 throw new Exception(MessageTable.Get(-265470671));
         }
-        switch (this.Config.Archive)
+        switch (this.Config.CrossoverKind)
         {
             case ArchiveStore.OnePoint:
                 this.Recombination = new PointCrossover(1);
@@ -314,7 +314,7 @@ public class Population
             default:
                 throw new Exception(MessageTable.Get(-265470611));
         }
-        if (this.Config.Feasibility == 0)
+        if (this.Config.Encoding == 0)
         {
             this.MinFitness = new double[1];
             this.MinFitness[0] = 0.0;
@@ -340,7 +340,7 @@ public class Population
             this.MinFitnessChange[0] = 0.0;
             this.MeanFitnessChange = new double[1];
             this.MeanFitnessChange[0] = 0.0;
-            switch (this.Config.Parameters)
+            switch (this.Config.LocalSearchKind)
             {
                 case ParameterSpec.None:
                     break;
@@ -355,10 +355,10 @@ public class Population
             this.ComputeFitnessStatistics();
             this.MutateOffspring();
             this.ComputeObjectiveStatistics();
-            if (((this.Config.Operators == OperatorSpec.StochasticUniversal) || (this.Config.Operators == OperatorSpec.RouletteWheel)) || (this.Config.Layout == LayoutKind.Sharing))
+            if (((this.Config.SelectionKind == OperatorSpec.StochasticUniversal) || (this.Config.SelectionKind == OperatorSpec.RouletteWheel)) || (this.Config.GenerationModel == LayoutKind.Sharing))
             {
                 this.ApplyRankScaling();
-                if (this.Config.Layout == LayoutKind.Sharing)
+                if (this.Config.GenerationModel == LayoutKind.Sharing)
                 {
                     this.ApplyFitnessSharing();
                 }
@@ -537,7 +537,7 @@ public class Population
     /// </summary>
     public int EvaluateOffspring()
     {
-        if ((this.Config.Layout != LayoutKind.Tournament) || (this.Config.Representation == MutationKind.Stochastic))
+        if ((this.Config.GenerationModel != LayoutKind.Tournament) || (this.Config.MutationKind == MutationKind.Stochastic))
         {
             for (int i = 0; i < this.Config.PopulationSize; i++)
             {
@@ -549,7 +549,7 @@ public class Population
 
     public int EvaluateIndividuals()
     {
-        if ((this.Config.Layout != LayoutKind.Tournament) || (this.Config.Representation == MutationKind.Stochastic))
+        if ((this.Config.GenerationModel != LayoutKind.Tournament) || (this.Config.MutationKind == MutationKind.Stochastic))
         {
             for (int i = 0; i < this.Config.PopulationSize; i++)
             {
@@ -570,8 +570,8 @@ public class Population
 
     public void RecombinePairs()
     {
-        // Works on pairs (0,1), (2,3) and so on. PopulationSize must be even, otherwise the last i has
-        // no partner at i + 1.
+        // Works on pairs (0,1), (2,3) and so on. PopulationSize must be even, otherwise the last i
+        // has no partner at i + 1.
         for (int i = 0; i < this.Config.PopulationSize; i += 2)
         {
             // Each pair is recombined in place with probability CrossoverRate.
@@ -591,25 +591,25 @@ public class Population
     }
 
     /// <summary>
-    /// Active only when Feasibility is 0 and a repair method is set; Repair is created only for
-    /// Simplex. Each offspring is repaired with probability ScaleFactor, and the method returns the
-    /// sum of the Optimize results.
+    /// Active only when Encoding is 0 and a repair method is set; Repair is created only for
+    /// Simplex. Each offspring is repaired with probability LocalSearchRate, and the method returns
+    /// the sum of the Optimize results.
     /// </summary>
     public int RepairPopulation()
     {
         int iterations = 0;
         Individual candidate = new Individual(ref this.Config);
-        if ((this.Config.Feasibility == 0) && (this.Config.Parameters != ParameterSpec.None))
+        if ((this.Config.Encoding == 0) && (this.Config.LocalSearchKind != ParameterSpec.None))
         {
             for (int i = 0; i < this.Config.PopulationSize; i++)
             {
-                if (this.Config.Random.Flip(this.Config.ScaleFactor))
+                if (this.Config.Random.Flip(this.Config.LocalSearchRate))
                 {
                     iterations += this.Repair.Optimize(this.Offspring[i], candidate, this.VariableFlags);
-                    // With probability RestartThreshold the repaired genes are kept. Otherwise the
-                    // offspring's own genes are copied into the candidate before it takes the
+                    // With probability LocalSearchKeepRate the repaired genes are kept. Otherwise
+                    // the offspring's own genes are copied into the candidate before it takes the
                     // slot.
-                    if (this.Config.Random.Flip(this.Config.RestartThreshold))
+                    if (this.Config.Random.Flip(this.Config.LocalSearchKeepRate))
                     {
                         this.Offspring[i] = candidate;
                     }
@@ -631,11 +631,11 @@ public class Population
 
     /// <summary>
     /// Builds the next Individuals from Individuals and Offspring. Afterwards Individuals holds
-    /// fresh copies, except in the Threshold 1 case, where the two arrays are swapped.
+    /// fresh copies, except in the GenerationGap 1 case, where the two arrays are swapped.
     /// </summary>
     public void SelectPopulation()
     {
-        if ((this.Config.Layout == LayoutKind.Tournament) && (this.Config.Representation == MutationKind.Stochastic))
+        if ((this.Config.GenerationModel == LayoutKind.Tournament) && (this.Config.MutationKind == MutationKind.Stochastic))
         {
             int slot;
             // scoreCounts counts entries per score, and scoreMembers holds the candidate codes for
@@ -647,9 +647,9 @@ public class Population
                 scoreCounts[i] = 0;
             }
             // Each parent and each offspring meets 10 opponents drawn from a joined pool of
-            // 2·PopulationSize. A draw k ≥ PopulationSize means Offspring[k − PopulationSize], and a draw may
-            // hit the candidate itself. The score counts opponents whose auxiliary value is at
-            // most as large as the candidate's own, since a larger value is fitter.
+            // 2·PopulationSize. A draw k ≥ PopulationSize means Offspring[k − PopulationSize], and
+            // a draw may hit the candidate itself. The score counts opponents whose auxiliary value
+            // is at most as large as the candidate's own, since a larger value is fitter.
             for (slot = 0; slot < this.Config.PopulationSize; slot++)
             {
                 int opponent;
@@ -704,9 +704,9 @@ public class Population
             }
             Individual[] nextGeneration = new Individual[this.Config.PopulationSize];
             slot = 0;
-            // Rows are drained from score 10 downward until PopulationSize members are taken. Within a
-            // row, candidates come in index order, with each parent ahead of the offspring of the
-            // same index.
+            // Rows are drained from score 10 downward until PopulationSize members are taken.
+            // Within a row, candidates come in index order, with each parent ahead of the offspring
+            // of the same index.
             int row = 9;
             while (row >= 0)
             {
@@ -740,9 +740,9 @@ public class Population
         }
         else
         {
-            // Threshold 1 means full generational replacement. The arrays swap, so the old parents
-            // become the buffer for the next offspring.
-            if (Math.Abs((double) (this.Config.Threshold - 1.0)) <= 1E-10)
+            // GenerationGap 1 means full generational replacement. The arrays swap, so the old
+            // parents become the buffer for the next offspring.
+            if (Math.Abs((double) (this.Config.GenerationGap - 1.0)) <= 1E-10)
             {
                 Individual[] swap = this.Offspring;
                 this.Offspring = this.Individuals;
@@ -762,11 +762,11 @@ public class Population
                 this.QuickSort(this.Offspring, offspringOrder, 0, this.Config.PopulationSize - 1);
                 this.QuickSort(this.Individuals, parentOrder, 0, this.Config.PopulationSize - 1);
                 Individual[] nextGeneration = new Individual[this.Config.PopulationSize];
-                // Worked example: PopulationSize 8 and Threshold 0.75 give (int)(0.25 × 8) = 2. That
-                // takes the 2 parents with the largest auxiliary values, then the 6 offspring with
-                // the largest ones. The cast truncates, so a product just under a whole number
+                // Worked example: PopulationSize 8 and GenerationGap 0.75 give (int)(0.25 × 8) = 2.
+                // That takes the 2 parents with the largest auxiliary values, then the 6 offspring
+                // with the largest ones. The cast truncates, so a product just under a whole number
                 // rounds down.
-                int keptParents = (int) ((1.0 - this.Config.Threshold) * this.Config.PopulationSize);
+                int keptParents = (int) ((1.0 - this.Config.GenerationGap) * this.Config.PopulationSize);
                 for (slot = 0; slot < keptParents; slot++)
                 {
                     nextGeneration[slot] = new Individual(ref this.Config, this.Individuals[parentOrder[(this.Config.PopulationSize - 1) - slot]]);
@@ -791,7 +791,7 @@ public class Population
     {
         if (this.Config.Senses[0] == Neighborhood.Maximize)
         {
-            switch (this.Config.SelectionScheme)
+            switch (this.Config.ConstraintHandling)
             {
                 case ConstraintMode.None:
                 case ConstraintMode.Rejection:
@@ -813,7 +813,7 @@ public class Population
             }
             throw new Exception(MessageTable.Get(-265470571));
         }
-        switch (this.Config.SelectionScheme)
+        switch (this.Config.ConstraintHandling)
         {
             case ConstraintMode.None:
             case ConstraintMode.Rejection:
@@ -843,7 +843,7 @@ public class Population
     {
         if (this.Config.Senses[0] == Neighborhood.Maximize)
         {
-            switch (this.Config.SelectionScheme)
+            switch (this.Config.ConstraintHandling)
             {
                 case ConstraintMode.None:
                 case ConstraintMode.Rejection:
@@ -865,7 +865,7 @@ public class Population
             }
             throw new Exception(MessageTable.Get(-265470509));
         }
-        switch (this.Config.SelectionScheme)
+        switch (this.Config.ConstraintHandling)
         {
             case ConstraintMode.None:
             case ConstraintMode.Rejection:
@@ -968,7 +968,7 @@ public class Population
     {
         double value = 0.0;
         int[] order = new int[this.Config.PopulationSize];
-        switch (this.Config.Ranking)
+        switch (this.Config.ScalingKind)
         {
             case DistributionKind.Rank:
             {
@@ -994,16 +994,16 @@ public class Population
             }
             case DistributionKind.Sigma:
             {
-                double c = this.Config.Weights[0];
+                double c = this.Config.ScalingParameters[0];
                 double sigma = Math.Sqrt(this.ObjectiveVariance[0]);
                 for (int i = 0; i < this.Config.PopulationSize; i++)
                 {
                     if (sigma >= 0.0001)
                     {
                         double cSigma = c * sigma;
-                        // Sigma scaling with c = Weights[0] is (x − mean + cσ)/(cσ). Example: c 2,
-                        // σ 1, mean 10 and x 11 give 3/2 = 1.5. Anything below mean − cσ would go
-                        // negative and is set to 0.1 instead.
+                        // Sigma scaling with c = ScalingParameters[0] is (x − mean + cσ)/(cσ).
+                        // Example: c 2, σ 1, mean 10 and x 11 give 3/2 = 1.5. Anything below mean −
+                        // cσ would go negative and is set to 0.1 instead.
                         value = ((this.Offspring[i].GetAuxiliaryValue() - this.MeanObjective[0]) + cSigma) / cSigma;
                     }
                     else
@@ -1083,11 +1083,11 @@ public class Population
 
     /// <summary>
     /// Pins the variable to Best's current value in every member, once; repeat calls do nothing
-    /// while the flag is 1. Applies only to Feasibility 0 with Standard layout.
+    /// while the flag is 1. Applies only to Encoding 0 with Standard layout.
     /// </summary>
     public void ActivateVariable(int variable)
     {
-        if (((this.Config.Feasibility == 0) && (this.Config.Layout == LayoutKind.Standard)) && (this.VariableFlags[variable] == 0))
+        if (((this.Config.Encoding == 0) && (this.Config.GenerationModel == LayoutKind.Standard)) && (this.VariableFlags[variable] == 0))
         {
             this.VariableFlags[variable] = 1;
             for (int i = 0; i < this.Config.PopulationSize; i++)
@@ -1103,7 +1103,7 @@ public class Population
         // The flag is cleared in every mode, but genes are redrawn only in the mode where
         // ActivateVariable pins them.
         this.VariableFlags[variable] = 0;
-        if ((this.Config.Feasibility == 0) && (this.Config.Layout == LayoutKind.Standard))
+        if ((this.Config.Encoding == 0) && (this.Config.GenerationModel == LayoutKind.Standard))
         {
             for (int i = 0; i < this.Config.PopulationSize; i++)
             {
@@ -1120,13 +1120,14 @@ public class Population
 
     /// <summary>
     /// Divides each auxiliary value by its niche count. The count is 1 plus sh(d) for every other
-    /// member, where sh(d) = 1 − (d/σ)^α when the Euclidean gene distance d is below σ = Scales[0],
-    /// and 0 otherwise; α = Scales[1]. Example: σ 2, α 1, d 1 gives 0.5.
+    /// member, where sh(d) = 1 − (d/σ)^α when the Euclidean gene distance d is below σ =
+    /// GenerationModelParameters[0], and 0 otherwise; α = GenerationModelParameters[1]. Example: σ
+    /// 2, α 1, d 1 gives 0.5.
     /// </summary>
     public void ApplyFitnessSharing()
     {
-        double sigma = this.Config.Scales[0];
-        double alpha = this.Config.Scales[1];
+        double sigma = this.Config.GenerationModelParameters[0];
+        double alpha = this.Config.GenerationModelParameters[1];
         // Each unordered pair is computed once and stored in a packed triangle of N(N − 1)/2
         // entries, row by row: (0,1), (0,2), (0,3), (1,2), and so on.
         double[] sharing = new double[(this.Config.PopulationSize * (this.Config.PopulationSize - 1)) / 2];
@@ -1176,13 +1177,13 @@ public class Population
     }
 
     /// <summary>
-    /// Each offspring replaces the nearest of Scales[0] randomly drawn members of a copy of
-    /// Individuals, if IsPreferred favours the offspring. The result then becomes Offspring. Draws
-    /// may repeat.
+    /// Each offspring replaces the nearest of GenerationModelParameters[0] randomly drawn members
+    /// of a copy of Individuals, if IsPreferred favours the offspring. The result then becomes
+    /// Offspring. Draws may repeat.
     /// </summary>
     public void ApplyCrowding()
     {
-        int drawCount = (int) this.Config.Scales[0];
+        int drawCount = (int) this.Config.GenerationModelParameters[0];
         Individual[] nextGeneration = new Individual[this.Config.PopulationSize];
         for (int i = 0; i < this.Config.PopulationSize; i++)
         {

@@ -18,7 +18,7 @@ public sealed class Chromosome
         this.genes = new double[problem.VariableCount];
 
         // Segment data is only needed for segment swapping
-        if (problem.Representation == MutationKind.SegmentSwap)
+        if (problem.MutationKind == MutationKind.SegmentSwap)
         {
             // The arrays are sized to VariableCount, the most segments BuildSegments can close
             // when each segment holds at least one gene.
@@ -85,7 +85,7 @@ public sealed class Chromosome
         // && binds tighter than ||. In single-objective mode only genes with a zero flag may
         // change, and in multi-objective mode every gene may. flags is only read in
         // single-objective mode, so it may be null otherwise.
-        if (problem.Feasibility == ComparisonMode.SingleObjective && flags[k] == 0 || problem.Feasibility == ComparisonMode.MultiObjective)
+        if (problem.Encoding == ComparisonMode.SingleObjective && flags[k] == 0 || problem.Encoding == ComparisonMode.MultiObjective)
         {
             if (problem.Random.NextBernoulli(problem.MutationRate))
             {
@@ -102,7 +102,7 @@ public sealed class Chromosome
     {
         for (int i = 0; i < problem.VariableCount; i++)
         {
-            if (problem.Feasibility == ComparisonMode.SingleObjective && flags[i] == 0 || problem.Feasibility == ComparisonMode.MultiObjective)
+            if (problem.Encoding == ComparisonMode.SingleObjective && flags[i] == 0 || problem.Encoding == ComparisonMode.MultiObjective)
             {
                 if (problem.Random.NextBernoulli(problem.MutationRate))
                 {
@@ -134,7 +134,7 @@ public sealed class Chromosome
 
         for (i = 0; i < problem.VariableCount; i++)
         {
-            if (problem.Feasibility == ComparisonMode.SingleObjective && flags[i] == 0 || problem.Feasibility == ComparisonMode.MultiObjective)
+            if (problem.Encoding == ComparisonMode.SingleObjective && flags[i] == 0 || problem.Encoding == ComparisonMode.MultiObjective)
             {
                 if (problem.Random.NextBernoulli(problem.MutationRate))
                 {
@@ -409,7 +409,7 @@ public sealed class Chromosome
 
         // Copies only the first segmentCount entries of segment data. The target must have been
         // built by the base constructor under SegmentSwap so its arrays exist.
-        if (problem.Representation == MutationKind.SegmentSwap)
+        if (problem.MutationKind == MutationKind.SegmentSwap)
         {
             this.segmentCount = source.segmentCount;
             i = 0;
@@ -450,25 +450,25 @@ public sealed class Problem
     public double[,] Bounds;
 
     public Neighborhood[] Senses;	// Maximize or minimize
-    public ComparisonMode Feasibility;
+    public ComparisonMode Encoding;
     public int PopulationSize;
     public int SeedCount;
-    public int Phase;
+    public int TerminationLimit;
     public double CrossoverRate;
     public double MutationRate;
-    public double RestartThreshold;
-    public double ScaleFactor;
-    public ParameterSpec Parameters;
-    public OperatorSpec Operators;
-    public ArchiveStore Archive;
-    public MutationKind Representation;	// Mutation operator type
-    public LayoutKind Layout;
-    public ConstraintMode SelectionScheme;	// Comparison used between individuals
-    public DistributionKind Ranking;
-    public double[] Weights;
+    public double LocalSearchKeepRate;
+    public double LocalSearchRate;
+    public ParameterSpec LocalSearchKind;
+    public OperatorSpec SelectionKind;
+    public ArchiveStore CrossoverKind;
+    public MutationKind MutationKind;	// Mutation operator type
+    public LayoutKind GenerationModel;
+    public ConstraintMode ConstraintHandling;	// Comparison used between individuals
+    public DistributionKind ScalingKind;
+    public double[] ScalingParameters;
     public int[] Ranks;
     public double[] DistributionIndices;
-    public double[] Scales;
+    public double[] GenerationModelParameters;
     public double[] MutationSteps;
     public int ReplicaCount;
     public int GroupCount;
@@ -476,7 +476,7 @@ public sealed class Problem
     public Stage[] Stages;
 
     //  Processing
-    public double Threshold;
+    public double GenerationGap;
     public RandomSource Random = new RandomSource();		// Random Number Generator
 
     //
@@ -519,7 +519,7 @@ public sealed class Problem
 
         // The evaluator runs only in single-objective mode. Otherwise the objectives stay at the 0
         // set above.
-        if (this.Feasibility == ComparisonMode.SingleObjective) objectives[0] = this.Evaluator();
+        if (this.Encoding == ComparisonMode.SingleObjective) objectives[0] = this.Evaluator();
         violation = 0.0;
         violatedCount = 0;
     }
@@ -614,7 +614,7 @@ public class Individual
 
         // Fitness and AuxiliaryValue exist only in single-objective mode, which is why their
         // setters throw otherwise.
-        if (problem.Feasibility == ComparisonMode.SingleObjective)
+        if (problem.Encoding == ComparisonMode.SingleObjective)
         {
             this.AuxiliaryValue = new double[1];
             this.AuxiliaryValue[0] = 0;
@@ -638,7 +638,7 @@ public class Individual
         this.ViolatedCount = 0;
         this.Violation = 0;
 
-        if (problem.Feasibility == ComparisonMode.SingleObjective)
+        if (problem.Encoding == ComparisonMode.SingleObjective)
         {
             this.AuxiliaryValue = new double[1];
             this.AuxiliaryValue[0] = 0;
@@ -655,7 +655,7 @@ public class Individual
         this.Genome.CopyFrom(ref problem, source.Genome);
 
         // Copy the objective value
-        if (problem.Feasibility == ComparisonMode.SingleObjective)
+        if (problem.Encoding == ComparisonMode.SingleObjective)
         {
             this.AuxiliaryValue = new double[1];
             this.AuxiliaryValue[0] = source.AuxiliaryValue[0];
@@ -684,7 +684,7 @@ public class Individual
 
     public void Mutate(ref Problem problem, int[] flags)
     {
-        switch (problem.Representation)
+        switch (problem.MutationKind)
         {
             case MutationKind.RandomReset:
                 this.Genome.RandomReset(ref problem, flags);
@@ -740,7 +740,7 @@ public class Individual
 
     public void SetFitness(ref Problem problem, double value)
     {
-        if (problem.Feasibility == ComparisonMode.SingleObjective)
+        if (problem.Encoding == ComparisonMode.SingleObjective)
             this.Fitness[0] = value;
         else
             throw new Exception("Not yet define for multi-objective");
@@ -748,7 +748,7 @@ public class Individual
 
     public void SetAuxiliaryValue(ref Problem problem, double value)
     {
-        if (problem.Feasibility == ComparisonMode.SingleObjective)
+        if (problem.Encoding == ComparisonMode.SingleObjective)
             this.AuxiliaryValue[0] = value;
         else
             throw new Exception("Not yet define for multi-objective");
@@ -780,7 +780,7 @@ public class Individual
     {
         // Under SegmentSwap the fitness is the segment score, which also refreshes the segment
         // data that SwapSegmentGenes reads.
-        if (problem.Representation == MutationKind.SegmentSwap)
+        if (problem.MutationKind == MutationKind.SegmentSwap)
             Fitness[0] = this.Genome.BuildSegments(ref problem);
 
         else
@@ -794,7 +794,7 @@ public class Individual
         }
 
         // Store the objective so that a larger value is better
-        if (problem.Feasibility == ComparisonMode.SingleObjective)
+        if (problem.Encoding == ComparisonMode.SingleObjective)
         {
             if (problem.Senses[0] == Neighborhood.Maximize) SetAuxiliaryValue(ref problem, Fitness[0]);
             else SetAuxiliaryValue(ref problem, -Fitness[0]);
@@ -918,7 +918,7 @@ public class Individual
     {
         bool result = false;
 
-        switch (problem.SelectionScheme)
+        switch (problem.ConstraintHandling)
         {
             case ConstraintMode.Fitness:
                 result = this.IsBetterFitness(ref problem, first, second);
@@ -950,7 +950,7 @@ public class Individual
     {
         Genome.CopyFrom(ref problem, source.Genome);
 
-        if (problem.Feasibility == ComparisonMode.SingleObjective)
+        if (problem.Encoding == ComparisonMode.SingleObjective)
         {
             AuxiliaryValue[0] = source.AuxiliaryValue[0];
             Fitness[0] = source.Fitness[0];
@@ -1031,7 +1031,7 @@ public sealed class PointCrossover : Crossover
                 throw new Exception("No such crossover operator");
         }
 
-        if (problem.Layout == LayoutKind.Competitive)
+        if (problem.GenerationModel == LayoutKind.Competitive)
         {
             childA.Evaluate(ref problem);
             childB.Evaluate(ref problem);
@@ -1093,7 +1093,7 @@ public sealed class UniformCrossover : Crossover
                 }
             }
 
-            if (problem.Layout == LayoutKind.Competitive)
+            if (problem.GenerationModel == LayoutKind.Competitive)
             {
                 childA.Evaluate(ref problem);
                 childB.Evaluate(ref problem);
@@ -1196,7 +1196,7 @@ public sealed class SimulatedBinaryCrossover : Crossover
                 }
             }
 
-            if (problem.Layout == LayoutKind.Competitive)
+            if (problem.GenerationModel == LayoutKind.Competitive)
             {
                 childA.Evaluate(ref problem);
                 childB.Evaluate(ref problem);

@@ -1,8 +1,8 @@
 using System;
 /// <summary>
-/// Pool of 2*PopulationSize solutions ranked into Pareto fronts. In every method, GA selects the data:
-/// 0 is Individuals (PopulationSize long), 1 is Offspring (PopulationSize long, statistics methods only)
-/// and 2 is Solutions (2*PopulationSize long).
+/// Pool of 2*PopulationSize solutions ranked into Pareto fronts. In every method, GA selects the
+/// data: 0 is Individuals (PopulationSize long), 1 is Offspring (PopulationSize long, statistics
+/// methods only) and 2 is Solutions (2*PopulationSize long).
 /// </summary>
 public sealed class RankedPopulation : Population
 {

@@ -70,9 +70,9 @@ public abstract class SelectionOperator
 	/// </summary>
 	public int CompareFitness(ref Problem problem, Individual p_indv, Individual p_target)
 	{
-		if(SourcePopulation.Config.Feasibility == ComparisonMode.Fitness)
+		if(SourcePopulation.Config.Encoding == ComparisonMode.Fitness)
 		{
-			switch(SourcePopulation.Config.SelectionScheme)
+			switch(SourcePopulation.Config.ConstraintHandling)
 			{
 				case ConstraintMode.None:
 				case ConstraintMode.Penalty:
@@ -92,7 +92,7 @@ public abstract class SelectionOperator
 			}
 		}
 
-		else if(SourcePopulation.Config.Feasibility == ComparisonMode.Pareto)
+		else if(SourcePopulation.Config.Encoding == ComparisonMode.Pareto)
 		{
 
 			if(((Solution)p_indv).IsCrowdedlyBetter((Solution)p_indv, (Solution)p_target))

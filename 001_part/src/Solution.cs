@@ -76,7 +76,7 @@ public sealed class Solution: Individual
 		int h1, h2;
 		h1 = h2 = 0;
 
-		switch(problem.SelectionScheme)
+		switch(problem.ConstraintHandling)
 		{
 			case ConstraintMode.None:
 			for(k=0; k<problem.ObjectiveCount; k++)

@@ -11,10 +11,10 @@ public sealed class TournamentSelection : SelectionOperator
 
 
 	/// <summary>
-	/// Each pass shuffles and splits the candidates into consecutive groups of tournamentSize. Ties
-	/// go to the challenger. When PopulationSize is not a multiple of tournamentSize, the last group takes
-	/// its rivals from the start of the shuffled candidates, and the passes stop once PopulationSize
-	/// winners are picked. Example: 6 and 2 give 3 winners per pass over 2 passes.
+	/// Each pass shuffles and splits the candidates into consecutive groups of tournamentSize. Ties go
+	/// to the challenger. When PopulationSize is not a multiple of tournamentSize, the last group
+	/// takes its rivals from the start of the shuffled candidates, and the passes stop once
+	/// PopulationSize winners are picked. Example: 6 and 2 give 3 winners per pass over 2 passes.
 	/// </summary>
 	public override void Select(ref Problem problem, int[] p_x_sort)
 	{

@@ -10,7 +10,8 @@ public sealed class TruncationSelection: SelectionOperator
 
 	/// <summary>
 	/// The best PopulationSize/copies members are taken, each copies times; the last one fewer times
-	/// when PopulationSize is not a multiple of copies. Example: 6 and 2 give the best three, twice each.
+	/// when PopulationSize is not a multiple of copies. Example: 6 and 2 give the best three, twice
+	/// each.
 	/// </summary>
 	public override void Select(ref Problem problem, int[] p_x_sort)
 	{
