@@ -16,7 +16,9 @@ public enum Category { Tournament, Best, Roulette, Rank, Random2 }
 /// <summary>Crossover operator.</summary>
 public enum CrossoverKind { OnePoint, TwoPoint, Blend, Simulated }
 
-/// <summary>Mutation kind; Gaussian takes the per-gene step in MutationParameters, as Integer does.</summary>
+/// <summary>
+/// Mutation kind; Gaussian takes the per-gene step in MutationParameters, as Integer does.
+/// </summary>
 public enum OperatorKind { Binary = 0, Integer = 1, Polynomial = 2, Encoded = 3, BinPacking = Encoded, Tournament = 4, MutationOnly = 5, Gaussian = Integer }
 
 /// <summary>Generation model.</summary>

@@ -26,8 +26,8 @@ public class Individual
         }
         Rank = 0;
         Crowding = 0;
-        // Only the single-objective case evaluates here; for other kinds fitness and Objectives are
-        // still null, and Evaluate would fail on them.
+        // Only the single-objective case evaluates here; for other kinds fitness and Objectives
+        // are still null, and Evaluate would fail on them.
         if (config.Encoding == OperatorPhase.Standard)
         {
             fitness = new double[1];
@@ -158,8 +158,8 @@ public class Individual
     public int GetGeneBit(int index) => Genome.GetBinEnd(index);
 
     /// <summary>
-    /// Fills Objectives, Violations and the rest from the current genome, then derives fitness for a
-    /// single objective.
+    /// Fills Objectives, Violations and the rest from the current genome, then derives fitness for
+    /// a single objective.
     /// </summary>
     public void Evaluate(ref GaConfig config)
     {
