@@ -120,7 +120,7 @@ public class Population
                 }
                 else
                 {
-                    this.Recombination = new UniformCrossover((double) this.Config.DistributionIndices[0]);
+                    this.Recombination = new UniformCrossover(this.Config.DistributionIndices[0]);
                 }
                 break;
 
@@ -131,7 +131,7 @@ public class Population
                 }
                 else
                 {
-                    this.Recombination = new SimulatedBinaryCrossover((double) this.Config.DistributionIndices[0]);
+                    this.Recombination = new SimulatedBinaryCrossover(this.Config.DistributionIndices[0]);
                 }
                 break;
 
@@ -296,7 +296,7 @@ public class Population
                 }
                 else
                 {
-                    this.Recombination = new UniformCrossover((double) this.Config.DistributionIndices[0]);
+                    this.Recombination = new UniformCrossover(this.Config.DistributionIndices[0]);
                 }
                 break;
 
@@ -307,7 +307,7 @@ public class Population
                 }
                 else
                 {
-                    this.Recombination = new SimulatedBinaryCrossover((double) this.Config.DistributionIndices[0]);
+                    this.Recombination = new SimulatedBinaryCrossover(this.Config.DistributionIndices[0]);
                 }
                 break;
 
@@ -742,7 +742,7 @@ public class Population
         {
             // GenerationGap 1 means full generational replacement. The arrays swap, so the old
             // parents become the buffer for the next offspring.
-            if (Math.Abs((double) (this.Config.GenerationGap - 1.0)) <= 1E-10)
+            if (Math.Abs(this.Config.GenerationGap - 1.0) <= 1E-10)
             {
                 Individual[] swap = this.Offspring;
                 this.Offspring = this.Individuals;
@@ -917,8 +917,8 @@ public class Population
         }
         this.MinFitness[0] = this.Offspring[minIndex].GetFitness();
         this.MaxFitness[0] = this.Offspring[maxIndex].GetFitness();
-        this.MinFitnessChange[0] = Math.Abs((double) (oldMin - this.MinFitness[0]));
-        this.MeanFitnessChange[0] = Math.Abs((double) (oldMean - this.MeanFitness[0]));
+        this.MinFitnessChange[0] = Math.Abs(oldMin - this.MinFitness[0]);
+        this.MeanFitnessChange[0] = Math.Abs(oldMean - this.MeanFitness[0]);
     }
 
     /// <summary>
@@ -955,9 +955,9 @@ public class Population
         // Best refers to the offspring object itself, not a copy, so it changes whenever that
         // object changes.
         this.Best = this.Offspring[minIndex];
-        this.MinObjectiveChange[0] = Math.Abs((double) (oldMin - this.MinObjective[0]));
-        this.MeanObjectiveChange[0] = Math.Abs((double) (oldMean - this.MeanObjective[0]));
-        this.VarianceChange[0] = Math.Abs((double) (oldVariance - this.ObjectiveVariance[0]));
+        this.MinObjectiveChange[0] = Math.Abs(oldMin - this.MinObjective[0]);
+        this.MeanObjectiveChange[0] = Math.Abs(oldMean - this.MeanObjective[0]);
+        this.VarianceChange[0] = Math.Abs(oldVariance - this.ObjectiveVariance[0]);
     }
 
     /// <summary>
@@ -1150,7 +1150,7 @@ public class Population
                 distance = Math.Sqrt(distance);
                 if (distance < sigma)
                 {
-                    sharing[pair] = 1.0 - Math.Pow((double) (distance / sigma), alpha);
+                    sharing[pair] = 1.0 - Math.Pow(distance / sigma, alpha);
                 }
                 else
                 {
