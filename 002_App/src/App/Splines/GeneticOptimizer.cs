@@ -786,17 +786,17 @@ namespace App.Splines
 			}
 			if (fitnessFunction == null)
 			{
-				return -2;
+				return ErrorNoTargetFunction;
 			}
 			if (activeDimension > capacity)
 			{
-				return -3;
+				return ErrorDimension;
 			}
 			// The run state guards against a second run starting on this instance while one is
 			// active.
 			if (runState == 1)
 			{
-				return -4;
+				return ErrorAlreadyRunning;
 			}
 			runState = 1;
 			// Starting values are clamped into their bounds and copied into bestValues, which
@@ -825,13 +825,13 @@ namespace App.Splines
 			{
 				runState = 0;
 				Console.WriteLine(Messages.ArithmeticErrorFormat(), ex);
-				return -101;
+				return ErrorArithmetic;
 			}
 			catch (Exception ex)
 			{
 				runState = 0;
 				Console.WriteLine(Messages.ErrorFormat(), ex);
-				return -100;
+				return ErrorGeneral;
 			}
 		}
 
@@ -858,7 +858,7 @@ namespace App.Splines
 			criteriaData.MinBestFitnessChange = criteria.MinBestFitnessChange;
 			if (runState == 1)
 			{
-				return -4;
+				return ErrorAlreadyRunning;
 			}
 			runState = 1;
 			try
@@ -875,13 +875,13 @@ namespace App.Splines
 			{
 				runState = 0;
 				Console.WriteLine(Messages.ArithmeticErrorFormat(), ex);
-				return -101;
+				return ErrorArithmetic;
 			}
 			catch (Exception ex)
 			{
 				runState = 0;
 				Console.WriteLine(Messages.ErrorFormat(), ex);
-				return -100;
+				return ErrorGeneral;
 			}
 		}
 
@@ -1136,13 +1136,13 @@ namespace App.Splines
 			{
 				runState = 0;
 				Console.WriteLine(Messages.ArithmeticErrorFormat(), ex);
-				return -101;
+				return ErrorArithmetic;
 			}
 			catch (Exception ex)
 			{
 				runState = 0;
 				Console.WriteLine(Messages.ErrorFormat(), ex);
-				return -100;
+				return ErrorGeneral;
 			}
 		}
 
